@@ -1,0 +1,48 @@
+// The program's own streak-camera types, as opaque blocks of their 32-bit size; the code reads
+// them at fixed byte offsets (src/Module1.12.cs, Module1.13.cs, Module1.3.cs).
+// Module1.13.cs names the camera bare (`StreakCamera*`) as well as qualified.
+global using StreakCamera = Velsalor.StreakCamera;
+using System.Runtime.InteropServices;
+
+namespace Velsalor
+{
+	// +0 a word; +4 std::vector<SweepUnitData*> (24 bytes: +0 its aux-container pointer, +8 the
+	// allocator, +12/+16/+20 begin/end/end of storage), so begin/end/capacity sit at camera
+	// +16/+20/+24. Public because the public FormSplashScreen takes a StreakCamera*.
+	[StructLayout(LayoutKind.Sequential, Size = 28)]
+	public struct StreakCamera
+	{
+	}
+
+	// +0 a word, +4 the unit type, +8 the unit identifier (GetSweepUnitHeight / GetSweepUnitWidth).
+	[StructLayout(LayoutKind.Sequential, Size = 12)]
+	internal struct SweepUnitData
+	{
+	}
+
+	// 52 bytes as ResetOptoStatus clears it; the control-unit dialog holds one at +120.
+	[StructLayout(LayoutKind.Sequential, Size = 52)]
+	internal struct tagOptoStatus
+	{
+	}
+
+	[StructLayout(LayoutKind.Sequential, Size = 16)]
+	internal struct tagCameraConfig
+	{
+	}
+
+	[StructLayout(LayoutKind.Sequential, Size = 16)]
+	internal struct tagUnitConfig
+	{
+	}
+
+	internal enum eStreakCameraType
+	{
+		Standard
+	}
+
+	internal enum eStreakCameraInterfaceType
+	{
+		Default
+	}
+}
