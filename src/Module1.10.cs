@@ -710,26 +710,6 @@ internal partial class Module1
         return holder;
     }
 
-    internal static unsafe RecordBuffer* MoveBackwardRecords(RecordBuffer* first, RecordBuffer* last, RecordBuffer* dest)
-    {
-        // Records are 28 bytes; end is dest plus the same byte span as first..last, rounded to
-        // whole records.
-        RecordBuffer* end = (RecordBuffer*)(((nint)last - (nint)first) / 28 * 28 + (nint)dest);
-        RecordBuffer* current = first;
-        if (current != last)
-        {
-            nint offset = (nint)dest - (nint)first;
-            do
-            {
-                // Despite the name, records are copied front to back, so an overlapping
-                // destination above first would be overwritten before it is read.
-                jbm((RecordBuffer*)((nint)current + offset), current);
-                current = (RecordBuffer*)((nint)current + 28);
-            } while (current != last);
-        }
-        return end;
-    }
-
     internal static unsafe int* MoveBackwardInts(int* first, int* last, int* dest)
     {
         int count = (int)(last - first);

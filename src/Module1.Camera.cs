@@ -53,4 +53,10 @@ internal partial class Module1
 	internal static unsafe void DestructSweepUnit(Velsalor.SweepUnitData* unit)
 	{
 	}
+
+    internal static unsafe int GetSweepUnitWidth(Velsalor.SweepUnitData* a)
+    {
+        return *(int*)((nint)a + 8);
+    }
+
 }

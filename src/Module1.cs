@@ -273,7 +273,7 @@ internal static unsafe partial class Module1
 
     internal static unsafe HICON__* SetButtonIcon(CButton* self, HICON__* hIcon)
     {
-        return SendMessageA(self->m_hWnd, 247u, 1u, hIcon);
+        return (HICON__*)SendMessageA(self->m_hWnd, 247u, 1u, hIcon);
     }
 
     internal static unsafe int ReleaseWindowDC(CWnd* self, CDC* pDC)
@@ -611,7 +611,7 @@ internal static unsafe partial class Module1
 
     internal static unsafe PackedHandle* GetTable(CCalibration* self)
     {
-        return &self->mathFunc;
+        return (PackedHandle*)&self->mathFunc;
     }
 
     internal static unsafe void GetLinearParams(CCalibration* self, short* pixel, double* value, double* slope)

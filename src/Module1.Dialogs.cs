@@ -1,0 +1,165 @@
+// The program's dialog classes as the framework sees them (their templates, data exchange and
+// message maps), and the dialog functions the code calls but does not hold.
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+	internal const uint WM_CLOSE = 0x0010;
+	internal const uint IDCANCEL = 2;
+
+	private static DialogControl[] Controls(string className, params int[] ids)
+	{
+		var controls = new DialogControl[ids.Length];
+		for (int i = 0; i < ids.Length; i++)
+		{
+			controls[i] = new DialogControl(ids[i], className);
+		}
+		return controls;
+	}
+
+	private static DialogControl[] Join(params DialogControl[][] parts)
+	{
+		var all = new System.Collections.Generic.List<DialogControl>();
+		foreach (var part in parts)
+		{
+			all.AddRange(part);
+		}
+		return all.ToArray();
+	}
+
+	internal static readonly unsafe WndClass AcquireSystemDlgClass = new WndClass("CAcquireSystemDlg")
+	{
+		Controls = Join(
+			Controls("Static", 1019),
+			Controls("Edit", 1575, 1574, 1052, 1571, 1089, 1583, 1581),
+			Controls("ComboBox", 1058, 1057, 1056, 1055, 1053, 1579, 1411, 1409, 1032, 1374, 1589, 1437, 1438),
+			Controls("Button", 1325, 1347, 1030, 1355, 1432, 1423)),
+		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CAcquireSystemDlg*, AFX_MSGMAP*>)&GetAcquireMessageMap,
+		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CAcquireSystemDlg*, CDataExchange*, void>)&BindControls,
+	};
+
+	internal static readonly unsafe WndClass StatusDialogClass = new WndClass("CStatusDialog")
+	{
+		Controls = Join(Controls("Static", 1357, 1544), Controls("msctls_progress32", 1417), Controls("Button", 2)),
+		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CStatusDialog*, AFX_MSGMAP*>)&GetMessageMap,
+		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CStatusDialog*, CDataExchange*, void>)&DoDataExchange,
+	};
+
+	internal static readonly unsafe WndClass SpectrometerSetupClass = new WndClass("CSpectrometerSetup")
+	{
+		Controls = Controls("Button", 1, 2, 1005, 1036, 1075, 1351, 1358, 1389),
+		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CSpectrometerSetup*, AFX_MSGMAP*>)&GetMessageMap,
+		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CSpectrometerSetup*, CDataExchange*, void>)&DoDataExchange,
+		OnInitDialog = (delegate*<void*, int>)(delegate*<CSpectrometerSetup*, int>)&OnInitDialog,
+	};
+
+	private static unsafe AFX_MSGMAP* s_acquireMap;
+	private static unsafe AFX_MSGMAP* s_statusMap;
+	private static unsafe AFX_MSGMAP* s_setupMap;
+	private static unsafe AFX_MSGMAP* s_arithmeticMap;
+	private static unsafe AFX_MSGMAP* s_calibrationMap;
+
+	internal static unsafe AFX_MSGMAP* GetAcquireThisMessageMap()
+	{
+		if (s_acquireMap == null)
+		{
+			s_acquireMap = MessageMaps.Build(
+				MsgMapEntry.Timer((delegate*<void*, uint, void>)(delegate*<CAcquireSystemDlg*, uint, void>)&OnTimer),
+				MsgMapEntry.Command(IDCANCEL, (delegate*<void*, void>)(delegate*<CAcquireSystemDlg*, void>)&CloseDialog),
+				MsgMapEntry.Message0(WM_CLOSE, (delegate*<void*, void>)(delegate*<CAcquireSystemDlg*, void>)&CloseDialog));
+		}
+		return s_acquireMap;
+	}
+
+	internal static unsafe AFX_MSGMAP* GetStatusThisMessageMap()
+	{
+		if (s_statusMap == null)
+		{
+			s_statusMap = MessageMaps.Build(MsgMapEntry.Command(IDCANCEL, (delegate*<void*, void>)(delegate*<CStatusDialog*, void>)&CloseDialog));
+		}
+		return s_statusMap;
+	}
+
+	internal static unsafe AFX_MSGMAP* GetSetupThisMessageMap()
+	{
+		if (s_setupMap == null)
+		{
+			s_setupMap = MessageMaps.Build(MsgMapEntry.Command(IDCANCEL, (delegate*<void*, void>)(delegate*<CSpectrometerSetup*, void>)&ApplyIfEnabled));
+		}
+		return s_setupMap;
+	}
+
+	internal static unsafe AFX_MSGMAP* GetArithmeticThisMessageMap()
+	{
+		if (s_arithmeticMap == null)
+		{
+			s_arithmeticMap = MessageMaps.Build();
+		}
+		return s_arithmeticMap;
+	}
+
+	internal static unsafe AFX_MSGMAP* GetCalibrationThisMessageMap()
+	{
+		if (s_calibrationMap == null)
+		{
+			s_calibrationMap = MessageMaps.Build();
+		}
+		return s_calibrationMap;
+	}
+
+	/// <summary>The grabber's state on the panel: LED 1325 lit while grabbing, LED 1347 for the
+	/// acquisition mode. bForce repaints the panel as well.</summary>
+	internal static unsafe void ShowCameraStatus(CAcquireSystemDlg* self, int bForce)
+	{
+		SendMessageA(self->m_ctrlLED.m_hWnd, 241u, (uint)(self->m_Status.Status != 0 ? 1 : 0), 0);
+		SendMessageA(self->m_ctrlLED2.m_hWnd, 241u, (uint)self->m_Status.AcquisitionMode, 0);
+		if (bForce != 0)
+		{
+			UpdateWindow((int)self->m_hWnd);
+		}
+	}
+
+	internal static unsafe void ResetAcquireView(CAcquireSystemDlg* self)
+	{
+		self->m_Status = default(FG_CAMERA_STATUS);
+		ShowCameraStatus(self, 1);
+	}
+
+	/// <summary>The buttons follow the spectrometer (+1040): usable when one is connected (+4).</summary>
+	internal static unsafe void InitResources(CSpectrometerSetup* setup)
+	{
+		int spectrometer = *(int*)((byte*)setup + 1040);
+		EnableControls(setup, spectrometer != 0 && *(byte*)(spectrometer + 4) != 0);
+	}
+
+	/// <summary>A change of resources is pending while the parameters panel is open (+172).</summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static unsafe bool ControlResource(CSpectrometerSetup* setup)
+	{
+		return *(byte*)((byte*)setup + 172) != 0;
+	}
+
+	internal static unsafe void AbortResourcesChangement(CSpectrometerSetup* setup)
+	{
+		*(byte*)((byte*)setup + 172) = 0;
+		InitResources(setup);
+	}
+
+	/// <summary>The parameters panel shows the parameters just saved into it.</summary>
+	internal static unsafe void FillParamSave(CParametersConfig* config)
+	{
+		if (*(int*)((byte*)config + 32) != 0)
+		{
+			UpdateData((CWnd*)config, 0);
+		}
+	}
+
+	/// <summary>The panel's six controls (DoDataExchangeControls) follow enable.</summary>
+	internal static unsafe void ChangeParamData(CParametersConfig* config, [MarshalAs(UnmanagedType.U1)] bool enable)
+	{
+		foreach (int offset in new[] { 176, 344, 428, 512, 596, 764 })
+		{
+			EnableWindow(*(int*)((byte*)config + offset + 32), enable ? 1 : 0);
+		}
+	}
+}

@@ -1,0 +1,99 @@
+// The program's own native classes, as opaque blocks of their 32-bit size with the members the
+// code names at their 32-bit offsets (the code reads the rest at raw offsets).
+using System.Runtime.InteropServices;
+
+/// <summary>An axis calibration; embedded in CCalibrationDlg (+120, +2800) and CCurve.</summary>
+[StructLayout(LayoutKind.Explicit, Size = 2680)]
+internal unsafe struct CCalibration
+{
+	[FieldOffset(8)] internal short type;
+	[FieldOffset(10)] internal short index;
+	[FieldOffset(16)] internal double value;
+	[FieldOffset(24)] internal double slope;
+	[FieldOffset(32)] internal double flow_ic;
+	[FieldOffset(40)] internal double flow_mgo;
+	[FieldOffset(48)] internal double mag;
+	[FieldOffset(56)] internal double pixelsize;
+	[FieldOffset(64)] internal double refocus;
+	[FieldOffset(72)] internal double GOM_reference_length;
+	[FieldOffset(80)] internal double focus;
+	[FieldOffset(88)] internal int useImageSize;
+	[FieldOffset(92)] internal int useTrigger;
+	[FieldOffset(96)] internal short numVertCoord;
+	[FieldOffset(98)] internal fixed short vertCoordX[256];
+	[FieldOffset(616)] internal fixed double vertCoordV[256];
+	[FieldOffset(2664)] internal TextBuffer mathFunc;
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 5496)]
+internal struct CCalibrationDlg { }
+
+[StructLayout(LayoutKind.Sequential, Size = 116)]
+internal struct CArithmeticDlg { }
+
+/// <summary>The acquisition settings panel (a dialog bar of the main frame, kept in the app at
+/// +2080).</summary>
+[StructLayout(LayoutKind.Explicit, Size = 2264)]
+internal unsafe struct CAcquireSystemDlg
+{
+	[FieldOffset(32)] private int hWnd;
+	internal HWND__* m_hWnd { get => (HWND__*)hWnd; set => hWnd = (int)value; }
+	[FieldOffset(116)] internal CWnd m_ctrlTextAcquire;
+	[FieldOffset(200)] internal CWnd m_ctrlCoadding;
+	[FieldOffset(284)] internal CWnd m_ctrlDuration;
+	[FieldOffset(368)] internal CWnd m_ctrlCombineY;
+	[FieldOffset(452)] internal CWnd m_ctrlCombineX;
+	[FieldOffset(536)] internal CWnd m_ctrlSubFaktRight;
+	[FieldOffset(620)] internal CWnd m_ctrlSubFaktLeft;
+	[FieldOffset(704)] internal CWnd m_ctrlLED;
+	[FieldOffset(788)] internal CWnd m_ctrlLED2;
+	[FieldOffset(872)] internal CWnd m_ctrlLevel;
+	[FieldOffset(956)] internal CWnd m_ctrlIntTime;
+	[FieldOffset(1040)] internal CWnd m_ctrlROIy0;
+	[FieldOffset(1124)] internal CWnd m_ctrlROIy1;
+	[FieldOffset(1208)] internal CWnd m_ctrlROIx0;
+	[FieldOffset(1292)] internal CWnd m_ctrlROIx1;
+	[FieldOffset(1376)] internal CWnd m_ctrlEPol;
+	[FieldOffset(1460)] internal CWnd m_ctrlTVMode;
+	[FieldOffset(1544)] internal CWnd m_ctrlTVShutter;
+	[FieldOffset(1628)] internal CWnd m_ctrlSensor;
+	[FieldOffset(1712)] internal CWnd m_ctrlSyncOut;
+	[FieldOffset(1796)] internal CWnd m_ctrlProfil;
+	[FieldOffset(1880)] internal CWnd m_ctrlCD;
+	[FieldOffset(1964)] internal CWnd m_ctrlColorFilter;
+	[FieldOffset(2048)] internal CWnd m_ctrlBitPerPixel;
+	[FieldOffset(2132)] internal CWnd m_ctrlCam;
+	[FieldOffset(2216)] internal int m_bAcquire;
+	[FieldOffset(2220)] internal int configMode;
+	[FieldOffset(2224)] internal FG_CAMERA_STATUS m_Status;
+}
+
+/// <summary>The application object (the code reads it at raw offsets up to +7752).</summary>
+[StructLayout(LayoutKind.Sequential, Size = 7760)]
+internal struct COpto32App { }
+
+[StructLayout(LayoutKind.Sequential, Size = 1048)]
+internal struct CSpectrometerSetup { }
+
+[StructLayout(LayoutKind.Sequential, Size = 856)]
+internal struct CParametersConfig { }
+
+[StructLayout(LayoutKind.Sequential, Size = 368)]
+internal struct CStatusDialog { }
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct GridPoint { }
+
+[StructLayout(LayoutKind.Explicit, Size = 8)]
+internal unsafe struct PointIterator
+{
+	[FieldOffset(4)] private int ptr;
+	internal GridPoint* _Ptr { get => (GridPoint*)ptr; set => ptr = (int)value; }
+}
+
+namespace Hardware.Spectrometer
+{
+	/// <summary>A spectrometer; +4 is its connected flag.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct SpectrometerBase { }
+}

@@ -1,0 +1,74 @@
+// Stand-in for MFC's global state and helpers: the module state (the current app at +4), the
+// handle maps for device contexts and GDI objects, resource lookup and the exception helpers.
+using System;
+using System.Collections.Generic;
+
+internal sealed class MfcException : Exception
+{
+	internal readonly int HResult2;
+	internal MfcException(string message, int hr) : base(message) { HResult2 = hr; }
+}
+
+internal partial class Module1
+{
+	private static unsafe AFX_MODULE_STATE* s_moduleState;
+	private static readonly Dictionary<int, IntPtr> s_gdiObjects = new Dictionary<int, IntPtr>();
+
+	internal static unsafe AFX_MODULE_STATE* AfxGetModuleState()
+	{
+		if (s_moduleState == null) s_moduleState = (AFX_MODULE_STATE*)NativeHeap.Alloc(64);
+		return s_moduleState;
+	}
+
+	/// <summary>The resources are linked into the program itself: one instance handle.</summary>
+	internal static unsafe HINSTANCE__* AfxFindResourceHandle(ushort lpszName, int lpszType) => (HINSTANCE__*)0x400000;
+
+	/// <summary>CDC::FromHandle: a temporary CDC for the handle.</summary>
+	internal static unsafe CDC* DeviceContextFromHandle(HDC__* hDC)
+	{
+		if (hDC == null) return null;
+		var dc = (CDC*)NativeHeap.Alloc(8);
+		dc->m_hDC = hDC;
+		return dc;
+	}
+
+	/// <summary>CGdiObject::FromHandle: the attached object, or a temporary one.</summary>
+	internal static unsafe CGdiObject* GdiObjectFromHandle(HBRUSH__* h)
+	{
+		if (h == null) return null;
+		if (!s_gdiObjects.TryGetValue((int)h, out var obj))
+		{
+			var o = (CGdiObject*)NativeHeap.Alloc(8);
+			o->m_hObject = h;
+			s_gdiObjects[(int)h] = obj = (IntPtr)o;
+		}
+		return (CGdiObject*)obj;
+	}
+
+	internal static unsafe int AttachGdiObject(CGdiObject* self, void* hObject)
+	{
+		if (hObject == null) return 0;
+		self->m_hObject = hObject;
+		s_gdiObjects[(int)hObject] = (IntPtr)self;
+		return 1;
+	}
+
+	internal static void AfxTryCleanup() { }
+
+	internal static void AfxThrowMemoryException() => throw new OutOfMemoryException();
+
+	internal static void AfxThrowOleException(int sc) => throw new MfcException("OLE error", sc);
+
+	internal static unsafe int strcpy_s(sbyte* dest, uint size, sbyte* src)
+	{
+		uint n = 0;
+		while (src[n] != 0) n++;
+		if (n >= size)
+		{
+			if (size > 0) dest[0] = 0;
+			return 34;
+		}
+		for (uint i = 0; i <= n; i++) dest[i] = src[i];
+		return 0;
+	}
+}

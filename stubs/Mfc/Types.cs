@@ -1,0 +1,120 @@
+// Stand-in for the MFC classes the program names, as opaque blocks of their 32-bit size with the
+// members the code names at their 32-bit offsets. Pointers and handles are 4-byte slots.
+using System.Runtime.InteropServices;
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct CObject { }
+
+[StructLayout(LayoutKind.Explicit, Size = 84)]
+internal unsafe struct CWnd
+{
+	[FieldOffset(32)] private int hWnd;
+	internal HWND__* m_hWnd { get => (HWND__*)hWnd; set => hWnd = (int)value; }
+}
+
+[StructLayout(LayoutKind.Explicit, Size = 116)]
+internal unsafe struct CDialog
+{
+	[FieldOffset(32)] private int hWnd;
+	internal HWND__* m_hWnd { get => (HWND__*)hWnd; set => hWnd = (int)value; }
+}
+
+[StructLayout(LayoutKind.Explicit, Size = 84)]
+internal unsafe struct CButton
+{
+	[FieldOffset(32)] private int hWnd;
+	internal HWND__* m_hWnd { get => (HWND__*)hWnd; set => hWnd = (int)value; }
+}
+
+[StructLayout(LayoutKind.Explicit, Size = 84)]
+internal unsafe struct CComboBox
+{
+	[FieldOffset(32)] private int hWnd;
+	internal HWND__* m_hWnd { get => (HWND__*)hWnd; set => hWnd = (int)value; }
+}
+
+[StructLayout(LayoutKind.Explicit, Size = 84)]
+internal unsafe struct CEdit
+{
+	[FieldOffset(32)] private int hWnd;
+	internal HWND__* m_hWnd { get => (HWND__*)hWnd; set => hWnd = (int)value; }
+}
+
+[StructLayout(LayoutKind.Explicit, Size = 84)]
+internal unsafe struct CScrollBar
+{
+	[FieldOffset(32)] private int hWnd;
+	internal HWND__* m_hWnd { get => (HWND__*)hWnd; set => hWnd = (int)value; }
+}
+
+/// <summary>m_bSaveAndValidate at +0, m_pDlgWnd at +4.</summary>
+[StructLayout(LayoutKind.Explicit, Size = 12)]
+internal unsafe struct CDataExchange
+{
+	[FieldOffset(0)] internal int m_bSaveAndValidate;
+	[FieldOffset(4)] private int dlgWnd;
+	internal CWnd* m_pDlgWnd { get => (CWnd*)dlgWnd; set => dlgWnd = (int)value; }
+}
+
+/// <summary>Opaque: +0 is the index of the map in MessageMaps.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct AFX_MSGMAP { }
+
+[StructLayout(LayoutKind.Explicit, Size = 64)]
+internal unsafe struct AFX_MODULE_STATE
+{
+	[FieldOffset(4)] private int pApp;
+	internal CWinApp* m_pCurrentWinApp { get => (CWinApp*)pApp; set => pApp = (int)value; }
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct AFX_EXCEPTION_LINK { }
+
+[StructLayout(LayoutKind.Sequential, Size = 64)]
+internal struct CWinThread { }
+
+[StructLayout(LayoutKind.Sequential, Size = 192)]
+internal struct CWinApp { }
+
+[StructLayout(LayoutKind.Sequential, Size = 24)]
+internal struct CRuntimeClass { }
+
+[StructLayout(LayoutKind.Explicit, Size = 8)]
+internal unsafe struct CDC
+{
+	[FieldOffset(4)] private int hDC;
+	internal HDC__* m_hDC { get => (HDC__*)hDC; set => hDC = (int)value; }
+}
+
+[StructLayout(LayoutKind.Explicit, Size = 8)]
+internal unsafe struct CGdiObject
+{
+	[FieldOffset(4)] private int hObject;
+	internal void* m_hObject { get => (void*)hObject; set => hObject = (int)value; }
+}
+
+[StructLayout(LayoutKind.Explicit, Size = 8)]
+internal unsafe struct CBrush
+{
+	[FieldOffset(4)] private int hObject;
+	internal void* m_hObject { get => (void*)hObject; set => hObject = (int)value; }
+}
+
+[StructLayout(LayoutKind.Sequential)]
+internal struct CRect
+{
+	internal int left;
+	internal int top;
+	internal int right;
+	internal int bottom;
+}
+
+[StructLayout(LayoutKind.Sequential)]
+internal struct CPoint
+{
+	internal int x;
+	internal int y;
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct CDumpContext { }

@@ -1,0 +1,245 @@
+// Stand-in for MFC's window classes: the handle map (CWnd::FromHandle, attached controls),
+// dialogs made from the program's templates, DDX_Control, UpdateData, and message-map dispatch.
+// A CWnd-derived object keeps at +0, where MFC keeps its vtable, the index of its WndClass.
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+/// <summary>A control of a dialog template: id, window class, text, style.</summary>
+internal sealed class DialogControl
+{
+	internal int Id;
+	internal string ClassName;
+	internal string Text;
+	internal uint Style;
+
+	internal DialogControl(int id, string className, string text = "", uint style = 0x50000000u)
+	{
+		Id = id;
+		ClassName = className;
+		Text = text;
+		Style = style;
+	}
+}
+
+/// <summary>What a C++ class's vtable gives the framework: its message map, data exchange and
+/// dialog initialisation, and the dialog template it is made from.</summary>
+internal sealed unsafe class WndClass
+{
+	private static readonly List<WndClass> s_classes = new List<WndClass> { null };
+	internal readonly int Index;
+	internal readonly string Name;
+	internal string Title = "";
+	internal DialogControl[] Controls = new DialogControl[0];
+	internal delegate*<void*, AFX_MSGMAP*> GetMessageMap;
+	internal delegate*<void*, CDataExchange*, void> DoDataExchange;
+	internal delegate*<void*, int> OnInitDialog;
+
+	internal WndClass(string name)
+	{
+		Name = name;
+		Index = s_classes.Count;
+		s_classes.Add(this);
+	}
+
+	internal static WndClass Of(void* obj) => obj == null ? null : (uint)*(int*)obj < (uint)s_classes.Count ? s_classes[*(int*)obj] : null;
+
+	/// <summary>The constructor's part: sets the object's class slot.</summary>
+	internal void Construct(void* obj) => *(int*)obj = Index;
+}
+
+/// <summary>An entry of a message map: message, notification code, control id range, handler.</summary>
+internal enum MsgSig { Cmd, Timer, Scroll, Bool }
+
+internal readonly struct MsgMapEntry
+{
+	internal readonly uint Message;
+	internal readonly uint Code;
+	internal readonly uint Id;
+	internal readonly uint LastId;
+	internal readonly IntPtr Handler;
+	internal readonly MsgSig Sig;
+
+	internal MsgMapEntry(uint message, uint code, uint id, uint lastId, IntPtr handler, MsgSig sig)
+	{
+		Message = message;
+		Code = code;
+		Id = id;
+		LastId = lastId;
+		Handler = handler;
+		Sig = sig;
+	}
+
+	internal static unsafe MsgMapEntry Command(uint id, delegate*<void*, void> handler) => new MsgMapEntry(0x0111, 0, id, id, (IntPtr)handler, MsgSig.Cmd);
+	internal static unsafe MsgMapEntry Notify(uint code, uint id, delegate*<void*, void> handler) => new MsgMapEntry(0x0111, code, id, id, (IntPtr)handler, MsgSig.Cmd);
+	internal static unsafe MsgMapEntry Timer(delegate*<void*, uint, void> handler) => new MsgMapEntry(0x0113, 0, 0, 0, (IntPtr)handler, MsgSig.Timer);
+	internal static unsafe MsgMapEntry Message0(uint message, delegate*<void*, void> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Cmd);
+}
+
+internal static unsafe class MessageMaps
+{
+	private static readonly List<MsgMapEntry[]> s_maps = new List<MsgMapEntry[]>();
+
+	internal static AFX_MSGMAP* Build(params MsgMapEntry[] entries)
+	{
+		var map = (AFX_MSGMAP*)NativeHeap.Alloc(8);
+		*(int*)map = s_maps.Count;
+		s_maps.Add(entries);
+		return map;
+	}
+
+	/// <summary>Routes a message to the handler of the owner's map, as CWnd::OnWndMsg does.
+	/// Returns false when the map has no entry for it.</summary>
+	internal static bool Dispatch(void* owner, AFX_MSGMAP* map, uint msg, uint wParam, int lParam, out int result)
+	{
+		result = 0;
+		if (map == null) return false;
+		uint code = msg == 0x0111 ? wParam >> 16 : 0;
+		uint id = msg == 0x0111 ? wParam & 0xFFFF : 0;
+		foreach (var e in s_maps[*(int*)map])
+		{
+			if (e.Message != msg || (msg == 0x0111 && (e.Code != code || id < e.Id || id > e.LastId))) continue;
+			switch (e.Sig)
+			{
+				case MsgSig.Cmd: ((delegate*<void*, void>)e.Handler)(owner); break;
+				case MsgSig.Timer: ((delegate*<void*, uint, void>)e.Handler)(owner, wParam); break;
+				case MsgSig.Scroll: ((delegate*<void*, uint, uint, CScrollBar*, void>)e.Handler)(owner, wParam & 0xFFFF, wParam >> 16, (CScrollBar*)WndMap.FromHandle(lParam)); break;
+				case MsgSig.Bool: result = ((delegate*<void*, int>)e.Handler)(owner); break;
+			}
+			return true;
+		}
+		return false;
+	}
+}
+
+internal static unsafe class WndMap
+{
+	static WndMap()
+	{
+		WindowTable.Dispatch = (w, msg, wParam, lParam) =>
+		{
+			var cls = WndClass.Of((void*)w.Owner);
+			if (cls?.GetMessageMap != null && MessageMaps.Dispatch((void*)w.Owner, cls.GetMessageMap((void*)w.Owner), msg, wParam, lParam, out int result))
+				return result;
+			// WM_COMMAND from a control goes on to its parent, as Windows sends it there.
+			return 0;
+		};
+	}
+
+	internal static void Init() { }
+
+	/// <summary>CWnd::FromHandle: the attached object, or a temporary CWnd made for the handle.</summary>
+	internal static CWnd* FromHandle(int h)
+	{
+		var w = WindowTable.Get(h);
+		if (w == null) return null;
+		if (w.Owner == 0)
+		{
+			var wnd = (CWnd*)NativeHeap.Alloc(84);
+			wnd->m_hWnd = (HWND__*)h;
+			w.Owner = (int)wnd;
+		}
+		return (CWnd*)w.Owner;
+	}
+
+	/// <summary>CWnd::Attach: the object becomes the window's owner.</summary>
+	internal static void Attach(CWnd* wnd, int h)
+	{
+		wnd->m_hWnd = (HWND__*)h;
+		var w = WindowTable.Get(h);
+		if (w != null) w.Owner = (int)wnd;
+	}
+
+	/// <summary>CDialog::Create: the window and the controls of the class's template, attached to
+	/// the object, then WM_INITDIALOG (the class's OnInitDialog, or CDialog's).</summary>
+	internal static int CreateDialog(CDialog* dlg, CWnd* parent)
+	{
+		Init();
+		var cls = WndClass.Of(dlg);
+		var w = WindowTable.Create(parent == null ? 0 : (int)parent->m_hWnd, 0, "#32770", cls?.Title ?? "", 0x10000000u);
+		Attach((CWnd*)dlg, w.Handle);
+		if (cls != null)
+			foreach (var c in cls.Controls)
+				WindowTable.Create(w.Handle, c.Id, c.ClassName, c.Text, c.Style);
+		if (cls?.OnInitDialog != null) cls.OnInitDialog(dlg);
+		else Module1.InitDialogBase(dlg);
+		return w.Handle;
+	}
+}
+
+internal partial class Module1
+{
+	internal static unsafe CWnd* WindowFromHandle(HWND__* hWnd) => WndMap.FromHandle((int)hWnd);
+
+	internal static unsafe CWnd* GetDlgItem(CWnd* self, int nID)
+	{
+		var child = WindowTable.Child((int)self->m_hWnd, nID);
+		return child == null ? null : WndMap.FromHandle(child.Handle);
+	}
+
+	internal static unsafe CWnd* GetDialogItem(CWnd* self, int nID) => GetDlgItem(self, nID);
+
+	internal static unsafe int EnableWindow(CWnd* self, int bEnable) => EnableWindow(self->m_hWnd, bEnable);
+
+	internal static unsafe void EnableControl(CWnd* self, int bEnable) => EnableWindow(self->m_hWnd, bEnable);
+
+	internal static unsafe void SetWindowText(CWnd* self, sbyte* lpszString) => SetWindowTextA((int)self->m_hWnd, lpszString);
+
+	/// <summary>CWnd::Default for the current message: the stand-in's window procedure does nothing.</summary>
+	internal static unsafe int CallDefault(CWnd* self) => 0;
+
+	/// <summary>DDX_Control: on the first exchange the member is attached to the dialog's control.</summary>
+	internal static unsafe void DDX_Control(CDataExchange* pDX, int nIDC, CWnd* rControl)
+	{
+		if (rControl->m_hWnd != null) return;
+		var child = WindowTable.Child((int)pDX->m_pDlgWnd->m_hWnd, nIDC);
+		if (child == null) throw new InvalidOperationException("dialog has no control " + nIDC);
+		WndMap.Attach(rControl, child.Handle);
+	}
+
+	/// <summary>CWnd::UpdateData: the class's DoDataExchange in the given direction.</summary>
+	internal static unsafe int UpdateData(CWnd* self, int bSaveAndValidate)
+	{
+		var cls = WndClass.Of(self);
+		if (cls?.DoDataExchange == null) return 1;
+		CDataExchange dx = default;
+		dx.m_bSaveAndValidate = bSaveAndValidate;
+		dx.m_pDlgWnd = self;
+		cls.DoDataExchange(self, &dx);
+		return 1;
+	}
+
+	/// <summary>CDialog::OnInitDialog: data goes to the controls.</summary>
+	internal static unsafe int InitDialogBase(CDialog* self)
+	{
+		UpdateData((CWnd*)self, 0);
+		return 1;
+	}
+
+	/// <summary>CDialog::OnCancel: EndDialog(IDCANCEL); a modeless dialog's window is hidden.</summary>
+	internal static unsafe void CancelDialog(CDialog* self)
+	{
+		var w = WindowTable.Get((int)self->m_hWnd);
+		if (w != null) { w.Visible = false; w.Check = 2; }
+	}
+}
+
+internal partial class Module1
+{
+	/// <summary>CWnd::ShowWindow: SW_HIDE (0) hides, any other command shows.</summary>
+	internal static unsafe int SetControlState(CWnd* self, int nCmdShow)
+	{
+		var w = WindowTable.Get((int)self->m_hWnd);
+		if (w == null) return 0;
+		bool was = w.Visible;
+		w.Visible = nCmdShow != 0;
+		return was ? 1 : 0;
+	}
+
+	/// <summary>CWnd::UpdateDialogControls: the dialog's controls show its data again.</summary>
+	internal static unsafe void UpdateWindowControls(CWnd* self)
+	{
+		UpdateData(self, 0);
+		UpdateWindow((int)self->m_hWnd);
+	}
+}

@@ -1,0 +1,199 @@
+// Stand-in for the C++ standard library shapes the program names (VC9 layouts, 32-bit): the
+// iterator tags, vector<T> (+12 first, +16 last, +20 end of storage) and its iterators,
+// basic_string (28 bytes: 16-byte inline buffer or pointer at +4, size +20, capacity +24), and
+// the template functions the program calls but does not hold.
+global using RecordBuffer = std.RecordBuffer;
+global using PointerVector = std.PointerVector;
+global using ElementVector = std.ElementVector;
+global using Allocator3 = std.Allocator3;
+using System.Runtime.InteropServices;
+
+
+namespace std
+{
+	internal struct random_access_iterator_tag { }
+	internal struct forward_iterator_tag { }
+	internal struct _Undefined_move_tag { }
+	internal struct _Nonscalar_ptr_iterator_tag { }
+	internal struct _Range_checked_iterator_tag { }
+	internal struct _Unchanged_checked_iterator_base_type_tag { }
+	internal struct _Different_checked_iterator_base_type_tag { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct Allocator3 { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 24)]
+	internal struct VectorBase { }
+
+	/// <summary>vector&lt;CString&gt;.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 24)]
+	internal struct PointerVector { }
+
+	/// <summary>vector&lt;string&gt;.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 24)]
+	internal struct ElementVector { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct VectorIterator { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct RangeIterator { }
+
+	/// <summary>basic_string&lt;char&gt;.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 28)]
+	internal struct RecordBuffer { }
+}
+
+internal partial class Module1
+{
+	internal static unsafe void _invalid_parameter_noinfo()
+	{
+		throw new System.ArgumentException("invalid parameter");
+	}
+
+	internal static void ThrowLengthError()
+	{
+		throw new System.OverflowException("vector<T> too long");
+	}
+
+	internal static unsafe Velsalor.SweepUnitData** ElementAt(std.VectorBase* vector, uint _Pos)
+	{
+		if (_Pos >= (uint)(*(int*)((byte*)vector + 16) - *(int*)((byte*)vector + 12) >> 2))
+		{
+			_invalid_parameter_noinfo();
+		}
+		return (Velsalor.SweepUnitData**)(*(int*)((byte*)vector + 12) + (int)_Pos * 4);
+	}
+
+	internal static unsafe ATL.PackedHandle* AllocateElements(Allocator3* allocator, uint count)
+	{
+		return (ATL.PackedHandle*)@new(count * 4);
+	}
+
+	internal static unsafe void TidyDeallocate(PointerVector* vector)
+	{
+		int first = *(int*)((byte*)vector + 12);
+		if (first != 0)
+		{
+			for (int p = first; p != *(int*)((byte*)vector + 16); p += 4)
+			{
+				DestroyHandle((ATL.PackedHandle*)p);
+			}
+			delete((void*)first);
+		}
+		*(int*)((byte*)vector + 12) = 0;
+		*(int*)((byte*)vector + 16) = 0;
+		*(int*)((byte*)vector + 20) = 0;
+	}
+
+	internal static unsafe ATL.PackedHandle* UninitCopy(PointerVector* vector, ATL.PackedHandle* _First, ATL.PackedHandle* _Last, ATL.PackedHandle* _Dest)
+	{
+		for (; _First != _Last; _First++, _Dest++)
+		{
+			ConstructHandle(_Dest, _First);
+		}
+		return _Dest;
+	}
+
+	internal static unsafe bool ReserveRecords(ElementVector* vector, uint _Capacity)
+	{
+		*(int*)((byte*)vector + 12) = 0;
+		*(int*)((byte*)vector + 16) = 0;
+		*(int*)((byte*)vector + 20) = 0;
+		if (_Capacity == 0)
+		{
+			return false;
+		}
+		if (153391689u < _Capacity)
+		{
+			ThrowLengthError();
+		}
+		int m = (int)@new(_Capacity * 28);
+		*(int*)((byte*)vector + 12) = m;
+		*(int*)((byte*)vector + 16) = m;
+		*(int*)((byte*)vector + 20) = m + (int)_Capacity * 28;
+		return true;
+	}
+
+	internal static unsafe RecordBuffer* UninitCopyRecords(ElementVector* vector, RecordBuffer* _First, RecordBuffer* _Last, RecordBuffer* _Dest)
+	{
+		for (; _First != _Last; _First++, _Dest++)
+		{
+			InitString(_Dest);
+			jbm(_Dest, _First);
+		}
+		return _Dest;
+	}
+
+	internal static unsafe void TidyRecords(ElementVector* vector)
+	{
+		int first = *(int*)((byte*)vector + 12);
+		if (first != 0)
+		{
+			for (int p = first; p != *(int*)((byte*)vector + 16); p += 28)
+			{
+				DestroyRecord((RecordBuffer*)p);
+			}
+			delete((void*)first);
+		}
+		*(int*)((byte*)vector + 12) = 0;
+		*(int*)((byte*)vector + 16) = 0;
+		*(int*)((byte*)vector + 20) = 0;
+	}
+
+	/// <summary>basic_string(): empty, in the inline buffer.</summary>
+	internal static unsafe void InitString(RecordBuffer* s)
+	{
+		*(int*)((byte*)s + 20) = 0;
+		*(int*)((byte*)s + 24) = 15;
+		*((byte*)s + 4) = 0;
+	}
+
+	internal static unsafe sbyte* StringData(RecordBuffer* s)
+	{
+		return *(int*)((byte*)s + 24) >= 16 ? (sbyte*)*(int*)((byte*)s + 4) : (sbyte*)((byte*)s + 4);
+	}
+
+	/// <summary>basic_string::assign(ptr, count).</summary>
+	internal static unsafe void AssignChars(RecordBuffer* s, sbyte* text, int count)
+	{
+		sbyte* old = *(int*)((byte*)s + 24) >= 16 ? (sbyte*)*(int*)((byte*)s + 4) : null;
+		sbyte* dest = (sbyte*)((byte*)s + 4);
+		int res = 15;
+		if (count >= 16)
+		{
+			res = count | 15;
+			dest = (sbyte*)@new((uint)res + 1);
+		}
+		for (int i = 0; i < count; i++) dest[i] = text[i];
+		dest[count] = 0;
+		if (old != null && old != text) delete(old);
+		if (count >= 16) *(int*)((byte*)s + 4) = (int)dest;
+		*(int*)((byte*)s + 20) = count;
+		*(int*)((byte*)s + 24) = res;
+	}
+
+	/// <summary>basic_string::operator=(const basic_string&amp;).</summary>
+	internal static unsafe void jbm(RecordBuffer* dest, RecordBuffer* src)
+	{
+		if (dest != src)
+		{
+			int n = *(int*)((byte*)src + 20);
+			sbyte* copy = (sbyte*)@new((uint)n + 1);
+			sbyte* from = StringData(src);
+			for (int i = 0; i < n; i++) copy[i] = from[i];
+			AssignChars(dest, copy, n);
+			delete(copy);
+		}
+	}
+
+	/// <summary>basic_string::~basic_string.</summary>
+	internal static unsafe void DestroyRecord(RecordBuffer* s)
+	{
+		if (*(int*)((byte*)s + 24) >= 16)
+		{
+			delete((void*)*(int*)((byte*)s + 4));
+		}
+		InitString(s);
+	}
+}

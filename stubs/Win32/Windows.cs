@@ -1,0 +1,230 @@
+// Stand-in for user32 windows: a window table (parent, control id, class, text, style, enabled
+// and visible state, check state, list items and selection, ranges and positions, timers) so that
+// the program's calls act on real state. Messages that are not control messages go to the owner's
+// message map through the MFC stand-in (Dispatch). Nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+
+internal sealed class Win32Window
+{
+	internal int Handle;
+	internal int Parent;
+	internal int Id;
+	internal string ClassName = "";
+	internal string Text = "";
+	internal uint Style;
+	internal bool Enabled = true;
+	internal bool Visible = true;
+	internal int Check;
+	internal readonly List<string> Items = new List<string>();
+	internal int CurSel = -1;
+	internal int RangeMin;
+	internal int RangeMax = 100;
+	internal int Pos;
+	internal int Step = 10;
+	internal int Limit;
+	internal int Image;
+	internal int Repaints;
+	internal tagRECT Rect;
+	internal readonly Dictionary<uint, uint> Timers = new Dictionary<uint, uint>();
+	/// <summary>The CWnd* attached to the window (0 when none).</summary>
+	internal int Owner;
+}
+
+internal static unsafe class WindowTable
+{
+	private static readonly Dictionary<int, Win32Window> s_windows = new Dictionary<int, Win32Window>();
+	private static int s_next = 0x1000;
+
+	/// <summary>Set by the MFC stand-in: routes a message to the window's owner.</summary>
+	internal static Func<Win32Window, uint, uint, int, int> Dispatch;
+
+	internal static Win32Window Create(int parent, int id, string className, string text, uint style)
+	{
+		var w = new Win32Window { Handle = s_next += 4, Parent = parent, Id = id, ClassName = className, Text = text ?? "", Style = style };
+		w.Visible = (style & 0x10000000u) != 0 || parent != 0;
+		w.Rect = new tagRECT { right = 100, bottom = 20 };
+		s_windows[w.Handle] = w;
+		return w;
+	}
+
+	internal static Win32Window Get(int h) => h != 0 && s_windows.TryGetValue(h, out var w) ? w : null;
+
+	internal static Win32Window Child(int parent, int id) => s_windows.Values.FirstOrDefault(w => w.Parent == parent && w.Id == id);
+
+	internal static IEnumerable<Win32Window> Children(int parent) => s_windows.Values.Where(w => w.Parent == parent).OrderBy(w => w.Handle).ToList();
+
+	internal static void Destroy(int h)
+	{
+		foreach (var c in Children(h)) Destroy(c.Handle);
+		s_windows.Remove(h);
+	}
+
+	internal static string Ansi(sbyte* s) => s == null ? "" : Marshal.PtrToStringAnsi((IntPtr)s);
+
+	internal static int CopyAnsi(string text, sbyte* dest, int size)
+	{
+		if (dest == null || size <= 0) return 0;
+		int n = Math.Min(text.Length, size - 1);
+		for (int i = 0; i < n; i++) dest[i] = (sbyte)text[i];
+		dest[n] = 0;
+		return n;
+	}
+
+	/// <summary>The control messages the program sends (buttons, combo and list boxes, edits,
+	/// progress bars, trackbars, text); the rest goes to the owner.</summary>
+	internal static int Send(int h, uint msg, uint wParam, int lParam)
+	{
+		var w = Get(h);
+		if (w == null) return 0;
+		switch (msg)
+		{
+			case 0x000C: w.Text = Ansi((sbyte*)lParam); return 1;                // WM_SETTEXT
+			case 0x000D: return CopyAnsi(w.Text, (sbyte*)lParam, (int)wParam);    // WM_GETTEXT
+			case 0x000E: return w.Text.Length;                                    // WM_GETTEXTLENGTH
+			case 0x00F0: return w.Check;                                          // BM_GETCHECK
+			case 0x00F1: w.Check = (int)wParam; return 0;                         // BM_SETCHECK
+			case 0x00F7: { int old = w.Image; w.Image = lParam; return old; }     // BM_SETIMAGE
+			case 0x00B1: return 0;                                                // EM_SETSEL
+			case 0x00C5: w.Limit = (int)wParam; return 0;                         // EM_LIMITTEXT
+			case 0x0143: case 0x0180: w.Items.Add(Ansi((sbyte*)lParam)); return w.Items.Count - 1; // CB_/LB_ADDSTRING
+			case 0x0144: case 0x0182:                                            // CB_/LB_DELETESTRING
+				if (wParam >= (uint)w.Items.Count) return -1;
+				w.Items.RemoveAt((int)wParam);
+				if (w.CurSel >= w.Items.Count) w.CurSel = -1;
+				return w.Items.Count;
+			case 0x0146: case 0x018B: return w.Items.Count;                       // CB_/LB_GETCOUNT
+			case 0x0147: case 0x0188: return w.CurSel;                            // CB_/LB_GETCURSEL
+			case 0x0148: case 0x0189:                                             // CB_/LB_GETLBTEXT
+				if (wParam >= (uint)w.Items.Count) return -1;
+				return CopyAnsi(w.Items[(int)wParam], (sbyte*)lParam, w.Items[(int)wParam].Length + 1);
+			case 0x014B: case 0x0184: w.Items.Clear(); w.CurSel = -1; return 0;   // CB_/LB_RESETCONTENT
+			case 0x014E: case 0x0186:                                             // CB_/LB_SETCURSEL
+				w.CurSel = wParam < (uint)w.Items.Count ? (int)wParam : -1;
+				return w.CurSel;
+			case 0x0158: case 0x01A2:                                             // CB_/LB_FINDSTRINGEXACT
+			{
+				string s = Ansi((sbyte*)lParam);
+				int start = (int)wParam + 1;
+				for (int i = 0; i < w.Items.Count; i++)
+				{
+					int k = (start + i) % w.Items.Count;
+					if (string.Equals(w.Items[k], s, StringComparison.OrdinalIgnoreCase)) return k;
+				}
+				return -1;
+			}
+			case 0x0401: { int old = (w.RangeMax << 16) | (w.RangeMin & 0xFFFF); w.RangeMin = lParam & 0xFFFF; w.RangeMax = (lParam >> 16) & 0xFFFF; return old; } // PBM_SETRANGE
+			case 0x0402: { int old = w.Pos; w.Pos = (int)wParam; return old; }  // PBM_SETPOS
+			case 0x0403: { int old = w.Pos; w.Pos += (int)wParam; return old; } // PBM_DELTAPOS
+			case 0x0404: { int old = w.Step; w.Step = (int)wParam; return old; } // PBM_SETSTEP
+			case 0x0405: { int old = w.Pos; w.Pos += w.Step; if (w.Pos > w.RangeMax) w.Pos = w.RangeMin; return old; } // PBM_STEPIT
+			case 0x0406: w.RangeMin = (int)wParam; w.RangeMax = lParam; return 0; // PBM_SETRANGE32
+			case 0x0408: return w.Pos;                                            // PBM_GETPOS
+			default:
+				return Dispatch != null ? Dispatch(w, msg, wParam, lParam) : 0;
+		}
+	}
+}
+
+internal partial class Module1
+{
+	internal static unsafe int SendMessageA(int hWnd, uint Msg, uint wParam, int lParam) => WindowTable.Send(hWnd, Msg, wParam, lParam);
+	internal static unsafe int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, int lParam) => WindowTable.Send((int)hWnd, Msg, wParam, lParam);
+	internal static unsafe int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, HICON__* lParam) => WindowTable.Send((int)hWnd, Msg, wParam, (int)lParam);
+	internal static unsafe int SendMessageA(int hWnd, uint Msg, uint wParam, sbyte* lParam) => WindowTable.Send(hWnd, Msg, wParam, (int)lParam);
+	internal static unsafe int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, sbyte* lParam) => WindowTable.Send((int)hWnd, Msg, wParam, (int)lParam);
+
+	internal static unsafe int EnableWindow(int hWnd, int bEnable)
+	{
+		var w = WindowTable.Get(hWnd);
+		if (w == null) return 0;
+		bool wasDisabled = !w.Enabled;
+		w.Enabled = bEnable != 0;
+		return wasDisabled ? 1 : 0;
+	}
+
+	internal static unsafe int EnableWindow(HWND__* hWnd, int bEnable) => EnableWindow((int)hWnd, bEnable);
+
+	internal static unsafe int IsWindowEnabled(int hWnd) => WindowTable.Get(hWnd)?.Enabled == true ? 1 : 0;
+
+	internal static unsafe int IsWindow(int hWnd) => WindowTable.Get(hWnd) != null ? 1 : 0;
+
+	internal static unsafe int SetWindowTextA(int hWnd, sbyte* lpString) => WindowTable.Send(hWnd, 0x000C, 0, (int)lpString);
+
+	internal static unsafe int UpdateWindow(int hWnd)
+	{
+		var w = WindowTable.Get(hWnd);
+		if (w == null) return 0;
+		w.Repaints++;
+		return 1;
+	}
+
+	internal static unsafe int InvalidateRect(int hWnd, tagRECT* lpRect, int bErase) => UpdateWindow(hWnd);
+	internal static unsafe int InvalidateRect(HWND__* hWnd, tagRECT* lpRect, int bErase) => UpdateWindow((int)hWnd);
+
+	internal static unsafe HWND__* GetParent(int hWnd) => (HWND__*)(WindowTable.Get(hWnd)?.Parent ?? 0);
+	internal static unsafe HWND__* GetParent(HWND__* hWnd) => GetParent((int)hWnd);
+
+	/// <summary>GW_HWNDFIRST 0, GW_HWNDLAST 1, GW_HWNDNEXT 2, GW_HWNDPREV 3, GW_OWNER 4, GW_CHILD 5.</summary>
+	internal static unsafe HWND__* GetWindow(int hWnd, uint uCmd)
+	{
+		var w = WindowTable.Get(hWnd);
+		if (w == null) return null;
+		if (uCmd == 5u) return (HWND__*)(WindowTable.Children(hWnd).FirstOrDefault()?.Handle ?? 0);
+		if (uCmd == 4u) return (HWND__*)w.Parent;
+		var siblings = WindowTable.Children(w.Parent).ToList();
+		int i = siblings.IndexOf(w);
+		switch (uCmd)
+		{
+			case 0u: return (HWND__*)siblings[0].Handle;
+			case 1u: return (HWND__*)siblings[siblings.Count - 1].Handle;
+			case 2u: return i + 1 < siblings.Count ? (HWND__*)siblings[i + 1].Handle : null;
+			case 3u: return i > 0 ? (HWND__*)siblings[i - 1].Handle : null;
+		}
+		return null;
+	}
+
+	internal static unsafe HWND__* GetWindow(HWND__* hWnd, uint uCmd) => GetWindow((int)hWnd, uCmd);
+
+	internal static unsafe int IsIconic(HWND__* hWnd) => 0;
+
+	internal static unsafe int IsWindowVisible(int hWnd) => WindowTable.Get(hWnd)?.Visible == true ? 1 : 0;
+
+	internal static unsafe void GetClientRect(HWND__* hWnd, tagRECT* lpRect)
+	{
+		var w = WindowTable.Get((int)hWnd);
+		*lpRect = default;
+		if (w != null)
+		{
+			lpRect->right = w.Rect.right - w.Rect.left;
+			lpRect->bottom = w.Rect.bottom - w.Rect.top;
+		}
+	}
+
+	internal static unsafe void GetWindowRect(HWND__* hWnd, tagRECT* lpRect)
+	{
+		var w = WindowTable.Get((int)hWnd);
+		*lpRect = w != null ? w.Rect : default;
+	}
+
+	/// <summary>Keeps the arrows' state in the window's check slot; ESB_ENABLE_BOTH is 0.</summary>
+	internal static unsafe int EnableScrollBar(HWND__* hWnd, uint wSBflags, uint wArrows)
+	{
+		var w = WindowTable.Get((int)hWnd);
+		if (w == null) return 0;
+		w.Check = (int)wArrows;
+		return 1;
+	}
+
+	internal static unsafe uint SetTimer(int hWnd, uint nIDEvent, uint uElapse, int lpTimerFunc)
+	{
+		var w = WindowTable.Get(hWnd);
+		if (w == null) return 0;
+		w.Timers[nIDEvent] = uElapse;
+		return nIDEvent;
+	}
+
+	internal static unsafe int KillTimer(int hWnd, uint uIDEvent) => WindowTable.Get(hWnd)?.Timers.Remove(uIDEvent) == true ? 1 : 0;
+}
