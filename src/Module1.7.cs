@@ -11,7 +11,7 @@ internal partial class Module1
         // Flags 66 combine GMEM_MOVEABLE (2) and GMEM_ZEROINIT (64), so the buffer starts zeroed.
         // Size is two bytes per pixel plus four spare bytes, e.g. 640 x 480 gives 614404 bytes.
         var buffer = GlobalLock(GlobalAlloc(66U, (uint)((int)xSize * (int)ySize * 2 + 4)));
-        pict->ptr = buffer;
+        pict->ptr = (ushort*)buffer;
         // On allocation failure the sizes are reset so later loops over ySize * xSize run zero
         // times instead of writing through a null pointer.
         if (buffer == null)
@@ -865,7 +865,7 @@ internal partial class Module1
         pict->format = format;
         // Same allocation as the 16-bit version, with four bytes per pixel plus eight spare bytes.
         var buffer = GlobalLock(GlobalAlloc(66U, (uint)((int)xSize * (int)ySize * 4 + 8)));
-        pict->ptr = buffer;
+        pict->ptr = (int*)buffer;
         if (buffer == null)
         {
             pict->xSize = 0;
