@@ -824,15 +824,15 @@ internal partial class Module1
                         break;
                 }
                 double clamped;
-                // Clamping is to the uint range, not the ushort range; keeping only the low 16
-                // bits means 70000 stores 4464 rather than 65535.
+                // Clamping is to the ushort range, so 70000 stores 65535 (clamped to the uint
+                // range, only its low 16 bits were kept and 70000 stored 4464).
                 if (0.0 > value)
                 {
                     clamped = 0.0;
                 }
-                else if (4.294967295E+09 < value)
+                else if (65535.0 < value)
                 {
-                    clamped = 4.294967295E+09;
+                    clamped = 65535.0;
                 }
                 else
                 {
