@@ -68,9 +68,14 @@ internal unsafe struct CAcquireSystemDlg
 	[FieldOffset(2224)] internal FG_CAMERA_STATUS m_Status;
 }
 
-/// <summary>The application object (the code reads it at raw offsets up to +7752).</summary>
-[StructLayout(LayoutKind.Sequential, Size = 7760)]
-internal struct COpto32App { }
+/// <summary>The application object (the code reads it at raw offsets up to +7752; the start keeps
+/// the horizontal and vertical axis calibrations after that).</summary>
+[StructLayout(LayoutKind.Explicit, Size = 13120)]
+internal struct COpto32App
+{
+	[FieldOffset(7760)] internal CCalibration m_horizontalCalibration;
+	[FieldOffset(10440)] internal CCalibration m_verticalCalibration;
+}
 
 [StructLayout(LayoutKind.Sequential, Size = 1048)]
 internal struct CSpectrometerSetup { }

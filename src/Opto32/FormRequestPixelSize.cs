@@ -255,6 +255,10 @@ namespace Opto32
 			this.Close();
 		}
 
+		/// <summary>The sizes entered (µm), read as IsPixelSizeValid reads them.</summary>
+		public double PixelSizeHorizontal => Double.Parse(m_tbPixelSizeHorizontal.Text.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
+		public double PixelSizeVertical => Double.Parse(m_tbPixelSizeVertical.Text.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
+
 		private bool IsPixelSizeValid()
 		{
 			bool valid = false;

@@ -1,13 +1,75 @@
 using System;
+using System.Globalization;
+using System.Windows.Forms;
 
 namespace Opto32
 {
-	internal static class Program
+	/// <summary>The start: the app object made current in the module state, the camera linked while
+	/// the splash screen shows, the configuration, and the pixel size asked for when none is set.</summary>
+	internal static unsafe class Program
 	{
 		[STAThread]
 		private static int Main()
 		{
+			Application.EnableVisualStyles();
+			COpto32App* app = CreateApp();
+			using (var splash = new FormSplashScreen())
+			{
+				splash.Show();
+				Application.DoEvents();
+				LinkCamera(app, splash);
+				splash.Close();
+			}
+			LoadPixelSize(app, form => form.ShowDialog());
 			return 0;
+		}
+
+		/// <summary>The app object on the native heap, current app of the MFC module state.</summary>
+		internal static COpto32App* CreateApp()
+		{
+			var app = (COpto32App*)Module1.@new((uint)sizeof(COpto32App));
+			Module1.AfxGetModuleState()->m_pCurrentWinApp = (CWinApp*)app;
+			Module1.ResetCalibration(&app->m_horizontalCalibration);
+			Module1.ResetCalibration(&app->m_verticalCalibration);
+			return app;
+		}
+
+		/// <summary>Links the streak camera, shows it on the splash screen and keeps it in the app
+		/// (+6420, where the app's functions read it).</summary>
+		internal static Velsalor.StreakCamera* LinkCamera(COpto32App* app, FormSplashScreen splash)
+		{
+			Velsalor.StreakCamera* camera = Module1.GetCamera();
+			splash.Initialize(camera);
+			Application.DoEvents();
+			*(int*)((byte*)app + 6420) = (int)camera;
+			return camera;
+		}
+
+		/// <summary>The pixel sizes of the configuration go into the two calibrations; when one is
+		/// 0 the form asks for them, and they are kept in the configuration.</summary>
+		internal static void LoadPixelSize(COpto32App* app, Func<FormRequestPixelSize, DialogResult> ask)
+		{
+			Velsalor.IniFile* ini = Module1.GetIniFile(Module1.GetConfiguration());
+			double horizontal = double.Parse(Module1.ReadIniString(ini, "Calibration", "PixelSizeHorizontal", "0"), CultureInfo.InvariantCulture);
+			double vertical = double.Parse(Module1.ReadIniString(ini, "Calibration", "PixelSizeVertical", "0"), CultureInfo.InvariantCulture);
+			Module1.SetPixelSize(&app->m_horizontalCalibration, horizontal);
+			Module1.SetPixelSize(&app->m_verticalCalibration, vertical);
+			if (Module1.GetPixelSize(&app->m_horizontalCalibration) == 0 || Module1.GetPixelSize(&app->m_verticalCalibration) == 0)
+			{
+				using (var form = new FormRequestPixelSize())
+				{
+					if (ask(form) != DialogResult.OK)
+					{
+						return;
+					}
+					horizontal = form.PixelSizeHorizontal;
+					vertical = form.PixelSizeVertical;
+				}
+				Module1.WriteIniString(ini, "Calibration", "PixelSizeHorizontal", horizontal.ToString(CultureInfo.InvariantCulture));
+				Module1.WriteIniString(ini, "Calibration", "PixelSizeVertical", vertical.ToString(CultureInfo.InvariantCulture));
+				Module1.SetPixelSize(&app->m_horizontalCalibration, horizontal);
+				Module1.SetPixelSize(&app->m_verticalCalibration, vertical);
+			}
 		}
 	}
 }
