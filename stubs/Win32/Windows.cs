@@ -75,21 +75,22 @@ internal static unsafe class WindowTable
 
 	/// <summary>The control messages the program sends (buttons, combo and list boxes, edits,
 	/// progress bars, trackbars, text); the rest goes to the owner.</summary>
-	internal static int Send(int h, uint msg, uint wParam, int lParam)
+	internal static int Send(int h, uint msg, uint wParam, IntPtr lParamPtr)
 	{
+		int lParam = (int)lParamPtr.ToInt64();
 		var w = Get(h);
 		if (w == null) return 0;
 		switch (msg)
 		{
-			case 0x000C: w.Text = Ansi((sbyte*)lParam); return 1;                // WM_SETTEXT
-			case 0x000D: return CopyAnsi(w.Text, (sbyte*)lParam, (int)wParam);    // WM_GETTEXT
+			case 0x000C: w.Text = Ansi((sbyte*)lParamPtr); return 1;                // WM_SETTEXT
+			case 0x000D: return CopyAnsi(w.Text, (sbyte*)lParamPtr, (int)wParam);    // WM_GETTEXT
 			case 0x000E: return w.Text.Length;                                    // WM_GETTEXTLENGTH
 			case 0x00F0: return w.Check;                                          // BM_GETCHECK
 			case 0x00F1: w.Check = (int)wParam; return 0;                         // BM_SETCHECK
 			case 0x00F7: { int old = w.Image; w.Image = lParam; return old; }     // BM_SETIMAGE
 			case 0x00B1: return 0;                                                // EM_SETSEL
 			case 0x00C5: w.Limit = (int)wParam; return 0;                         // EM_LIMITTEXT
-			case 0x0143: case 0x0180: w.Items.Add(Ansi((sbyte*)lParam)); return w.Items.Count - 1; // CB_/LB_ADDSTRING
+			case 0x0143: case 0x0180: w.Items.Add(Ansi((sbyte*)lParamPtr)); return w.Items.Count - 1; // CB_/LB_ADDSTRING
 			case 0x0144: case 0x0182:                                            // CB_/LB_DELETESTRING
 				if (wParam >= (uint)w.Items.Count) return -1;
 				w.Items.RemoveAt((int)wParam);
@@ -99,14 +100,14 @@ internal static unsafe class WindowTable
 			case 0x0147: case 0x0188: return w.CurSel;                            // CB_/LB_GETCURSEL
 			case 0x0148: case 0x0189:                                             // CB_/LB_GETLBTEXT
 				if (wParam >= (uint)w.Items.Count) return -1;
-				return CopyAnsi(w.Items[(int)wParam], (sbyte*)lParam, w.Items[(int)wParam].Length + 1);
+				return CopyAnsi(w.Items[(int)wParam], (sbyte*)lParamPtr, w.Items[(int)wParam].Length + 1);
 			case 0x014B: case 0x0184: w.Items.Clear(); w.CurSel = -1; return 0;   // CB_/LB_RESETCONTENT
 			case 0x014E: case 0x0186:                                             // CB_/LB_SETCURSEL
 				w.CurSel = wParam < (uint)w.Items.Count ? (int)wParam : -1;
 				return w.CurSel;
 			case 0x0158: case 0x01A2:                                             // CB_/LB_FINDSTRINGEXACT
 			{
-				string s = Ansi((sbyte*)lParam);
+				string s = Ansi((sbyte*)lParamPtr);
 				int start = (int)wParam + 1;
 				for (int i = 0; i < w.Items.Count; i++)
 				{
@@ -130,11 +131,11 @@ internal static unsafe class WindowTable
 
 internal partial class Module1
 {
-	internal static unsafe int SendMessageA(int hWnd, uint Msg, uint wParam, int lParam) => WindowTable.Send(hWnd, Msg, wParam, lParam);
-	internal static unsafe int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, int lParam) => WindowTable.Send((int)hWnd, Msg, wParam, lParam);
-	internal static unsafe int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, HICON__* lParam) => WindowTable.Send((int)hWnd, Msg, wParam, (int)lParam);
-	internal static unsafe int SendMessageA(int hWnd, uint Msg, uint wParam, sbyte* lParam) => WindowTable.Send(hWnd, Msg, wParam, (int)lParam);
-	internal static unsafe int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, sbyte* lParam) => WindowTable.Send((int)hWnd, Msg, wParam, (int)lParam);
+	internal static unsafe int SendMessageA(int hWnd, uint Msg, uint wParam, int lParam) => WindowTable.Send(hWnd, Msg, wParam, (IntPtr)lParam);
+	internal static unsafe int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, int lParam) => WindowTable.Send((int)hWnd, Msg, wParam, (IntPtr)lParam);
+	internal static unsafe int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, HICON__* lParam) => WindowTable.Send((int)hWnd, Msg, wParam, (IntPtr)lParam);
+	internal static unsafe int SendMessageA(int hWnd, uint Msg, uint wParam, sbyte* lParam) => WindowTable.Send(hWnd, Msg, wParam, (IntPtr)lParam);
+	internal static unsafe int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, sbyte* lParam) => WindowTable.Send((int)hWnd, Msg, wParam, (IntPtr)lParam);
 
 	internal static unsafe int EnableWindow(int hWnd, int bEnable)
 	{
@@ -151,7 +152,7 @@ internal partial class Module1
 
 	internal static unsafe int IsWindow(int hWnd) => WindowTable.Get(hWnd) != null ? 1 : 0;
 
-	internal static unsafe int SetWindowTextA(int hWnd, sbyte* lpString) => WindowTable.Send(hWnd, 0x000C, 0, (int)lpString);
+	internal static unsafe int SetWindowTextA(int hWnd, sbyte* lpString) => WindowTable.Send(hWnd, 0x000C, 0, (IntPtr)lpString);
 
 	internal static unsafe int UpdateWindow(int hWnd)
 	{
