@@ -103,4 +103,17 @@ internal partial class Module1
 		ReadArchive(ar, &d, 4);
 		return d;
 	}
+
+	/// <summary>CString's operator&gt;&gt;: the length, then the bytes as new characters.</summary>
+	internal static unsafe CArchive* ReadString(CArchive* ar, PackedHandle* str)
+	{
+		var text = new sbyte[AfxReadStringLength(ar)];
+		fixed (sbyte* p = text)
+		{
+			ReadArchive(ar, p, (uint)text.Length);
+			CStringData.Release(str);
+			*(int*)str = (int)CStringData.Make(p, text.Length);
+		}
+		return ar;
+	}
 }
