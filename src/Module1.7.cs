@@ -824,8 +824,7 @@ internal partial class Module1
                         break;
                 }
                 double clamped;
-                // Clamping is to the ushort range, so 70000 stores 65535 (clamped to the uint
-                // range, only its low 16 bits were kept and 70000 stored 4464).
+                // Clamping is to the ushort range, so 70000 stores 65535.
                 if (0.0 > value)
                 {
                     clamped = 0.0;

@@ -58,5 +58,4 @@ internal partial class Module1
     {
         return *(int*)((nint)a + 8);
     }
-
 }

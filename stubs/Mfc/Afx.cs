@@ -3,12 +3,6 @@
 using System;
 using System.Collections.Generic;
 
-internal sealed class MfcException : Exception
-{
-	internal readonly int HResult2;
-	internal MfcException(string message, int hr) : base(message) { HResult2 = hr; }
-}
-
 internal partial class Module1
 {
 	private static unsafe AFX_MODULE_STATE* s_moduleState;
@@ -57,7 +51,7 @@ internal partial class Module1
 
 	internal static void AfxThrowMemoryException() => throw new OutOfMemoryException();
 
-	internal static void AfxThrowOleException(int sc) => throw new MfcException("OLE error", sc);
+	internal static void AfxThrowOleException(int sc) => throw new System.Runtime.InteropServices.COMException("OLE error", sc);
 
 	internal static unsafe int strcpy_s(sbyte* dest, uint size, sbyte* src)
 	{

@@ -121,7 +121,6 @@ internal static unsafe class WndMap
 			var cls = WndClass.Of((void*)w.Owner);
 			if (cls?.GetMessageMap != null && MessageMaps.Dispatch((void*)w.Owner, cls.GetMessageMap((void*)w.Owner), msg, wParam, lParam, out int result))
 				return result;
-			// WM_COMMAND from a control goes on to its parent, as Windows sends it there.
 			return 0;
 		};
 	}
@@ -216,11 +215,11 @@ internal partial class Module1
 		return 1;
 	}
 
-	/// <summary>CDialog::OnCancel: EndDialog(IDCANCEL); a modeless dialog's window is hidden.</summary>
+	/// <summary>CDialog::OnCancel: the dialog's window is hidden.</summary>
 	internal static unsafe void CancelDialog(CDialog* self)
 	{
 		var w = WindowTable.Get((int)self->m_hWnd);
-		if (w != null) { w.Visible = false; w.Check = 2; }
+		if (w != null) w.Visible = false;
 	}
 }
 

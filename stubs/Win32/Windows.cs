@@ -25,6 +25,7 @@ internal sealed class Win32Window
 	internal int Pos;
 	internal int Step = 10;
 	internal int Limit;
+	internal uint DisabledArrows;
 	internal int Image;
 	internal int Repaints;
 	internal tagRECT Rect;
@@ -210,12 +211,12 @@ internal partial class Module1
 		*lpRect = w != null ? w.Rect : default;
 	}
 
-	/// <summary>Keeps the arrows' state in the window's check slot; ESB_ENABLE_BOTH is 0.</summary>
+	/// <summary>Keeps which arrows are disabled (ESB_ENABLE_BOTH is 0).</summary>
 	internal static unsafe int EnableScrollBar(HWND__* hWnd, uint wSBflags, uint wArrows)
 	{
 		var w = WindowTable.Get((int)hWnd);
 		if (w == null) return 0;
-		w.Check = (int)wArrows;
+		w.DisabledArrows = wArrows;
 		return 1;
 	}
 
