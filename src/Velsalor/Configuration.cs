@@ -29,7 +29,7 @@ internal partial class Module1
 		}
 		InitString((RecordBuffer*)((byte*)self + 4));
 		IntPtr text = Marshal.StringToHGlobalAnsi(path);
-		AssignChars((RecordBuffer*)((byte*)self + 4), (sbyte*)text, path.Length);
+		AssignChars((RecordBuffer*)((byte*)self + 4), (sbyte*)text, System.Text.Encoding.Default.GetByteCount(path));
 		Marshal.FreeHGlobal(text);
 		return self;
 	}

@@ -29,7 +29,6 @@ internal sealed unsafe class WndClass
 	private static readonly List<WndClass> s_classes = new List<WndClass> { null };
 	internal readonly int Index;
 	internal readonly string Name;
-	internal string Title = "";
 	internal DialogControl[] Controls = new DialogControl[0];
 	internal delegate*<void*, AFX_MSGMAP*> GetMessageMap;
 	internal delegate*<void*, CDataExchange*, void> DoDataExchange;
@@ -49,7 +48,7 @@ internal sealed unsafe class WndClass
 }
 
 /// <summary>An entry of a message map: message, notification code, control id range, handler.</summary>
-internal enum MsgSig { Cmd, Timer, Scroll, Bool }
+internal enum MsgSig { Cmd, Timer }
 
 internal readonly struct MsgMapEntry
 {
@@ -71,7 +70,6 @@ internal readonly struct MsgMapEntry
 	}
 
 	internal static unsafe MsgMapEntry Command(uint id, delegate*<void*, void> handler) => new MsgMapEntry(0x0111, 0, id, id, (IntPtr)handler, MsgSig.Cmd);
-	internal static unsafe MsgMapEntry Notify(uint code, uint id, delegate*<void*, void> handler) => new MsgMapEntry(0x0111, code, id, id, (IntPtr)handler, MsgSig.Cmd);
 	internal static unsafe MsgMapEntry Timer(delegate*<void*, uint, void> handler) => new MsgMapEntry(0x0113, 0, 0, 0, (IntPtr)handler, MsgSig.Timer);
 	internal static unsafe MsgMapEntry Message0(uint message, delegate*<void*, void> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Cmd);
 }
@@ -103,8 +101,6 @@ internal static unsafe class MessageMaps
 			{
 				case MsgSig.Cmd: ((delegate*<void*, void>)e.Handler)(owner); break;
 				case MsgSig.Timer: ((delegate*<void*, uint, void>)e.Handler)(owner, wParam); break;
-				case MsgSig.Scroll: ((delegate*<void*, uint, uint, CScrollBar*, void>)e.Handler)(owner, wParam & 0xFFFF, wParam >> 16, (CScrollBar*)WndMap.FromHandle(lParam)); break;
-				case MsgSig.Bool: result = ((delegate*<void*, int>)e.Handler)(owner); break;
 			}
 			return true;
 		}
@@ -114,18 +110,14 @@ internal static unsafe class MessageMaps
 
 internal static unsafe class WndMap
 {
-	static WndMap()
+	/// <summary>The window procedure of every window: the message goes to the owner's message map.</summary>
+	internal static int Route(Win32Window w, uint msg, uint wParam, int lParam)
 	{
-		WindowTable.Dispatch = (w, msg, wParam, lParam) =>
-		{
-			var cls = WndClass.Of((void*)w.Owner);
-			if (cls?.GetMessageMap != null && MessageMaps.Dispatch((void*)w.Owner, cls.GetMessageMap((void*)w.Owner), msg, wParam, lParam, out int result))
-				return result;
-			return 0;
-		};
+		var cls = WndClass.Of((void*)w.Owner);
+		if (cls?.GetMessageMap != null && MessageMaps.Dispatch((void*)w.Owner, cls.GetMessageMap((void*)w.Owner), msg, wParam, lParam, out int result))
+			return result;
+		return 0;
 	}
-
-	internal static void Init() { }
 
 	/// <summary>CWnd::FromHandle: the attached object, or a temporary CWnd made for the handle.</summary>
 	internal static CWnd* FromHandle(int h)
@@ -153,9 +145,8 @@ internal static unsafe class WndMap
 	/// the object, then WM_INITDIALOG (the class's OnInitDialog, or CDialog's).</summary>
 	internal static int CreateDialog(CDialog* dlg, CWnd* parent)
 	{
-		Init();
 		var cls = WndClass.Of(dlg);
-		var w = WindowTable.Create(parent == null ? 0 : (int)parent->m_hWnd, 0, "#32770", cls?.Title ?? "", 0x10000000u);
+		var w = WindowTable.Create(parent == null ? 0 : (int)parent->m_hWnd, 0, "#32770", "", 0x10000000u);
 		Attach((CWnd*)dlg, w.Handle);
 		if (cls != null)
 			foreach (var c in cls.Controls)

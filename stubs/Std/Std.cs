@@ -88,11 +88,7 @@ internal partial class Module1
 
 	internal static unsafe ATL.PackedHandle* UninitCopy(PointerVector* vector, ATL.PackedHandle* _First, ATL.PackedHandle* _Last, ATL.PackedHandle* _Dest)
 	{
-		for (; _First != _Last; _First++, _Dest++)
-		{
-			ConstructHandle(_Dest, _First);
-		}
-		return _Dest;
+		return CopyRange(_First, _Last, _Dest);
 	}
 
 	internal static unsafe bool ReserveRecords(ElementVector* vector, uint _Capacity)
@@ -178,12 +174,7 @@ internal partial class Module1
 	{
 		if (dest != src)
 		{
-			int n = *(int*)((byte*)src + 20);
-			sbyte* copy = (sbyte*)@new((uint)n + 1);
-			sbyte* from = StringData(src);
-			for (int i = 0; i < n; i++) copy[i] = from[i];
-			AssignChars(dest, copy, n);
-			delete(copy);
+			AssignChars(dest, StringData(src), *(int*)((byte*)src + 20));
 		}
 	}
 

@@ -1,7 +1,7 @@
 // Stand-in for user32 windows: a window table (parent, control id, class, text, style, enabled
 // and visible state, check state, list items and selection, ranges and positions, timers) so that
 // the program's calls act on real state. Messages that are not control messages go to the owner's
-// message map through the MFC stand-in (Dispatch). Nothing is drawn.
+// message map through the MFC stand-in (WndMap.Route). Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,9 +38,6 @@ internal static unsafe class WindowTable
 {
 	private static readonly Dictionary<int, Win32Window> s_windows = new Dictionary<int, Win32Window>();
 	private static int s_next = 0x1000;
-
-	/// <summary>Set by the MFC stand-in: routes a message to the window's owner.</summary>
-	internal static Func<Win32Window, uint, uint, int, int> Dispatch;
 
 	internal static Win32Window Create(int parent, int id, string className, string text, uint style)
 	{
@@ -125,7 +122,7 @@ internal static unsafe class WindowTable
 			case 0x0406: w.RangeMin = (int)wParam; w.RangeMax = lParam; return 0; // PBM_SETRANGE32
 			case 0x0408: return w.Pos;                                            // PBM_GETPOS
 			default:
-				return Dispatch != null ? Dispatch(w, msg, wParam, lParam) : 0;
+				return WndMap.Route(w, msg, wParam, lParam);
 		}
 	}
 }
