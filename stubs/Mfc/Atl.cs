@@ -87,10 +87,8 @@ internal partial class Module1
 	internal static unsafe void AssignString(TextBuffer* dest, TextBuffer* src)
 	{
 		if (*(int*)dest == *(int*)src) return;
-		int data = *(int*)src;
-		if (data != 0) ++*(int*)(data - 4);
 		CStringData.Release(dest);
-		*(int*)dest = data;
+		ConstructHandle((PackedHandle*)dest, (PackedHandle*)src);
 	}
 
 	internal static unsafe void EmptyText(TextBuffer* str) => CStringData.Release(str);
