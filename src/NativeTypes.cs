@@ -102,3 +102,12 @@ namespace Hardware.Spectrometer
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	internal struct SpectrometerBase { }
 }
+
+/// <summary>A static text with its own colours and blinking (src/Module1.2.cs; the control-unit
+/// panel of src/Module1.3.cs holds some).</summary>
+[StructLayout(LayoutKind.Sequential, Size = 124)]
+internal struct CColorStaticST { }
+
+/// <summary>The transit-time correction record (src/Module1.14.cs, src/Module1.13.cs).</summary>
+[StructLayout(LayoutKind.Sequential, Size = 20)]
+internal struct TransitTimeCorrectionData { }

@@ -118,3 +118,84 @@ internal struct CPoint
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct CDumpContext { }
+
+[StructLayout(LayoutKind.Sequential)]
+internal struct CSize
+{
+	internal int cx;
+	internal int cy;
+}
+
+// GDI objects: +4 is the handle (m_hObject), as in CGdiObject.
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct CBitmap { }
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct CFont { }
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct CPen { }
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct CPalette { }
+
+/// <summary>+4 is the menu handle.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct CMenu { }
+
+// Windows: +32 is the window handle, as in CWnd; the program's classes derived from them have
+// sizes of their own.
+[StructLayout(LayoutKind.Sequential, Size = 84)]
+internal struct CFrameWnd { }
+
+[StructLayout(LayoutKind.Sequential, Size = 84)]
+internal struct CMDIChildWnd { }
+
+[StructLayout(LayoutKind.Sequential, Size = 84)]
+internal struct CMDIFrameWnd { }
+
+/// <summary>+84 is the view's document (m_pDocument).</summary>
+[StructLayout(LayoutKind.Sequential, Size = 88)]
+internal struct CView { }
+
+[StructLayout(LayoutKind.Sequential, Size = 88)]
+internal struct CScrollView { }
+
+[StructLayout(LayoutKind.Sequential, Size = 84)]
+internal struct CListBox { }
+
+[StructLayout(LayoutKind.Sequential, Size = 84)]
+internal struct CProgressCtrl { }
+
+[StructLayout(LayoutKind.Sequential, Size = 84)]
+internal struct CSliderCtrl { }
+
+[StructLayout(LayoutKind.Sequential, Size = 84)]
+internal struct CTabCtrl { }
+
+[StructLayout(LayoutKind.Sequential, Size = 84)]
+internal struct CToolBarCtrl { }
+
+[StructLayout(LayoutKind.Sequential, Size = 84)]
+internal struct CToolBar { }
+
+/// <summary>+32 the title (CString), +72 the modified flag.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 76)]
+internal struct CDocument { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct CPrintInfo { }
+
+// Arrays: +4 the elements, +8 the size, +12 the allocated size, +16 the growth.
+[StructLayout(LayoutKind.Sequential, Size = 20)]
+internal struct CStringArray { }
+
+[StructLayout(LayoutKind.Sequential, Size = 20)]
+internal struct CWordArray { }
+
+/// <summary>+4 is the socket handle.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct CAsyncSocket { }
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct CSocket { }

@@ -47,8 +47,10 @@ internal sealed unsafe class WndClass
 	internal void Construct(void* obj) => *(int*)obj = Index;
 }
 
-/// <summary>An entry of a message map: message, notification code, control id range, handler.</summary>
-internal enum MsgSig { Cmd, Timer }
+/// <summary>An entry of a message map: message, notification code, control id range, handler.
+/// The signature says how wParam and lParam become the handler's arguments, as MFC's
+/// AfxSig_* do.</summary>
+internal enum MsgSig { Cmd, Timer, CmdId, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate }
 
 internal readonly struct MsgMapEntry
 {
@@ -72,6 +74,28 @@ internal readonly struct MsgMapEntry
 	internal static unsafe MsgMapEntry Command(uint id, delegate*<void*, void> handler) => new MsgMapEntry(0x0111, 0, id, id, (IntPtr)handler, MsgSig.Cmd);
 	internal static unsafe MsgMapEntry Timer(delegate*<void*, uint, void> handler) => new MsgMapEntry(0x0113, 0, 0, 0, (IntPtr)handler, MsgSig.Timer);
 	internal static unsafe MsgMapEntry Message0(uint message, delegate*<void*, void> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Cmd);
+	/// <summary>ON_CONTROL / ON_BN_CLICKED / ON_CBN_SELCHANGE ...: WM_COMMAND with a notification code.</summary>
+	internal static unsafe MsgMapEntry Notify(uint code, uint id, delegate*<void*, void> handler) => new MsgMapEntry(0x0111, code, id, id, (IntPtr)handler, MsgSig.Cmd);
+	/// <summary>ON_COMMAND_RANGE / ON_CONTROL_RANGE: the handler gets the control id.</summary>
+	internal static unsafe MsgMapEntry Range(uint code, uint first, uint last, delegate*<void*, uint, void> handler) => new MsgMapEntry(0x0111, code, first, last, (IntPtr)handler, MsgSig.CmdId);
+	/// <summary>WM_KEYDOWN, WM_KEYUP, WM_CHAR: (nChar, nRepCnt, nFlags).</summary>
+	internal static unsafe MsgMapEntry Key(uint message, delegate*<void*, uint, uint, uint, void> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Key);
+	/// <summary>WM_LBUTTONDOWN, WM_MOUSEMOVE ...: (nFlags, point).</summary>
+	internal static unsafe MsgMapEntry Mouse(uint message, delegate*<void*, uint, CPoint, void> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Mouse);
+	/// <summary>WM_SIZE: (nType, cx, cy).</summary>
+	internal static unsafe MsgMapEntry Size(delegate*<void*, uint, int, int, void> handler) => new MsgMapEntry(0x0005, 0, 0, 0, (IntPtr)handler, MsgSig.Size);
+	/// <summary>WM_HSCROLL, WM_VSCROLL: (nSBCode, nPos, pScrollBar).</summary>
+	internal static unsafe MsgMapEntry Scroll(uint message, delegate*<void*, uint, uint, CScrollBar*, void> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Scroll);
+	/// <summary>WM_MOUSEWHEEL: (nFlags, zDelta, pt), returns BOOL.</summary>
+	internal static unsafe MsgMapEntry Wheel(delegate*<void*, uint, short, CPoint, int> handler) => new MsgMapEntry(0x020A, 0, 0, 0, (IntPtr)handler, MsgSig.Wheel);
+	/// <summary>WM_CREATE: (lpCreateStruct), returns 0 or -1.</summary>
+	internal static unsafe MsgMapEntry Create(delegate*<void*, tagCREATESTRUCTA*, int> handler) => new MsgMapEntry(0x0001, 0, 0, 0, (IntPtr)handler, MsgSig.Create);
+	/// <summary>ON_MESSAGE: (wParam, lParam), returns LRESULT.</summary>
+	internal static unsafe MsgMapEntry OnMessage(uint message, delegate*<void*, uint, int, int> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Message);
+	/// <summary>WM_SHOWWINDOW: (bShow, nStatus).</summary>
+	internal static unsafe MsgMapEntry Show(delegate*<void*, int, uint, void> handler) => new MsgMapEntry(0x0018, 0, 0, 0, (IntPtr)handler, MsgSig.Show);
+	/// <summary>WM_ACTIVATE: (nState, pWndOther, bMinimized).</summary>
+	internal static unsafe MsgMapEntry Activate(delegate*<void*, uint, CWnd*, int, void> handler) => new MsgMapEntry(0x0006, 0, 0, 0, (IntPtr)handler, MsgSig.Activate);
 }
 
 internal static unsafe class MessageMaps
@@ -97,10 +121,21 @@ internal static unsafe class MessageMaps
 		foreach (var e in s_maps[*(int*)map])
 		{
 			if (e.Message != msg || (msg == 0x0111 && (e.Code != code || id < e.Id || id > e.LastId))) continue;
+			var point = new CPoint { x = (short)(lParam & 0xFFFF), y = (short)(lParam >> 16) };
 			switch (e.Sig)
 			{
 				case MsgSig.Cmd: ((delegate*<void*, void>)e.Handler)(owner); break;
 				case MsgSig.Timer: ((delegate*<void*, uint, void>)e.Handler)(owner, wParam); break;
+				case MsgSig.CmdId: ((delegate*<void*, uint, void>)e.Handler)(owner, id); break;
+				case MsgSig.Key: ((delegate*<void*, uint, uint, uint, void>)e.Handler)(owner, wParam, (uint)lParam & 0xFFFF, (uint)lParam >> 16); break;
+				case MsgSig.Mouse: ((delegate*<void*, uint, CPoint, void>)e.Handler)(owner, wParam, point); break;
+				case MsgSig.Size: ((delegate*<void*, uint, int, int, void>)e.Handler)(owner, wParam, lParam & 0xFFFF, (lParam >> 16) & 0xFFFF); break;
+				case MsgSig.Scroll: ((delegate*<void*, uint, uint, CScrollBar*, void>)e.Handler)(owner, wParam & 0xFFFF, wParam >> 16, (CScrollBar*)WndMap.FromHandle(lParam)); break;
+				case MsgSig.Wheel: result = ((delegate*<void*, uint, short, CPoint, int>)e.Handler)(owner, wParam & 0xFFFF, (short)(wParam >> 16), point); break;
+				case MsgSig.Create: result = ((delegate*<void*, tagCREATESTRUCTA*, int>)e.Handler)(owner, (tagCREATESTRUCTA*)lParam); break;
+				case MsgSig.Message: result = ((delegate*<void*, uint, int, int>)e.Handler)(owner, wParam, lParam); break;
+				case MsgSig.Show: ((delegate*<void*, int, uint, void>)e.Handler)(owner, (int)wParam, (uint)lParam); break;
+				case MsgSig.Activate: ((delegate*<void*, uint, CWnd*, int, void>)e.Handler)(owner, wParam & 0xFFFF, WndMap.FromHandle(lParam), (int)(wParam >> 16)); break;
 			}
 			return true;
 		}

@@ -32,3 +32,14 @@ internal struct tagVARIANT { }
 
 [StructLayout(LayoutKind.Sequential, Size = 24)]
 internal struct _RTL_CRITICAL_SECTION { }
+
+/// <summary>CREATESTRUCT (48 bytes): +32 style, +40 lpszClass.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 48)]
+internal struct tagCREATESTRUCTA { }
+
+/// <summary>MSG (28 bytes): +0 hwnd, +4 message, +8 wParam, +12 lParam, +16 time, +20 pt.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 28)]
+internal struct tagMSG { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct tagPALETTEENTRY { }
