@@ -55,8 +55,6 @@ internal static unsafe class NativeHeap
 		}
 	}
 
-	internal static uint SizeOf(void* p) => p == null ? 0 : *(uint*)((byte*)p - 4);
-
 	internal static bool Owns(void* p) => s_base != null && p >= s_base + 8 && p < s_base + s_used;
 
 	internal static void Free(void* p)

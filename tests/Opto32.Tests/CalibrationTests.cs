@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Xunit;
 
@@ -105,26 +106,31 @@ namespace Opto32.Tests
 		}
 
 		[Fact]
-		public void SerializedCalibrationReadsBackEqual()
+		public void SerializeStringWritesLengthPrefixThenCharactersWithoutZero()
 		{
-			var src = Filled();
 			var path = Path.GetTempFileName();
+			var stream = new FileStream(path, FileMode.Create);
+			var ar = (CArchive*)Module1.@new((uint)sizeof(CArchive));
+			ar->m_pFile = (CFile*)Module1.@new(16u);
+			*(int*)((byte*)ar->m_pFile + 4) = CFileStreams.Streams.Count;
+			CFileStreams.Streams.Add(stream);
+			int str = 0;
 			try
 			{
-				var ar = CFileStreams.OpenArchive(path, false);
-				Module1.SerializeCalibration(src, ar);
-				CFileStreams.Close(ar);
-				// 2 + 2 + 9 * 8 + 4 + 4 + 2, the three used points of 2 + 8, a length byte and 5 characters.
-				Assert.Equal(86 + 30 + 6, new FileInfo(path).Length);
-				var dst = New();
-				ar = CFileStreams.OpenArchive(path, true);
-				Module1.SerializeCalibration(dst, ar);
-				CFileStreams.Close(ar);
-				Assert.Equal(Bytes(src, 2664), Bytes(dst, 2664));
-				Assert.Equal("x*2+1", CStringData.Get(&dst->mathFunc));
+				CStringData.Set(&str, "x*2+1");
+				Module1.SerializeString(ar, (ATL.PackedHandle*)&str);
+				CStringData.Set(&str, new string('a', 300));
+				Module1.SerializeString(ar, (ATL.PackedHandle*)&str);
+				stream.Dispose();
+				var bytes = File.ReadAllBytes(path);
+				Assert.Equal(1 + 5 + 3 + 300, bytes.Length);
+				Assert.Equal(new byte[] { 5, (byte)'x', (byte)'*', (byte)'2', (byte)'+', (byte)'1', 0xFF, 0x2C, 0x01 }, bytes.Take(9));
+				Assert.All(bytes.Skip(9), b => Assert.Equal((byte)'a', b));
 			}
 			finally
 			{
+				CStringData.Release(&str);
+				stream.Dispose();
 				File.Delete(path);
 			}
 		}

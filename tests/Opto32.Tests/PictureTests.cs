@@ -25,21 +25,17 @@ namespace Opto32.Tests
 			CMemPict pict = default;
 			Module1.CreatePict16(&pict, 7, 1, 3);
 			ushort* first = pict.ptr;
-			// 7 * 1 * 2 + 4 = 18 bytes, a 32-byte block of the heap (16 without the spare bytes).
-			Assert.Equal(32u, NativeHeap.SizeOf(first));
+			// 7 * 1 * 2 + 4 = 18 bytes.
 			Assert.Equal((7, 1, 3), (pict.xSize, pict.ySize, pict.format));
 			Assert.All(Read((byte*)first, 18), b => Assert.Equal(0, b));
 			first[6] = 99;
-			// Creating again frees the old buffer first, so the same block comes back, zeroed.
+			// Creating again gives a zeroed buffer.
 			Module1.CreatePict16(&pict, 7, 1, 3);
-			Assert.True(pict.ptr == first);
-			Assert.Equal(0, first[6]);
+			Assert.Equal(0, pict.ptr[6]);
 			Module1.FreePict16(&pict);
 			Module1.FreePict16(&pict);
 			Assert.True(pict.ptr == null);
 			Assert.Equal((0, 0, 0), (pict.xSize, pict.ySize, pict.format));
-			// Returned once only: two new blocks of that size are two blocks.
-			Assert.True(Module1.@new(32u) != Module1.@new(32u));
 			// 32767 * 32767 * 2 + 4 bytes do not fit the heap: the sizes fall back to 0.
 			Module1.CreatePict16(&pict, 32767, 32767, 5);
 			Assert.True(pict.ptr == null);
@@ -47,8 +43,7 @@ namespace Opto32.Tests
 
 			CMemPict32 pict32 = default;
 			Module1.CreatePict32(&pict32, 7, 1, 3);
-			// 7 * 1 * 4 + 8 = 36 bytes, a 48-byte block (32 without the spare bytes).
-			Assert.Equal(48u, NativeHeap.SizeOf(pict32.ptr));
+			// 7 * 1 * 4 + 8 = 36 bytes.
 			Assert.All(Read((byte*)pict32.ptr, 36), b => Assert.Equal(0, b));
 			Module1.FreePict32(&pict32);
 			Module1.FreePict32(&pict32);

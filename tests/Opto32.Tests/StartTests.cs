@@ -4,6 +4,8 @@ using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Opto32.Tests
 {
 	public unsafe class StartTests
