@@ -168,7 +168,7 @@ internal partial class Module1
 
 	internal unsafe static void ReleaseHandle(std.kb* a)
 	{
-		delete(*(int*)a);
+		delete((void*)*(int*)a);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -217,7 +217,7 @@ internal partial class Module1
 				}
 				while (item != last);
 			}
-			delete(*(int*)((nint)a + 12));
+			delete((void*)*(int*)((nint)a + 12));
 		}
 		*(int*)((nint)a + 12) = 0;
 		*(int*)((nint)a + 16) = 0;
@@ -260,7 +260,7 @@ internal partial class Module1
 
 	internal unsafe static void ReleaseHolder(std.kc* a)
 	{
-		delete(*(int*)a);
+		delete((void*)*(int*)a);
 	}
 
 	internal unsafe static std.ElementHolder* GetAllocator(std.ElementHolder* a)

@@ -86,7 +86,8 @@ internal struct CParametersConfig { }
 [StructLayout(LayoutKind.Sequential, Size = 368)]
 internal struct CStatusDialog { }
 
-[StructLayout(LayoutKind.Sequential, Size = 16)]
+/// <summary>A point of the distortion grid: x at +0, y at +8, a flag byte at +16.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 24)]
 internal struct GridPoint { }
 
 [StructLayout(LayoutKind.Explicit, Size = 8)]
@@ -111,3 +112,52 @@ internal struct CColorStaticST { }
 /// <summary>The transit-time correction record (src/Module1.14.cs, src/Module1.13.cs).</summary>
 [StructLayout(LayoutKind.Sequential, Size = 20)]
 internal struct TransitTimeCorrectionData { }
+
+// Horizontal profile window, Gaussian fit, image information (src/Module1.4.cs, Module1.5.cs).
+
+/// <summary>The profile document: +84 the image document, +88 live, +92/+100 first and last
+/// position, +116 a flag, +5488.. the Gaussian fit (area, centre, sigma, baseline), +5520.. the
+/// series and marker switches, +5560.. the series values, +5644 its lock.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 5672)]
+internal struct CHProfile32Doc { }
+
+/// <summary>The profile view: a CView (+32 window, +84 document) with its scale, range and
+/// selection fields from +88.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 384)]
+internal struct CHProfile32View { }
+
+[StructLayout(LayoutKind.Sequential, Size = 116)]
+internal struct CGammaDlg { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct Equi { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct GaussFit { }
+
+/// <summary>The fit's control block: ftol +0, xtol +8, gtol +16, epsilon +24, stepbound +32,
+/// fnorm +40, maxcall +48, nfev +52, info +56.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 64)]
+internal struct lm_control_type { }
+
+/// <summary>Three flags at +8..+10, two values at +16 and +24 (kept in the image document).</summary>
+[StructLayout(LayoutKind.Sequential, Size = 32)]
+internal struct ImageInformation { }
+
+namespace Velsalor
+{
+	/// <summary>Frames in the window +0, window start +4, last tick +8, last rate +12.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 16)]
+	internal struct Fps { }
+}
+
+namespace Velsalor.Imaging
+{
+	/// <summary>A 16-bit TIFF image; +32 its vector of directory entries.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 56)]
+	internal struct TiffGrayScale16Bit { }
+
+	/// <summary>A 12-byte TIFF directory entry.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 12)]
+	internal struct sTIFF_IMAGE_FILE_DIRECTOR { }
+}

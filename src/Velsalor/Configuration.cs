@@ -3,6 +3,7 @@
 // Opto32.ini beside the program, or the path in the OPTO32_INI environment variable.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 
@@ -115,4 +116,30 @@ internal partial class Module1
 		lines.Insert(sectionEnd, key + "=" + value);
 		File.WriteAllLines(path, lines);
 	}
+
+	/// <summary>The profile window's series and marker switches, kept in [HProfile]; a new
+	/// profile document reads them back (fuv).</summary>
+	internal static unsafe int ReadProfileSwitch(Velsalor.AppConfiguration* configuration, string key)
+	{
+		return int.Parse(ReadIniString(GetIniFile(configuration), "HProfile", key, "0"), CultureInfo.InvariantCulture);
+	}
+
+	private static unsafe void WriteProfileSwitch(Velsalor.AppConfiguration* configuration, string key, int value)
+	{
+		WriteIniString(GetIniFile(configuration), "HProfile", key, value.ToString(CultureInfo.InvariantCulture));
+	}
+
+	internal static unsafe void esy(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "SeriesOne", value);
+
+	internal static unsafe void esz(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "SeriesTwo", value);
+
+	internal static unsafe void eta(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerOne", value);
+
+	internal static unsafe void etc(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerTwo", value);
+
+	internal static unsafe void etb(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerThree", value);
+
+	internal static unsafe void etd(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerFour", value);
+
+	internal static unsafe void eth(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerFive", value);
 }

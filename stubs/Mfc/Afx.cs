@@ -15,7 +15,7 @@ internal partial class Module1
 	}
 
 	/// <summary>The resources are linked into the program itself: one instance handle.</summary>
-	internal static unsafe HINSTANCE__* AfxFindResourceHandle(ushort lpszName, int lpszType) => (HINSTANCE__*)0x400000;
+	internal static unsafe HINSTANCE__* AfxFindResourceHandle(uint lpszName, int lpszType) => (HINSTANCE__*)0x400000;
 
 	/// <summary>CDC::FromHandle: a temporary CDC for the handle.</summary>
 	internal static unsafe CDC* DeviceContextFromHandle(HDC__* hDC)
@@ -46,6 +46,9 @@ internal partial class Module1
 		s_gdiObjects[(int)hObject] = (IntPtr)self;
 		return 1;
 	}
+
+	/// <summary>CGdiObject::Attach.</summary>
+	internal static unsafe int jdy(CGdiObject* self, void* hObject) => AttachGdiObject(self, hObject);
 
 	internal static void AfxTryCleanup() { }
 

@@ -26,6 +26,13 @@ namespace ATL
 
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	internal struct CFileTimeSpan { }
+
+	/// <summary>A time_t (64-bit).</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct CTime { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct IAtlStringMgr { }
 }
 
 internal static unsafe class CStringData
@@ -80,6 +87,15 @@ internal partial class Module1
 
 	/// <summary>CString default constructor: empty.</summary>
 	internal static unsafe void CopyValue(PackedHandle* dest) => *(int*)dest = 0;
+
+	private static unsafe ATL.IAtlStringMgr* s_stringManager;
+
+	/// <summary>The string manager of CString's characters (the native heap), one for the module.</summary>
+	internal static unsafe ATL.IAtlStringMgr* AfxGetStringManager()
+	{
+		if (s_stringManager == null) s_stringManager = (ATL.IAtlStringMgr*)NativeHeap.Alloc(4);
+		return s_stringManager;
+	}
 
 	internal static unsafe void DestroyHandle(PackedHandle* str) => CStringData.Release(str);
 

@@ -33,6 +33,7 @@ internal sealed unsafe class WndClass
 	internal delegate*<void*, AFX_MSGMAP*> GetMessageMap;
 	internal delegate*<void*, CDataExchange*, void> DoDataExchange;
 	internal delegate*<void*, int> OnInitDialog;
+	internal delegate*<void*, tagCREATESTRUCTA*, int> PreCreateWindow;
 
 	internal WndClass(string name)
 	{
@@ -196,6 +197,20 @@ internal partial class Module1
 {
 	internal static unsafe CWnd* WindowFromHandle(HWND__* hWnd) => WndMap.FromHandle((int)hWnd);
 
+	/// <summary>CWnd::FromHandle.</summary>
+	internal static unsafe CWnd* jee(HWND__* hWnd) => WndMap.FromHandle((int)hWnd);
+
+	/// <summary>CWnd::GetDescendantWindow: the child with the id, searched depth first.</summary>
+	internal static unsafe CWnd* fzp(int hWnd, int nID, int bOnlyPerm)
+	{
+		foreach (var child in WindowTable.Children(hWnd))
+		{
+			CWnd* found = child.Id == nID ? WndMap.FromHandle(child.Handle) : fzp(child.Handle, nID, bOnlyPerm);
+			if (found != null) return found;
+		}
+		return null;
+	}
+
 	internal static unsafe CWnd* GetDlgItem(CWnd* self, int nID)
 	{
 		var child = WindowTable.Child((int)self->m_hWnd, nID);
@@ -212,6 +227,8 @@ internal partial class Module1
 
 	/// <summary>CWnd::Default for the current message: the stand-in's window procedure does nothing.</summary>
 	internal static unsafe int CallDefault(CWnd* self) => 0;
+
+	internal static unsafe void jds(CWnd* self) => CallDefault(self);
 
 	/// <summary>DDX_Control: on the first exchange the member is attached to the dialog's control.</summary>
 	internal static unsafe void DDX_Control(CDataExchange* pDX, int nIDC, CWnd* rControl)
@@ -240,6 +257,8 @@ internal partial class Module1
 		UpdateData((CWnd*)self, 0);
 		return 1;
 	}
+
+	internal static unsafe void jdj(CDialog* self) => InitDialogBase(self);
 
 	/// <summary>CDialog::OnCancel: the dialog's window is hidden.</summary>
 	internal static unsafe void CancelDialog(CDialog* self)

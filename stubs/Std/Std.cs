@@ -6,6 +6,9 @@ global using RecordBuffer = std.RecordBuffer;
 global using PointerVector = std.PointerVector;
 global using ElementVector = std.ElementVector;
 global using Allocator3 = std.Allocator3;
+global using AllocatorRef = std.AllocatorRef;
+global using _Aux_cont = std._Aux_cont;
+global using _Container_base_aux = std._Container_base_aux;
 using System.Runtime.InteropServices;
 
 
@@ -42,6 +45,57 @@ namespace std
 	/// <summary>basic_string&lt;char&gt;.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 28)]
 	internal struct RecordBuffer { }
+
+	/// <summary>The vector base: +0 its aux-container pointer; a vector's +12/+16 follow.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct _Container_base_aux { }
+
+	/// <summary>The aux container: a pointer back to its vector.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct _Aux_cont { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct AllocatorRef { }
+
+	// vector<string> (ElementVector) pieces: its allocator (+8) and the aux-container holders.
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct ElementHolder { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct kb { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct kc { }
+
+	/// <summary>vector&lt;sTIFF_IMAGE_FILE_DIRECTOR&gt;: +8 the allocator, +12/+16/+20 the pointers.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 24)]
+	internal struct AllocatorTraits { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct Allocator2 { }
+
+	/// <summary>Iterators of that vector: +0 the container, +4 the pointer.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct DirectorIteratorBase { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct DirectorIterator { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct AuxContainerHolder { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct AuxPointerHolder { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct AllocatorFlagHolder { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct AllocatorStateHolder { }
+
+	/// <summary>A stream position: +0 the offset, +8 the 64-bit base.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 16)]
+	internal struct PositionPair { }
 }
 
 internal partial class Module1
@@ -55,6 +109,16 @@ internal partial class Module1
 	{
 		throw new System.OverflowException("vector<T> too long");
 	}
+
+	internal static void fsr() => ThrowLengthError();
+
+	internal static void gbo() => ThrowLengthError();
+
+	/// <summary>allocator&lt;string&gt;::allocate.</summary>
+	internal static unsafe RecordBuffer* fsu(std.ElementHolder* allocator, uint count) => (RecordBuffer*)@new(count * 28);
+
+	/// <summary>allocator&lt;sTIFF_IMAGE_FILE_DIRECTOR&gt;::allocate.</summary>
+	internal static unsafe Velsalor.Imaging.sTIFF_IMAGE_FILE_DIRECTOR* gbr(std.Allocator2* allocator, uint count) => (Velsalor.Imaging.sTIFF_IMAGE_FILE_DIRECTOR*)@new(count * 12);
 
 	internal static unsafe Velsalor.SweepUnitData** ElementAt(std.VectorBase* vector, uint _Pos)
 	{
@@ -91,25 +155,8 @@ internal partial class Module1
 		return CopyRange(_First, _Last, _Dest);
 	}
 
-	internal static unsafe bool ReserveRecords(ElementVector* vector, uint _Capacity)
-	{
-		*(int*)((byte*)vector + 12) = 0;
-		*(int*)((byte*)vector + 16) = 0;
-		*(int*)((byte*)vector + 20) = 0;
-		if (_Capacity == 0)
-		{
-			return false;
-		}
-		if (153391689u < _Capacity)
-		{
-			ThrowLengthError();
-		}
-		int m = (int)@new(_Capacity * 28);
-		*(int*)((byte*)vector + 12) = m;
-		*(int*)((byte*)vector + 16) = m;
-		*(int*)((byte*)vector + 20) = m + (int)_Capacity * 28;
-		return true;
-	}
+	/// <summary>vector&lt;string&gt;::_Buy (Module1.4.cs holds it as ReserveCapacity).</summary>
+	internal static unsafe bool ReserveRecords(ElementVector* vector, uint _Capacity) => ReserveCapacity(vector, _Capacity);
 
 	internal static unsafe RecordBuffer* UninitCopyRecords(ElementVector* vector, RecordBuffer* _First, RecordBuffer* _Last, RecordBuffer* _Dest)
 	{
@@ -121,21 +168,8 @@ internal partial class Module1
 		return _Dest;
 	}
 
-	internal static unsafe void TidyRecords(ElementVector* vector)
-	{
-		int first = *(int*)((byte*)vector + 12);
-		if (first != 0)
-		{
-			for (int p = first; p != *(int*)((byte*)vector + 16); p += 28)
-			{
-				DestroyRecord((RecordBuffer*)p);
-			}
-			delete((void*)first);
-		}
-		*(int*)((byte*)vector + 12) = 0;
-		*(int*)((byte*)vector + 16) = 0;
-		*(int*)((byte*)vector + 20) = 0;
-	}
+	/// <summary>vector&lt;string&gt;::_Tidy (Module1.4.cs holds it as ReleaseStorage).</summary>
+	internal static unsafe void TidyRecords(ElementVector* vector) => ReleaseStorage(vector);
 
 	/// <summary>basic_string(): empty, in the inline buffer.</summary>
 	internal static unsafe void InitString(RecordBuffer* s)
@@ -177,6 +211,8 @@ internal partial class Module1
 			AssignChars(dest, StringData(src), *(int*)((byte*)src + 20));
 		}
 	}
+
+	internal static unsafe void jbl(RecordBuffer* s) => DestroyRecord(s);
 
 	/// <summary>basic_string::~basic_string.</summary>
 	internal static unsafe void DestroyRecord(RecordBuffer* s)

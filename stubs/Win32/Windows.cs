@@ -161,6 +161,7 @@ internal partial class Module1
 	}
 
 	internal static unsafe int InvalidateRect(int hWnd, tagRECT* lpRect, int bErase) => UpdateWindow(hWnd);
+	internal static unsafe int InvalidateRect(int hWnd, int lpRect, int bErase) => UpdateWindow(hWnd);
 	internal static unsafe int InvalidateRect(HWND__* hWnd, tagRECT* lpRect, int bErase) => UpdateWindow((int)hWnd);
 
 	internal static unsafe HWND__* GetParent(int hWnd) => (HWND__*)(WindowTable.Get(hWnd)?.Parent ?? 0);
@@ -224,6 +225,32 @@ internal partial class Module1
 		w.Timers[nIDEvent] = uElapse;
 		return nIDEvent;
 	}
+
+	/// <summary>The window that has the mouse captured.</summary>
+	private static int s_capture;
+
+	internal static unsafe HWND__* SetCapture(int hWnd)
+	{
+		int previous = s_capture;
+		s_capture = hWnd;
+		return (HWND__*)previous;
+	}
+
+	internal static int ReleaseCapture()
+	{
+		s_capture = 0;
+		return 1;
+	}
+
+	/// <summary>No window of the stand-in takes the keyboard focus.</summary>
+	internal static unsafe HWND__* GetFocus() => null;
+
+	internal static unsafe int PtInRect(tagRECT* lprc, tagPOINT pt) => pt.x >= lprc->left && pt.x < lprc->right && pt.y >= lprc->top && pt.y < lprc->bottom ? 1 : 0;
+
+	/// <summary>MSG: +0 the window, +4 the message, +8 wParam, +12 lParam.</summary>
+	internal static unsafe int DispatchMessageA(tagMSG* lpMsg) => WindowTable.Send(*(int*)lpMsg, *(uint*)((byte*)lpMsg + 4), *(uint*)((byte*)lpMsg + 8), (IntPtr)(*(int*)((byte*)lpMsg + 12)));
+
+	internal static unsafe int OpenClipboard(int hWnd) => IsWindow(hWnd);
 
 	internal static unsafe int KillTimer(int hWnd, uint uIDEvent) => WindowTable.Get(hWnd)?.Timers.Remove(uIDEvent) == true ? 1 : 0;
 }
