@@ -7,7 +7,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void UpdateFirstGroupControls(CCalibrationDlg* pCalibrationDlg)
     {
-        COpto32App* ptr = *(int*)((nint)AfxGetModuleState() + 4);
+        COpto32App* ptr = (COpto32App*)*(int*)((nint)AfxGetModuleState() + 4);
         if (IsLinked(GetStreakCamera(ptr)) && *(int*)((nint)ptr + 1532) == 0)
         {
             // Flag 5480 is set only by SelectFirstGroupOption1/2 and cleared by
@@ -66,7 +66,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void UpdateSecondGroupControls(CCalibrationDlg* pCalibrationDlg)
     {
-        COpto32App* ptr = *(int*)((nint)AfxGetModuleState() + 4);
+        COpto32App* ptr = (COpto32App*)*(int*)((nint)AfxGetModuleState() + 4);
         if (IsLinked(GetStreakCamera(ptr)) && *(int*)((nint)ptr + 1540) == 0)
         {
             if (*(int*)((nint)pCalibrationDlg + 5484) != 0)
@@ -724,7 +724,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void UpdateColorDlgScrollPos(CColorDlg* __this)
     {
-        HWND__* ptr = *(int*)((nint)GetDlgItem((CWnd*)__this, 1049) + 32);
+        HWND__* ptr = (HWND__*)*(int*)((nint)GetDlgItem((CWnd*)__this, 1049) + 32);
         *(int*)((nint)__this + 1448) = SendMessageA(ptr, 240u, 0u, 0);
         RedrawColorDlgPreview(__this);
     }
@@ -787,7 +787,7 @@ internal partial class Module1
         }
         else
         {
-            zero = *(int*)((nint)pSrcDC + 4);
+            zero = (HDC__*)*(int*)((nint)pSrcDC + 4);
         }
 
         return StretchBlt(*(int*)((nint)__this + 4), x, y, nWidth, nHeight, zero, xSrc, ySrc,
@@ -823,7 +823,7 @@ internal partial class Module1
             result = *(int*)((nint)__this + 4);
         }
 
-        return result;
+        return (HDC__*)result;
     }
 
     internal static unsafe int CreateMemoryDC(CDC* __this, CDC* pDC)
@@ -835,7 +835,7 @@ internal partial class Module1
         }
         else
         {
-            zero = *(int*)((nint)pDC + 4);
+            zero = (HDC__*)*(int*)((nint)pDC + 4);
         }
 
         return AttachDC(__this, CreateCompatibleDC(zero));

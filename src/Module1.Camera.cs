@@ -54,6 +54,12 @@ internal partial class Module1
 	{
 	}
 
+	/// <summary>The camera the start linked, kept in the app at +6420.</summary>
+	internal static unsafe Velsalor.StreakCamera* GetStreakCamera(COpto32App* app)
+	{
+		return (Velsalor.StreakCamera*)*(int*)((byte*)app + 6420);
+	}
+
     internal static unsafe int GetSweepUnitWidth(Velsalor.SweepUnitData* a)
     {
         return *(int*)((nint)a + 8);

@@ -53,6 +53,25 @@ internal partial class Module1
 		OnInitDialog = (delegate*<void*, int>)(delegate*<CSpectrometerSetup*, int>)&OnInitDialog,
 	};
 
+	/// <summary>The two axis groups: mode radios, options 1040-1043 and the controls each mode
+	/// enables.</summary>
+	internal static readonly unsafe WndClass CalibrationDlgClass = new WndClass("CCalibrationDlg")
+	{
+		Controls = Join(
+			Controls("Button", 1595, 1593, 1594, 1598, 1050, 1605, 1603, 1604, 1608, 1051, 1040, 1041, 1042, 1043, 1592, 1602),
+			Controls("Edit", 1596, 1601, 1597, 1600, 1606, 1611, 1607, 1610)),
+		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CCalibrationDlg*, AFX_MSGMAP*>)&GetCalibrationMessageMap,
+		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CCalibrationDlg*, CDataExchange*, void>)&DoCalibrationDataExchange,
+		OnInitDialog = (delegate*<void*, int>)(delegate*<CCalibrationDlg*, int>)&InitCalibrationDialog,
+	};
+
+	internal static readonly unsafe WndClass ColorDlgClass = new WndClass("CColorDlg")
+	{
+		Controls = Join(Controls("msctls_trackbar32", 1467, 1466), Controls("Static", 1067), Controls("Button", 1049)),
+		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CColorDlg*, AFX_MSGMAP*>)&GetColorDlgMessageMap,
+		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CColorDlg*, CDataExchange*, void>)&DoColorDlgDataExchange,
+	};
+
 	private static unsafe AFX_MSGMAP* s_acquireMap;
 	private static unsafe AFX_MSGMAP* s_statusMap;
 	private static unsafe AFX_MSGMAP* s_setupMap;
@@ -102,9 +121,48 @@ internal partial class Module1
 	{
 		if (s_calibrationMap == null)
 		{
-			s_calibrationMap = MessageMaps.Build();
+			delegate*<void*, void> Click(delegate*<CCalibrationDlg*, void> handler) => (delegate*<void*, void>)handler;
+			s_calibrationMap = MessageMaps.Build(
+				MsgMapEntry.Notify(0, 1595, Click(&ResetFirstGroup)),
+				MsgMapEntry.Notify(0, 1593, Click(&SetFirstGroupMode1)),
+				MsgMapEntry.Notify(0, 1594, Click(&SetFirstGroupMode2)),
+				MsgMapEntry.Notify(0, 1598, Click(&SetFirstGroupMode3)),
+				MsgMapEntry.Notify(0, 1050, Click(&SetFirstGroupMode4)),
+				MsgMapEntry.Notify(0, 1040, Click(&SelectFirstGroupOption1)),
+				MsgMapEntry.Notify(0, 1041, Click(&SelectFirstGroupOption2)),
+				MsgMapEntry.Notify(0, 1605, Click(&ResetSecondGroup)),
+				MsgMapEntry.Notify(0, 1603, Click(&SetSecondGroupMode1)),
+				MsgMapEntry.Notify(0, 1604, Click(&SetSecondGroupMode2)),
+				MsgMapEntry.Notify(0, 1608, Click(&SetSecondGroupMode3)),
+				MsgMapEntry.Notify(0, 1051, Click(&SetSecondGroupMode4)),
+				MsgMapEntry.Notify(0, 1042, Click(&SelectSecondGroupOption1)),
+				MsgMapEntry.Notify(0, 1043, Click(&SelectSecondGroupOption2)));
 		}
 		return s_calibrationMap;
+	}
+
+	/// <summary>Both groups show their calibration; the options only while the camera is linked.</summary>
+	internal static unsafe int InitCalibrationDialog(CCalibrationDlg* self)
+	{
+		InitDialogBase((CDialog*)self);
+		UpdateFirstGroupControls(self);
+		UpdateSecondGroupControls(self);
+		return 1;
+	}
+
+	private static unsafe AFX_MSGMAP* s_colorDlgMap;
+
+	internal static unsafe AFX_MSGMAP* g_GetMessageMapCColorDlg()
+	{
+		if (s_colorDlgMap == null)
+		{
+			s_colorDlgMap = MessageMaps.Build(
+				MsgMapEntry.Scroll(0x0115, (delegate*<void*, uint, uint, CScrollBar*, void>)(delegate*<CColorDlg*, uint, uint, CScrollBar*, void>)&OnColorDlgVScroll),
+				MsgMapEntry.Timer((delegate*<void*, uint, void>)(delegate*<CColorDlg*, uint, void>)&OnColorDlgTimer),
+				MsgMapEntry.Notify(0, 1049, (delegate*<void*, void>)(delegate*<CColorDlg*, void>)&UpdateColorDlgScrollPos),
+				MsgMapEntry.Message0(0x0002, (delegate*<void*, void>)(delegate*<CColorDlg*, void>)&StopColorDlgTimer));
+		}
+		return s_colorDlgMap;
 	}
 
 	/// <summary>The grabber's state on the panel: LED 1325 lit while grabbing, LED 1347 for the

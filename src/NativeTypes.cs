@@ -104,10 +104,25 @@ namespace Hardware.Spectrometer
 }
 
 /// <summary>A static text with its own colours and blinking (src/Module1.2.cs; the control-unit
-/// panel of src/Module1.3.cs holds some).</summary>
-[StructLayout(LayoutKind.Sequential, Size = 124)]
+/// panel of src/Module1.3.cs holds some). +84 blink timer id, +88 text colour, +92/+96 blink text
+/// colours, +100 background colour, +104/+108 blink background colours, +112/+116 text/background
+/// blinking, +120/+124 their blink phases, +128/+136/+144 the background brushes, +152 parent,
+/// +156 its message.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 160)]
 internal struct CColorStaticST { }
 
 /// <summary>The transit-time correction record (src/Module1.14.cs, src/Module1.13.cs).</summary>
 [StructLayout(LayoutKind.Sequential, Size = 20)]
 internal struct TransitTimeCorrectionData { }
+
+// Calibration dialog, colour dialog, colour label and child frame (src/Module1.2.cs).
+
+/// <summary>The colour dialog: sliders +116 (1467) and +200 (1466), the preview +284 (1067), the
+/// range start +368 and length +370, the preview's 256 grey levels +372 (RGBQUAD), the preview
+/// timer +1440, its re-entry guard +1444, check box 1049 kept at +1448.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 1452)]
+internal struct CColorDlg { }
+
+/// <summary>An image window's frame (an MDI child); +240 is the last size type.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 244)]
+internal struct CChildFrame { }

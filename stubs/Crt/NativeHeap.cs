@@ -80,4 +80,7 @@ internal partial class Module1
 	internal static unsafe void* calloc(uint count, uint size) => NativeHeap.Alloc(count * size);
 
 	internal static unsafe void free(void* p) => NativeHeap.Free(p);
+
+	/// <summary>The C++ runtime's unwind helper: a constructor threw, the block is freed.</summary>
+	internal static unsafe void ___CxxCallUnwindDelDtor(delegate*<void*, void> pFunc, void* pThis) => pFunc(pThis);
 }

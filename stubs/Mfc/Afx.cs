@@ -21,9 +21,31 @@ internal partial class Module1
 	internal static unsafe CDC* DeviceContextFromHandle(HDC__* hDC)
 	{
 		if (hDC == null) return null;
-		var dc = (CDC*)NativeHeap.Alloc(8);
-		dc->m_hDC = hDC;
+		var dc = (CDC*)NativeHeap.Alloc((uint)sizeof(CDC));
+		AttachDC(dc, hDC);
 		return dc;
+	}
+
+	/// <summary>CDC::Attach: the handle is both the output and the attribute DC.</summary>
+	internal static unsafe int AttachDC(CDC* self, HDC__* hDC)
+	{
+		if (hDC == null) return 0;
+		self->m_hDC = hDC;
+		self->m_hAttribDC = hDC;
+		return 1;
+	}
+
+	/// <summary>CDC::SelectGdiObject: the object selected before.</summary>
+	internal static unsafe CGdiObject* SelectObjectHandle(int hDC, void* h) => GdiObjectFromHandle((HBRUSH__*)SelectObject(hDC, h));
+
+	/// <summary>CGdiObject::DeleteObject: the handle is deleted and the object left empty.</summary>
+	internal static unsafe int DeleteGdiObject(CGdiObject* self)
+	{
+		if (self->m_hObject == null) return 0;
+		s_gdiObjects.Remove((int)self->m_hObject);
+		int result = DeleteObject(self->m_hObject);
+		self->m_hObject = null;
+		return result;
 	}
 
 	/// <summary>CGdiObject::FromHandle: the attached object, or a temporary one.</summary>

@@ -79,11 +79,14 @@ internal struct CWinApp { }
 [StructLayout(LayoutKind.Sequential, Size = 24)]
 internal struct CRuntimeClass { }
 
-[StructLayout(LayoutKind.Explicit, Size = 8)]
+/// <summary>+4 the output DC, +8 the attribute DC.</summary>
+[StructLayout(LayoutKind.Explicit, Size = 16)]
 internal unsafe struct CDC
 {
 	[FieldOffset(4)] private int hDC;
 	internal HDC__* m_hDC { get => (HDC__*)hDC; set => hDC = (int)value; }
+	[FieldOffset(8)] private int hAttribDC;
+	internal HDC__* m_hAttribDC { get => (HDC__*)hAttribDC; set => hAttribDC = (int)value; }
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 8)]

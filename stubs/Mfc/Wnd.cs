@@ -50,7 +50,7 @@ internal sealed unsafe class WndClass
 /// <summary>An entry of a message map: message, notification code, control id range, handler.
 /// The signature says how wParam and lParam become the handler's arguments, as MFC's
 /// AfxSig_* do.</summary>
-internal enum MsgSig { Cmd, Timer, CmdId, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate }
+internal enum MsgSig { Cmd, Timer, CmdId, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate, CtlColor }
 
 internal readonly struct MsgMapEntry
 {
@@ -96,6 +96,9 @@ internal readonly struct MsgMapEntry
 	internal static unsafe MsgMapEntry Show(delegate*<void*, int, uint, void> handler) => new MsgMapEntry(0x0018, 0, 0, 0, (IntPtr)handler, MsgSig.Show);
 	/// <summary>WM_ACTIVATE: (nState, pWndOther, bMinimized).</summary>
 	internal static unsafe MsgMapEntry Activate(delegate*<void*, uint, CWnd*, int, void> handler) => new MsgMapEntry(0x0006, 0, 0, 0, (IntPtr)handler, MsgSig.Activate);
+	/// <summary>ON_WM_CTLCOLOR_REFLECT: WM_REFLECT_BASE + WM_CTLCOLOR (wParam the DC, lParam
+	/// nCtlColor) as the parent reflects it to its control: (pDC, nCtlColor), returns the brush.</summary>
+	internal static unsafe MsgMapEntry CtlColor(delegate*<void*, CDC*, uint, HBRUSH__*> handler) => new MsgMapEntry(0xBC19, 0, 0, 0, (IntPtr)handler, MsgSig.CtlColor);
 }
 
 internal static unsafe class MessageMaps
@@ -136,6 +139,7 @@ internal static unsafe class MessageMaps
 				case MsgSig.Message: result = ((delegate*<void*, uint, int, int>)e.Handler)(owner, wParam, lParam); break;
 				case MsgSig.Show: ((delegate*<void*, int, uint, void>)e.Handler)(owner, (int)wParam, (uint)lParam); break;
 				case MsgSig.Activate: ((delegate*<void*, uint, CWnd*, int, void>)e.Handler)(owner, wParam & 0xFFFF, WndMap.FromHandle(lParam), (int)(wParam >> 16)); break;
+				case MsgSig.CtlColor: result = (int)((delegate*<void*, CDC*, uint, HBRUSH__*>)e.Handler)(owner, Module1.DeviceContextFromHandle((HDC__*)wParam), (uint)lParam); break;
 			}
 			return true;
 		}
@@ -176,6 +180,22 @@ internal static unsafe class WndMap
 		if (w != null) w.Owner = (int)wnd;
 	}
 
+	/// <summary>CWnd::CreateEx: the window attached to the object, then WM_CREATE; -1 from it
+	/// destroys the window again. Returns the handle, or 0.</summary>
+	internal static int CreateWindow(CWnd* wnd, int parent, string className, string text, uint style)
+	{
+		var w = WindowTable.Create(parent, 0, className, text, style);
+		Attach(wnd, w.Handle);
+		var cs = (tagCREATESTRUCTA*)NativeHeap.Alloc((uint)sizeof(tagCREATESTRUCTA));
+		*(int*)((byte*)cs + 12) = parent;
+		*(uint*)((byte*)cs + 32) = style;
+		int result = WindowTable.Send(w.Handle, 0x0001, 0, (IntPtr)cs);
+		NativeHeap.Free(cs);
+		if (result != -1) return w.Handle;
+		Module1.DestroyWindow(w.Handle);
+		return 0;
+	}
+
 	/// <summary>CDialog::Create: the window and the controls of the class's template, attached to
 	/// the object, then WM_INITDIALOG (the class's OnInitDialog, or CDialog's).</summary>
 	internal static int CreateDialog(CDialog* dlg, CWnd* parent)
@@ -212,6 +232,13 @@ internal partial class Module1
 
 	/// <summary>CWnd::Default for the current message: the stand-in's window procedure does nothing.</summary>
 	internal static unsafe int CallDefault(CWnd* self) => 0;
+
+	internal static unsafe void WndDefault(CWnd* self) => CallDefault(self);
+
+	/// <summary>CWnd::OnDestroy and CWnd::OnVScroll: Default.</summary>
+	internal static unsafe void WndOnDestroy(CWnd* self) => CallDefault(self);
+
+	internal static unsafe void WndOnVScroll(CWnd* self, uint nSBCode, uint nPos, CScrollBar* pScrollBar) => CallDefault(self);
 
 	/// <summary>DDX_Control: on the first exchange the member is attached to the dialog's control.</summary>
 	internal static unsafe void DDX_Control(CDataExchange* pDX, int nIDC, CWnd* rControl)

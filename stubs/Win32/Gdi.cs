@@ -6,6 +6,9 @@ internal static class GdiHandles
 {
 	private static int s_next = 0x20000;
 	internal static readonly HashSet<int> Live = new HashSet<int>();
+	/// <summary>A device context's text colour and selected bitmap.</summary>
+	internal static readonly Dictionary<int, uint> TextColors = new Dictionary<int, uint>();
+	internal static readonly Dictionary<int, int> Selected = new Dictionary<int, int>();
 
 	internal static int New()
 	{
@@ -34,4 +37,42 @@ internal partial class Module1
 	internal static unsafe HICON__* LoadIconA(HINSTANCE__* hInstance, ushort lpIconName) => (HICON__*)GdiHandles.New();
 
 	internal static unsafe HICON__* LoadIconA(HINSTANCE__* hInstance, sbyte* lpIconName) => (HICON__*)GdiHandles.New();
+
+	internal static unsafe int DeleteObject(void* ho) => GdiHandles.Live.Remove((int)ho) ? 1 : 0;
+
+	internal static unsafe HDC__* CreateCompatibleDC(HDC__* hdc) => (HDC__*)GdiHandles.New();
+
+	internal static unsafe void* CreateCompatibleBitmap(int hdc, int cx, int cy) => (void*)GdiHandles.New();
+
+	/// <summary>The previously selected object.</summary>
+	internal static unsafe void* SelectObject(int hdc, void* h)
+	{
+		GdiHandles.Selected.TryGetValue(hdc, out int old);
+		GdiHandles.Selected[hdc] = (int)h;
+		return (void*)old;
+	}
+
+	internal static unsafe uint SetTextColor(HDC__* hdc, uint color)
+	{
+		GdiHandles.TextColors.TryGetValue((int)hdc, out uint old);
+		GdiHandles.TextColors[(int)hdc] = color;
+		return old;
+	}
+
+	internal static unsafe uint GetTextColor(HDC__* hdc) => GdiHandles.TextColors.TryGetValue((int)hdc, out uint c) ? c : 0u;
+
+	internal static unsafe int StretchBlt(int hdcDest, int x, int y, int w, int h, HDC__* hdcSrc, int xSrc, int ySrc, int wSrc, int hSrc, uint rop) => hdcDest != 0 ? 1 : 0;
+
+	internal static unsafe int SetBitmapBits(int hbm, uint cb, void* pvBits) => GdiHandles.Live.Contains(hbm) ? (int)cb : 0;
+
+	/// <summary>A true-colour display: BITSPIXEL (12) 32, PLANES (14) 1, no palette.</summary>
+	internal static int GetDeviceCaps(int hdc, int index) => index == 12 ? 32 : index == 14 ? 1 : 0;
+
+	/// <summary>No palettes are made: none has entries, none is realized.</summary>
+	internal static unsafe uint GetPaletteEntries(int hpal, uint iStart, uint cEntries, tagPALETTEENTRY* pPalEntries) => 0;
+
+	internal static uint RealizePalette(int hdc) => 0;
+
+	/// <summary>COLOR_BTNFACE (15) and COLOR_BTNTEXT (18) of the standard scheme.</summary>
+	internal static uint GetSysColor(int nIndex) => nIndex == 15 ? 0xF0F0F0u : 0u;
 }

@@ -78,6 +78,12 @@ internal static unsafe class WindowTable
 		int lParam = (int)lParamPtr.ToInt64();
 		var w = Get(h);
 		if (w == null) return 0;
+		if (w.ClassName == "msctls_trackbar32" && (msg == 0x0400 || msg == 0x0405))
+		{
+			if (msg == 0x0400) return w.Pos;                                      // TBM_GETPOS
+			w.Pos = Math.Max(w.RangeMin, Math.Min(w.RangeMax, lParam));          // TBM_SETPOS
+			return 0;
+		}
 		switch (msg)
 		{
 			case 0x000C: w.Text = Ansi((sbyte*)lParamPtr); return 1;                // WM_SETTEXT
@@ -162,6 +168,19 @@ internal partial class Module1
 
 	internal static unsafe int InvalidateRect(int hWnd, tagRECT* lpRect, int bErase) => UpdateWindow(hWnd);
 	internal static unsafe int InvalidateRect(HWND__* hWnd, tagRECT* lpRect, int bErase) => UpdateWindow((int)hWnd);
+	internal static unsafe int InvalidateRect(int hWnd, int lpRect, int bErase) => UpdateWindow(hWnd);
+
+	/// <summary>WM_DESTROY to the window, then to its children; then they leave the table.</summary>
+	internal static unsafe int DestroyWindow(int hWnd)
+	{
+		var w = WindowTable.Get(hWnd);
+		if (w == null) return 0;
+		WindowTable.Send(hWnd, 0x0002, 0, IntPtr.Zero);
+		foreach (var c in WindowTable.Children(hWnd)) DestroyWindow(c.Handle);
+		if (w.Owner != 0) ((CWnd*)w.Owner)->m_hWnd = null;
+		WindowTable.Destroy(hWnd);
+		return 1;
+	}
 
 	internal static unsafe HWND__* GetParent(int hWnd) => (HWND__*)(WindowTable.Get(hWnd)?.Parent ?? 0);
 	internal static unsafe HWND__* GetParent(HWND__* hWnd) => GetParent((int)hWnd);
