@@ -82,4 +82,7 @@ internal partial class Module1
 	internal static unsafe void* calloc(uint count, uint size) => NativeHeap.Alloc(count * size);
 
 	internal static unsafe void free(void* p) => NativeHeap.Free(p);
+
+	/// <summary>The unwind helper for a constructor that threw inside new: frees the block.</summary>
+	internal static unsafe void ___CxxCallUnwindDelDtor(delegate*<void*, void> pfn, void* pThis) => pfn(pThis);
 }

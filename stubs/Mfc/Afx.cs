@@ -17,6 +17,8 @@ internal partial class Module1
 	/// <summary>The resources are linked into the program itself: one instance handle.</summary>
 	internal static unsafe HINSTANCE__* AfxFindResourceHandle(ushort lpszName, int lpszType) => (HINSTANCE__*)0x400000;
 
+	internal static unsafe HINSTANCE__* AfxFindResourceHandle(sbyte* lpszName, sbyte* lpszType) => (HINSTANCE__*)0x400000;
+
 	/// <summary>CDC::FromHandle: a temporary CDC for the handle.</summary>
 	internal static unsafe CDC* DeviceContextFromHandle(HDC__* hDC)
 	{

@@ -76,8 +76,21 @@ internal struct CWinThread { }
 [StructLayout(LayoutKind.Sequential, Size = 192)]
 internal struct CWinApp { }
 
-[StructLayout(LayoutKind.Sequential, Size = 24)]
-internal struct CRuntimeClass { }
+/// <summary>+0 the class name, +4 the object size, +8 the schema, +12 the factory (its index in
+/// RuntimeClasses), +16 the base class, +20 the next class of the module's list.</summary>
+[StructLayout(LayoutKind.Explicit, Size = 24)]
+internal unsafe struct CRuntimeClass
+{
+	[FieldOffset(0)] private int className;
+	internal sbyte* m_lpszClassName { get => (sbyte*)className; set => className = (int)value; }
+	[FieldOffset(4)] internal int m_nObjectSize;
+	[FieldOffset(8)] internal uint m_wSchema;
+	[FieldOffset(12)] internal int m_nFactory;
+	[FieldOffset(16)] private int baseClass;
+	internal CRuntimeClass* m_pBaseClass { get => (CRuntimeClass*)baseClass; set => baseClass = (int)value; }
+	[FieldOffset(20)] private int nextClass;
+	internal CRuntimeClass* m_pNextClass { get => (CRuntimeClass*)nextClass; set => nextClass = (int)value; }
+}
 
 [StructLayout(LayoutKind.Explicit, Size = 8)]
 internal unsafe struct CDC
@@ -155,8 +168,14 @@ internal struct CMDIChildWnd { }
 internal struct CMDIFrameWnd { }
 
 /// <summary>+84 is the view's document (m_pDocument).</summary>
-[StructLayout(LayoutKind.Sequential, Size = 88)]
-internal struct CView { }
+[StructLayout(LayoutKind.Explicit, Size = 88)]
+internal unsafe struct CView
+{
+	[FieldOffset(32)] private int hWnd;
+	internal HWND__* m_hWnd { get => (HWND__*)hWnd; set => hWnd = (int)value; }
+	[FieldOffset(84)] private int document;
+	internal CDocument* m_pDocument { get => (CDocument*)document; set => document = (int)value; }
+}
 
 [StructLayout(LayoutKind.Sequential, Size = 88)]
 internal struct CScrollView { }
@@ -180,8 +199,11 @@ internal struct CToolBarCtrl { }
 internal struct CToolBar { }
 
 /// <summary>+32 the title (CString), +72 the modified flag.</summary>
-[StructLayout(LayoutKind.Sequential, Size = 76)]
-internal struct CDocument { }
+[StructLayout(LayoutKind.Explicit, Size = 76)]
+internal struct CDocument
+{
+	[FieldOffset(72)] internal int m_bModified;
+}
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct CPrintInfo { }

@@ -23,7 +23,8 @@ internal sealed class DialogControl
 }
 
 /// <summary>What a C++ class's vtable gives the framework: its message map, data exchange and
-/// dialog initialisation, and the dialog template it is made from.</summary>
+/// dialog initialisation, and the dialog template it is made from; for a view its window class
+/// (PreCreateWindow) and first update, for a document its OnNewDocument.</summary>
 internal sealed unsafe class WndClass
 {
 	private static readonly List<WndClass> s_classes = new List<WndClass> { null };
@@ -33,6 +34,9 @@ internal sealed unsafe class WndClass
 	internal delegate*<void*, AFX_MSGMAP*> GetMessageMap;
 	internal delegate*<void*, CDataExchange*, void> DoDataExchange;
 	internal delegate*<void*, int> OnInitDialog;
+	internal delegate*<void*, tagCREATESTRUCTA*, int> PreCreateWindow;
+	internal delegate*<void*, void> OnInitialUpdate;
+	internal delegate*<void*, int> OnNewDocument;
 
 	internal WndClass(string name)
 	{
@@ -212,6 +216,8 @@ internal partial class Module1
 
 	/// <summary>CWnd::Default for the current message: the stand-in's window procedure does nothing.</summary>
 	internal static unsafe int CallDefault(CWnd* self) => 0;
+
+	internal static unsafe int jds(CWnd* self) => CallDefault(self);
 
 	/// <summary>DDX_Control: on the first exchange the member is attached to the dialog's control.</summary>
 	internal static unsafe void DDX_Control(CDataExchange* pDX, int nIDC, CWnd* rControl)

@@ -187,4 +187,7 @@ internal partial class Module1
 		}
 		InitString(s);
 	}
+
+	/// <summary>&lt;cmath&gt;'s pow(double, int).</summary>
+	internal static double fjj(double x, int y) => System.Math.Pow(x, y);
 }

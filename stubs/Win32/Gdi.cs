@@ -31,6 +31,17 @@ internal partial class Module1
 
 	internal static unsafe void* CreateSolidBrush(uint color) => (void*)GdiHandles.New();
 
+	private static readonly Dictionary<int, int> s_stockObjects = new Dictionary<int, int>();
+
+	/// <summary>One handle per stock object (5 is the hollow brush).</summary>
+	internal static unsafe void* GetStockObject(int i)
+	{
+		if (!s_stockObjects.TryGetValue(i, out int h)) s_stockObjects[i] = h = GdiHandles.New();
+		return (void*)h;
+	}
+
+	internal static unsafe HICON__* LoadCursorA(HINSTANCE__* hInstance, sbyte* lpCursorName) => (HICON__*)GdiHandles.New();
+
 	internal static unsafe HICON__* LoadIconA(HINSTANCE__* hInstance, ushort lpIconName) => (HICON__*)GdiHandles.New();
 
 	internal static unsafe HICON__* LoadIconA(HINSTANCE__* hInstance, sbyte* lpIconName) => (HICON__*)GdiHandles.New();

@@ -225,5 +225,23 @@ internal partial class Module1
 		return nIDEvent;
 	}
 
+	private static int s_capture;
+
+	/// <summary>The window that gets the mouse; returns the one that had it.</summary>
+	internal static unsafe HWND__* SetCapture(int hWnd)
+	{
+		int previous = s_capture;
+		s_capture = hWnd;
+		return (HWND__*)previous;
+	}
+
+	internal static unsafe HWND__* GetCapture() => (HWND__*)s_capture;
+
+	internal static unsafe int ReleaseCapture()
+	{
+		s_capture = 0;
+		return 1;
+	}
+
 	internal static unsafe int KillTimer(int hWnd, uint uIDEvent) => WindowTable.Get(hWnd)?.Timers.Remove(uIDEvent) == true ? 1 : 0;
 }

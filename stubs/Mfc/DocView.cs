@@ -1,0 +1,159 @@
+// Stand-in for MFC's document/view framework: runtime classes (IMPLEMENT_DYNCREATE's
+// CRuntimeClass, AfxClassInit's class list, CArchive::ReadObject), the CDocument and CView base
+// calls, window class registration, and a document template's work: a new document and a view
+// on it in a window of the stand-in's window table.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+internal static unsafe class RuntimeClasses
+{
+	private static readonly List<IntPtr> s_factories = new List<IntPtr> { IntPtr.Zero };
+	private static CRuntimeClass* s_first;
+
+	/// <summary>A class's CRuntimeClass: name, object size, factory (CreateObject), base class.</summary>
+	internal static CRuntimeClass* Define(string name, int size, delegate*<CObject*> create, CRuntimeClass* baseClass)
+	{
+		var cls = (CRuntimeClass*)NativeHeap.Alloc(24);
+		var text = (sbyte*)NativeHeap.Alloc((uint)name.Length + 1);
+		for (int i = 0; i < name.Length; i++) text[i] = (sbyte)name[i];
+		cls->m_lpszClassName = text;
+		cls->m_nObjectSize = size;
+		cls->m_wSchema = 0xFFFF;
+		cls->m_pBaseClass = baseClass;
+		if (create != null)
+		{
+			cls->m_nFactory = s_factories.Count;
+			s_factories.Add((IntPtr)create);
+		}
+		return cls;
+	}
+
+	/// <summary>CRuntimeClass::CreateObject: null for a class that cannot be created.</summary>
+	internal static CObject* CreateObject(CRuntimeClass* cls) => cls->m_nFactory == 0 ? null : ((delegate*<CObject*>)s_factories[cls->m_nFactory])();
+
+	internal static bool IsDerivedFrom(CRuntimeClass* cls, CRuntimeClass* baseClass)
+	{
+		for (; cls != null; cls = cls->m_pBaseClass)
+			if (cls == baseClass) return true;
+		return false;
+	}
+
+	/// <summary>AfxClassInit: the class joins the module's list.</summary>
+	internal static void Init(CRuntimeClass* cls)
+	{
+		cls->m_pNextClass = s_first;
+		s_first = cls;
+	}
+
+	/// <summary>CRuntimeClass::Load: the class of the module's list with that name.</summary>
+	internal static CRuntimeClass* Find(string name)
+	{
+		for (var cls = s_first; cls != null; cls = cls->m_pNextClass)
+			if (WindowTable.Ansi(cls->m_lpszClassName) == name) return cls;
+		return null;
+	}
+}
+
+internal static unsafe class DocTemplates
+{
+	/// <summary>CDocTemplate::OpenDocumentFile(NULL): a new document of docClass, its
+	/// OnNewDocument, then a view of viewClass on it in a child window of parent.</summary>
+	internal static CView* OpenNew(CRuntimeClass* docClass, CRuntimeClass* viewClass, int parent)
+	{
+		var document = (CDocument*)RuntimeClasses.CreateObject(docClass);
+		var cls = WndClass.Of(document);
+		if ((cls?.OnNewDocument != null ? cls.OnNewDocument(document) : Module1.jgo(document)) == 0) return null;
+		return CreateView(viewClass, document, parent);
+	}
+
+	/// <summary>CFrameWnd::CreateView and CView::OnInitialUpdate: the view joined to the document,
+	/// its window made from the create structure its PreCreateWindow fills (style +32, class
+	/// +40), WM_CREATE, then the first update.</summary>
+	internal static CView* CreateView(CRuntimeClass* viewClass, CDocument* document, int parent)
+	{
+		var view = (CView*)RuntimeClasses.CreateObject(viewClass);
+		view->m_pDocument = document;
+		var cls = WndClass.Of(view);
+		var cs = (tagCREATESTRUCTA*)NativeHeap.Alloc(48);
+		*(int*)((byte*)cs + 12) = parent;
+		*(uint*)((byte*)cs + 32) = 0x50000000u;
+		if ((cls?.PreCreateWindow != null ? cls.PreCreateWindow(view, cs) : Module1.jgx(view, cs)) == 0) return null;
+		var w = WindowTable.Create(parent, 0xE900, WindowTable.Ansi((sbyte*)*(int*)((byte*)cs + 40)), "", *(uint*)((byte*)cs + 32));
+		WndMap.Attach((CWnd*)view, w.Handle);
+		WindowTable.Send(w.Handle, 0x0001, 0, (IntPtr)cs);
+		NativeHeap.Free(cs);
+		if (cls?.OnInitialUpdate != null) cls.OnInitialUpdate(view);
+		else Module1.InvalidateRect(view->m_hWnd, null, 1);
+		return view;
+	}
+}
+
+internal partial class Module1
+{
+	private static unsafe CRuntimeClass* s_documentClass;
+	private static unsafe CRuntimeClass* s_viewClass;
+	private static readonly Dictionary<string, IntPtr> s_wndClassNames = new Dictionary<string, IntPtr>();
+
+	/// <summary>CDocument::GetThisClass.</summary>
+	internal static unsafe CRuntimeClass* jgr() => s_documentClass != null ? s_documentClass : (s_documentClass = RuntimeClasses.Define("CDocument", 76, null, null));
+
+	/// <summary>CView::GetThisClass.</summary>
+	internal static unsafe CRuntimeClass* jhc() => s_viewClass != null ? s_viewClass : (s_viewClass = RuntimeClasses.Define("CView", 88, null, null));
+
+	internal static unsafe void AfxClassInit(CRuntimeClass* pNewClass) => RuntimeClasses.Init(pNewClass);
+
+	/// <summary>CArchive::ReadObject: a null tag (0) gives null; a new-class tag (0xFFFF), the
+	/// schema, the class name's length and the name give an object of that class, which must be
+	/// of the class asked for (its data follows through its Serialize, which the classes read
+	/// this way leave to CObject's, reading nothing).</summary>
+	internal static unsafe CObject* jfn(CArchive* ar, CRuntimeClass* pClassRefRequested)
+	{
+		ushort tag = 0, schema = 0, length = 0;
+		ReadArchive(ar, &tag, 2);
+		if (tag == 0) return null;
+		if (tag != 0xFFFF) throw new InvalidDataException("archive: object reference " + tag);
+		ReadArchive(ar, &schema, 2);
+		ReadArchive(ar, &length, 2);
+		var name = new sbyte[length + 1];
+		fixed (sbyte* p = name)
+		{
+			ReadArchive(ar, p, length);
+			var cls = RuntimeClasses.Find(WindowTable.Ansi(p));
+			if (cls == null || !RuntimeClasses.IsDerivedFrom(cls, pClassRefRequested)) throw new InvalidDataException("archive: bad class " + WindowTable.Ansi(p));
+			return RuntimeClasses.CreateObject(cls);
+		}
+	}
+
+	/// <summary>CDocument::OnNewDocument: the new document is unmodified.</summary>
+	internal static unsafe int jgo(CDocument* document)
+	{
+		document->m_bModified = 0;
+		return 1;
+	}
+
+	/// <summary>CView::PreCreateWindow: MFC's class for views when none is set; siblings clipped.</summary>
+	internal static unsafe int jgx(CView* view, tagCREATESTRUCTA* cs)
+	{
+		if (*(int*)((byte*)cs + 40) == 0)
+		{
+			*(int*)((byte*)cs + 40) = (int)AfxRegisterWndClass(0x0008u, null, null, null);
+		}
+		*(uint*)((byte*)cs + 32) |= 0x04000000u;
+		return 1;
+	}
+
+	/// <summary>AfxRegisterWndClass: the class named, as MFC names it, by its style, cursor,
+	/// background brush and icon; one name per set of attributes.</summary>
+	internal static unsafe sbyte* AfxRegisterWndClass(uint nClassStyle, HICON__* hCursor, HBRUSH__* hbrBackground, HICON__* hIcon)
+	{
+		string name = string.Format("Afx:00400000:{0:x}:{1:x8}:{2:x8}:{3:x8}", nClassStyle, (int)hCursor, (int)hbrBackground, (int)hIcon);
+		if (!s_wndClassNames.TryGetValue(name, out var text))
+		{
+			var p = (sbyte*)NativeHeap.Alloc((uint)name.Length + 1);
+			for (int i = 0; i < name.Length; i++) p[i] = (sbyte)name[i];
+			s_wndClassNames[name] = text = (IntPtr)p;
+		}
+		return (sbyte*)text;
+	}
+}
