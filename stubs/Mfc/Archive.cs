@@ -1,5 +1,6 @@
 // Stand-in for MFC's CFile and CArchive: a CFile over a real file, and an archive that writes to
-// it (MFC's byte layout: CString lengths as a byte, or 0xFF and a word, or 0xFFFF and a dword).
+// it (MFC's byte layout: CString lengths as a byte, or 0xFF and a word, or 0xFFFF and a dword)
+// and reads from it (CArchive::ReadObject, stubs/Mfc/DocView.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,6 +34,14 @@ internal partial class Module1
 		var bytes = new byte[nMax];
 		if (nMax != 0) Marshal.Copy((IntPtr)lpBuf, bytes, 0, (int)nMax);
 		CFileStreams.Stream(ar).Write(bytes, 0, bytes.Length);
+	}
+
+	internal static unsafe uint ReadArchive(CArchive* ar, void* lpBuf, uint nMax)
+	{
+		var bytes = new byte[nMax];
+		int n = CFileStreams.Stream(ar).Read(bytes, 0, bytes.Length);
+		if (n > 0) Marshal.Copy(bytes, 0, (IntPtr)lpBuf, n);
+		return (uint)n;
 	}
 
 	internal static unsafe void AfxWriteStringLength(CArchive* ar, uint nLength, int bUnicode)
