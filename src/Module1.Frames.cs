@@ -32,7 +32,7 @@ internal partial class Module1
 	{
 		if (s_childFrameClass == null)
 		{
-			s_childFrameClass = RuntimeClasses.Make("CChildFrame", 244u, &CreateChildFrame);
+			s_childFrameClass = RuntimeClasses.Define("CChildFrame", 244, &CreateChildFrame, null);
 		}
 		return s_childFrameClass;
 	}

@@ -81,6 +81,6 @@ internal partial class Module1
 
 	internal static unsafe void free(void* p) => NativeHeap.Free(p);
 
-	/// <summary>The C++ runtime's unwind helper: a constructor threw, the block is freed.</summary>
-	internal static unsafe void ___CxxCallUnwindDelDtor(delegate*<void*, void> pFunc, void* pThis) => pFunc(pThis);
+	/// <summary>The unwind helper for a constructor that threw inside new: frees the block.</summary>
+	internal static unsafe void ___CxxCallUnwindDelDtor(delegate*<void*, void> pfn, void* pThis) => pfn(pThis);
 }
