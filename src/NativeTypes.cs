@@ -126,3 +126,39 @@ internal struct CColorDlg { }
 /// <summary>An image window's frame (an MDI child); +240 is the last size type.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 244)]
 internal struct CChildFrame { }
+
+// Timing controllers and the tab button (src/Module1.13.cs, src/Module1.TimingController.cs).
+namespace Hardware.TimingController
+{
+	/// <summary>What every timing controller begins with: +4 its sweep unit number, +32 its device
+	/// id (the connection dialog's type: 1 TDC, 2 DG645, 3 internal delay), +56 its ready flag.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 60)]
+	internal struct TCDeviceType { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 60)]
+	internal struct TCBase { }
+
+	/// <summary>A Stanford DG645 delay generator: +60 the handle of its serial port, +136 its
+	/// critical section.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 160)]
+	internal struct TCDG645 { }
+
+	/// <summary>The streak camera's internal delay: +120 the camera.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 124)]
+	internal struct TCInternalDelay { }
+
+	/// <summary>A TDC: +112 its serial port, +328 its critical section.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 352)]
+	internal struct TCTDC { }
+}
+
+/// <summary>The TDC's serial port: +36 the monitoring thread is alive, +40 its shutdown event, +44
+/// the port's handle, +144/+148 the event mask and write buffer size, +153 running.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 216)]
+internal struct CTDCSerialPort { }
+
+/// <summary>A bitmap button that can act as a tab: +32 its window, +56 its owner, +84 margins set,
+/// +104/+108 the margins, +112 its icon, +116 its bitmap, +120 the bitmap's mask, +124/+128 the
+/// bitmap's size, +132 tab colour set, +136 the tab colour, +140 checked.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 144)]
+internal struct CSXButton { }

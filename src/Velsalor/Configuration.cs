@@ -27,11 +27,18 @@ internal partial class Module1
 		{
 			path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Opto32.ini");
 		}
-		InitString((RecordBuffer*)((byte*)self + 4));
-		IntPtr text = Marshal.StringToHGlobalAnsi(path);
-		AssignChars((RecordBuffer*)((byte*)self + 4), (sbyte*)text, System.Text.Encoding.Default.GetByteCount(path));
-		Marshal.FreeHGlobal(text);
+		SetIniPath(GetIniFile(self), path);
 		return self;
+	}
+
+	/// <summary>An INI object (constructed here) on the file at path.</summary>
+	internal static unsafe Velsalor.IniFile* SetIniPath(Velsalor.IniFile* file, string path)
+	{
+		InitString((RecordBuffer*)file);
+		IntPtr text = Marshal.StringToHGlobalAnsi(path);
+		get_at((RecordBuffer*)file, (sbyte*)text);
+		Marshal.FreeHGlobal(text);
+		return file;
 	}
 
 	internal static unsafe Velsalor.IniFile* GetIniFile(Velsalor.AppConfiguration* configuration)

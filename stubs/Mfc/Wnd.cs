@@ -220,6 +220,13 @@ internal partial class Module1
 {
 	internal static unsafe CWnd* WindowFromHandle(HWND__* hWnd) => WndMap.FromHandle((int)hWnd);
 
+	internal static unsafe CWnd* jee(HWND__* hWnd) => WndMap.FromHandle((int)hWnd);
+
+	internal static unsafe CWnd* jee(uint hWnd) => WndMap.FromHandle((int)hWnd);
+
+	/// <summary>CWnd::GetDlgCtrlID.</summary>
+	internal static unsafe int jfc(CWnd* self) => WindowTable.Get((int)self->m_hWnd)?.Id ?? 0;
+
 	internal static unsafe CWnd* GetDlgItem(CWnd* self, int nID)
 	{
 		var child = WindowTable.Child((int)self->m_hWnd, nID);

@@ -42,6 +42,54 @@ namespace std
 	/// <summary>basic_string&lt;char&gt;.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 28)]
 	internal struct RecordBuffer { }
+
+	// vector<SweepUnitData*> (src/Module1.13.cs): its allocator, aux container and holders, and
+	// its iterators (+0 the aux container, +4 the element pointer).
+	internal struct _Scalar_ptr_iterator_tag { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 1)]
+	internal struct Allocator { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct AllocatorRef { }
+
+	/// <summary>+0 the container it belongs to.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct _Aux_cont { }
+
+	/// <summary>+0 the aux container (a vector begins with it).</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct _Container_base_aux { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct AuxHolder { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct AuxHolderPtr { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct AuxIndex { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct Sentinel { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct Counter { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct _Iterator_base_secure { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct ListIterator { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct ElementIteratorBase { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct ByteIterator { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct ByteIteratorBase { }
 }
 
 internal partial class Module1
@@ -68,6 +116,18 @@ internal partial class Module1
 	internal static unsafe ATL.PackedHandle* AllocateElements(Allocator3* allocator, uint count)
 	{
 		return (ATL.PackedHandle*)@new(count * 4);
+	}
+
+	/// <summary>allocator&lt;SweepUnitData*&gt;::allocate.</summary>
+	internal static unsafe Velsalor.SweepUnitData** iiz(std.Allocator* allocator, uint count)
+	{
+		return (Velsalor.SweepUnitData**)@new(count * 4);
+	}
+
+	/// <summary>The const iterator's operator+= over 4-byte elements.</summary>
+	internal static unsafe void ijf(std.ListIterator* iterator, int _Off)
+	{
+		*(int*)((byte*)iterator + 4) += _Off * 4;
 	}
 
 	internal static unsafe void TidyDeallocate(PointerVector* vector)
@@ -167,6 +227,14 @@ internal partial class Module1
 		if (count >= 16) *(int*)((byte*)s + 4) = (int)dest;
 		*(int*)((byte*)s + 20) = count;
 		*(int*)((byte*)s + 24) = res;
+	}
+
+	/// <summary>basic_string::operator=(const char*).</summary>
+	internal static unsafe void get_at(RecordBuffer* s, sbyte* text)
+	{
+		int count = 0;
+		while (text[count] != 0) count++;
+		AssignChars(s, text, count);
 	}
 
 	/// <summary>basic_string::operator=(const basic_string&amp;).</summary>

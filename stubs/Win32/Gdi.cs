@@ -86,4 +86,10 @@ internal partial class Module1
 
 	/// <summary>COLOR_BTNFACE (15) and COLOR_BTNTEXT (18) of the standard scheme.</summary>
 	internal static uint GetSysColor(int nIndex) => nIndex == 15 ? 0xF0F0F0u : 0u;
+
+	internal static unsafe void* LoadBitmapA(HINSTANCE__* hInstance, uint lpBitmapName) => (void*)GdiHandles.New();
+
+	internal static unsafe void* CreateBitmap(int nWidth, int nHeight, uint nPlanes, uint nBitCount, void* lpBits) => (void*)GdiHandles.New();
+
+	internal static unsafe int DrawFrameControl(int hdc, tagRECT* lprc, uint uType, uint uState) => hdc != 0 ? 1 : 0;
 }

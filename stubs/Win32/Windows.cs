@@ -84,6 +84,8 @@ internal static unsafe class WindowTable
 			w.Pos = Math.Max(w.RangeMin, Math.Min(w.RangeMax, lParam));          // TBM_SETPOS
 			return 0;
 		}
+		// WM_USER and above mean what the window's class makes them: here, a progress bar's.
+		if (msg >= 0x0400 && w.ClassName != "msctls_progress32") return WndMap.Route(w, msg, wParam, lParam);
 		switch (msg)
 		{
 			case 0x000C: w.Text = Ansi((sbyte*)lParamPtr); return 1;                // WM_SETTEXT
@@ -169,6 +171,22 @@ internal partial class Module1
 	internal static unsafe int InvalidateRect(int hWnd, tagRECT* lpRect, int bErase) => UpdateWindow(hWnd);
 	internal static unsafe int InvalidateRect(HWND__* hWnd, tagRECT* lpRect, int bErase) => UpdateWindow((int)hWnd);
 	internal static unsafe int InvalidateRect(int hWnd, int lpRect, int bErase) => UpdateWindow(hWnd);
+	internal static unsafe int InvalidateRect(uint hWnd, int lpRect, int bErase) => UpdateWindow((int)hWnd);
+
+	internal static unsafe int InflateRect(tagRECT* lprc, int dx, int dy)
+	{
+		lprc->left -= dx;
+		lprc->top -= dy;
+		lprc->right += dx;
+		lprc->bottom += dy;
+		return 1;
+	}
+
+	internal static unsafe int CopyRect(tagRECT* lprcDst, tagRECT* lprcSrc)
+	{
+		*lprcDst = *lprcSrc;
+		return 1;
+	}
 
 	/// <summary>WM_DESTROY to the window, then to its children; then they leave the table.</summary>
 	internal static unsafe int DestroyWindow(int hWnd)
