@@ -63,13 +63,6 @@ internal partial class Module1
     return b;
   }
 
-  internal static unsafe VectorIterator* ResetIterator(VectorIterator* a)
-  {
-    *(int*)a = 0;
-    *(int*)((nint)a + 4) = 0;
-    return a;
-  }
-
   /// <summary>
   /// Both iterators must carry the same non-zero container word at offset 0. If they do not, the
   /// invalid-parameter handler runs before the positions are compared.
@@ -1031,12 +1024,6 @@ internal partial class Module1
       _invalid_parameter_noinfo();
     }
     return *(int*)((nint)a + 4) - *(int*)((nint)_Right + 4) >> 2;
-  }
-
-  internal static unsafe VectorIterator* AdvanceIterator(VectorIterator* a, int _Off)
-  {
-    AdvanceConstIterator((RangeIterator*)a, _Off);
-    return a;
   }
 
   /// <summary>

@@ -43,7 +43,7 @@ internal partial class Module1
 
     internal static unsafe void FreeAuxHolderPtr(std.AuxHolderPtr* a)
     {
-        delete(*(int*)a);
+        delete((void*)*(int*)a);
     }
 
     internal static unsafe std.ElementIteratorBase* GetRangeBegin(std.ElementVector* a, std.ElementIteratorBase* b)
@@ -107,7 +107,7 @@ internal partial class Module1
         }
         if (1073741823u < _Capacity)
         {
-            iiw();
+            ThrowLengthError();
         }
         Velsalor.SweepUnitData** ptr = iiz((std.Allocator*)((nint)a + 8), _Capacity);
         *(int*)((nint)a + 12) = (int)ptr;
@@ -125,7 +125,7 @@ internal partial class Module1
         uint num = (uint)(*(int*)((nint)a + 12));
         if (num != 0u)
         {
-            delete(num);
+            delete((void*)num);
         }
         *(int*)((nint)a + 12) = 0;
         *(int*)((nint)a + 16) = 0;
@@ -181,7 +181,7 @@ internal partial class Module1
 
     internal static unsafe void FreeAuxHolder(std.AuxHolder* a)
     {
-        delete(*(int*)a);
+        delete((void*)*(int*)a);
     }
 
     internal static unsafe std.Allocator* SelectAllocator(std.Allocator* a)

@@ -1,0 +1,35 @@
+// The tab button's message map and bitmaps (CSXButton of src/Module1.13.cs).
+internal partial class Module1
+{
+	private static unsafe AFX_MSGMAP* s_tabButtonMap;
+
+	/// <summary>The button draws itself; its map routes nothing the code handles.</summary>
+	internal static unsafe AFX_MSGMAP* ikx()
+	{
+		if (s_tabButtonMap == null)
+		{
+			s_tabButtonMap = MessageMaps.Build();
+		}
+		return s_tabButtonMap;
+	}
+
+	/// <summary>
+	/// Takes the bitmap resource nID (+116) of nWidth x nHeight (+124/+128) and, with bUseMask, a
+	/// monochrome mask of its crTransparentMask pixels (+120); the button repaints. The art is a
+	/// blank placeholder.
+	/// </summary>
+	internal static unsafe int ilc(CSXButton* a, uint nID, int nWidth, int nHeight, uint crTransparentMask, int bUseMask)
+	{
+		void* bitmap = LoadBitmapA(AfxFindResourceHandle((ushort)nID, 2), nID);
+		if (bitmap == null)
+		{
+			return 0;
+		}
+		*(int*)((nint)a + 116) = (int)bitmap;
+		*(int*)((nint)a + 120) = bUseMask != 0 ? (int)CreateBitmap(nWidth, nHeight, 1u, 1u, null) : 0;
+		*(int*)((nint)a + 124) = nWidth;
+		*(int*)((nint)a + 128) = nHeight;
+		InvalidateButton(a);
+		return 1;
+	}
+}
