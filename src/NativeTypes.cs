@@ -103,11 +103,47 @@ namespace Hardware.Spectrometer
 	internal struct SpectrometerBase { }
 }
 
-/// <summary>A static text with its own colours and blinking (src/Module1.2.cs; the control-unit
-/// panel of src/Module1.3.cs holds some).</summary>
-[StructLayout(LayoutKind.Sequential, Size = 124)]
+/// <summary>A static text with its own colours and blinking (src/Module1.2.cs; its blink timer
+/// and the parent it notifies, +152/+156, in src/Module1.3.cs).</summary>
+[StructLayout(LayoutKind.Sequential, Size = 160)]
 internal struct CColorStaticST { }
 
 /// <summary>The transit-time correction record (src/Module1.14.cs, src/Module1.13.cs).</summary>
 [StructLayout(LayoutKind.Sequential, Size = 20)]
 internal struct TransitTimeCorrectionData { }
+
+// Control-unit panel, profile curve, correction and comment dialogs, DIB (src/Module1.3.cs).
+
+/// <summary>The streak camera's control-unit panel: the camera status (Velsalor.tagOptoStatus) at
+/// +120, unit data at +202/+718/+1236, the poll thread's run flag at +1240, +1248 set while
+/// active.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 1252)]
+internal struct CControlUnitDlg { }
+
+/// <summary>A profile curve: 2048 float samples at +8, data range +8200/+8204, owner window
+/// +8208, plot rectangle +8212, selected range +8228/+8232, scale +8236..+8242, calibration +8280,
+/// axis calibration +10976, pixels per unit (float) +13660.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 13664)]
+internal struct CCurve { }
+
+/// <summary>The correction dialog: the limit check state +124, controls at +132 and +216, the
+/// limit check box +376.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 380)]
+internal struct CCorrection { }
+
+/// <summary>The comment dialog: the comment (CString) at +116.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 120)]
+internal struct CCommentDlg { }
+
+/// <summary>A command; its id at +208.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 212)]
+internal struct CCommand { }
+
+/// <summary>A device-independent bitmap (CreateDib's 84 bytes; the image document holds one at
+/// +3784); +0 names its runtime class.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 84)]
+internal struct CDib { }
+
+/// <summary>A TIFF directory entry: id, type, count, value.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 12)]
+internal struct TIFF_TAG { }

@@ -1,7 +1,14 @@
 // Stand-in for MFC's global state and helpers: the module state (the current app at +4), the
-// handle maps for device contexts and GDI objects, resource lookup and the exception helpers.
+// handle maps for device contexts and GDI objects, resource lookup, worker threads and the
+// exception helpers.
 using System;
 using System.Collections.Generic;
+
+/// <summary>The threads AfxBeginThread started.</summary>
+internal static class WinThreads
+{
+	internal static readonly List<System.Threading.Thread> Started = new List<System.Threading.Thread>();
+}
 
 internal partial class Module1
 {
@@ -47,6 +54,24 @@ internal partial class Module1
 		self->m_hObject = hObject;
 		s_gdiObjects[(int)hObject] = (IntPtr)self;
 		return 1;
+	}
+
+	internal static unsafe int jdy(CGdiObject* self, void* hObject) => AttachGdiObject(self, hObject);
+
+	/// <summary>AfxBeginThread: a worker thread running pfnThreadProc(pParam); it does not keep the
+	/// process alive. The CWinThread keeps at +0 its index in WinThreads.Started.</summary>
+	internal static unsafe CWinThread* AfxBeginThread(delegate*<void*, uint> pfnThreadProc, void* pParam)
+	{
+		IntPtr proc = (IntPtr)pfnThreadProc, param = (IntPtr)pParam;
+		var thread = new System.Threading.Thread(() => ((delegate*<void*, uint>)proc)((void*)param)) { IsBackground = true };
+		var winThread = (CWinThread*)NativeHeap.Alloc(64);
+		lock (WinThreads.Started)
+		{
+			*(int*)winThread = WinThreads.Started.Count;
+			WinThreads.Started.Add(thread);
+		}
+		thread.Start();
+		return winThread;
 	}
 
 	internal static void AfxTryCleanup() { }

@@ -93,6 +93,26 @@ internal partial class Module1
 
 	internal static unsafe void EmptyText(TextBuffer* str) => CStringData.Release(str);
 
+	/// <summary>CString::operator=(LPCSTR): new characters holding a copy of psz.</summary>
+	internal static unsafe void jdf(PackedHandle* str, sbyte* psz)
+	{
+		int n = 0;
+		while (psz[n] != 0) n++;
+		sbyte* data = CStringData.Make(psz, n);
+		CStringData.Release(str);
+		*(int*)str = (int)data;
+	}
+
+	/// <summary>CString::Compare (strcmp): below, at or above zero as the string sorts before,
+	/// with or after psz.</summary>
+	internal static unsafe int jff(PackedHandle* str, sbyte* psz)
+	{
+		byte empty = 0;
+		byte* a = *(int*)str == 0 ? &empty : (byte*)*(int*)str, b = (byte*)psz;
+		while (*a != 0 && *a == *b) { a++; b++; }
+		return *a - *b;
+	}
+
 	internal static unsafe int GetTextLength(TextBuffer* str) => CStringData.Length(str);
 
 	internal static unsafe sbyte* GetTextData(TextBuffer* str) => (sbyte*)*(int*)str;

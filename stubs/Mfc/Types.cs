@@ -47,13 +47,15 @@ internal unsafe struct CScrollBar
 	internal HWND__* m_hWnd { get => (HWND__*)hWnd; set => hWnd = (int)value; }
 }
 
-/// <summary>m_bSaveAndValidate at +0, m_pDlgWnd at +4.</summary>
+/// <summary>m_bSaveAndValidate at +0, m_pDlgWnd at +4, m_hWndLastControl at +8.</summary>
 [StructLayout(LayoutKind.Explicit, Size = 12)]
 internal unsafe struct CDataExchange
 {
 	[FieldOffset(0)] internal int m_bSaveAndValidate;
 	[FieldOffset(4)] private int dlgWnd;
 	internal CWnd* m_pDlgWnd { get => (CWnd*)dlgWnd; set => dlgWnd = (int)value; }
+	[FieldOffset(8)] private int lastControl;
+	internal HWND__* m_hWndLastControl { get => (HWND__*)lastControl; set => lastControl = (int)value; }
 }
 
 /// <summary>Opaque: +0 is the index of the map in MessageMaps.</summary>

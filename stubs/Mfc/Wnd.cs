@@ -147,6 +147,9 @@ internal static unsafe class MessageMaps
 	}
 }
 
+/// <summary>CDataExchange::Fail: the exchange stops and UpdateData gives FALSE.</summary>
+internal sealed class DataExchangeFailure : Exception { }
+
 internal static unsafe class WndMap
 {
 	/// <summary>The window procedure of every window: the message goes to the owner's message map.</summary>
@@ -208,6 +211,28 @@ internal partial class Module1
 
 	internal static unsafe CWnd* GetDialogItem(CWnd* self, int nID) => GetDlgItem(self, nID);
 
+	internal static unsafe CWnd* jdc(CWnd* self, int nID) => GetDlgItem(self, nID);
+
+	internal static unsafe int jcy(CWnd* self, int bEnable) => EnableWindow(self, bEnable);
+
+	/// <summary>CWnd::ShowWindow.</summary>
+	internal static unsafe int jdz(CWnd* self, int nCmdShow) => SetControlState(self, nCmdShow);
+
+	/// <summary>CDialog::OnInitDialog.</summary>
+	internal static unsafe int jdj(CDialog* self) => InitDialogBase(self);
+
+	/// <summary>CWnd::SetActiveWindow: returns the window that was active.</summary>
+	internal static unsafe CWnd* jdr(CWnd* self) => WndMap.FromHandle(SetActiveWindow((int)self->m_hWnd));
+
+	/// <summary>CWnd::SubclassDlgItem: the object becomes the owner of the parent's control nID.</summary>
+	internal static unsafe int jfh(CWnd* self, uint nID, CWnd* pParent)
+	{
+		var child = WindowTable.Child((int)pParent->m_hWnd, (int)nID);
+		if (child == null) return 0;
+		WndMap.Attach(self, child.Handle);
+		return 1;
+	}
+
 	internal static unsafe int EnableWindow(CWnd* self, int bEnable) => EnableWindow(self->m_hWnd, bEnable);
 
 	internal static unsafe void EnableControl(CWnd* self, int bEnable) => EnableWindow(self->m_hWnd, bEnable);
@@ -219,13 +244,41 @@ internal partial class Module1
 
 	internal static unsafe int jds(CWnd* self) => CallDefault(self);
 
+	/// <summary>CDataExchange::PrepareCtrl: the dialog's control nIDC, kept as the last control.</summary>
+	private static unsafe Win32Window PrepareCtrl(CDataExchange* pDX, int nIDC)
+	{
+		var child = WindowTable.Child((int)pDX->m_pDlgWnd->m_hWnd, nIDC);
+		if (child == null) throw new InvalidOperationException("dialog has no control " + nIDC);
+		pDX->m_hWndLastControl = (HWND__*)child.Handle;
+		return child;
+	}
+
 	/// <summary>DDX_Control: on the first exchange the member is attached to the dialog's control.</summary>
 	internal static unsafe void DDX_Control(CDataExchange* pDX, int nIDC, CWnd* rControl)
 	{
 		if (rControl->m_hWnd != null) return;
-		var child = WindowTable.Child((int)pDX->m_pDlgWnd->m_hWnd, nIDC);
-		if (child == null) throw new InvalidOperationException("dialog has no control " + nIDC);
-		WndMap.Attach(rControl, child.Handle);
+		WndMap.Attach(rControl, PrepareCtrl(pDX, nIDC).Handle);
+	}
+
+	/// <summary>DDX_Text for a CString: the control's text to the member when saving, else the
+	/// member to the control.</summary>
+	internal static unsafe void DDX_Text(CDataExchange* pDX, int nIDC, PackedHandle* value)
+	{
+		var child = PrepareCtrl(pDX, nIDC);
+		if (pDX->m_bSaveAndValidate != 0) CStringData.Set(value, child.Text);
+		else child.Text = CStringData.Get(value);
+	}
+
+	/// <summary>DDV_MaxChars: a longer text is refused on saving (MFC's message, then the exchange
+	/// fails); otherwise the last control is limited to nChars (EM_LIMITTEXT).</summary>
+	internal static unsafe void DDV_MaxChars(CDataExchange* pDX, PackedHandle* value, int nChars)
+	{
+		if (pDX->m_bSaveAndValidate != 0 && CStringData.Length(value) > nChars)
+		{
+			MessageBoxLog.Answer("Please enter no more than " + nChars + " characters.", 0x30u);
+			throw new DataExchangeFailure();
+		}
+		SendMessageA(pDX->m_hWndLastControl, 0x00C5u, (uint)nChars, 0);
 	}
 
 	/// <summary>CWnd::UpdateData: the class's DoDataExchange in the given direction.</summary>
@@ -236,7 +289,14 @@ internal partial class Module1
 		CDataExchange dx = default;
 		dx.m_bSaveAndValidate = bSaveAndValidate;
 		dx.m_pDlgWnd = self;
-		cls.DoDataExchange(self, &dx);
+		try
+		{
+			cls.DoDataExchange(self, &dx);
+		}
+		catch (DataExchangeFailure)
+		{
+			return 0;
+		}
 		return 1;
 	}
 

@@ -190,4 +190,6 @@ internal partial class Module1
 
 	/// <summary>&lt;cmath&gt;'s pow(double, int).</summary>
 	internal static double fjj(double x, int y) => System.Math.Pow(x, y);
+
+	internal static double ceil(double x) => System.Math.Ceiling(x);
 }

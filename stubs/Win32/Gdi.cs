@@ -31,6 +31,10 @@ internal partial class Module1
 
 	internal static unsafe void* CreateSolidBrush(uint color) => (void*)GdiHandles.New();
 
+	internal static unsafe void* CreatePen(int iStyle, int cWidth, uint color) => (void*)GdiHandles.New();
+
+	internal static unsafe void* CreateFontA(int cHeight, int cWidth, int cEscapement, int cOrientation, int cWeight, byte bItalic, byte bUnderline, byte bStrikeOut, byte iCharSet, byte iOutPrecision, byte iClipPrecision, byte iQuality, byte iPitchAndFamily, sbyte* pszFaceName) => (void*)GdiHandles.New();
+
 	private static readonly Dictionary<int, int> s_stockObjects = new Dictionary<int, int>();
 
 	/// <summary>One handle per stock object (5 is the hollow brush).</summary>

@@ -19,6 +19,7 @@ internal sealed class Win32Window
 	internal bool Visible = true;
 	internal int Check;
 	internal readonly List<string> Items = new List<string>();
+	internal readonly List<int> ItemData = new List<int>();
 	internal int CurSel = -1;
 	internal int RangeMin;
 	internal int RangeMax = 100;
@@ -88,10 +89,11 @@ internal static unsafe class WindowTable
 			case 0x00F7: { int old = w.Image; w.Image = lParam; return old; }     // BM_SETIMAGE
 			case 0x00B1: return 0;                                                // EM_SETSEL
 			case 0x00C5: w.Limit = (int)wParam; return 0;                         // EM_LIMITTEXT
-			case 0x0143: case 0x0180: w.Items.Add(Ansi((sbyte*)lParamPtr)); return w.Items.Count - 1; // CB_/LB_ADDSTRING
+			case 0x0143: case 0x0180: w.Items.Add(Ansi((sbyte*)lParamPtr)); w.ItemData.Add(0); return w.Items.Count - 1; // CB_/LB_ADDSTRING
 			case 0x0144: case 0x0182:                                            // CB_/LB_DELETESTRING
 				if (wParam >= (uint)w.Items.Count) return -1;
 				w.Items.RemoveAt((int)wParam);
+				w.ItemData.RemoveAt((int)wParam);
 				if (w.CurSel >= w.Items.Count) w.CurSel = -1;
 				return w.Items.Count;
 			case 0x0146: case 0x018B: return w.Items.Count;                       // CB_/LB_GETCOUNT
@@ -99,7 +101,12 @@ internal static unsafe class WindowTable
 			case 0x0148: case 0x0189:                                             // CB_/LB_GETLBTEXT
 				if (wParam >= (uint)w.Items.Count) return -1;
 				return CopyAnsi(w.Items[(int)wParam], (sbyte*)lParamPtr, w.Items[(int)wParam].Length + 1);
-			case 0x014B: case 0x0184: w.Items.Clear(); w.CurSel = -1; return 0;   // CB_/LB_RESETCONTENT
+			case 0x014B: case 0x0184: w.Items.Clear(); w.ItemData.Clear(); w.CurSel = -1; return 0; // CB_/LB_RESETCONTENT
+			case 0x0150: return wParam < (uint)w.ItemData.Count ? w.ItemData[(int)wParam] : -1; // CB_GETITEMDATA
+			case 0x0151:                                                          // CB_SETITEMDATA
+				if (wParam >= (uint)w.ItemData.Count) return -1;
+				w.ItemData[(int)wParam] = lParam;
+				return 0;
 			case 0x014E: case 0x0186:                                             // CB_/LB_SETCURSEL
 				w.CurSel = wParam < (uint)w.Items.Count ? (int)wParam : -1;
 				return w.CurSel;
@@ -242,6 +249,50 @@ internal partial class Module1
 		s_capture = 0;
 		return 1;
 	}
+
+	/// <summary>The scroll bar's range (a control's own, SB_CTL, as any other bar).</summary>
+	internal static unsafe int SetScrollRange(int hWnd, int nBar, int nMinPos, int nMaxPos, int bRedraw)
+	{
+		var w = WindowTable.Get(hWnd);
+		if (w == null) return 0;
+		w.RangeMin = nMinPos;
+		w.RangeMax = nMaxPos;
+		return 1;
+	}
+
+	internal static unsafe int SetScrollPos(int hWnd, int nBar, int nPos, int bRedraw)
+	{
+		var w = WindowTable.Get(hWnd);
+		if (w == null) return 0;
+		int old = w.Pos;
+		w.Pos = nPos;
+		return old;
+	}
+
+	/// <summary>There is no message queue: the message is delivered at once.</summary>
+	internal static unsafe int PostMessageA(int hWnd, uint Msg, uint wParam, int lParam)
+	{
+		if (WindowTable.Get(hWnd) == null) return 0;
+		WindowTable.Send(hWnd, Msg, wParam, (IntPtr)lParam);
+		return 1;
+	}
+
+	private static int s_active;
+
+	/// <summary>The window that was active gets WM_ACTIVATE (WA_INACTIVE), the new one WM_ACTIVATE
+	/// (WA_ACTIVE); returns the one that was active.</summary>
+	internal static unsafe int SetActiveWindow(int hWnd)
+	{
+		int previous = s_active;
+		if (hWnd == previous || WindowTable.Get(hWnd) == null) return previous;
+		s_active = hWnd;
+		if (previous != 0) WindowTable.Send(previous, 0x0006, 0, (IntPtr)hWnd);
+		WindowTable.Send(hWnd, 0x0006, 1, (IntPtr)previous);
+		return previous;
+	}
+
+	/// <summary>kernel32's Sleep.</summary>
+	internal static void Sleep(uint dwMilliseconds) => System.Threading.Thread.Sleep((int)dwMilliseconds);
 
 	internal static unsafe int KillTimer(int hWnd, uint uIDEvent) => WindowTable.Get(hWnd)?.Timers.Remove(uIDEvent) == true ? 1 : 0;
 }
