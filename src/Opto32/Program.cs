@@ -12,6 +12,7 @@ namespace Opto32
 		private static int Main()
 		{
 			Application.EnableVisualStyles();
+			Module1.InitDibClass();
 			COpto32App* app = CreateApp();
 			using (var splash = new FormSplashScreen())
 			{
@@ -35,13 +36,15 @@ namespace Opto32
 		}
 
 		/// <summary>Links the streak camera, shows it on the splash screen and keeps it in the app
-		/// (+6420, where the app's functions read it).</summary>
+		/// (+6420, where the app's functions read it) with its status (+1492: the units present,
+		/// their types at +1536/+1538).</summary>
 		internal static Velsalor.StreakCamera* LinkCamera(COpto32App* app, FormSplashScreen splash)
 		{
 			Velsalor.StreakCamera* camera = Module1.GetCamera();
 			splash.Initialize(camera);
 			Application.DoEvents();
 			*(int*)((byte*)app + 6420) = (int)camera;
+			Module1.GetStatus(camera, (Velsalor.tagOptoStatus*)((byte*)app + 1492));
 			return camera;
 		}
 
