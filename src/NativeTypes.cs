@@ -111,3 +111,18 @@ internal struct CColorStaticST { }
 /// <summary>The transit-time correction record (src/Module1.14.cs, src/Module1.13.cs).</summary>
 [StructLayout(LayoutKind.Sequential, Size = 20)]
 internal struct TransitTimeCorrectionData { }
+
+// The vertical profile window and the uniformity dialog (src/Module1.14.cs).
+/// <summary>+84 the image document, +96/+104 the first and last position, +116 a flag, +124 the
+/// dirty flag, +5488.. the Gaussian fit (area, centre, sigma, baseline), +5644 the lock.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 5672)]
+internal struct CVProfile32Doc { }
+
+/// <summary>+84 the document, +112 the display mode, +116 log scale, +124/+126 the scale's 1-2-5
+/// mantissa and exponent, +128/+130 the log decades and exponent, +136 the offset, +144/+146 the
+/// selection, +148/+152/+156 the drag (button down, moved, mode), +158/+160 the range shown.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 360)]
+internal struct CVProfile32View { }
+
+[StructLayout(LayoutKind.Sequential, Size = 116)]
+internal struct CUniformityDlg { }

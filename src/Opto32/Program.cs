@@ -5,13 +5,15 @@ using System.Windows.Forms;
 namespace Opto32
 {
 	/// <summary>The start: the app object made current in the module state, the camera linked while
-	/// the splash screen shows, the configuration, and the pixel size asked for when none is set.</summary>
+	/// the splash screen shows, the configuration, and the pixel size asked for when none is set;
+	/// at the end the trigger setup is kept in the configuration.</summary>
 	internal static unsafe class Program
 	{
 		[STAThread]
 		private static int Main()
 		{
 			Application.EnableVisualStyles();
+			Module1.InitUniformityDlgClass();
 			COpto32App* app = CreateApp();
 			using (var splash = new FormSplashScreen())
 			{
@@ -21,16 +23,19 @@ namespace Opto32
 				splash.Close();
 			}
 			LoadPixelSize(app, form => form.ShowDialog());
+			Module1.WriteTriggerSetup(Module1.GetConfiguration(), Module1.GetTriggerSetup(app));
 			return 0;
 		}
 
-		/// <summary>The app object on the native heap, current app of the MFC module state.</summary>
+		/// <summary>The app object on the native heap, current app of the MFC module state, with
+		/// the trigger setup the configuration keeps.</summary>
 		internal static COpto32App* CreateApp()
 		{
 			var app = (COpto32App*)Module1.@new((uint)sizeof(COpto32App));
 			Module1.AfxGetModuleState()->m_pCurrentWinApp = (CWinApp*)app;
 			Module1.ResetCalibration(&app->m_horizontalCalibration);
 			Module1.ResetCalibration(&app->m_verticalCalibration);
+			Module1.ReadTriggerSetup(Module1.GetConfiguration(), Module1.GetTriggerSetup(app));
 			return app;
 		}
 
