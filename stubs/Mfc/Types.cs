@@ -92,11 +92,14 @@ internal unsafe struct CRuntimeClass
 	internal CRuntimeClass* m_pNextClass { get => (CRuntimeClass*)nextClass; set => nextClass = (int)value; }
 }
 
-[StructLayout(LayoutKind.Explicit, Size = 8)]
+/// <summary>+4 the output DC, +8 the attribute DC.</summary>
+[StructLayout(LayoutKind.Explicit, Size = 16)]
 internal unsafe struct CDC
 {
 	[FieldOffset(4)] private int hDC;
 	internal HDC__* m_hDC { get => (HDC__*)hDC; set => hDC = (int)value; }
+	[FieldOffset(8)] private int hAttribDC;
+	internal HDC__* m_hAttribDC { get => (HDC__*)hAttribDC; set => hAttribDC = (int)value; }
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 8)]
