@@ -68,21 +68,20 @@ internal static unsafe class DocTemplates
 	}
 
 	/// <summary>CFrameWnd::CreateView and CView::OnInitialUpdate: the view joined to the document,
-	/// its window made from the create structure its PreCreateWindow fills (style +32, class
-	/// +40), WM_CREATE, then the first update.</summary>
+	/// its window made with the class and style its PreCreateWindow sets (+40, +32), then the
+	/// first update.</summary>
 	internal static CView* CreateView(CRuntimeClass* viewClass, CDocument* document, int parent)
 	{
 		var view = (CView*)RuntimeClasses.CreateObject(viewClass);
 		view->m_pDocument = document;
 		var cls = WndClass.Of(view);
-		var cs = (tagCREATESTRUCTA*)NativeHeap.Alloc(48);
+		var cs = (tagCREATESTRUCTA*)NativeHeap.Alloc((uint)sizeof(tagCREATESTRUCTA));
 		*(int*)((byte*)cs + 12) = parent;
 		*(uint*)((byte*)cs + 32) = 0x50000000u;
-		if ((cls?.PreCreateWindow != null ? cls.PreCreateWindow(view, cs) : Module1.jgx(view, cs)) == 0) return null;
-		var w = WindowTable.Create(parent, 0xE900, WindowTable.Ansi((sbyte*)*(int*)((byte*)cs + 40)), "", *(uint*)((byte*)cs + 32));
-		WndMap.Attach((CWnd*)view, w.Handle);
-		WindowTable.Send(w.Handle, 0x0001, 0, (IntPtr)cs);
+		int created = (cls?.PreCreateWindow != null ? cls.PreCreateWindow(view, cs) : Module1.jgx(view, cs)) == 0 ? 0
+			: WndMap.CreateWindow((CWnd*)view, parent, WindowTable.Ansi((sbyte*)*(int*)((byte*)cs + 40)), "", *(uint*)((byte*)cs + 32));
 		NativeHeap.Free(cs);
+		if (created == 0) return null;
 		if (cls?.OnInitialUpdate != null) cls.OnInitialUpdate(view);
 		else Module1.InvalidateRect(view->m_hWnd, null, 1);
 		return view;
