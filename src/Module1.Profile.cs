@@ -1,30 +1,43 @@
-// The horizontal profile window as the framework sees it (its document's runtime class, the
-// view's window class and message map), and the document and view functions src/Module1.4.cs
-// and Module1.5.cs call but do not hold.
+// The horizontal profile window's parts that src/Module1.4.cs and Module1.5.cs call but do not
+// hold: its document and view classes (runtime classes, constructors, message maps), the position
+// under the mouse, the mouse selection, the rescale after a linear/log switch and the 'D' key;
+// and the gamma dialog's message map.
 using System;
 
 internal partial class Module1
 {
+	internal static readonly unsafe WndClass HProfileDocClass = new WndClass("CHProfile32Doc")
+	{
+		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CHProfile32Doc*, AFX_MSGMAP*>)&GetDocumentMessageMap,
+		OnNewDocument = (delegate*<void*, int>)(delegate*<CHProfile32Doc*, int>)&IsDocumentModified,
+	};
+
 	internal static readonly unsafe WndClass HProfileViewClass = new WndClass("CHProfile32View")
 	{
 		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CHProfile32View*, AFX_MSGMAP*>)&GetViewMessageMap,
 		PreCreateWindow = (delegate*<void*, tagCREATESTRUCTA*, int>)(delegate*<CHProfile32View*, tagCREATESTRUCTA*, int>)&PreCreateWindow,
+		OnInitialUpdate = (delegate*<void*, void>)(delegate*<CHProfile32View*, void>)&ResetViewState,
 	};
 
-	private static readonly unsafe RuntimeClass s_hprofileDocClass = new RuntimeClass("CHProfile32Doc", 5672, &CreateProfileDocument, jgr());
-	private static unsafe AFX_MSGMAP* s_hprofileDocMap;
-	private static unsafe AFX_MSGMAP* s_hprofileViewMap;
+	private static unsafe CRuntimeClass* s_hProfileDocClass;
+	private static unsafe CRuntimeClass* s_hProfileViewClass;
+	private static unsafe AFX_MSGMAP* s_hProfileDocMap;
+	private static unsafe AFX_MSGMAP* s_hProfileViewMap;
 	private static unsafe AFX_MSGMAP* s_gammaMap;
 
-	/// <summary>RUNTIME_CLASS(CHProfile32Doc).</summary>
-	internal static unsafe CRuntimeClass* fus() => s_hprofileDocClass.Native;
+	/// <summary>CHProfile32Doc's runtime class: created by CreateProfileDocument, based on
+	/// CDocument (GetDocumentRuntimeClass).</summary>
+	internal static unsafe CRuntimeClass* fus() => s_hProfileDocClass != null ? s_hProfileDocClass : (s_hProfileDocClass = RuntimeClasses.Define("CHProfile32Doc", 5672, &CreateProfileDocument, GetDocumentRuntimeClass()));
 
-	/// <summary>The document's constructor: its lock (+5644), and the series and marker switches
-	/// that ToggleSeries*/ToggleMarker* keep in the configuration; a series that is off has no
-	/// values (-1).</summary>
+	/// <summary>CHProfile32View's runtime class: created by CreateProfileView, based on CView.</summary>
+	internal static unsafe CRuntimeClass* GetHProfileViewClass() => s_hProfileViewClass != null ? s_hProfileViewClass : (s_hProfileViewClass = RuntimeClasses.Define("CHProfile32View", 384, &CreateProfileView, GetViewRuntimeClass2()));
+
+	/// <summary>CHProfile32Doc's constructor: the series and marker switches that
+	/// ToggleSeries*/ToggleMarker* keep in the configuration; a series that is off has no values
+	/// (-1).</summary>
 	internal static unsafe CHProfile32Doc* fuv(CHProfile32Doc* document)
 	{
-		InitializeCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)document + 5644));
+		HProfileDocClass.Construct(document);
 		Velsalor.AppConfiguration* configuration = GetConfiguration();
 		*(int*)((byte*)document + 5524) = ReadProfileSwitch(configuration, "SeriesOne");
 		*(int*)((byte*)document + 5528) = ReadProfileSwitch(configuration, "SeriesTwo");
@@ -41,20 +54,8 @@ internal partial class Module1
 		return document;
 	}
 
-	internal static unsafe AFX_MSGMAP* fva()
-	{
-		if (s_hprofileDocMap == null)
-		{
-			s_hprofileDocMap = MessageMaps.Build();
-		}
-		return s_hprofileDocMap;
-	}
-
-	/// <summary>The 'D' key: the document's flag (+116), as ToggleDocumentFlag switches it.</summary>
-	internal static unsafe void fvo(CHProfile32Doc* document) => ToggleDocumentFlag(document);
-
-	/// <summary>The view's constructor: its class, the linear scale 1×10² of ResetLinearDefaults,
-	/// one log decade, no selection.</summary>
+	/// <summary>CHProfile32View's constructor: no selection, the linear scale 1×10^2 with offset 0
+	/// (ResetLinearDefaults' defaults), one log decade.</summary>
 	internal static unsafe CHProfile32View* fwa(CHProfile32View* view)
 	{
 		HProfileViewClass.Construct(view);
@@ -66,22 +67,27 @@ internal partial class Module1
 		return view;
 	}
 
-	/// <summary>Keys, the mouse selection drag and the size reach the view; WM_INITIALUPDATE
-	/// reaches its OnInitialUpdate (ResetViewState), as CView's map does.</summary>
+	internal static unsafe AFX_MSGMAP* fva() => s_hProfileDocMap != null ? s_hProfileDocMap : (s_hProfileDocMap = MessageMaps.Build());
+
+	internal static unsafe AFX_MSGMAP* ftm() => s_gammaMap != null ? s_gammaMap : (s_gammaMap = MessageMaps.Build());
+
 	internal static unsafe AFX_MSGMAP* fwe()
 	{
-		if (s_hprofileViewMap == null)
+		if (s_hProfileViewMap == null)
 		{
-			s_hprofileViewMap = MessageMaps.Build(
+			s_hProfileViewMap = MessageMaps.Build(
+				MsgMapEntry.Mouse(0x0201, (delegate*<void*, uint, CPoint, void>)(delegate*<CHProfile32View*, uint, CPoint, void>)&StartSelectionDrag),
+				MsgMapEntry.Mouse(0x0200, (delegate*<void*, uint, CPoint, void>)(delegate*<CHProfile32View*, uint, CPoint, void>)&OnSelectionMouseMove),
+				MsgMapEntry.Mouse(0x0202, (delegate*<void*, uint, CPoint, void>)(delegate*<CHProfile32View*, uint, CPoint, void>)&FinishSelectionDrag),
 				MsgMapEntry.Key(0x0100, (delegate*<void*, uint, uint, uint, void>)(delegate*<CHProfile32View*, uint, uint, uint, void>)&OnArrowKeyDown),
 				MsgMapEntry.Key(0x0101, (delegate*<void*, uint, uint, uint, void>)(delegate*<CHProfile32View*, uint, uint, uint, void>)&OnShortcutKeyUp),
-				MsgMapEntry.Mouse(0x0201, (delegate*<void*, uint, CPoint, void>)(delegate*<CHProfile32View*, uint, CPoint, void>)&StartSelectionDrag),
-				MsgMapEntry.Mouse(0x0202, (delegate*<void*, uint, CPoint, void>)(delegate*<CHProfile32View*, uint, CPoint, void>)&FinishSelectionDrag),
-				MsgMapEntry.Size((delegate*<void*, uint, int, int, void>)(delegate*<CHProfile32View*, uint, int, int, void>)&OnViewResize),
-				MsgMapEntry.Message0(0x0364, (delegate*<void*, void>)(delegate*<CHProfile32View*, void>)&ResetViewState));
+				MsgMapEntry.Size((delegate*<void*, uint, int, int, void>)(delegate*<CHProfile32View*, uint, int, int, void>)&OnViewResize));
 		}
-		return s_hprofileViewMap;
+		return s_hProfileViewMap;
 	}
+
+	/// <summary>The 'D' key: the document's flag (+116), as its ToggleDocumentFlag switches it.</summary>
+	internal static unsafe void fvo(CHProfile32Doc* document) => ToggleDocumentFlag(document);
 
 	/// <summary>After a switch between linear and log: on the log scale the offset is the axis'
 	/// lowest decade, 10^(+106), as Lower/RaiseVerticalOffset keep it.</summary>
@@ -93,48 +99,50 @@ internal partial class Module1
 		}
 	}
 
-	/// <summary>The profile position under a point: the shown range (+138..+140) spans the client
-	/// area's width.</summary>
+	/// <summary>The profile position under a point: the client area's width spans the range shown
+	/// (+138 to +140) from left to right.</summary>
 	internal static unsafe int fwi(CHProfile32View* view, CPoint point)
 	{
 		tagRECT client;
 		GetClientRect((HWND__*)*(int*)((byte*)view + 32), &client);
-		short first = *(short*)((byte*)view + 138);
-		if (client.right <= 0)
-		{
-			return first;
-		}
-		return first + (int)Math.Round((double)point.x * (*(short*)((byte*)view + 140) - first) / client.right);
+		short start = *(short*)((byte*)view + 138);
+		short end = *(short*)((byte*)view + 140);
+		return client.right <= 0 ? start : start + (int)Math.Round((double)point.x * (end - start) / client.right);
 	}
 
-	/// <summary>After a selection drag: the document's markers changed, so it is modified.</summary>
-	internal static unsafe void fwx(CHProfile32View* view) => SetModifiedFlag((CDocument*)*(int*)((byte*)view + 84), 1);
+	/// <summary>After a drag the selection is new: the document's profile is due to be analysed
+	/// again (its dirty flag, as MarkHProfileDirty sets it).</summary>
+	internal static unsafe void fwx(CHProfile32View* view)
+	{
+		*(int*)(*(int*)((byte*)view + 84) + 124) = 1;
+	}
 
-	/// <summary>WM_LBUTTONDOWN: a drag starts (+128, +132) that FinishSelectionDrag ends. On a
-	/// marker (HitTestMarker) it moves the selection (1) or its end (2); elsewhere (0) a new
-	/// selection starts at the point.</summary>
+	/// <summary>A press starts a drag: on a marker (HitTestMarker) the selection moves (1) or its
+	/// end does (2); elsewhere a new selection starts at the point (0). The view takes the mouse
+	/// until the release (FinishSelectionDrag).</summary>
 	internal static unsafe void StartSelectionDrag(CHProfile32View* view, uint nFlags, CPoint point)
 	{
-		int position = fwi(view, point);
-		short mode = HitTestMarker(view, (short)position);
+		short position = (short)fwi(view, point);
+		short mode = HitTestMarker(view, position);
 		if (mode == 0)
 		{
-			*(short*)((byte*)view + 124) = (short)position;
-			*(short*)((byte*)view + 126) = (short)position;
+			*(short*)((byte*)view + 124) = position;
+			*(short*)((byte*)view + 126) = position;
 		}
 		*(short*)((byte*)view + 136) = mode;
 		*(short*)((byte*)view + 128) = 1;
-		*(int*)((byte*)view + 132) = 1;
+		*(int*)((byte*)view + 132) = 0;
 		CaptureMouse((CWnd*)view);
 		OnMouseDownDefault((CWnd*)view, nFlags, point);
 	}
 
-	internal static unsafe AFX_MSGMAP* ftm()
+	/// <summary>A move with the button down makes the press a drag.</summary>
+	internal static unsafe void OnSelectionMouseMove(CHProfile32View* view, uint nFlags, CPoint point)
 	{
-		if (s_gammaMap == null)
+		if (*(short*)((byte*)view + 128) == 1)
 		{
-			s_gammaMap = MessageMaps.Build();
+			*(int*)((byte*)view + 132) = 1;
 		}
-		return s_gammaMap;
+		jds((CWnd*)view);
 	}
 }

@@ -104,14 +104,116 @@ namespace Hardware.Spectrometer
 	internal struct SpectrometerBase { }
 }
 
-/// <summary>A static text with its own colours and blinking (src/Module1.2.cs; the control-unit
-/// panel of src/Module1.3.cs holds some).</summary>
-[StructLayout(LayoutKind.Sequential, Size = 124)]
+/// <summary>A static text with its own colours and blinking (src/Module1.2.cs; src/Module1.3.cs sets
+/// its blink timer and the parent it notifies). +84 blink timer id, +88 text colour, +92/+96 blink text
+/// colours, +100 background colour, +104/+108 blink background colours, +112/+116 text/background
+/// blinking, +120/+124 their blink phases, +128/+136/+144 the background brushes, +152 parent,
+/// +156 its message.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 160)]
 internal struct CColorStaticST { }
 
 /// <summary>The transit-time correction record (src/Module1.14.cs, src/Module1.13.cs).</summary>
 [StructLayout(LayoutKind.Sequential, Size = 20)]
 internal struct TransitTimeCorrectionData { }
+
+// Calibration dialog, colour dialog, colour label and child frame (src/Module1.2.cs).
+
+/// <summary>The colour dialog: sliders +116 (1467) and +200 (1466), the preview +284 (1067), the
+/// range start +368 and length +370, the preview's 256 grey levels +372 (RGBQUAD), the preview
+/// timer +1440, its re-entry guard +1444, check box 1049 kept at +1448.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 1452)]
+internal struct CColorDlg { }
+
+/// <summary>An image window's frame (an MDI child); +240 is the last size type.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 244)]
+internal struct CChildFrame { }
+
+// Control-unit panel, profile curve, correction and comment dialogs, DIB (src/Module1.3.cs).
+
+/// <summary>The streak camera's control-unit panel: the camera status (Velsalor.tagOptoStatus) at
+/// +120, unit data at +202/+718/+1236, the poll thread's run flag at +1240, +1248 set while
+/// active.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 1252)]
+internal struct CControlUnitDlg { }
+
+/// <summary>A profile curve: 2048 float samples at +8, data range +8200/+8204, owner window
+/// +8208, plot rectangle +8212, selected range +8228/+8232, scale +8236..+8242, calibration +8280,
+/// axis calibration +10976, pixels per unit (float) +13660.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 13664)]
+internal struct CCurve { }
+
+/// <summary>The correction dialog: the limit check state +124, controls at +132 and +216, the
+/// limit check box +376.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 380)]
+internal struct CCorrection { }
+
+/// <summary>The comment dialog: the comment (CString) at +116.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 120)]
+internal struct CCommentDlg { }
+
+/// <summary>A command; its id at +208.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 212)]
+internal struct CCommand { }
+
+/// <summary>A device-independent bitmap (CreateDib's 84 bytes; the image document holds one at
+/// +3784); +0 names its runtime class.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 84)]
+internal struct CDib { }
+
+/// <summary>A TIFF directory entry: id, type, count, value.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 12)]
+internal struct TIFF_TAG { }
+
+// The vertical profile window and the uniformity dialog (src/Module1.14.cs).
+/// <summary>+84 the image document, +96/+104 the first and last position, +116 a flag, +124 the
+/// dirty flag, +5488.. the Gaussian fit (area, centre, sigma, baseline), +5644 the lock.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 5672)]
+internal struct CVProfile32Doc { }
+
+/// <summary>+84 the document, +112 the display mode, +116 log scale, +124/+126 the scale's 1-2-5
+/// mantissa and exponent, +128/+130 the log decades and exponent, +136 the offset, +144/+146 the
+/// selection, +148/+152/+156 the drag (button down, moved, mode), +158/+160 the range shown.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 360)]
+internal struct CVProfile32View { }
+
+[StructLayout(LayoutKind.Sequential, Size = 116)]
+internal struct CUniformityDlg { }
+
+// Timing controllers and the tab button (src/Module1.13.cs, src/Module1.TimingController.cs).
+namespace Hardware.TimingController
+{
+	/// <summary>What every timing controller begins with: +4 its sweep unit number, +32 its device
+	/// id (the connection dialog's type: 1 TDC, 2 DG645, 3 internal delay), +56 its ready flag.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 60)]
+	internal struct TCDeviceType { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 60)]
+	internal struct TCBase { }
+
+	/// <summary>A Stanford DG645 delay generator: +60 the handle of its serial port, +136 its
+	/// critical section.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 160)]
+	internal struct TCDG645 { }
+
+	/// <summary>The streak camera's internal delay: +120 the camera.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 124)]
+	internal struct TCInternalDelay { }
+
+	/// <summary>A TDC: +112 its serial port, +328 its critical section.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 352)]
+	internal struct TCTDC { }
+}
+
+/// <summary>The TDC's serial port: +36 the monitoring thread is alive, +40 its shutdown event, +44
+/// the port's handle, +144/+148 the event mask and write buffer size, +153 running.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 216)]
+internal struct CTDCSerialPort { }
+
+/// <summary>A bitmap button that can act as a tab: +32 its window, +56 its owner, +84 margins set,
+/// +104/+108 the margins, +112 its icon, +116 its bitmap, +120 the bitmap's mask, +124/+128 the
+/// bitmap's size, +132 tab colour set, +136 the tab colour, +140 checked.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 144)]
+internal struct CSXButton { }
 
 // Horizontal profile window, Gaussian fit, image information (src/Module1.4.cs, Module1.5.cs).
 

@@ -5,13 +5,16 @@ using System.Windows.Forms;
 namespace Opto32
 {
 	/// <summary>The start: the app object made current in the module state, the camera linked while
-	/// the splash screen shows, the configuration, and the pixel size asked for when none is set.</summary>
+	/// the splash screen shows, the configuration, and the pixel size asked for when none is set;
+	/// at the end the trigger setup is kept in the configuration.</summary>
 	internal static unsafe class Program
 	{
 		[STAThread]
 		private static int Main()
 		{
 			Application.EnableVisualStyles();
+			Module1.InitDibClass();
+			Module1.InitUniformityDlgClass();
 			COpto32App* app = CreateApp();
 			using (var splash = new FormSplashScreen())
 			{
@@ -21,27 +24,32 @@ namespace Opto32
 				splash.Close();
 			}
 			LoadPixelSize(app, form => form.ShowDialog());
+			Module1.WriteTriggerSetup(Module1.GetConfiguration(), Module1.GetTriggerSetup(app));
 			return 0;
 		}
 
-		/// <summary>The app object on the native heap, current app of the MFC module state.</summary>
+		/// <summary>The app object on the native heap, current app of the MFC module state, with
+		/// the trigger setup the configuration keeps.</summary>
 		internal static COpto32App* CreateApp()
 		{
 			var app = (COpto32App*)Module1.@new((uint)sizeof(COpto32App));
 			Module1.AfxGetModuleState()->m_pCurrentWinApp = (CWinApp*)app;
 			Module1.ResetCalibration(&app->m_horizontalCalibration);
 			Module1.ResetCalibration(&app->m_verticalCalibration);
+			Module1.ReadTriggerSetup(Module1.GetConfiguration(), Module1.GetTriggerSetup(app));
 			return app;
 		}
 
 		/// <summary>Links the streak camera, shows it on the splash screen and keeps it in the app
-		/// (+6420, where the app's functions read it).</summary>
+		/// (+6420, where the app's functions read it) with its status (+1492: the units present,
+		/// their types at +1536/+1538).</summary>
 		internal static Velsalor.StreakCamera* LinkCamera(COpto32App* app, FormSplashScreen splash)
 		{
 			Velsalor.StreakCamera* camera = Module1.GetCamera();
 			splash.Initialize(camera);
 			Application.DoEvents();
 			*(int*)((byte*)app + 6420) = (int)camera;
+			Module1.GetStatus(camera, (Velsalor.tagOptoStatus*)((byte*)app + 1492));
 			return camera;
 		}
 

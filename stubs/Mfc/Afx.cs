@@ -1,7 +1,14 @@
 // Stand-in for MFC's global state and helpers: the module state (the current app at +4), the
-// handle maps for device contexts and GDI objects, resource lookup and the exception helpers.
+// handle maps for device contexts and GDI objects, resource lookup, worker threads and the
+// exception helpers.
 using System;
 using System.Collections.Generic;
+
+/// <summary>The threads AfxBeginThread started.</summary>
+internal static class WinThreads
+{
+	internal static readonly List<System.Threading.Thread> Started = new List<System.Threading.Thread>();
+}
 
 internal partial class Module1
 {
@@ -17,13 +24,37 @@ internal partial class Module1
 	/// <summary>The resources are linked into the program itself: one instance handle.</summary>
 	internal static unsafe HINSTANCE__* AfxFindResourceHandle(uint lpszName, int lpszType) => (HINSTANCE__*)0x400000;
 
+	internal static unsafe HINSTANCE__* AfxFindResourceHandle(sbyte* lpszName, sbyte* lpszType) => (HINSTANCE__*)0x400000;
+
 	/// <summary>CDC::FromHandle: a temporary CDC for the handle.</summary>
 	internal static unsafe CDC* DeviceContextFromHandle(HDC__* hDC)
 	{
 		if (hDC == null) return null;
-		var dc = (CDC*)NativeHeap.Alloc(8);
-		dc->m_hDC = hDC;
+		var dc = (CDC*)NativeHeap.Alloc((uint)sizeof(CDC));
+		AttachDC(dc, hDC);
 		return dc;
+	}
+
+	/// <summary>CDC::Attach: the handle is both the output and the attribute DC.</summary>
+	internal static unsafe int AttachDC(CDC* self, HDC__* hDC)
+	{
+		if (hDC == null) return 0;
+		self->m_hDC = hDC;
+		self->m_hAttribDC = hDC;
+		return 1;
+	}
+
+	/// <summary>CDC::SelectGdiObject: the object selected before.</summary>
+	internal static unsafe CGdiObject* SelectObjectHandle(int hDC, void* h) => GdiObjectFromHandle((HBRUSH__*)SelectObject(hDC, h));
+
+	/// <summary>CGdiObject::DeleteObject: the handle is deleted and the object left empty.</summary>
+	internal static unsafe int DeleteGdiObject(CGdiObject* self)
+	{
+		if (self->m_hObject == null) return 0;
+		s_gdiObjects.Remove((int)self->m_hObject);
+		int result = DeleteObject(self->m_hObject);
+		self->m_hObject = null;
+		return result;
 	}
 
 	/// <summary>CGdiObject::FromHandle: the attached object, or a temporary one.</summary>
@@ -47,8 +78,23 @@ internal partial class Module1
 		return 1;
 	}
 
-	/// <summary>CGdiObject::Attach.</summary>
 	internal static unsafe int jdy(CGdiObject* self, void* hObject) => AttachGdiObject(self, hObject);
+
+	/// <summary>AfxBeginThread: a worker thread running pfnThreadProc(pParam); it does not keep the
+	/// process alive. The CWinThread keeps at +0 its index in WinThreads.Started.</summary>
+	internal static unsafe CWinThread* AfxBeginThread(delegate*<void*, uint> pfnThreadProc, void* pParam)
+	{
+		IntPtr proc = (IntPtr)pfnThreadProc, param = (IntPtr)pParam;
+		var thread = new System.Threading.Thread(() => ((delegate*<void*, uint>)proc)((void*)param)) { IsBackground = true };
+		var winThread = (CWinThread*)NativeHeap.Alloc(64);
+		lock (WinThreads.Started)
+		{
+			*(int*)winThread = WinThreads.Started.Count;
+			WinThreads.Started.Add(thread);
+		}
+		thread.Start();
+		return winThread;
+	}
 
 	internal static void AfxTryCleanup() { }
 

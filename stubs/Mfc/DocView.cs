@@ -1,144 +1,160 @@
-// Stand-in for MFC's document/view plumbing: runtime classes (CRuntimeClass, AfxClassInit,
-// CArchive::ReadObject), CDocument and CView as base classes, window-class registration,
-// CView::PreCreateWindow, and a view's window made for its document (CView::Create, then the
-// WM_INITIALUPDATE that CFrameWnd::InitialUpdateFrame sends).
+// Stand-in for MFC's document/view framework: runtime classes (IMPLEMENT_DYNCREATE's
+// CRuntimeClass, AfxClassInit's class list, CArchive::ReadObject), the CDocument and CView base
+// calls, window class registration, and a document template's work: a new document and a view
+// on it in a window of the stand-in's window table.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 
-/// <summary>A class's runtime information. Its 24-byte native block keeps +4 the object size,
-/// +8 the schema, +12 the index of this entry and +16 the base class.</summary>
-internal sealed unsafe class RuntimeClass
+internal static unsafe class RuntimeClasses
 {
-	private static readonly List<RuntimeClass> s_classes = new List<RuntimeClass>();
-	internal readonly string Name;
-	internal readonly CRuntimeClass* Native;
-	internal readonly delegate*<CObject*> CreateObject;
-	/// <summary>Set by AfxClassInit: the class can be read from an archive by its name.</summary>
-	internal bool Registered;
+	private static readonly List<IntPtr> s_factories = new List<IntPtr> { IntPtr.Zero };
+	private static CRuntimeClass* s_first;
 
-	internal RuntimeClass(string name, uint size, delegate*<CObject*> createObject, CRuntimeClass* baseClass)
+	/// <summary>A class's CRuntimeClass: name, object size, factory (CreateObject), base class.</summary>
+	internal static CRuntimeClass* Define(string name, int size, delegate*<CObject*> create, CRuntimeClass* baseClass)
 	{
-		Name = name;
-		CreateObject = createObject;
-		Native = (CRuntimeClass*)NativeHeap.Alloc(24);
-		*(uint*)((byte*)Native + 4) = size;
-		*(ushort*)((byte*)Native + 8) = 0xFFFF;
-		*(int*)((byte*)Native + 12) = s_classes.Count;
-		*(int*)((byte*)Native + 16) = (int)baseClass;
-		s_classes.Add(this);
+		var cls = (CRuntimeClass*)NativeHeap.Alloc(24);
+		var text = (sbyte*)NativeHeap.Alloc((uint)name.Length + 1);
+		for (int i = 0; i < name.Length; i++) text[i] = (sbyte)name[i];
+		cls->m_lpszClassName = text;
+		cls->m_nObjectSize = size;
+		cls->m_wSchema = 0xFFFF;
+		cls->m_pBaseClass = baseClass;
+		if (create != null)
+		{
+			cls->m_nFactory = s_factories.Count;
+			s_factories.Add((IntPtr)create);
+		}
+		return cls;
 	}
 
-	internal static RuntimeClass Of(CRuntimeClass* c) => s_classes[*(int*)((byte*)c + 12)];
+	/// <summary>CRuntimeClass::CreateObject: null for a class that cannot be created.</summary>
+	internal static CObject* CreateObject(CRuntimeClass* cls) => cls->m_nFactory == 0 ? null : ((delegate*<CObject*>)s_factories[cls->m_nFactory])();
 
-	internal static RuntimeClass Find(string name) => s_classes.Find(c => c.Registered && c.Name == name);
-
-	internal bool IsDerivedFrom(CRuntimeClass* c)
+	internal static bool IsDerivedFrom(CRuntimeClass* cls, CRuntimeClass* baseClass)
 	{
-		for (CRuntimeClass* p = Native; p != null; p = (CRuntimeClass*)*(int*)((byte*)p + 16))
-		{
-			if (p == c) return true;
-		}
+		for (; cls != null; cls = cls->m_pBaseClass)
+			if (cls == baseClass) return true;
 		return false;
+	}
+
+	/// <summary>AfxClassInit: the class joins the module's list.</summary>
+	internal static void Init(CRuntimeClass* cls)
+	{
+		cls->m_pNextClass = s_first;
+		s_first = cls;
+	}
+
+	/// <summary>CRuntimeClass::Load: the class of the module's list with that name.</summary>
+	internal static CRuntimeClass* Find(string name)
+	{
+		for (var cls = s_first; cls != null; cls = cls->m_pNextClass)
+			if (WindowTable.Ansi(cls->m_lpszClassName) == name) return cls;
+		return null;
 	}
 }
 
-internal static unsafe class DocViews
+internal static unsafe class DocTemplates
 {
-	internal static readonly RuntimeClass Document = new RuntimeClass("CDocument", 76, null, null);
-	internal static readonly RuntimeClass View = new RuntimeClass("CView", 88, null, null);
-
-	/// <summary>CView::Create for a document: the view joins it (+84), its class's
-	/// PreCreateWindow fills the CREATESTRUCT (+12 parent, +32 style, +40 class name), the window
-	/// is made and attached, then WM_CREATE and WM_INITIALUPDATE. Returns the window, or 0 when
-	/// PreCreateWindow refuses.</summary>
-	internal static int CreateView(CView* view, CDocument* document, CWnd* parent)
+	/// <summary>CDocTemplate::OpenDocumentFile(NULL): a new document of docClass, its
+	/// OnNewDocument, then a view of viewClass on it in a child window of parent.</summary>
+	internal static CView* OpenNew(CRuntimeClass* docClass, CRuntimeClass* viewClass, int parent)
 	{
-		*(int*)((byte*)view + 84) = (int)document;
-		var cs = (tagCREATESTRUCTA*)NativeHeap.Alloc(48);
-		*(int*)((byte*)cs + 12) = parent == null ? 0 : (int)parent->m_hWnd;
-		*(uint*)((byte*)cs + 32) = 0x50000000u;
+		var document = (CDocument*)RuntimeClasses.CreateObject(docClass);
+		var cls = WndClass.Of(document);
+		if ((cls?.OnNewDocument != null ? cls.OnNewDocument(document) : Module1.jgo(document)) == 0) return null;
+		return CreateView(viewClass, document, parent);
+	}
+
+	/// <summary>CFrameWnd::CreateView and CView::OnInitialUpdate: the view joined to the document,
+	/// its window made with the class and style its PreCreateWindow sets (+40, +32), then the
+	/// first update.</summary>
+	internal static CView* CreateView(CRuntimeClass* viewClass, CDocument* document, int parent)
+	{
+		var view = (CView*)RuntimeClasses.CreateObject(viewClass);
+		view->m_pDocument = document;
 		var cls = WndClass.Of(view);
-		int handle = 0;
-		if (cls?.PreCreateWindow == null || cls.PreCreateWindow(view, cs) != 0)
-		{
-			var w = WindowTable.Create(*(int*)((byte*)cs + 12), 0xE900, WindowTable.Ansi((sbyte*)*(int*)((byte*)cs + 40)), "", *(uint*)((byte*)cs + 32));
-			WndMap.Attach((CWnd*)view, handle = w.Handle);
-			WindowTable.Send(handle, 0x0001, 0, (IntPtr)cs);
-			WindowTable.Send(handle, 0x0364, 0, IntPtr.Zero);
-		}
+		var cs = (tagCREATESTRUCTA*)NativeHeap.Alloc((uint)sizeof(tagCREATESTRUCTA));
+		*(int*)((byte*)cs + 12) = parent;
+		*(uint*)((byte*)cs + 32) = 0x50000000u;
+		int created = (cls?.PreCreateWindow != null ? cls.PreCreateWindow(view, cs) : Module1.jgx(view, cs)) == 0 ? 0
+			: WndMap.CreateWindow((CWnd*)view, parent, WindowTable.Ansi((sbyte*)*(int*)((byte*)cs + 40)), "", *(uint*)((byte*)cs + 32));
 		NativeHeap.Free(cs);
-		return handle;
+		if (created == 0) return null;
+		if (cls?.OnInitialUpdate != null) cls.OnInitialUpdate(view);
+		else Module1.InvalidateRect(view->m_hWnd, null, 1);
+		return view;
 	}
 }
 
 internal partial class Module1
 {
+	private static unsafe CRuntimeClass* s_documentClass;
+	private static unsafe CRuntimeClass* s_viewClass;
 	private static readonly Dictionary<string, IntPtr> s_wndClassNames = new Dictionary<string, IntPtr>();
 
-	/// <summary>RUNTIME_CLASS(CDocument).</summary>
-	internal static unsafe CRuntimeClass* jgr() => DocViews.Document.Native;
+	/// <summary>CDocument::GetThisClass.</summary>
+	internal static unsafe CRuntimeClass* jgr() => s_documentClass != null ? s_documentClass : (s_documentClass = RuntimeClasses.Define("CDocument", 76, null, null));
 
-	/// <summary>RUNTIME_CLASS(CView).</summary>
-	internal static unsafe CRuntimeClass* jhc() => DocViews.View.Native;
+	/// <summary>CView::GetThisClass.</summary>
+	internal static unsafe CRuntimeClass* jhc() => s_viewClass != null ? s_viewClass : (s_viewClass = RuntimeClasses.Define("CView", 88, null, null));
 
-	internal static unsafe void AfxClassInit(CRuntimeClass* pNewClass) => RuntimeClass.Of(pNewClass).Registered = true;
+	internal static unsafe void AfxClassInit(CRuntimeClass* pNewClass) => RuntimeClasses.Init(pNewClass);
 
-	/// <summary>CDocument::IsModified.</summary>
-	internal static unsafe int jgo(CDocument* document) => GetModifiedFlag(document);
-
-	/// <summary>CArchive::ReadObject: a null tag (0) gives null; a new-class tag (0xFFFF, schema,
-	/// name length, name) names a class AfxClassInit registered, which must be the requested one
-	/// or derive from it, and an object of it is made.</summary>
+	/// <summary>CArchive::ReadObject: a null tag (0) gives null; a new-class tag (0xFFFF), the
+	/// schema, the class name's length and the name give an object of that class, which must be
+	/// of the class asked for (its data follows through its Serialize, which the classes read
+	/// this way leave to CObject's, reading nothing).</summary>
 	internal static unsafe CObject* jfn(CArchive* ar, CRuntimeClass* pClassRefRequested)
 	{
-		var reader = new BinaryReader(CFileStreams.Stream(ar));
-		ushort tag = reader.ReadUInt16();
-		if (tag == 0)
+		ushort tag = 0, schema = 0, length = 0;
+		ReadArchive(ar, &tag, 2);
+		if (tag == 0) return null;
+		if (tag != 0xFFFF) throw new InvalidDataException("archive: object reference " + tag);
+		ReadArchive(ar, &schema, 2);
+		ReadArchive(ar, &length, 2);
+		var name = new sbyte[length + 1];
+		fixed (sbyte* p = name)
 		{
-			return null;
+			ReadArchive(ar, p, length);
+			var cls = RuntimeClasses.Find(WindowTable.Ansi(p));
+			if (cls == null || !RuntimeClasses.IsDerivedFrom(cls, pClassRefRequested)) throw new InvalidDataException("archive: bad class " + WindowTable.Ansi(p));
+			return RuntimeClasses.CreateObject(cls);
 		}
-		if (tag != 0xFFFF)
-		{
-			throw new InvalidDataException("archive: unknown object tag " + tag);
-		}
-		reader.ReadUInt16();
-		string name = Encoding.ASCII.GetString(reader.ReadBytes(reader.ReadUInt16()));
-		RuntimeClass cls = RuntimeClass.Find(name);
-		if (cls == null || cls.CreateObject == null || (pClassRefRequested != null && !cls.IsDerivedFrom(pClassRefRequested)))
-		{
-			throw new InvalidDataException("archive: class " + name + " cannot be read here");
-		}
-		return cls.CreateObject();
 	}
 
-	/// <summary>A window class for these styles, cursor, brush and icon: its name, kept.</summary>
+	/// <summary>CDocument::OnNewDocument: the new document is unmodified.</summary>
+	internal static unsafe int jgo(CDocument* document)
+	{
+		document->m_bModified = 0;
+		return 1;
+	}
+
+	/// <summary>CView::PreCreateWindow: MFC's class for views when none is set; siblings clipped.</summary>
+	internal static unsafe int jgx(CView* view, tagCREATESTRUCTA* cs)
+	{
+		if (*(int*)((byte*)cs + 40) == 0)
+		{
+			*(int*)((byte*)cs + 40) = (int)AfxRegisterWndClass(0x0008u, null, null, null);
+		}
+		*(uint*)((byte*)cs + 32) |= 0x04000000u;
+		return 1;
+	}
+
+	/// <summary>AfxRegisterWndClass: the class named, as MFC names it, by its style, cursor,
+	/// background brush and icon; one name per set of attributes.</summary>
 	internal static unsafe sbyte* AfxRegisterWndClass(uint nClassStyle, HICON__* hCursor, HBRUSH__* hbrBackground, HICON__* hIcon)
 	{
-		string name = string.Format("Afx:400000:{0:x}:{1:x}:{2:x}:{3:x}", nClassStyle, (int)hCursor, (int)hbrBackground, (int)hIcon);
-		if (!s_wndClassNames.TryGetValue(name, out IntPtr text))
+		string name = string.Format("Afx:00400000:{0:x}:{1:x8}:{2:x8}:{3:x8}", nClassStyle, (int)hCursor, (int)hbrBackground, (int)hIcon);
+		if (!s_wndClassNames.TryGetValue(name, out var text))
 		{
-			s_wndClassNames[name] = text = (IntPtr)CStringData.Make(name);
+			var p = (sbyte*)NativeHeap.Alloc((uint)name.Length + 1);
+			for (int i = 0; i < name.Length; i++) p[i] = (sbyte)name[i];
+			s_wndClassNames[name] = text = (IntPtr)p;
 		}
 		return (sbyte*)text;
 	}
 
 	internal static unsafe sbyte* AfxRegisterWndClass(uint nClassStyle, int hCursor, HBRUSH__* hbrBackground, HICON__* hIcon) => AfxRegisterWndClass(nClassStyle, (HICON__*)hCursor, hbrBackground, hIcon);
-
-	/// <summary>CView::PreCreateWindow: a view without a class gets the framework's; a border
-	/// (WS_BORDER) becomes the client edge (WS_EX_CLIENTEDGE).</summary>
-	internal static unsafe int jgx(CView* view, tagCREATESTRUCTA* cs)
-	{
-		if (*(int*)((byte*)cs + 40) == 0)
-		{
-			*(int*)((byte*)cs + 40) = (int)AfxRegisterWndClass(0x000Bu, 0, null, null);
-		}
-		if ((*(uint*)((byte*)cs + 32) & 0x00800000u) != 0)
-		{
-			*(uint*)((byte*)cs + 44) |= 0x00000200u;
-			*(uint*)((byte*)cs + 32) &= ~0x00800000u;
-		}
-		return 1;
-	}
 }

@@ -47,13 +47,15 @@ internal unsafe struct CScrollBar
 	internal HWND__* m_hWnd { get => (HWND__*)hWnd; set => hWnd = (int)value; }
 }
 
-/// <summary>m_bSaveAndValidate at +0, m_pDlgWnd at +4.</summary>
+/// <summary>m_bSaveAndValidate at +0, m_pDlgWnd at +4, m_hWndLastControl at +8.</summary>
 [StructLayout(LayoutKind.Explicit, Size = 12)]
 internal unsafe struct CDataExchange
 {
 	[FieldOffset(0)] internal int m_bSaveAndValidate;
 	[FieldOffset(4)] private int dlgWnd;
 	internal CWnd* m_pDlgWnd { get => (CWnd*)dlgWnd; set => dlgWnd = (int)value; }
+	[FieldOffset(8)] private int lastControl;
+	internal HWND__* m_hWndLastControl { get => (HWND__*)lastControl; set => lastControl = (int)value; }
 }
 
 /// <summary>Opaque: +0 is the index of the map in MessageMaps.</summary>
@@ -76,14 +78,30 @@ internal struct CWinThread { }
 [StructLayout(LayoutKind.Sequential, Size = 192)]
 internal struct CWinApp { }
 
-[StructLayout(LayoutKind.Sequential, Size = 24)]
-internal struct CRuntimeClass { }
+/// <summary>+0 the class name, +4 the object size, +8 the schema, +12 the factory (its index in
+/// RuntimeClasses), +16 the base class, +20 the next class of the module's list.</summary>
+[StructLayout(LayoutKind.Explicit, Size = 24)]
+internal unsafe struct CRuntimeClass
+{
+	[FieldOffset(0)] private int className;
+	internal sbyte* m_lpszClassName { get => (sbyte*)className; set => className = (int)value; }
+	[FieldOffset(4)] internal int m_nObjectSize;
+	[FieldOffset(8)] internal uint m_wSchema;
+	[FieldOffset(12)] internal int m_nFactory;
+	[FieldOffset(16)] private int baseClass;
+	internal CRuntimeClass* m_pBaseClass { get => (CRuntimeClass*)baseClass; set => baseClass = (int)value; }
+	[FieldOffset(20)] private int nextClass;
+	internal CRuntimeClass* m_pNextClass { get => (CRuntimeClass*)nextClass; set => nextClass = (int)value; }
+}
 
-[StructLayout(LayoutKind.Explicit, Size = 8)]
+/// <summary>+4 the output DC, +8 the attribute DC.</summary>
+[StructLayout(LayoutKind.Explicit, Size = 16)]
 internal unsafe struct CDC
 {
 	[FieldOffset(4)] private int hDC;
 	internal HDC__* m_hDC { get => (HDC__*)hDC; set => hDC = (int)value; }
+	[FieldOffset(8)] private int hAttribDC;
+	internal HDC__* m_hAttribDC { get => (HDC__*)hAttribDC; set => hAttribDC = (int)value; }
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 8)]
@@ -155,8 +173,14 @@ internal struct CMDIChildWnd { }
 internal struct CMDIFrameWnd { }
 
 /// <summary>+84 is the view's document (m_pDocument).</summary>
-[StructLayout(LayoutKind.Sequential, Size = 88)]
-internal struct CView { }
+[StructLayout(LayoutKind.Explicit, Size = 88)]
+internal unsafe struct CView
+{
+	[FieldOffset(32)] private int hWnd;
+	internal HWND__* m_hWnd { get => (HWND__*)hWnd; set => hWnd = (int)value; }
+	[FieldOffset(84)] private int document;
+	internal CDocument* m_pDocument { get => (CDocument*)document; set => document = (int)value; }
+}
 
 [StructLayout(LayoutKind.Sequential, Size = 88)]
 internal struct CScrollView { }
@@ -180,8 +204,11 @@ internal struct CToolBarCtrl { }
 internal struct CToolBar { }
 
 /// <summary>+32 the title (CString), +72 the modified flag.</summary>
-[StructLayout(LayoutKind.Sequential, Size = 76)]
-internal struct CDocument { }
+[StructLayout(LayoutKind.Explicit, Size = 76)]
+internal struct CDocument
+{
+	[FieldOffset(72)] internal int m_bModified;
+}
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct CPrintInfo { }

@@ -23,7 +23,8 @@ internal sealed class DialogControl
 }
 
 /// <summary>What a C++ class's vtable gives the framework: its message map, data exchange and
-/// dialog initialisation, and the dialog template it is made from.</summary>
+/// dialog initialisation, and the dialog template it is made from; for a view its window class
+/// (PreCreateWindow) and first update, for a document its OnNewDocument.</summary>
 internal sealed unsafe class WndClass
 {
 	private static readonly List<WndClass> s_classes = new List<WndClass> { null };
@@ -34,6 +35,8 @@ internal sealed unsafe class WndClass
 	internal delegate*<void*, CDataExchange*, void> DoDataExchange;
 	internal delegate*<void*, int> OnInitDialog;
 	internal delegate*<void*, tagCREATESTRUCTA*, int> PreCreateWindow;
+	internal delegate*<void*, void> OnInitialUpdate;
+	internal delegate*<void*, int> OnNewDocument;
 
 	internal WndClass(string name)
 	{
@@ -51,7 +54,7 @@ internal sealed unsafe class WndClass
 /// <summary>An entry of a message map: message, notification code, control id range, handler.
 /// The signature says how wParam and lParam become the handler's arguments, as MFC's
 /// AfxSig_* do.</summary>
-internal enum MsgSig { Cmd, Timer, CmdId, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate }
+internal enum MsgSig { Cmd, Timer, CmdId, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate, CtlColor }
 
 internal readonly struct MsgMapEntry
 {
@@ -97,6 +100,9 @@ internal readonly struct MsgMapEntry
 	internal static unsafe MsgMapEntry Show(delegate*<void*, int, uint, void> handler) => new MsgMapEntry(0x0018, 0, 0, 0, (IntPtr)handler, MsgSig.Show);
 	/// <summary>WM_ACTIVATE: (nState, pWndOther, bMinimized).</summary>
 	internal static unsafe MsgMapEntry Activate(delegate*<void*, uint, CWnd*, int, void> handler) => new MsgMapEntry(0x0006, 0, 0, 0, (IntPtr)handler, MsgSig.Activate);
+	/// <summary>ON_WM_CTLCOLOR_REFLECT: WM_REFLECT_BASE + WM_CTLCOLOR (wParam the DC, lParam
+	/// nCtlColor) as the parent reflects it to its control: (pDC, nCtlColor), returns the brush.</summary>
+	internal static unsafe MsgMapEntry CtlColor(delegate*<void*, CDC*, uint, HBRUSH__*> handler) => new MsgMapEntry(0xBC19, 0, 0, 0, (IntPtr)handler, MsgSig.CtlColor);
 }
 
 internal static unsafe class MessageMaps
@@ -137,12 +143,16 @@ internal static unsafe class MessageMaps
 				case MsgSig.Message: result = ((delegate*<void*, uint, int, int>)e.Handler)(owner, wParam, lParam); break;
 				case MsgSig.Show: ((delegate*<void*, int, uint, void>)e.Handler)(owner, (int)wParam, (uint)lParam); break;
 				case MsgSig.Activate: ((delegate*<void*, uint, CWnd*, int, void>)e.Handler)(owner, wParam & 0xFFFF, WndMap.FromHandle(lParam), (int)(wParam >> 16)); break;
+				case MsgSig.CtlColor: result = (int)((delegate*<void*, CDC*, uint, HBRUSH__*>)e.Handler)(owner, Module1.DeviceContextFromHandle((HDC__*)wParam), (uint)lParam); break;
 			}
 			return true;
 		}
 		return false;
 	}
 }
+
+/// <summary>CDataExchange::Fail: the exchange stops and UpdateData gives FALSE.</summary>
+internal sealed class DataExchangeFailure : Exception { }
 
 internal static unsafe class WndMap
 {
@@ -177,6 +187,22 @@ internal static unsafe class WndMap
 		if (w != null) w.Owner = (int)wnd;
 	}
 
+	/// <summary>CWnd::CreateEx: the window attached to the object, then WM_CREATE; -1 from it
+	/// destroys the window again. Returns the handle, or 0.</summary>
+	internal static int CreateWindow(CWnd* wnd, int parent, string className, string text, uint style)
+	{
+		var w = WindowTable.Create(parent, 0, className, text, style);
+		Attach(wnd, w.Handle);
+		var cs = (tagCREATESTRUCTA*)NativeHeap.Alloc((uint)sizeof(tagCREATESTRUCTA));
+		*(int*)((byte*)cs + 12) = parent;
+		*(uint*)((byte*)cs + 32) = style;
+		int result = WindowTable.Send(w.Handle, 0x0001, 0, (IntPtr)cs);
+		NativeHeap.Free(cs);
+		if (result != -1) return w.Handle;
+		Module1.DestroyWindow(w.Handle);
+		return 0;
+	}
+
 	/// <summary>CDialog::Create: the window and the controls of the class's template, attached to
 	/// the object, then WM_INITDIALOG (the class's OnInitDialog, or CDialog's).</summary>
 	internal static int CreateDialog(CDialog* dlg, CWnd* parent)
@@ -197,8 +223,9 @@ internal partial class Module1
 {
 	internal static unsafe CWnd* WindowFromHandle(HWND__* hWnd) => WndMap.FromHandle((int)hWnd);
 
-	/// <summary>CWnd::FromHandle.</summary>
 	internal static unsafe CWnd* jee(HWND__* hWnd) => WndMap.FromHandle((int)hWnd);
+
+	internal static unsafe CWnd* jee(uint hWnd) => WndMap.FromHandle((int)hWnd);
 
 	/// <summary>CWnd::GetDescendantWindow: the child with the id, searched depth first.</summary>
 	internal static unsafe CWnd* fzp(int hWnd, int nID, int bOnlyPerm)
@@ -211,6 +238,9 @@ internal partial class Module1
 		return null;
 	}
 
+	/// <summary>CWnd::GetDlgCtrlID.</summary>
+	internal static unsafe int jfc(CWnd* self) => WindowTable.Get((int)self->m_hWnd)?.Id ?? 0;
+
 	internal static unsafe CWnd* GetDlgItem(CWnd* self, int nID)
 	{
 		var child = WindowTable.Child((int)self->m_hWnd, nID);
@@ -218,6 +248,28 @@ internal partial class Module1
 	}
 
 	internal static unsafe CWnd* GetDialogItem(CWnd* self, int nID) => GetDlgItem(self, nID);
+
+	internal static unsafe CWnd* jdc(CWnd* self, int nID) => GetDlgItem(self, nID);
+
+	internal static unsafe int jcy(CWnd* self, int bEnable) => EnableWindow(self, bEnable);
+
+	/// <summary>CWnd::ShowWindow.</summary>
+	internal static unsafe int jdz(CWnd* self, int nCmdShow) => SetControlState(self, nCmdShow);
+
+	/// <summary>CDialog::OnInitDialog.</summary>
+	internal static unsafe int jdj(CDialog* self) => InitDialogBase(self);
+
+	/// <summary>CWnd::SetActiveWindow: returns the window that was active.</summary>
+	internal static unsafe CWnd* jdr(CWnd* self) => WndMap.FromHandle(SetActiveWindow((int)self->m_hWnd));
+
+	/// <summary>CWnd::SubclassDlgItem: the object becomes the owner of the parent's control nID.</summary>
+	internal static unsafe int jfh(CWnd* self, uint nID, CWnd* pParent)
+	{
+		var child = WindowTable.Child((int)pParent->m_hWnd, (int)nID);
+		if (child == null) return 0;
+		WndMap.Attach(self, child.Handle);
+		return 1;
+	}
 
 	internal static unsafe int EnableWindow(CWnd* self, int bEnable) => EnableWindow(self->m_hWnd, bEnable);
 
@@ -228,15 +280,50 @@ internal partial class Module1
 	/// <summary>CWnd::Default for the current message: the stand-in's window procedure does nothing.</summary>
 	internal static unsafe int CallDefault(CWnd* self) => 0;
 
-	internal static unsafe void jds(CWnd* self) => CallDefault(self);
+	internal static unsafe int jds(CWnd* self) => CallDefault(self);
+
+	internal static unsafe void WndDefault(CWnd* self) => CallDefault(self);
+
+	/// <summary>CWnd::OnDestroy and CWnd::OnVScroll: Default.</summary>
+	internal static unsafe void WndOnDestroy(CWnd* self) => CallDefault(self);
+
+	internal static unsafe void WndOnVScroll(CWnd* self, uint nSBCode, uint nPos, CScrollBar* pScrollBar) => CallDefault(self);
+
+	/// <summary>CDataExchange::PrepareCtrl: the dialog's control nIDC, kept as the last control.</summary>
+	private static unsafe Win32Window PrepareCtrl(CDataExchange* pDX, int nIDC)
+	{
+		var child = WindowTable.Child((int)pDX->m_pDlgWnd->m_hWnd, nIDC);
+		if (child == null) throw new InvalidOperationException("dialog has no control " + nIDC);
+		pDX->m_hWndLastControl = (HWND__*)child.Handle;
+		return child;
+	}
 
 	/// <summary>DDX_Control: on the first exchange the member is attached to the dialog's control.</summary>
 	internal static unsafe void DDX_Control(CDataExchange* pDX, int nIDC, CWnd* rControl)
 	{
 		if (rControl->m_hWnd != null) return;
-		var child = WindowTable.Child((int)pDX->m_pDlgWnd->m_hWnd, nIDC);
-		if (child == null) throw new InvalidOperationException("dialog has no control " + nIDC);
-		WndMap.Attach(rControl, child.Handle);
+		WndMap.Attach(rControl, PrepareCtrl(pDX, nIDC).Handle);
+	}
+
+	/// <summary>DDX_Text for a CString: the control's text to the member when saving, else the
+	/// member to the control.</summary>
+	internal static unsafe void DDX_Text(CDataExchange* pDX, int nIDC, PackedHandle* value)
+	{
+		var child = PrepareCtrl(pDX, nIDC);
+		if (pDX->m_bSaveAndValidate != 0) CStringData.Set(value, child.Text);
+		else child.Text = CStringData.Get(value);
+	}
+
+	/// <summary>DDV_MaxChars: a longer text is refused on saving (MFC's message, then the exchange
+	/// fails); otherwise the last control is limited to nChars (EM_LIMITTEXT).</summary>
+	internal static unsafe void DDV_MaxChars(CDataExchange* pDX, PackedHandle* value, int nChars)
+	{
+		if (pDX->m_bSaveAndValidate != 0 && CStringData.Length(value) > nChars)
+		{
+			MessageBoxLog.Answer("Please enter no more than " + nChars + " characters.", 0x30u);
+			throw new DataExchangeFailure();
+		}
+		SendMessageA(pDX->m_hWndLastControl, 0x00C5u, (uint)nChars, 0);
 	}
 
 	/// <summary>CWnd::UpdateData: the class's DoDataExchange in the given direction.</summary>
@@ -247,7 +334,14 @@ internal partial class Module1
 		CDataExchange dx = default;
 		dx.m_bSaveAndValidate = bSaveAndValidate;
 		dx.m_pDlgWnd = self;
-		cls.DoDataExchange(self, &dx);
+		try
+		{
+			cls.DoDataExchange(self, &dx);
+		}
+		catch (DataExchangeFailure)
+		{
+			return 0;
+		}
 		return 1;
 	}
 
@@ -257,8 +351,6 @@ internal partial class Module1
 		UpdateData((CWnd*)self, 0);
 		return 1;
 	}
-
-	internal static unsafe void jdj(CDialog* self) => InitDialogBase(self);
 
 	/// <summary>CDialog::OnCancel: the dialog's window is hidden.</summary>
 	internal static unsafe void CancelDialog(CDialog* self)

@@ -6,9 +6,6 @@ global using RecordBuffer = std.RecordBuffer;
 global using PointerVector = std.PointerVector;
 global using ElementVector = std.ElementVector;
 global using Allocator3 = std.Allocator3;
-global using AllocatorRef = std.AllocatorRef;
-global using _Aux_cont = std._Aux_cont;
-global using _Container_base_aux = std._Container_base_aux;
 using System.Runtime.InteropServices;
 
 
@@ -46,18 +43,55 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 28)]
 	internal struct RecordBuffer { }
 
-	/// <summary>The vector base: +0 its aux-container pointer; a vector's +12/+16 follow.</summary>
-	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct _Container_base_aux { }
+	// vector<SweepUnitData*> (src/Module1.13.cs): its allocator, aux container and holders, and
+	// its iterators (+0 the aux container, +4 the element pointer).
+	internal struct _Scalar_ptr_iterator_tag { }
 
-	/// <summary>The aux container: a pointer back to its vector.</summary>
-	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct _Aux_cont { }
+	[StructLayout(LayoutKind.Sequential, Size = 1)]
+	internal struct Allocator { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct AllocatorRef { }
 
-	// vector<string> (ElementVector) pieces: its allocator (+8) and the aux-container holders.
+	/// <summary>+0 the container it belongs to.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct _Aux_cont { }
+
+	/// <summary>+0 the aux container (a vector begins with it).</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct _Container_base_aux { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct AuxHolder { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct AuxHolderPtr { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct AuxIndex { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct Sentinel { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct Counter { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct _Iterator_base_secure { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct ListIterator { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct ElementIteratorBase { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct ByteIterator { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct ByteIteratorBase { }
+
+	// vector<string> (ElementVector, src/Module1.4.cs): its allocator (+8) and aux-container holders.
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct ElementHolder { }
 
@@ -67,14 +101,15 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct kc { }
 
-	/// <summary>vector&lt;sTIFF_IMAGE_FILE_DIRECTOR&gt;: +8 the allocator, +12/+16/+20 the pointers.</summary>
+	/// <summary>vector&lt;sTIFF_IMAGE_FILE_DIRECTOR&gt; (src/Module1.5.cs): +8 the allocator,
+	/// +12/+16/+20 the pointers.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
 	internal struct AllocatorTraits { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct Allocator2 { }
 
-	/// <summary>Iterators of that vector: +0 the container, +4 the pointer.</summary>
+	/// <summary>Its iterators: +0 the container, +4 the pointer.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	internal struct DirectorIteratorBase { }
 
@@ -132,6 +167,18 @@ internal partial class Module1
 	internal static unsafe ATL.PackedHandle* AllocateElements(Allocator3* allocator, uint count)
 	{
 		return (ATL.PackedHandle*)@new(count * 4);
+	}
+
+	/// <summary>allocator&lt;SweepUnitData*&gt;::allocate.</summary>
+	internal static unsafe Velsalor.SweepUnitData** iiz(std.Allocator* allocator, uint count)
+	{
+		return (Velsalor.SweepUnitData**)@new(count * 4);
+	}
+
+	/// <summary>The const iterator's operator+= over 4-byte elements.</summary>
+	internal static unsafe void ijf(std.ListIterator* iterator, int _Off)
+	{
+		*(int*)((byte*)iterator + 4) += _Off * 4;
 	}
 
 	internal static unsafe void TidyDeallocate(PointerVector* vector)
@@ -203,6 +250,14 @@ internal partial class Module1
 		*(int*)((byte*)s + 24) = res;
 	}
 
+	/// <summary>basic_string::operator=(const char*).</summary>
+	internal static unsafe void get_at(RecordBuffer* s, sbyte* text)
+	{
+		int count = 0;
+		while (text[count] != 0) count++;
+		AssignChars(s, text, count);
+	}
+
 	/// <summary>basic_string::operator=(const basic_string&amp;).</summary>
 	internal static unsafe void jbm(RecordBuffer* dest, RecordBuffer* src)
 	{
@@ -223,4 +278,9 @@ internal partial class Module1
 		}
 		InitString(s);
 	}
+
+	/// <summary>&lt;cmath&gt;'s pow(double, int).</summary>
+	internal static double fjj(double x, int y) => System.Math.Pow(x, y);
+
+	internal static double ceil(double x) => System.Math.Ceiling(x);
 }

@@ -1,25 +1,14 @@
-// Stand-in for the kernel32 calls the program makes beside global memory: the tick count (the
-// system's, or a clock a test sets) and critical sections (a monitor per section address).
+// Stand-in for kernel32's events and tick count. No event objects are made, so setting one fails
+// as for a bad handle. The tick count is the system's, or the stand-in's clock while a test has set
+// it.
 using System;
-using System.Collections.Generic;
-using System.Threading;
 
 internal partial class Module1
 {
+	internal static int SetEvent(int hEvent) => 0;
+
 	/// <summary>The stand-in's clock while a test has set it; null follows the system.</summary>
 	internal static uint? TickCount;
 
-	private static readonly Dictionary<int, object> s_criticalSections = new Dictionary<int, object>();
-
 	internal static uint GetTickCount() => TickCount ?? (uint)Environment.TickCount;
-
-	internal static unsafe void InitializeCriticalSection(_RTL_CRITICAL_SECTION* section)
-	{
-		lock (s_criticalSections) s_criticalSections[(int)section] = new object();
-	}
-
-	internal static unsafe void LeaveCriticalSection(_RTL_CRITICAL_SECTION* section)
-	{
-		lock (s_criticalSections) Monitor.Exit(s_criticalSections[(int)section]);
-	}
 }

@@ -22,15 +22,16 @@ namespace Opto32.Tests
 			File.Delete(m_ini);
 		}
 
-		/// <summary>A profile document over first..last and its view in a window width pixels wide.</summary>
+		/// <summary>A horizontal profile window as a document template opens it, its document
+		/// spanning first..last, the view showing all of it in a window width pixels wide.</summary>
 		private static CHProfile32View* Open(int first, int last, int width)
 		{
-			var document = (CHProfile32Doc*)Module1.CreateProfileDocument();
-			*(int*)((byte*)document + 92) = first;
-			*(int*)((byte*)document + 100) = last;
-			var view = (CHProfile32View*)Module1.CreateProfileView();
-			int window = DocViews.CreateView((CView*)view, (CDocument*)document, null);
-			WindowTable.Get(window).Rect = new tagRECT { right = width, bottom = 100 };
+			var view = (CHProfile32View*)DocTemplates.OpenNew(Module1.fus(), Module1.GetHProfileViewClass(), 0);
+			var document = (byte*)((CView*)view)->m_pDocument;
+			*(int*)(document + 92) = first;
+			*(int*)(document + 100) = last;
+			Module1.ResetViewState(view);
+			WindowTable.Get((int)((CView*)view)->m_hWnd).Rect = new tagRECT { right = width, bottom = 100 };
 			return view;
 		}
 
@@ -109,17 +110,21 @@ namespace Opto32.Tests
 		{
 			CHProfile32View* view = Open(0, 1000, 500);
 			Send(view, 0x0201, 1, 100 | (50 << 16));
+			Send(view, 0x0200, 1, 250 | (50 << 16));
 			Send(view, 0x0202, 0, 250 | (50 << 16));
 			Assert.Equal(((short)200, (short)500), Selection(view));
 			Send(view, 0x0201, 1, 100);
+			Send(view, 0x0200, 1, 150);
 			Send(view, 0x0202, 0, 150);
 			Assert.Equal(((short)300, (short)600), Selection(view));
+			Assert.Equal(1, *(int*)((byte*)Document(view) + 124));
 
 			Module1.UpdateSelectionRange(view);
 			Assert.Equal(((short)300, (short)600), Range(view));
 			Module1.ResetSelectionRange(view);
 			Assert.Equal(((short)0, (short)1000), Range(view));
 
+			Send(view, 0x0201, 1, 150);
 			Send(view, 0x0202, 0, 150);
 			Assert.Equal(((short)-1, (short)-1), Selection(view));
 			Module1.UpdateSelectionRange(view);
