@@ -1111,9 +1111,4 @@ internal partial class Module1
         *(double*)((nint)setup + 144) = *(double*)((nint)config + 160);
         UpdateControls(setup);
     }
-
-    internal static unsafe void EnableSpectrometerSetup(CParametersConfig* config, [MarshalAs(UnmanagedType.U1)] bool enable)
-    {
-        EnableControls((CSpectrometerSetup*)jee(GetParent(*(HWND__**)((nint)config + 32))), enable);
-    }
 };

@@ -842,7 +842,7 @@ internal partial class Module1
   {
     int in_debt = *(int*)((nint)a + 212);
     RestoreCorrectionSettings(*(int*)((nint)a + 208));
-    InitJitterControls(in_debt);
+    InitJitterControls((CJitterDlg*)in_debt);
     OnCancelBase((CDialog*)a);
   }
 

@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 internal partial class Module1
 {
 	internal const uint WM_CLOSE = 0x0010;
+	internal const uint IDOK = 1;
 	internal const uint IDCANCEL = 2;
 
 	private static DialogControl[] Controls(string className, params int[] ids)
@@ -197,9 +198,12 @@ internal partial class Module1
 		return *(byte*)((byte*)setup + 172) != 0;
 	}
 
+	/// <summary>The parameters panel (+184) closes without its change, as its own cancel
+	/// (ResetAndClose, src/Module1.10.cs) closes it.</summary>
 	internal static unsafe void AbortResourcesChangement(CSpectrometerSetup* setup)
 	{
 		*(byte*)((byte*)setup + 172) = 0;
+		CancelDialog((CDialog*)((byte*)setup + 184));
 		InitResources(setup);
 	}
 

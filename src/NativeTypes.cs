@@ -1,5 +1,6 @@
 // The program's own native classes, as opaque blocks of their 32-bit size with the members the
 // code names at their 32-bit offsets (the code reads the rest at raw offsets).
+global using ReadOutCamera = Velsalor.ReadOutCamera;
 using System.Runtime.InteropServices;
 
 /// <summary>An axis calibration; embedded in CCalibrationDlg (+120, +2800) and CCurve.</summary>
@@ -213,3 +214,82 @@ internal struct CTDCSerialPort { }
 /// bitmap's size, +132 tab colour set, +136 the tab colour, +140 checked.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 144)]
 internal struct CSXButton { }
+
+// Spectrometer, setup-correction, sequence, photon-counting and password dialogs, progress bar,
+// readout sensor and ROI (src/Module1.11.cs).
+namespace Hardware.Spectrometer
+{
+	/// <summary>A PI Acton spectrometer on RS-232: +4 connected, +8 its serial port, +160 busy,
+	/// +164 the window that owns the port.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 168)]
+	internal struct SpectrometerPIActon { }
+}
+
+/// <summary>A serial port: +36 the monitoring thread is alive, +40 its shutdown event, +44 the
+/// port's handle, +144/+148 the event mask and write buffer size.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 156)]
+internal struct CSerialPort { }
+
+/// <summary>The password dialog: the text typed (CString) at +116, the edit 1404 at +120.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 204)]
+internal struct CPassword { }
+
+/// <summary>The photon-counting dialog: control 1352 at +116, the update timer's id +3300, set
+/// while an update runs +3304, the counting mode (check box 1049) +3308.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 3312)]
+internal struct CPhotonCountingDlg { }
+
+/// <summary>The sequence dialog: controls at +116 (1516), +276 (1025), +360 (1016), +444 (1369),
+/// +528 (1371), +612 (1047); check states +696 (1048), +700 (1049), +704 (1050), +708 (1047); the
+/// view +712; check 1387's state +724; the sequence's function codes (words) +750, their count
+/// +1260.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 1264)]
+internal struct CSequenceDlg { }
+
+/// <summary>The setup-correction dialog's tab control: its pages (CWnd*) at +84, the page shown
+/// +96.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 100)]
+internal struct CSetupCorrectionTabControl { }
+
+/// <summary>The setup-correction dialog: its tab control (1542) at +124, so the correction page is
+/// at +208 and the jitter page at +212.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 224)]
+internal struct CSetupCorrection { }
+
+/// <summary>A progress bar in the status bar (a CProgressCtrl): +84 its width, +92 its message
+/// (CString).</summary>
+[StructLayout(LayoutKind.Sequential, Size = 116)]
+internal struct CProgressBar { }
+
+/// <summary>A sensor's size: maximum +0/+4, used +8/+12, position +16/+20.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 24)]
+internal struct SensorSizeData { }
+
+/// <summary>A region of interest (the image document keeps them 24 bytes apart); +20 its type.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 24)]
+internal struct Roi { }
+
+/// <summary>The ping helper: +0 the module of its ICMP library.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct _CPING { }
+
+/// <summary>The image view (src/Module1.9.cs gives it its layout).</summary>
+[StructLayout(LayoutKind.Sequential, Size = 88)]
+internal struct COpto32View { }
+
+/// <summary>The jitter dialog (src/Module1.6.cs): control 1015 at +116, the image option +268, the
+/// filter options (a word: bit 0 radio 1365, bit 1 radio 1366) +272.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 276)]
+internal struct CJitterDlg { }
+
+namespace Velsalor
+{
+	/// <summary>The readout camera: its sensor's size (SensorSizeData) at +0.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 24)]
+	internal struct ReadOutCamera { }
+}
+
+/// <summary>The namespace of a using directive of src/Module1.11.cs; nothing is declared in it.</summary>
+namespace Optronis
+{
+}

@@ -5,8 +5,8 @@ using System.Windows.Forms;
 namespace Opto32
 {
 	/// <summary>The start: the app object made current in the module state, the camera linked while
-	/// the splash screen shows, the configuration, and the pixel size asked for when none is set;
-	/// at the end the trigger setup is kept in the configuration.</summary>
+	/// the splash screen shows, the spectrometer connected, the configuration, and the pixel size
+	/// asked for when none is set; at the end the trigger setup is kept in the configuration.</summary>
 	internal static unsafe class Program
 	{
 		[STAThread]
@@ -23,6 +23,7 @@ namespace Opto32
 				LinkCamera(app, splash);
 				splash.Close();
 			}
+			ConnectSpectrometer(app);
 			LoadPixelSize(app, form => form.ShowDialog());
 			Module1.WriteTriggerSetup(Module1.GetConfiguration(), Module1.GetTriggerSetup(app));
 			return 0;
@@ -51,6 +52,20 @@ namespace Opto32
 			*(int*)((byte*)app + 6420) = (int)camera;
 			Module1.GetStatus(camera, (Velsalor.tagOptoStatus*)((byte*)app + 1492));
 			return camera;
+		}
+
+		/// <summary>A PI Acton spectrometer looked for on the serial ports; the app keeps it (+6400)
+		/// when one answers.</summary>
+		internal static Hardware.Spectrometer.SpectrometerBase* ConnectSpectrometer(COpto32App* app)
+		{
+			var spectrometer = (Hardware.Spectrometer.SpectrometerPIActon*)Module1.@new((uint)sizeof(Hardware.Spectrometer.SpectrometerPIActon));
+			if (!Module1.ConnectPIActon(spectrometer))
+			{
+				Module1.delete(spectrometer);
+				return null;
+			}
+			*(int*)((byte*)app + 6400) = (int)spectrometer;
+			return (Hardware.Spectrometer.SpectrometerBase*)spectrometer;
 		}
 
 		/// <summary>The pixel sizes of the configuration go into the two calibrations; when one is

@@ -1,10 +1,19 @@
 // Stand-in for MFC's CFile and CArchive: a CFile over a real file, and an archive that writes to
 // it (MFC's byte layout: CString lengths as a byte, or 0xFF and a word, or 0xFFFF and a dword)
-// and reads from it (CArchive::ReadObject, stubs/Mfc/DocView.cs).
+// and reads from it (CArchive::ReadObject, stubs/Mfc/DocView.cs); its errors as CArchiveException.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
+
+/// <summary>CArchiveException: m_cause is one of MFC's causes (3 is endOfFile).</summary>
+internal sealed class CArchiveException : Exception
+{
+	internal const int endOfFile = 3;
+	internal readonly int m_cause;
+
+	internal CArchiveException(int cause) : base("archive exception " + cause) => m_cause = cause;
+}
 
 /// <summary>+4 is the file handle (an index into CFile's open streams).</summary>
 [StructLayout(LayoutKind.Sequential, Size = 16)]
@@ -43,6 +52,8 @@ internal partial class Module1
 		if (n > 0) Marshal.Copy(bytes, 0, (IntPtr)lpBuf, n);
 		return (uint)n;
 	}
+
+	internal static unsafe void AfxThrowArchiveException(int cause, int lpszArchiveName) => throw new CArchiveException(cause);
 
 	internal static unsafe void AfxWriteStringLength(CArchive* ar, uint nLength, int bUnicode)
 	{

@@ -113,6 +113,15 @@ internal partial class Module1
 		return *a - *b;
 	}
 
+	internal static unsafe void AssignText(PackedHandle* str, sbyte* psz) => jdf(str, psz);
+
+	internal static unsafe void AssignText(PackedHandle* dest, PackedHandle* src) => AssignString((TextBuffer*)dest, (TextBuffer*)src);
+
+	internal static unsafe int CompareText(PackedHandle* str, sbyte* psz) => jff(str, psz);
+
+	/// <summary>CString's operator LPCTSTR.</summary>
+	internal static unsafe sbyte* GetText(TextBuffer* str) => GetBuffer(str);
+
 	internal static unsafe int GetTextLength(TextBuffer* str) => CStringData.Length(str);
 
 	internal static unsafe sbyte* GetTextData(TextBuffer* str) => (sbyte*)*(int*)str;

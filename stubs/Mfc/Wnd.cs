@@ -54,7 +54,7 @@ internal sealed unsafe class WndClass
 /// <summary>An entry of a message map: message, notification code, control id range, handler.
 /// The signature says how wParam and lParam become the handler's arguments, as MFC's
 /// AfxSig_* do.</summary>
-internal enum MsgSig { Cmd, Timer, CmdId, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate, CtlColor }
+internal enum MsgSig { Cmd, Timer, CmdId, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate, CtlColor, Focus, Erase }
 
 internal readonly struct MsgMapEntry
 {
@@ -103,6 +103,10 @@ internal readonly struct MsgMapEntry
 	/// <summary>ON_WM_CTLCOLOR_REFLECT: WM_REFLECT_BASE + WM_CTLCOLOR (wParam the DC, lParam
 	/// nCtlColor) as the parent reflects it to its control: (pDC, nCtlColor), returns the brush.</summary>
 	internal static unsafe MsgMapEntry CtlColor(delegate*<void*, CDC*, uint, HBRUSH__*> handler) => new MsgMapEntry(0xBC19, 0, 0, 0, (IntPtr)handler, MsgSig.CtlColor);
+	/// <summary>WM_SETFOCUS, WM_KILLFOCUS: (the other window).</summary>
+	internal static unsafe MsgMapEntry Focus(uint message, delegate*<void*, CWnd*, void> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Focus);
+	/// <summary>WM_ERASEBKGND: (pDC), returns BOOL.</summary>
+	internal static unsafe MsgMapEntry EraseBkgnd(delegate*<void*, CDC*, int> handler) => new MsgMapEntry(0x0014, 0, 0, 0, (IntPtr)handler, MsgSig.Erase);
 }
 
 internal static unsafe class MessageMaps
@@ -143,6 +147,8 @@ internal static unsafe class MessageMaps
 				case MsgSig.Message: result = ((delegate*<void*, uint, int, int>)e.Handler)(owner, wParam, lParam); break;
 				case MsgSig.Show: ((delegate*<void*, int, uint, void>)e.Handler)(owner, (int)wParam, (uint)lParam); break;
 				case MsgSig.Activate: ((delegate*<void*, uint, CWnd*, int, void>)e.Handler)(owner, wParam & 0xFFFF, WndMap.FromHandle(lParam), (int)(wParam >> 16)); break;
+				case MsgSig.Focus: ((delegate*<void*, CWnd*, void>)e.Handler)(owner, WndMap.FromHandle((int)wParam)); break;
+				case MsgSig.Erase: result = ((delegate*<void*, CDC*, int>)e.Handler)(owner, Module1.DeviceContextFromHandle((HDC__*)wParam)); break;
 				case MsgSig.CtlColor: result = (int)((delegate*<void*, CDC*, uint, HBRUSH__*>)e.Handler)(owner, Module1.DeviceContextFromHandle((HDC__*)wParam), (uint)lParam); break;
 			}
 			return true;
@@ -237,6 +243,8 @@ internal partial class Module1
 	}
 
 	internal static unsafe CWnd* GetDialogItem(CWnd* self, int nID) => GetDlgItem(self, nID);
+
+	internal static unsafe CWnd* GetDlgItemPtr(CWnd* self, int nID) => GetDlgItem(self, nID);
 
 	internal static unsafe CWnd* jdc(CWnd* self, int nID) => GetDlgItem(self, nID);
 
@@ -340,6 +348,67 @@ internal partial class Module1
 		UpdateData((CWnd*)self, 0);
 		return 1;
 	}
+
+	internal static unsafe int OnInitDialogBase(CDialog* self) => InitDialogBase(self);
+
+	/// <summary>CDialog::OnOK: the controls' data to the members; when that succeeds, the dialog
+	/// ends (its window is hidden).</summary>
+	internal static unsafe void OnOkBase(CDialog* self)
+	{
+		if (UpdateData((CWnd*)self, 1) != 0) CancelDialog(self);
+	}
+
+	internal static unsafe void OnCancelBase(CDialog* self) => CancelDialog(self);
+
+	/// <summary>DDX_Check: the check box's state to the member when saving, else the member to the
+	/// check box.</summary>
+	internal static unsafe void DDX_Check(CDataExchange* pDX, int nIDC, int* value)
+	{
+		var child = PrepareCtrl(pDX, nIDC);
+		if (pDX->m_bSaveAndValidate != 0) *value = child.Check;
+		else child.Check = *value;
+	}
+
+	/// <summary>CWnd::GetWindowText into a CString.</summary>
+	internal static unsafe void GetWindowTextInto(CWnd* self, PackedHandle* rString) => CStringData.Set(rString, WindowTable.Get((int)self->m_hWnd)?.Text ?? "");
+
+	internal static unsafe CWnd* SetFocusTo(CWnd* self) => WndMap.FromHandle((int)SetFocus((int)self->m_hWnd));
+
+	/// <summary>CWnd::SetFocus and ShowWindow on a window the code keeps as a 4-byte slot.</summary>
+	internal static unsafe CWnd* SetFocusTo(int pWnd) => SetFocusTo((CWnd*)pWnd);
+
+	internal static unsafe int ShowControl(int pWnd, int nCmdShow) => SetControlState((CWnd*)pWnd, nCmdShow);
+
+	/// <summary>CWnd::ModifyStyle: WS_VISIBLE (0x10000000) added or removed shows or hides the
+	/// window.</summary>
+	internal static unsafe int ModifyWindowStyle(CWnd* self, uint dwRemove, uint dwAdd, uint nFlags)
+	{
+		var w = WindowTable.Get((int)self->m_hWnd);
+		if (w == null) return 0;
+		w.Style = (w.Style & ~dwRemove) | dwAdd;
+		if (((dwRemove | dwAdd) & 0x10000000u) != 0) w.Visible = (w.Style & 0x10000000u) != 0;
+		return 1;
+	}
+
+	internal static unsafe void MoveWindow(CWnd* self, int x, int y, int nWidth, int nHeight, int bRepaint) => MoveWindow((int)self->m_hWnd, x, y, nWidth, nHeight, bRepaint);
+
+	/// <summary>CFont::FromHandle.</summary>
+	internal static unsafe CFont* FontFromHandle(void* hFont) => (CFont*)GdiObjectFromHandle((HBRUSH__*)hFont);
+
+	/// <summary>CTabCtrl::InsertItem(nMask, nItem, lpszItem, nImage, lParam): the item's text at
+	/// nItem (TCM_INSERTITEMA); the first item inserted has the focus. Returns its index.</summary>
+	internal static unsafe int InsertTabItem(CTabCtrl* self, uint nMask, int nItem, sbyte* lpszItem, int nImage, int lParam)
+	{
+		var w = WindowTable.Get(*(int*)((byte*)self + 32));
+		if (w == null || nItem < 0) return -1;
+		nItem = Math.Min(nItem, w.Items.Count);
+		w.Items.Insert(nItem, WindowTable.Ansi(lpszItem));
+		if (w.CurSel < 0) w.CurSel = 0;
+		return nItem;
+	}
+
+	/// <summary>CDialog::Create: the dialog's window and controls, a child of pParentWnd.</summary>
+	internal static unsafe int CreateDialogWindow(CDialog* self, CWnd* pParentWnd) => WndMap.CreateDialog(self, pParentWnd) != 0 ? 1 : 0;
 
 	/// <summary>CDialog::OnCancel: the dialog's window is hidden.</summary>
 	internal static unsafe void CancelDialog(CDialog* self)

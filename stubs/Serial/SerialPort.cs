@@ -1,8 +1,10 @@
-// Stand-in for the serial ports and the devices on them (a DG645 delay generator, a TDC), as
-// kernel32 reaches them: CreateFileA on "COMn" or "\\.\COMn", WriteFile, ReadFile, CloseHandle.
+// Stand-in for the serial ports and the devices on them (a DG645 delay generator, a TDC, a PI Acton
+// spectrometer), as kernel32 reaches them: CreateFileA on "COMn" or "\\.\COMn", WriteFile,
+// ReadFile, CloseHandle.
 // Which device is on which port is a setting: key=value lines (COM1=DG645, # or ; comments) in the
 // file named by the OPTO32_SERIAL environment variable, else Serial.ini beside the program, read
-// at each open. A port without a device does not open, nor does a port that is already open.
+// at each open. A port without a device does not open, nor does a port that is already open; the
+// ports asked for are kept in the order asked.
 // A device keeps the lines written to it and answers what it is asked; ReadFile gives back what it
 // has answered, and nothing (as on a time-out) when it has not.
 using System;
@@ -57,6 +59,18 @@ internal sealed class TDCDevice : SerialDevice
 	protected override string Ask(string line) => null;
 }
 
+/// <summary>A PI Acton monochromator: asked for its wavelength, it gives it, and ends each answer
+/// with "ok".</summary>
+internal sealed class PIActonDevice : SerialDevice
+{
+	internal double Wavelength;
+
+	protected override string Ask(string line)
+	{
+		return line.Trim().ToUpperInvariant() == "?NM" ? Wavelength.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture) + " nm  ok" : null;
+	}
+}
+
 internal static class SerialPorts
 {
 	/// <summary>The devices a setting can name.</summary>
@@ -64,11 +78,14 @@ internal static class SerialPorts
 	{
 		["DG645"] = () => new DG645Device(),
 		["TDC"] = () => new TDCDevice(),
+		["PIActon"] = () => new PIActonDevice(),
 	};
 
 	private static readonly Dictionary<int, int> s_ports = new Dictionary<int, int>();
 	private static readonly Dictionary<int, SerialDevice> s_devices = new Dictionary<int, SerialDevice>();
 	private static int s_next = 0x40000;
+
+	internal static readonly List<int> Asked = new List<int>();
 
 	/// <summary>The device the setting puts on port n, or null.</summary>
 	internal static string Setting(int port)
@@ -94,7 +111,9 @@ internal static class SerialPorts
 	internal static int Open(string name)
 	{
 		int at = name.ToUpperInvariant().LastIndexOf("COM", StringComparison.Ordinal);
-		if (at < 0 || !int.TryParse(name.Substring(at + 3), out int port) || IsOpen(port)) return -1;
+		if (at < 0 || !int.TryParse(name.Substring(at + 3), out int port)) return -1;
+		Asked.Add(port);
+		if (IsOpen(port)) return -1;
 		string kind = Setting(port);
 		if (kind == null || !Kinds.TryGetValue(kind, out var make)) return -1;
 		int handle = s_next += 4;

@@ -61,6 +61,20 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct _Container_base_aux { }
 
+	// vector<CString> (src/Module1.11.cs): the owners of its aux containers, and its pointer and
+	// size holders.
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct AuxContainerOwner { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct ConstAuxContainerOwner { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct PointerBlock { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct SizeBlock { }
+
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct AuxHolder { }
 

@@ -24,6 +24,13 @@ internal partial class Module1
 
 	internal static unsafe int ReleaseDC(HWND__* hWnd, HDC__* hDC) => GdiHandles.Live.Remove((int)hDC) ? 1 : 0;
 
+	/// <summary>Text is measured in a fixed-pitch font, 8 by 16 pixels a character.</summary>
+	internal static unsafe int GetTextExtentPoint32A(HDC__* hdc, sbyte* lpString, int c, tagSIZE* psizl)
+	{
+		*psizl = new tagSIZE { cx = 8 * c, cy = 16 };
+		return hdc != null ? 1 : 0;
+	}
+
 	internal static unsafe int Rectangle(HDC__* hdc, int left, int top, int right, int bottom) => hdc != null ? 1 : 0;
 
 	internal static unsafe int Rectangle(int hdc, int left, int top, int right, int bottom) => hdc != 0 ? 1 : 0;

@@ -29,6 +29,8 @@ internal partial class Module1
 		return MessageBoxLog.Answer(lpText == null ? "" : Marshal.PtrToStringAnsi((System.IntPtr)lpText), uType);
 	}
 
+	internal static unsafe int MessageBoxA(HWND__* hWnd, sbyte* lpText, sbyte* lpCaption, uint uType) => MessageBoxA((int)hWnd, lpText, lpCaption, uType);
+
 	internal static unsafe int AfxMessageBox(sbyte* lpszText, uint nType, uint nIDHelp)
 	{
 		return MessageBoxA(0, lpszText, null, nType);

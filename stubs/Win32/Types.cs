@@ -27,6 +27,13 @@ internal struct tagPOINT
 	internal int y;
 }
 
+[StructLayout(LayoutKind.Sequential)]
+internal struct tagSIZE
+{
+	internal int cx;
+	internal int cy;
+}
+
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct tagVARIANT { }
 

@@ -37,6 +37,9 @@ internal sealed class Win32Window
 
 internal static unsafe class WindowTable
 {
+	/// <summary>A tab control's items are side by side, each this wide and high.</summary>
+	internal const int TabWidth = 80, TabHeight = 20;
+
 	private static readonly Dictionary<int, Win32Window> s_windows = new Dictionary<int, Win32Window>();
 	private static int s_next = 0x1000;
 
@@ -85,7 +88,23 @@ internal static unsafe class WindowTable
 			w.Pos = Math.Max(w.RangeMin, Math.Min(w.RangeMax, lParam));          // TBM_SETPOS
 			return 0;
 		}
-		// WM_USER and above mean what the window's class makes them: here, a progress bar's.
+		if (w.ClassName == "SysTabControl32")
+		{
+			switch (msg)
+			{
+				case 0x130A:                                                      // TCM_GETITEMRECT
+					if (wParam >= (uint)w.Items.Count) return 0;
+					*(tagRECT*)lParamPtr = new tagRECT { left = (int)wParam * TabWidth, right = ((int)wParam + 1) * TabWidth, bottom = TabHeight };
+					return 1;
+				case 0x132F: return w.CurSel;                                     // TCM_GETCURFOCUS
+				case 0x0201:                                                      // WM_LBUTTONDOWN: the tab under the point gets the focus
+					int x = (short)(lParam & 0xFFFF), y = (short)(lParam >> 16);
+					if (x >= 0 && y >= 0 && y < TabHeight && x / TabWidth < w.Items.Count) w.CurSel = x / TabWidth;
+					break;
+			}
+		}
+		// WM_USER and above mean what the window's class makes them: here, a progress bar's (and a
+		// tab control's, above).
 		if (msg >= 0x0400 && w.ClassName != "msctls_progress32") return WndMap.Route(w, msg, wParam, lParam);
 		switch (msg)
 		{
@@ -149,6 +168,8 @@ internal partial class Module1
 	internal static unsafe int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, HICON__* lParam) => WindowTable.Send((int)hWnd, Msg, wParam, (IntPtr)lParam);
 	internal static unsafe int SendMessageA(int hWnd, uint Msg, uint wParam, sbyte* lParam) => WindowTable.Send(hWnd, Msg, wParam, (IntPtr)lParam);
 	internal static unsafe int SendMessageA(HWND__* hWnd, uint Msg, uint wParam, sbyte* lParam) => WindowTable.Send((int)hWnd, Msg, wParam, (IntPtr)lParam);
+	internal static unsafe int SendMessageA(int hWnd, uint Msg, uint wParam, int* lParam) => WindowTable.Send(hWnd, Msg, wParam, (IntPtr)lParam);
+	internal static unsafe int SendMessageA(int hWnd, uint Msg, uint wParam, tagRECT* lParam) => WindowTable.Send(hWnd, Msg, wParam, (IntPtr)lParam);
 
 	internal static unsafe int EnableWindow(int hWnd, int bEnable)
 	{
@@ -186,6 +207,26 @@ internal partial class Module1
 		lprc->top -= dy;
 		lprc->right += dx;
 		lprc->bottom += dy;
+		return 1;
+	}
+
+	internal static unsafe int SetRect(tagRECT* lprc, int xLeft, int yTop, int xRight, int yBottom)
+	{
+		*lprc = new tagRECT { left = xLeft, top = yTop, right = xRight, bottom = yBottom };
+		return 1;
+	}
+
+	internal static unsafe int EqualRect(tagRECT* lprc1, tagRECT* lprc2)
+	{
+		return lprc1->left == lprc2->left && lprc1->top == lprc2->top && lprc1->right == lprc2->right && lprc1->bottom == lprc2->bottom ? 1 : 0;
+	}
+
+	/// <summary>The window's rectangle in its parent.</summary>
+	internal static unsafe int MoveWindow(int hWnd, int X, int Y, int nWidth, int nHeight, int bRepaint)
+	{
+		var w = WindowTable.Get(hWnd);
+		if (w == null) return 0;
+		w.Rect = new tagRECT { left = X, top = Y, right = X + nWidth, bottom = Y + nHeight };
 		return 1;
 	}
 
@@ -313,6 +354,22 @@ internal partial class Module1
 		WindowTable.Send(hWnd, Msg, wParam, (IntPtr)lParam);
 		return 1;
 	}
+
+	private static int s_focus;
+
+	/// <summary>The window with the keyboard focus; the one that had it gets WM_KILLFOCUS, the new
+	/// one WM_SETFOCUS. Returns the one that had it.</summary>
+	internal static unsafe HWND__* SetFocus(int hWnd)
+	{
+		int previous = s_focus;
+		if (hWnd == previous || WindowTable.Get(hWnd) == null) return (HWND__*)previous;
+		s_focus = hWnd;
+		if (previous != 0) WindowTable.Send(previous, 0x0008, (uint)hWnd, IntPtr.Zero);
+		WindowTable.Send(hWnd, 0x0007, (uint)previous, IntPtr.Zero);
+		return (HWND__*)previous;
+	}
+
+	internal static unsafe HWND__* GetFocus() => (HWND__*)s_focus;
 
 	private static int s_active;
 

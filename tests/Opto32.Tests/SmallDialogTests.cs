@@ -46,5 +46,63 @@ namespace Opto32.Tests
 			Assert.Equal(messages + 1, MessageBoxLog.Texts.Count);
 			CStringData.Release(comment);
 		}
+
+		[Fact]
+		public void PasswordKeepsWhatWasTyped()
+		{
+			CPassword* dialog = Create<CPassword>(Module1.PasswordClass);
+			Win32Window edit = Item(dialog, 1404);
+			Assert.Equal(edit.Handle, (int)Module1.GetFocus());
+			edit.Text = "typed text";
+			Module1.SendMessageA(((CDialog*)dialog)->m_hWnd, 0x0111u, Module1.IDOK, 0);
+			Assert.Equal("typed text", CStringData.Get((byte*)dialog + 116));
+			Assert.False(WindowTable.Get((int)((CDialog*)dialog)->m_hWnd).Visible);
+		}
+
+		[Fact]
+		public void SequenceCheckBoxesSwitchTheirControlGroups()
+		{
+			CSequenceDlg* dialog = Create<CSequenceDlg>(Module1.SequenceClass);
+			bool[] Enabled(params int[] ids) => System.Array.ConvertAll(ids, id => Item(dialog, id).Enabled);
+			void Check(int id, int state)
+			{
+				Item(dialog, id).Check = state;
+				Module1.SendMessageA(((CDialog*)dialog)->m_hWnd, 0x0111u, (uint)id, 0);
+			}
+
+			Check(1047, 1);
+			Assert.Equal(new[] { true, true, true, true }, Enabled(1025, 1016, 1369, 1371));
+			Assert.Equal(1, *(int*)((byte*)dialog + 708));
+			Check(1047, 0);
+			Assert.Equal(new[] { false, false, false, false }, Enabled(1025, 1016, 1369, 1371));
+
+			Check(1387, 1);
+			Assert.Equal(new[] { false, false, false, false, false, true }, Enabled(1084, 1356, 1388, 1454, 1391, 1485));
+			Check(1387, 0);
+			Assert.Equal(new[] { true, true, true, true, true, false }, Enabled(1084, 1356, 1388, 1454, 1391, 1485));
+		}
+
+		[Fact]
+		public void PhotonCountingUpdatesOnItsTimerOnlyWhileCountingAndNotDuringAnUpdate()
+		{
+			CPhotonCountingDlg* dialog = Create<CPhotonCountingDlg>(Module1.PhotonCountingClass);
+			var hWnd = ((CDialog*)dialog)->m_hWnd;
+			Win32Window display = Item(dialog, 1352);
+			Item(dialog, 1049).Check = 1;
+			Module1.SendMessageA(hWnd, 0x0111u, 1049u, 0);
+			uint timer = (uint)*(int*)((byte*)dialog + 3300);
+			Assert.True(WindowTable.Get((int)hWnd).Timers.ContainsKey(timer));
+
+			int repaints = display.Repaints;
+			Module1.SendMessageA(hWnd, 0x0113u, timer, 0);
+			Module1.SendMessageA(hWnd, 0x0113u, timer + 1, 0);
+			*(int*)((byte*)dialog + 3304) = 1;
+			Module1.SendMessageA(hWnd, 0x0113u, timer, 0);
+			Assert.Equal(repaints + 1, display.Repaints);
+
+			Item(dialog, 1049).Check = 0;
+			Module1.SendMessageA(hWnd, 0x0111u, 1049u, 0);
+			Assert.False(WindowTable.Get((int)hWnd).Timers.ContainsKey(timer));
+		}
 	}
 }

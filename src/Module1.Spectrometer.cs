@@ -1,0 +1,53 @@
+// The PI Acton spectrometer's serial port (CSerialPort's opening, monitoring and release) and its
+// probe; the parameters panel's EnableSpectrometerSetup of src/Module1.10.cs, which
+// src/Module1.11.cs calls (moved here).
+using System.Runtime.InteropServices;
+using System.Text;
+
+internal partial class Module1
+{
+    internal static unsafe void EnableSpectrometerSetup(CParametersConfig* config, [MarshalAs(UnmanagedType.U1)] bool enable)
+    {
+        EnableControls((CSpectrometerSetup*)jee(GetParent((HWND__*)*(int*)((nint)config + 32))), enable);
+    }
+
+	/// <summary>CSerialPort::InitPort: COM port portnr opened (its handle at +44), with the events
+	/// watched (+144) and the write buffer's size (+148) kept; FALSE when the port does not open.
+	/// The stand-in's ports take no line settings (baud, parity, data and stop bits).</summary>
+	internal static unsafe int OpenSerialPort(CSerialPort* port, int pPortOwner, uint portnr, uint baud, sbyte parity, uint databits, uint stopbits, uint dwCommEvents, uint writebuffersize)
+	{
+		int comm = OpenComPort(portnr);
+		if (comm == -1)
+		{
+			return 0;
+		}
+		*(int*)((byte*)port + 44) = comm;
+		*(uint*)((byte*)port + 144) = dwCommEvents;
+		*(uint*)((byte*)port + 148) = writebuffersize;
+		return 1;
+	}
+
+	/// <summary>CSerialPort::StartMonitoring. The spectrometer reads its answers itself
+	/// (CheckPIActonResponse), so no monitoring thread is started and +36 stays 0.</summary>
+	internal static unsafe int StartSerialMonitoring(CSerialPort* port) => 1;
+
+	internal static unsafe void ReleaseSerialPort(CSerialPort* port) => CloseSerialPort(port);
+
+	/// <summary>The probe: asked for its wavelength ("?NM"), a PI Acton answers with a line ending
+	/// in "ok".</summary>
+	internal static unsafe int CheckPIActonResponse(CSerialPort* port)
+	{
+		int comm = *(int*)((byte*)port + 44);
+		byte[] probe = Encoding.ASCII.GetBytes("?NM\r");
+		byte* answer = stackalloc byte[64];
+		uint count;
+		fixed (byte* p = probe)
+		{
+			if (WriteFile(comm, p, (uint)probe.Length, &count, null) == 0 || ReadFile(comm, answer, 64u, &count, null) == 0)
+			{
+				return 0;
+			}
+		}
+		return Encoding.ASCII.GetString(answer, (int)count).TrimEnd().EndsWith("ok") ? 1 : 0;
+	}
+}
