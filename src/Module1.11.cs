@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using ATL;
-using Optronis;
 using std;
 
 internal partial class Module1

@@ -288,8 +288,3 @@ namespace Velsalor
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
 	internal struct ReadOutCamera { }
 }
-
-/// <summary>The namespace of a using directive of src/Module1.11.cs; nothing is declared in it.</summary>
-namespace Optronis
-{
-}
