@@ -290,11 +290,6 @@ namespace Velsalor
 	internal struct ReadOutCamera { }
 }
 
-/// <summary>The namespace of a using directive of src/Module1.11.cs; nothing is declared in it.</summary>
-namespace Optronis
-{
-}
-
 // Horizontal profile window, Gaussian fit, image information (src/Module1.4.cs, Module1.5.cs).
 
 /// <summary>The profile document: +84 the image document, +88 live, +92/+100 first and last
