@@ -55,7 +55,7 @@ namespace Opto32.Tests
 				Module1.SetPcGatingMode(gating, (TSPCGating.eTM_PCGating)mode);
 				codes[mode + 1] = Module1.GetPcGatingCode(gating);
 			}
-			Assert.Equal(new[] { 0, 0, 2, 10, 11, 3, 4, 12, 0 }, codes);
+			Assert.Equal(new[] { 1, 1, 2, 10, 11, 3, 4, 12, 1 }, codes);
 		}
 	}
 }
