@@ -217,8 +217,8 @@ internal unsafe partial class Module1
     /// </summary>
     internal static Hardware.TimingController.TCBase* GetTimingController(COpto32App* app, int unitNo)
     {
-        if (unitNo == 1) return *(Hardware.TimingController.TCBase**)((byte*)app + 6404);
-        if (unitNo == 2) return *(Hardware.TimingController.TCBase**)((byte*)app + 6408);
+        if (unitNo == 1) return (Hardware.TimingController.TCBase*)*(int*)((byte*)app + 6404);
+        if (unitNo == 2) return (Hardware.TimingController.TCBase*)*(int*)((byte*)app + 6408);
 
         return null;
     }
@@ -243,7 +243,7 @@ internal unsafe partial class Module1
 
     internal static Hardware.Spectrometer.SpectrometerBase* GetSpectrometer(COpto32App* app)
     {
-        return *(Hardware.Spectrometer.SpectrometerBase**)((byte*)app + 6400);
+        return (Hardware.Spectrometer.SpectrometerBase*)*(int*)((byte*)app + 6400);
     }
 
     /// <summary>
@@ -524,7 +524,7 @@ internal unsafe partial class Module1
 
     internal static void SetHProfileDocument(CHProfile32Doc* profile, COpto32Doc* ptr)
     {
-        *(COpto32Doc**)((byte*)profile + 84) = ptr;
+        *(int*)((byte*)profile + 84) = (int)ptr;
     }
 
     internal static void SetHProfileLive(CHProfile32Doc* profile, int live)
@@ -544,7 +544,7 @@ internal unsafe partial class Module1
 
     internal static void SetVProfileDocument(CVProfile32Doc* profile, COpto32Doc* ptr)
     {
-        *(COpto32Doc**)((byte*)profile + 84) = ptr;
+        *(int*)((byte*)profile + 84) = (int)ptr;
     }
 
     internal static void SetVProfileLive(CVProfile32Doc* profile, int live)

@@ -157,7 +157,8 @@ internal struct CCommentDlg { }
 internal struct CCommand { }
 
 /// <summary>A device-independent bitmap (CreateDib's 84 bytes; the image document holds one at
-/// +3784); +0 names its runtime class.</summary>
+/// +3784); +0 names its runtime class, +4 its colour table (256 RGBQUAD grey levels, set by the
+/// display filter).</summary>
 [StructLayout(LayoutKind.Sequential, Size = 84)]
 internal struct CDib { }
 
@@ -337,4 +338,33 @@ namespace Velsalor.Imaging
 	/// <summary>A 12-byte TIFF directory entry.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 12)]
 	internal struct sTIFF_IMAGE_FILE_DIRECTOR { }
+}
+
+// The application, the image document and the about box (src/Module1.8.cs).
+
+/// <summary>The image document: a CDocument (+32 title), its DIB +3784, its lock +12064, the
+/// display filter (kind +12252: 0 plain, 1 gamma +12256, 2 window: start +12264, length +12266,
+/// display level +12268), the ROI table (24 bytes a slot from +12276, the one selected +12324),
+/// the grabber flag +17788, the sweep units' regions (vector&lt;int&gt;) +17796, four region slots
+/// +17848, the image information +17888.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 17920)]
+internal struct COpto32Doc { }
+
+/// <summary>The about box: five texts (CString) +116 to +132.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 136)]
+internal struct CAboutDlg { }
+
+/// <summary>The slot of a GCHandle to a FormTimingController (a 32-bit int).</summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ql { }
+
+/// <summary>The slot of a GCHandle to a FormTriggerSetup (a 32-bit int).</summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct qm { }
+
+namespace d
+{
+	/// <summary>A 256-character buffer.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 256)]
+	internal struct im { }
 }

@@ -5,8 +5,9 @@ using System.Windows.Forms;
 namespace Opto32
 {
 	/// <summary>The start: the app object made current in the module state, the camera linked while
-	/// the splash screen shows, the spectrometer connected, the configuration, and the pixel size
-	/// asked for when none is set; at the end the trigger setup is kept in the configuration.</summary>
+	/// the splash screen shows, the spectrometer connected, the cameras switched on and the sweep
+	/// units' timing controllers taken up, the configuration, and the pixel size asked for when none
+	/// is set; at the end the trigger setup is kept in the configuration.</summary>
 	internal static unsafe class Program
 	{
 		[STAThread]
@@ -24,6 +25,8 @@ namespace Opto32
 				splash.Close();
 			}
 			ConnectSpectrometer(app);
+			Module1.ActivateCameras(app, true, true);
+			Module1.StartTimingUnits(app);
 			LoadPixelSize(app, form => form.ShowDialog());
 			Module1.WriteTriggerSetup(Module1.GetConfiguration(), Module1.GetTriggerSetup(app));
 			return 0;

@@ -114,4 +114,13 @@ internal partial class Module1
 		for (uint i = 0; i <= n; i++) dest[i] = src[i];
 		return 0;
 	}
+
+	internal static unsafe int strcat_s(sbyte* dest, uint size, sbyte* src)
+	{
+		uint start = 0;
+		while (start < size && dest[start] != 0) start++;
+		int error = start == size ? 22 : strcpy_s(dest + start, size - start, src);
+		if (error != 0 && size > 0) dest[0] = 0;
+		return error;
+	}
 }

@@ -99,6 +99,8 @@ internal partial class Module1
 
 	internal static unsafe void DestroyHandle(PackedHandle* str) => CStringData.Release(str);
 
+	internal static unsafe void jdl(PackedHandle* str) => DestroyHandle(str);
+
 	/// <summary>CString::operator=.</summary>
 	internal static unsafe void AssignString(TextBuffer* dest, TextBuffer* src)
 	{

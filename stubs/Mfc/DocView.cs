@@ -131,6 +131,38 @@ internal partial class Module1
 		return 1;
 	}
 
+	/// <summary>CDocument::SetTitle: the title (+32).</summary>
+	internal static unsafe void jgn(CDocument* document, sbyte* lpszTitle) => jdf((PackedHandle*)((byte*)document + 32), lpszTitle);
+
+	/// <summary>CDocument::OnOpenDocument: the file must open for reading, else the failure is
+	/// told and the result is FALSE; the document's Serialize then reads it (the image document
+	/// leaves it to CObject's, reading nothing) and the document is unmodified.</summary>
+	internal static unsafe int jli(CDocument* document, sbyte* lpszPathName)
+	{
+		try
+		{
+			File.OpenRead(WindowTable.Ansi(lpszPathName)).Dispose();
+		}
+		catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException)
+		{
+			MessageBoxLog.Answer("Failed to open document.", 0x30u);
+			return 0;
+		}
+		document->m_bModified = 0;
+		return 1;
+	}
+
+	/// <summary>CDocument::CanCloseFrame: the frame may close unless the document is modified and
+	/// the user cancels when asked to save it.</summary>
+	internal static unsafe int jlj(CDocument* document, CFrameWnd* pFrame)
+	{
+		if (document->m_bModified == 0)
+		{
+			return 1;
+		}
+		return MessageBoxLog.Answer("Save changes to " + CStringData.Get((byte*)document + 32) + "?", 0x33u) == 2 ? 0 : 1;
+	}
+
 	/// <summary>CView::PreCreateWindow: MFC's class for views when none is set; siblings clipped.</summary>
 	internal static unsafe int jgx(CView* view, tagCREATESTRUCTA* cs)
 	{

@@ -6,6 +6,9 @@ global using RecordBuffer = std.RecordBuffer;
 global using PointerVector = std.PointerVector;
 global using ElementVector = std.ElementVector;
 global using Allocator3 = std.Allocator3;
+global using AllocatorRef = std.AllocatorRef;
+global using ElementIterator = std.ElementIterator;
+global using ElementIteratorBase = std.ElementIteratorBase;
 using System.Runtime.InteropServices;
 
 
@@ -100,6 +103,16 @@ namespace std
 	internal struct ElementIteratorBase { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct ElementIterator { }
+
+	/// <summary>vector&lt;CString&gt;'s aux-container holders (src/Module1.8.cs).</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct qn { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct qo { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	internal struct ByteIterator { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
@@ -142,6 +155,33 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct AllocatorStateHolder { }
 
+	// vector<int> (the image document's regions, src/Module1.8.cs): +0 its aux container, +8 the
+	// allocator, +12/+16/+20 begin/end/end of storage; its iterators (+0 the container, +4 the
+	// pointer) and holders.
+	[StructLayout(LayoutKind.Sequential, Size = 24)]
+	internal struct rl { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct rk { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct rm { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 1)]
+	internal struct rn { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct rq { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct rr { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct rs { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct rt { }
+
 	/// <summary>A stream position: +0 the offset, +8 the 64-bit base.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 16)]
 	internal struct PositionPair { }
@@ -162,6 +202,27 @@ internal partial class Module1
 	internal static void fsr() => ThrowLengthError();
 
 	internal static void gbo() => ThrowLengthError();
+
+	internal static void hdl() => ThrowLengthError();
+
+	/// <summary>allocator&lt;int&gt;::allocate.</summary>
+	internal static unsafe int* hdo(std.rn* allocator, uint count) => (int*)@new(count * 4);
+
+	/// <summary>vector&lt;int&gt;::operator[].</summary>
+	internal static unsafe int* hcf(std.rl* vector, uint _Pos)
+	{
+		if (_Pos >= (uint)(*(int*)((byte*)vector + 16) - *(int*)((byte*)vector + 12) >> 2))
+		{
+			_invalid_parameter_noinfo();
+		}
+		return (int*)(*(int*)((byte*)vector + 12) + (int)_Pos * 4);
+	}
+
+	/// <summary>vector&lt;int&gt;'s const iterator's operator+=.</summary>
+	internal static unsafe void hdu(std.rk* iterator, int _Off)
+	{
+		*(int*)((byte*)iterator + 4) += _Off * 4;
+	}
 
 	/// <summary>allocator&lt;string&gt;::allocate.</summary>
 	internal static unsafe RecordBuffer* fsu(std.ElementHolder* allocator, uint count) => (RecordBuffer*)@new(count * 28);

@@ -48,6 +48,20 @@ namespace Opto32.Tests
 		}
 
 		[Fact]
+		public void AboutBoxShowsItsTextsAndTakesThemBack()
+		{
+			CAboutDlg* dialog = Create<CAboutDlg>(Module1.AboutDlgClass);
+			CStringData.Set((byte*)dialog + 116, "Version 3.2");
+			CStringData.Set((byte*)dialog + 132, "SC-0001");
+			Assert.Equal(1, Module1.UpdateData((CWnd*)dialog, 0));
+			Assert.Equal(new[] { "Version 3.2", "", "SC-0001" }, new[] { Item(dialog, 1074).Text, Item(dialog, 1341).Text, Item(dialog, 1073).Text });
+
+			Item(dialog, 1588).Text = "licensed to";
+			Assert.Equal(1, Module1.UpdateData((CWnd*)dialog, 1));
+			Assert.Equal("licensed to", CStringData.Get((byte*)dialog + 124));
+		}
+
+		[Fact]
 		public void PasswordKeepsWhatWasTyped()
 		{
 			CPassword* dialog = Create<CPassword>(Module1.PasswordClass);
