@@ -20,6 +20,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 
+// The frame grabber's acquisition mode (the program sets 0 or 1 by the trigger's readout mode).
+internal enum FG_ACQMODE : ushort { }
+
 // The frame grabber's camera status: 0 idle, 1 grabbing; the acquisition mode last set.
 [StructLayout(LayoutKind.Sequential)]
 internal struct FG_CAMERA_STATUS
@@ -51,6 +54,9 @@ internal static class OptoCameraDevice
 	internal static bool Grabbing;
 	internal static ushort GrabberMode;
 	internal static int GrabberLock;
+	// Its frames: 640 x 480 pixels of 16 bits, a ramp that moves 8 pixels a frame.
+	internal const int FrameWidth = 640, FrameHeight = 480;
+	internal static int FrameCount;
 
 	static OptoCameraDevice() => Reset();
 
@@ -90,6 +96,7 @@ internal static class OptoCameraDevice
 			Grabbing = false;
 			GrabberMode = 0;
 			GrabberLock = 0;
+			FrameCount = 0;
 		}
 	}
 
@@ -280,6 +287,23 @@ internal partial class Module1
 	internal static void OptoFGrabberStop() { lock (OptoCameraDevice.Sync) OptoCameraDevice.Grabbing = false; }
 
 	internal static void OptoFGrabberLock(int locked) { lock (OptoCameraDevice.Sync) OptoCameraDevice.GrabberLock = locked; }
+
+	internal static unsafe void OptoFGrabberGetImageSize(ushort* width, ushort* height)
+	{
+		*width = OptoCameraDevice.FrameWidth;
+		*height = OptoCameraDevice.FrameHeight;
+	}
+
+	/// <summary>The camera's next frame into buffer (the size OptoFGrabberGetImageSize gives):
+	/// pixel (x, y) of frame n is ((x + 8n) mod 640) * 100 + y.</summary>
+	internal static unsafe void OptoFGrabberGetImage(ushort* buffer)
+	{
+		int n;
+		lock (OptoCameraDevice.Sync) n = OptoCameraDevice.FrameCount++;
+		for (int y = 0; y < OptoCameraDevice.FrameHeight; y++)
+			for (int x = 0; x < OptoCameraDevice.FrameWidth; x++)
+				*buffer++ = (ushort)((x + 8 * n) % OptoCameraDevice.FrameWidth * 100 + y);
+	}
 
 	internal static unsafe void OptoFGrabberGetCameraStatus(FG_CAMERA_STATUS* status)
 	{

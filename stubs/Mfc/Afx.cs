@@ -96,6 +96,9 @@ internal partial class Module1
 		return winThread;
 	}
 
+	/// <summary>AfxSocketInit: the runtime's sockets need no start-up; always succeeds.</summary>
+	internal static int AfxSocketInit(int lpwsaData) => 1;
+
 	internal static void AfxTryCleanup() { }
 
 	internal static void AfxThrowMemoryException() => throw new OutOfMemoryException();

@@ -101,6 +101,12 @@ internal partial class Module1
 
 	internal static unsafe void jdl(PackedHandle* str) => DestroyHandle(str);
 
+	/// <summary>CString's destructor, for a CString passed by value.</summary>
+	internal static unsafe void ReleasePackedHandle(PackedHandle* str) => DestroyHandle(str);
+
+	/// <summary>CString::AppendChar.</summary>
+	internal static unsafe void AppendChar(PackedHandle* str, sbyte ch) => CStringData.Set(str, CStringData.Get(str) + (char)(byte)ch);
+
 	/// <summary>CString::operator=.</summary>
 	internal static unsafe void AssignString(TextBuffer* dest, TextBuffer* src)
 	{

@@ -1,7 +1,8 @@
 // Stand-in for MFC's document/view framework: runtime classes (IMPLEMENT_DYNCREATE's
 // CRuntimeClass, AfxClassInit's class list, CArchive::ReadObject), the CDocument and CView base
 // calls, window class registration, and a document template's work: a new document and a view
-// on it in a window of the stand-in's window table.
+// on it in a window of the stand-in's window table (in a frame window of its own, for a template
+// with a frame class), the document's views (UpdateAllViews) and the frame a view is in.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,6 +58,22 @@ internal static unsafe class RuntimeClasses
 
 internal static unsafe class DocTemplates
 {
+	/// <summary>Each document's views (CDocument's view list).</summary>
+	internal static readonly Dictionary<IntPtr, List<IntPtr>> Views = new Dictionary<IntPtr, List<IntPtr>>();
+
+	/// <summary>CMultiDocTemplate::OpenDocumentFile(NULL): a new document of docClass, its
+	/// OnNewDocument, a frame of frameClass, a child window of parent, and a view of viewClass on
+	/// the document in the frame.</summary>
+	internal static CView* OpenNew(CRuntimeClass* docClass, CRuntimeClass* frameClass, CRuntimeClass* viewClass, int parent)
+	{
+		var document = (CDocument*)RuntimeClasses.CreateObject(docClass);
+		var cls = WndClass.Of(document);
+		if ((cls?.OnNewDocument != null ? cls.OnNewDocument(document) : Module1.jgo(document)) == 0) return null;
+		var frame = (CWnd*)RuntimeClasses.CreateObject(frameClass);
+		int h = WndMap.CreateWindow(frame, parent, "MDIChild", "", 0x50000000u);
+		return h == 0 ? null : CreateView(viewClass, document, h);
+	}
+
 	/// <summary>CDocTemplate::OpenDocumentFile(NULL): a new document of docClass, its
 	/// OnNewDocument, then a view of viewClass on it in a child window of parent.</summary>
 	internal static CView* OpenNew(CRuntimeClass* docClass, CRuntimeClass* viewClass, int parent)
@@ -74,6 +91,8 @@ internal static unsafe class DocTemplates
 	{
 		var view = (CView*)RuntimeClasses.CreateObject(viewClass);
 		view->m_pDocument = document;
+		if (!Views.TryGetValue((IntPtr)document, out var views)) Views[(IntPtr)document] = views = new List<IntPtr>();
+		views.Add((IntPtr)view);
 		var cls = WndClass.Of(view);
 		var cs = (tagCREATESTRUCTA*)NativeHeap.Alloc((uint)sizeof(tagCREATESTRUCTA));
 		*(int*)((byte*)cs + 12) = parent;
@@ -161,6 +180,39 @@ internal partial class Module1
 			return 1;
 		}
 		return MessageBoxLog.Answer("Save changes to " + CStringData.Get((byte*)document + 32) + "?", 0x33u) == 2 ? 0 : 1;
+	}
+
+	/// <summary>CDocument::UpdateAllViews: each view of the document but the sender updates
+	/// (its class's OnUpdate, else CView's).</summary>
+	internal static unsafe void UpdateAllViews(CDocument* document, int pSender, int lHint, int pHint)
+	{
+		if (!DocTemplates.Views.TryGetValue((IntPtr)document, out var views)) return;
+		foreach (IntPtr view in views.ToArray())
+		{
+			if ((int)view == pSender) continue;
+			var cls = WndClass.Of((void*)view);
+			if (cls?.OnUpdate != null) cls.OnUpdate((void*)view);
+			else BaseOnUpdate((CView*)view);
+		}
+	}
+
+	/// <summary>CObject::IsKindOf: the object's class (a CWnd the framework made for a handle
+	/// has none) is pClass or derived from it.</summary>
+	internal static unsafe int IsKindOfClass(CObject* pObject, CRuntimeClass* pClass)
+	{
+		var cls = WndClass.Of(pObject);
+		return cls?.GetRuntimeClass != null && RuntimeClasses.IsDerivedFrom(cls.GetRuntimeClass(), pClass) ? 1 : 0;
+	}
+
+	/// <summary>CWnd::GetParentFrame: the nearest window above that is a child frame.</summary>
+	internal static unsafe CFrameWnd* GetParentFrame(CWnd* self)
+	{
+		for (int h = (int)GetParent(self->m_hWnd); h != 0; h = (int)GetParent(h))
+		{
+			CWnd* wnd = WndMap.FromHandle(h);
+			if (IsKindOfClass((CObject*)wnd, GetChildFrameRuntimeClass()) != 0) return (CFrameWnd*)wnd;
+		}
+		return null;
 	}
 
 	/// <summary>CView::PreCreateWindow: MFC's class for views when none is set; siblings clipped.</summary>

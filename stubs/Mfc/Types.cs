@@ -182,8 +182,15 @@ internal unsafe struct CView
 	internal CDocument* m_pDocument { get => (CDocument*)document; set => document = (int)value; }
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 88)]
-internal struct CScrollView { }
+/// <summary>A CView that scrolls: its total size (+100), page (+108) and line (+116) in device
+/// units.</summary>
+[StructLayout(LayoutKind.Explicit, Size = 136)]
+internal struct CScrollView
+{
+	[FieldOffset(100)] internal CSize m_totalDev;
+	[FieldOffset(108)] internal CSize m_pageDev;
+	[FieldOffset(116)] internal CSize m_lineDev;
+}
 
 [StructLayout(LayoutKind.Sequential, Size = 84)]
 internal struct CListBox { }

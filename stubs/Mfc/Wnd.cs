@@ -24,7 +24,8 @@ internal sealed class DialogControl
 
 /// <summary>What a C++ class's vtable gives the framework: its message map, data exchange and
 /// dialog initialisation, and the dialog template it is made from; for a view its window class
-/// (PreCreateWindow) and first update, for a document its OnNewDocument.</summary>
+/// (PreCreateWindow), first update and update, for a document its OnNewDocument; and the
+/// class's runtime class (GetRuntimeClass, for IsKindOf).</summary>
 internal sealed unsafe class WndClass
 {
 	private static readonly List<WndClass> s_classes = new List<WndClass> { null };
@@ -37,6 +38,8 @@ internal sealed unsafe class WndClass
 	internal delegate*<void*, tagCREATESTRUCTA*, int> PreCreateWindow;
 	internal delegate*<void*, void> OnInitialUpdate;
 	internal delegate*<void*, int> OnNewDocument;
+	internal delegate*<void*, void> OnUpdate;
+	internal delegate*<CRuntimeClass*> GetRuntimeClass;
 
 	internal WndClass(string name)
 	{
@@ -54,7 +57,7 @@ internal sealed unsafe class WndClass
 /// <summary>An entry of a message map: message, notification code, control id range, handler.
 /// The signature says how wParam and lParam become the handler's arguments, as MFC's
 /// AfxSig_* do.</summary>
-internal enum MsgSig { Cmd, Timer, CmdId, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate, CtlColor, Focus, Erase }
+internal enum MsgSig { Cmd, Timer, CmdId, CmdIdEx, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate, CtlColor, Focus, Erase }
 
 internal readonly struct MsgMapEntry
 {
@@ -82,6 +85,9 @@ internal readonly struct MsgMapEntry
 	internal static unsafe MsgMapEntry Notify(uint code, uint id, delegate*<void*, void> handler) => new MsgMapEntry(0x0111, code, id, id, (IntPtr)handler, MsgSig.Cmd);
 	/// <summary>ON_COMMAND_RANGE / ON_CONTROL_RANGE: the handler gets the control id.</summary>
 	internal static unsafe MsgMapEntry Range(uint code, uint first, uint last, delegate*<void*, uint, void> handler) => new MsgMapEntry(0x0111, code, first, last, (IntPtr)handler, MsgSig.CmdId);
+	/// <summary>ON_COMMAND_EX_RANGE: the handler gets the command id and returns whether it
+	/// handled it.</summary>
+	internal static unsafe MsgMapEntry RangeEx(uint first, uint last, delegate*<void*, uint, int> handler) => new MsgMapEntry(0x0111, 0, first, last, (IntPtr)handler, MsgSig.CmdIdEx);
 	/// <summary>WM_KEYDOWN, WM_KEYUP, WM_CHAR: (nChar, nRepCnt, nFlags).</summary>
 	internal static unsafe MsgMapEntry Key(uint message, delegate*<void*, uint, uint, uint, void> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Key);
 	/// <summary>WM_LBUTTONDOWN, WM_MOUSEMOVE ...: (nFlags, point).</summary>
@@ -138,6 +144,7 @@ internal static unsafe class MessageMaps
 				case MsgSig.Cmd: ((delegate*<void*, void>)e.Handler)(owner); break;
 				case MsgSig.Timer: ((delegate*<void*, uint, void>)e.Handler)(owner, wParam); break;
 				case MsgSig.CmdId: ((delegate*<void*, uint, void>)e.Handler)(owner, id); break;
+				case MsgSig.CmdIdEx: result = ((delegate*<void*, uint, int>)e.Handler)(owner, id); break;
 				case MsgSig.Key: ((delegate*<void*, uint, uint, uint, void>)e.Handler)(owner, wParam, (uint)lParam & 0xFFFF, (uint)lParam >> 16); break;
 				case MsgSig.Mouse: ((delegate*<void*, uint, CPoint, void>)e.Handler)(owner, wParam, point); break;
 				case MsgSig.Size: ((delegate*<void*, uint, int, int, void>)e.Handler)(owner, wParam, lParam & 0xFFFF, (lParam >> 16) & 0xFFFF); break;
@@ -162,13 +169,38 @@ internal sealed class DataExchangeFailure : Exception { }
 
 internal static unsafe class WndMap
 {
-	/// <summary>The window procedure of every window: the message goes to the owner's message map.</summary>
+	/// <summary>The window procedure of every window: the message goes to the owner's message map;
+	/// a dialog's OK and Cancel that its map leaves go to CDialog's OnOK and OnCancel.</summary>
 	internal static int Route(Win32Window w, uint msg, uint wParam, int lParam)
 	{
 		var cls = WndClass.Of((void*)w.Owner);
 		if (cls?.GetMessageMap != null && MessageMaps.Dispatch((void*)w.Owner, cls.GetMessageMap((void*)w.Owner), msg, wParam, lParam, out int result))
 			return result;
+		if (msg == 0x0111 && w.ClassName == "#32770" && w.Owner != 0)
+		{
+			if (wParam == Module1.IDOK) Module1.OnOkBase((CDialog*)w.Owner);
+			else if (wParam == Module1.IDCANCEL) Module1.OnCancelBase((CDialog*)w.Owner);
+		}
 		return 0;
+	}
+
+	/// <summary>Acts as the user on a modal dialog while DoModal runs it (a test sets it); null
+	/// leaves the dialog to its default button.</summary>
+	internal static Action<IntPtr> ModalUser;
+
+	/// <summary>CDialog::DoModal. Nothing blocks: the dialog is made from its template, the user
+	/// (ModalUser) may act on it, then, if it is still open, its default button OK is pressed
+	/// through its message map, as a message box answers its default button. Returns how it
+	/// ended (IDOK, or IDCANCEL), its window destroyed.</summary>
+	internal static int DoModal(CDialog* dlg, CWnd* parent)
+	{
+		int h = CreateDialog(dlg, parent);
+		var w = WindowTable.Get(h);
+		ModalUser?.Invoke((IntPtr)dlg);
+		if (w.Result == 0) WindowTable.Send(h, 0x0111, Module1.IDOK, IntPtr.Zero);
+		int result = w.Result == 0 ? (int)Module1.IDCANCEL : w.Result;
+		Module1.DestroyWindow(h);
+		return result;
 	}
 
 	/// <summary>CWnd::FromHandle: the attached object, or a temporary CWnd made for the handle.</summary>
@@ -366,7 +398,7 @@ internal partial class Module1
 	/// ends (its window is hidden).</summary>
 	internal static unsafe void OnOkBase(CDialog* self)
 	{
-		if (UpdateData((CWnd*)self, 1) != 0) CancelDialog(self);
+		if (UpdateData((CWnd*)self, 1) != 0) EndDialog(self, (int)IDOK);
 	}
 
 	internal static unsafe void OnCancelBase(CDialog* self) => CancelDialog(self);
@@ -422,10 +454,15 @@ internal partial class Module1
 	internal static unsafe int CreateDialogWindow(CDialog* self, CWnd* pParentWnd) => WndMap.CreateDialog(self, pParentWnd) != 0 ? 1 : 0;
 
 	/// <summary>CDialog::OnCancel: the dialog's window is hidden.</summary>
-	internal static unsafe void CancelDialog(CDialog* self)
+	internal static unsafe void CancelDialog(CDialog* self) => EndDialog(self, (int)IDCANCEL);
+
+	/// <summary>CDialog::EndDialog: the dialog's window is hidden, with how it ended.</summary>
+	internal static unsafe void EndDialog(CDialog* self, int nResult)
 	{
 		var w = WindowTable.Get((int)self->m_hWnd);
-		if (w != null) w.Visible = false;
+		if (w == null) return;
+		w.Visible = false;
+		w.Result = nResult;
 	}
 }
 

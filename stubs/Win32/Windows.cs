@@ -24,11 +24,15 @@ internal sealed class Win32Window
 	internal int RangeMin;
 	internal int RangeMax = 100;
 	internal int Pos;
+	/// <summary>The window's own scroll bars' positions (SB_HORZ, SB_VERT).</summary>
+	internal readonly int[] ScrollPos = new int[2];
 	internal int Step = 10;
 	internal int Limit;
 	internal uint DisabledArrows;
 	internal int Image;
 	internal int Repaints;
+	/// <summary>How a dialog ended (EndDialog), 0 while it runs.</summary>
+	internal int Result;
 	internal tagRECT Rect;
 	internal readonly Dictionary<uint, uint> Timers = new Dictionary<uint, uint>();
 	/// <summary>The CWnd* attached to the window (0 when none).</summary>
@@ -42,26 +46,40 @@ internal static unsafe class WindowTable
 
 	private static readonly Dictionary<int, Win32Window> s_windows = new Dictionary<int, Win32Window>();
 	private static int s_next = 0x1000;
+	// Worker threads (the control-unit panel's status poll) use the table beside the UI thread.
+	private static readonly object s_lock = new object();
 
 	internal static Win32Window Create(int parent, int id, string className, string text, uint style)
 	{
-		var w = new Win32Window { Handle = s_next += 4, Parent = parent, Id = id, ClassName = className, Text = text ?? "", Style = style };
-		w.Visible = (style & 0x10000000u) != 0 || parent != 0;
-		w.Rect = new tagRECT { right = 100, bottom = 20 };
-		s_windows[w.Handle] = w;
-		return w;
+		lock (s_lock)
+		{
+			var w = new Win32Window { Handle = s_next += 4, Parent = parent, Id = id, ClassName = className, Text = text ?? "", Style = style };
+			w.Visible = (style & 0x10000000u) != 0 || parent != 0;
+			w.Rect = new tagRECT { right = 100, bottom = 20 };
+			s_windows[w.Handle] = w;
+			return w;
+		}
 	}
 
-	internal static Win32Window Get(int h) => h != 0 && s_windows.TryGetValue(h, out var w) ? w : null;
+	internal static Win32Window Get(int h)
+	{
+		lock (s_lock) return h != 0 && s_windows.TryGetValue(h, out var w) ? w : null;
+	}
 
-	internal static Win32Window Child(int parent, int id) => s_windows.Values.FirstOrDefault(w => w.Parent == parent && w.Id == id);
+	internal static Win32Window Child(int parent, int id)
+	{
+		lock (s_lock) return s_windows.Values.FirstOrDefault(w => w.Parent == parent && w.Id == id);
+	}
 
-	internal static IEnumerable<Win32Window> Children(int parent) => s_windows.Values.Where(w => w.Parent == parent).OrderBy(w => w.Handle).ToList();
+	internal static IEnumerable<Win32Window> Children(int parent)
+	{
+		lock (s_lock) return s_windows.Values.Where(w => w.Parent == parent).OrderBy(w => w.Handle).ToList();
+	}
 
 	internal static void Destroy(int h)
 	{
 		foreach (var c in Children(h)) Destroy(c.Handle);
-		s_windows.Remove(h);
+		lock (s_lock) s_windows.Remove(h);
 	}
 
 	internal static string Ansi(sbyte* s) => s == null ? "" : Marshal.PtrToStringAnsi((IntPtr)s);
@@ -274,6 +292,14 @@ internal partial class Module1
 
 	internal static unsafe int IsIconic(HWND__* hWnd) => 0;
 
+	/// <summary>Maximized: the window's style holds WS_MAXIMIZE.</summary>
+	internal static unsafe int IsZoomed(int hWnd) => WindowTable.Get(hWnd) is Win32Window w && (w.Style & 0x01000000u) != 0 ? 1 : 0;
+
+	internal static unsafe int IsZoomed(HWND__* hWnd) => IsZoomed((int)hWnd);
+
+	/// <summary>There is no keyboard to read: no key is down.</summary>
+	internal static short GetAsyncKeyState(int vKey) => 0;
+
 	internal static unsafe int IsWindowVisible(int hWnd) => WindowTable.Get(hWnd)?.Visible == true ? 1 : 0;
 
 	internal static unsafe void GetClientRect(HWND__* hWnd, tagRECT* lpRect)
@@ -345,13 +371,22 @@ internal partial class Module1
 		return 1;
 	}
 
+	/// <summary>SB_HORZ (0) and SB_VERT (1) are the window's own bars, SB_CTL (2) the control.</summary>
 	internal static unsafe int SetScrollPos(int hWnd, int nBar, int nPos, int bRedraw)
 	{
 		var w = WindowTable.Get(hWnd);
 		if (w == null) return 0;
-		int old = w.Pos;
-		w.Pos = nPos;
+		int old = GetScrollPos(hWnd, nBar);
+		if (nBar == 0 || nBar == 1) w.ScrollPos[nBar] = nPos;
+		else w.Pos = nPos;
 		return old;
+	}
+
+	internal static unsafe int GetScrollPos(int hWnd, int nBar)
+	{
+		var w = WindowTable.Get(hWnd);
+		if (w == null) return 0;
+		return nBar == 0 || nBar == 1 ? w.ScrollPos[nBar] : w.Pos;
 	}
 
 	/// <summary>There is no message queue: the message is delivered at once.</summary>
