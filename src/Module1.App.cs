@@ -16,9 +16,11 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* gwy() => s_aboutMap != null ? s_aboutMap : (s_aboutMap = MessageMaps.Build());
 
+	internal static unsafe void gwa(COpto32App* app, bool readDirect, bool open) => SetOpenState(app, readDirect, open);
+
 	/// <summary>The streak camera's shutter opened or closed, when the camera has one (readDirect
-	/// as the camera's own queries take it); the switch-on closes it.</summary>
-	internal static unsafe void gwa(COpto32App* app, bool readDirect, bool open)
+	/// as the camera's own queries take it); the switch-on closes it (gwa).</summary>
+	internal static unsafe void SetOpenState(COpto32App* app, bool readDirect, bool open)
 	{
 		StreakCamera* camera = GetStreakCamera(app);
 		if (IsShutterAvailable(camera, readDirect))

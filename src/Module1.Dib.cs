@@ -1,6 +1,8 @@
 // CDib's runtime class and constructor (src/Module1.3.cs holds its creation, class init and
 // reading through CArchive), and the display filters the image document applies to its DIB
-// (src/Module1.8.cs): each sets the DIB's 256 grey levels.
+// (src/Module1.8.cs): each sets the DIB's 256 grey levels. The image view (src/Module1.9.cs) renders
+// the document's picture into the DIB's 8-bit rows (+8 width, +12 height, +16 the rows, bottom-up,
+// each a multiple of 4 bytes) and copies it to the clipboard.
 internal partial class Module1
 {
 	private static unsafe CRuntimeClass* s_dibClass;
@@ -56,5 +58,68 @@ internal partial class Module1
 		{
 			SetDibGrey(dib, i, (i - start) * 255 / span);
 		}
+	}
+
+	/// <summary>The DIB's rows made for a width and height (kept when the size is the same).</summary>
+	internal static unsafe void CreateDibBits(CDib* dib, int width, int height)
+	{
+		if (*(int*)((byte*)dib + 16) != 0 && *(int*)((byte*)dib + 8) == width && *(int*)((byte*)dib + 12) == height)
+		{
+			return;
+		}
+		delete((void*)*(int*)((byte*)dib + 16));
+		*(int*)((byte*)dib + 8) = width;
+		*(int*)((byte*)dib + 12) = height;
+		*(int*)((byte*)dib + 16) = (int)@new((uint)(((width + 3) & ~3) * height));
+	}
+
+	/// <summary>The picture's 16-bit pixels (the DIB's size, row by row from the top) as the
+	/// DIB's grey levels at a display level: at level 8 a pixel shows its value, each level up
+	/// doubles it and each level down halves it, and what passes 255 shows 255.</summary>
+	internal static unsafe void RenderDib(CDib* dib, int pixels, short level)
+	{
+		int width = *(int*)((byte*)dib + 8);
+		int height = *(int*)((byte*)dib + 12);
+		byte* rows = (byte*)*(int*)((byte*)dib + 16);
+		if (rows == null || pixels == 0)
+		{
+			return;
+		}
+		int stride = (width + 3) & ~3;
+		for (int y = 0; y < height; y++)
+		{
+			ushort* source = (ushort*)pixels + y * width;
+			byte* row = rows + (height - 1 - y) * stride;
+			for (int x = 0; x < width; x++)
+			{
+				long value = level >= 8 ? (long)source[x] << (level - 8) : source[x] >> (8 - level);
+				row[x] = (byte)System.Math.Min(255L, value);
+			}
+		}
+	}
+
+	/// <summary>The DIB as a packed DIB (CF_DIB) in global memory: its BITMAPINFOHEADER (8 bits a
+	/// pixel), its 256 grey levels and its rows; null when it holds no image.</summary>
+	internal static unsafe void* CreateDibHandle(CDib* dib)
+	{
+		int width = *(int*)((byte*)dib + 8);
+		int height = *(int*)((byte*)dib + 12);
+		byte* rows = (byte*)*(int*)((byte*)dib + 16);
+		if (rows == null)
+		{
+			return null;
+		}
+		uint size = (uint)(((width + 3) & ~3) * height);
+		byte* packed = (byte*)GlobalAlloc(66u, 40u + 1024u + size);
+		*(int*)packed = 40;
+		*(int*)(packed + 4) = width;
+		*(int*)(packed + 8) = height;
+		*(short*)(packed + 12) = 1;
+		*(short*)(packed + 14) = 8;
+		*(uint*)(packed + 20) = size;
+		*(int*)(packed + 32) = 256;
+		System.Buffer.MemoryCopy((void*)*(int*)((byte*)dib + 4), packed + 40, 1024, 1024);
+		System.Buffer.MemoryCopy(rows, packed + 1064, size, size);
+		return packed;
 	}
 }

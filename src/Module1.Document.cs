@@ -45,9 +45,11 @@ internal partial class Module1
 	{
 	}
 
+	internal static unsafe void hbu(COpto32Doc* document) => OnAcquisitionStopped(document);
+
 	/// <summary>The acquisition has stopped: the acquisition panel (app +2080) leaves the acquiring
 	/// state that StartAcquisition gave it.</summary>
-	internal static unsafe void hbu(COpto32Doc* document)
+	internal static unsafe void OnAcquisitionStopped(COpto32Doc* document)
 	{
 		COpto32App* app = (COpto32App*)*(int*)((byte*)AfxGetModuleState() + 4);
 		if (app != null)
@@ -56,9 +58,11 @@ internal partial class Module1
 		}
 	}
 
+	internal static unsafe void hwd(int dest, Roi* src) => CopyRoi((Roi*)dest, src);
+
 	/// <summary>Roi's assignment: the 24 bytes of src to dest.</summary>
-	internal static unsafe void hwd(int dest, Roi* src)
+	internal static unsafe void CopyRoi(Roi* dest, Roi* src)
 	{
-		*(Roi*)dest = *src;
+		*dest = *src;
 	}
 }

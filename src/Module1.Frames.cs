@@ -5,6 +5,7 @@ internal partial class Module1
 	internal static readonly unsafe WndClass ChildFrameClass = new WndClass("CChildFrame")
 	{
 		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CChildFrame*, AFX_MSGMAP*>)&GetChildFrameMessageMap,
+		GetRuntimeClass = &GetChildFrameRuntimeClass,
 	};
 
 	private static unsafe AFX_MSGMAP* s_childFrameMap;

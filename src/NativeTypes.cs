@@ -158,7 +158,7 @@ internal struct CCommand { }
 
 /// <summary>A device-independent bitmap (CreateDib's 84 bytes; the image document holds one at
 /// +3784); +0 names its runtime class, +4 its colour table (256 RGBQUAD grey levels, set by the
-/// display filter).</summary>
+/// display filter), +8/+12 its width and height, +16 its 8-bit rows.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 84)]
 internal struct CDib { }
 
@@ -275,8 +275,11 @@ internal struct Roi { }
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct _CPING { }
 
-/// <summary>The image view (src/Module1.9.cs gives it its layout).</summary>
-[StructLayout(LayoutKind.Sequential, Size = 88)]
+/// <summary>The image view, a CScrollView (+32 window, +84 document, scroll sizes +100..): +296 the
+/// text received (CString), +3352 busy, +263412 acquisition steps, +263424 its start tick, +263464
+/// its timer running, +263476 the display level shown, +263480/+263484 the zoom ratio, +263572 the
+/// timer's id, +264114 fit the frame after a zoom out.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 265736)]
 internal struct COpto32View { }
 
 /// <summary>The jitter dialog (src/Module1.6.cs): control 1015 at +116, the image option +268, the
@@ -342,11 +345,13 @@ namespace Velsalor.Imaging
 
 // The application, the image document and the about box (src/Module1.8.cs).
 
-/// <summary>The image document: a CDocument (+32 title), its DIB +3784, its lock +12064, the
-/// display filter (kind +12252: 0 plain, 1 gamma +12256, 2 window: start +12264, length +12266,
-/// display level +12268), the ROI table (24 bytes a slot from +12276, the one selected +12324),
-/// the grabber flag +17788, the sweep units' regions (vector&lt;int&gt;) +17796, four region slots
-/// +17848, the image information +17888.</summary>
+/// <summary>The image document: a CDocument (+32 title), its DIB +3784, its lock +12064, its
+/// picture (CMemPict) +12088, the subtraction +12184 and accumulation +12188 settings, the readout
+/// mode +12232, the state +12236 (0 idle, 1 acquiring), the display filter (kind +12252: 0 plain,
+/// 1 gamma +12256, 2 window: start +12264, length +12266, display level +12268), the ROI table (24
+/// bytes a slot from +12276, the one selected +12324), holding a picture +17716 from the camera
+/// +17736, the grabber flag +17788, the sweep units' regions (vector&lt;int&gt;) +17796, four
+/// region slots +17848, the image information +17888.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 17920)]
 internal struct COpto32Doc { }
 

@@ -72,7 +72,7 @@ namespace Opto32
 		}
 
 		/// <summary>The pixel sizes of the configuration go into the two calibrations; when one is
-		/// 0 the form asks for them, and they are kept in the configuration.</summary>
+		/// 0 the form asks for them.</summary>
 		internal static void LoadPixelSize(COpto32App* app, Func<FormRequestPixelSize, DialogResult> ask)
 		{
 			Velsalor.IniFile* ini = Module1.GetIniFile(Module1.GetConfiguration());
@@ -82,20 +82,29 @@ namespace Opto32
 			Module1.SetPixelSize(&app->m_verticalCalibration, vertical);
 			if (Module1.GetPixelSize(&app->m_horizontalCalibration) == 0 || Module1.GetPixelSize(&app->m_verticalCalibration) == 0)
 			{
-				using (var form = new FormRequestPixelSize())
-				{
-					if (ask(form) != DialogResult.OK)
-					{
-						return;
-					}
-					horizontal = form.PixelSizeHorizontal;
-					vertical = form.PixelSizeVertical;
-				}
-				Module1.WriteIniString(ini, "Calibration", "PixelSizeHorizontal", horizontal.ToString(CultureInfo.InvariantCulture));
-				Module1.WriteIniString(ini, "Calibration", "PixelSizeVertical", vertical.ToString(CultureInfo.InvariantCulture));
-				Module1.SetPixelSize(&app->m_horizontalCalibration, horizontal);
-				Module1.SetPixelSize(&app->m_verticalCalibration, vertical);
+				AskPixelSize(app, ask);
 			}
+		}
+
+		/// <summary>The form asks for the pixel sizes; on OK they are kept in the configuration and
+		/// go into the two calibrations.</summary>
+		internal static void AskPixelSize(COpto32App* app, Func<FormRequestPixelSize, DialogResult> ask)
+		{
+			double horizontal, vertical;
+			using (var form = new FormRequestPixelSize())
+			{
+				if (ask(form) != DialogResult.OK)
+				{
+					return;
+				}
+				horizontal = form.PixelSizeHorizontal;
+				vertical = form.PixelSizeVertical;
+			}
+			Velsalor.IniFile* ini = Module1.GetIniFile(Module1.GetConfiguration());
+			Module1.WriteIniString(ini, "Calibration", "PixelSizeHorizontal", horizontal.ToString(CultureInfo.InvariantCulture));
+			Module1.WriteIniString(ini, "Calibration", "PixelSizeVertical", vertical.ToString(CultureInfo.InvariantCulture));
+			Module1.SetPixelSize(&app->m_horizontalCalibration, horizontal);
+			Module1.SetPixelSize(&app->m_verticalCalibration, vertical);
 		}
 	}
 }

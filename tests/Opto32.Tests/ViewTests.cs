@@ -1,0 +1,274 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Opto32.Tests
+{
+	public unsafe class ViewTests : IDisposable
+	{
+		private readonly string m_ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
+		private readonly COpto32App* m_app;
+		/// <summary>The windows' parent, as the main frame's MDI client holds the image windows.</summary>
+		private readonly int m_client;
+
+		public ViewTests()
+		{
+			Environment.SetEnvironmentVariable("OPTO32_INI", m_ini);
+			Module1.appConfiguration = null;
+			OptoCameraDevice.Reset();
+			m_app = Program.CreateApp();
+			using (var splash = new FormSplashScreen())
+			{
+				Program.LinkCamera(m_app, splash);
+			}
+			m_client = WindowTable.Create(0, 0, "MDIClient", "", 0x50000000u).Handle;
+		}
+
+		public void Dispose()
+		{
+			WndMap.ModalUser = null;
+			Environment.SetEnvironmentVariable("OPTO32_INI", null);
+			Module1.appConfiguration = null;
+			File.Delete(m_ini);
+			OptoCameraDevice.Reset();
+		}
+
+		private COpto32View* Open() => Module1.OpenImageWindow(m_client);
+
+		private static byte* Doc(COpto32View* view) => (byte*)*(int*)((byte*)view + 84);
+
+		private static int Int(void* p, int offset) => *(int*)((byte*)p + offset);
+
+		private static int Send(COpto32View* view, uint message, uint wParam, int lParam = 0) => Module1.SendMessageA(Int(view, 32), message, wParam, lParam);
+
+		private static void Key(COpto32View* view, char key) => Send(view, 0x0101u, key);
+
+		private static (int, int) Zoom(COpto32View* view) => (Int(view, 263480), Int(view, 263484));
+
+		private static void Wheel(COpto32View* view, uint flags, short delta) => Send(view, 0x020Au, (uint)(ushort)delta << 16 | flags);
+
+		/// <summary>Pixel (x, y) of the 8-bit DIB the document shows.</summary>
+		private static byte Shown(COpto32View* view, int x, int y)
+		{
+			byte* dib = Doc(view) + 3784;
+			return ((byte*)Int(dib, 16))[(Int(dib, 12) - 1 - y) * ((Int(dib, 8) + 3) & ~3) + x];
+		}
+
+		/// <summary>Pixel (x, y) of the document's picture.</summary>
+		private static ushort Pixel(COpto32View* view, int x, int y) => ((ushort*)Int(Doc(view), 12108))[y * 640 + x];
+
+		/// <summary>Frame n's pixel (x, y) as the grabber delivers it.</summary>
+		private static int Frame(int n, int x, int y) => (x + 8 * n) % 640 * 100 + y;
+
+		[Fact]
+		public void ZoomMenuRatiosStepZoomBetweenAQuarterAndSixteenAndFit()
+		{
+			COpto32View* view = Open();
+			Key(view, 'M');
+			var ratios = new[] { (16, 1), (1, 1), (1, 2), (1, 4), (2, 1), (4, 1), (8, 1) };
+			for (uint i = 0; i < 7; i++)
+			{
+				Send(view, 0x0111u, 32869 + i);
+				Assert.Equal(ratios[i], Zoom(view));
+				Assert.Equal((640 * ratios[i].Item1 / ratios[i].Item2, 480 * ratios[i].Item1 / ratios[i].Item2), (Int(view, 100), Int(view, 104)));
+			}
+			Send(view, 0x0111u, 32876);
+			Assert.Equal((8, 1), Zoom(view));
+
+			Send(view, 0x0111u, 32872);
+			var up = Enumerable.Range(0, 7).Select(_ => { Wheel(view, 8, 120); return Zoom(view); }).ToArray();
+			Assert.Equal(new[] { (1, 2), (1, 1), (2, 1), (4, 1), (8, 1), (16, 1), (16, 1) }, up);
+			var down = Enumerable.Range(0, 7).Select(_ => { Wheel(view, 8, -120); return Zoom(view); }).ToArray();
+			Assert.Equal(new[] { (8, 1), (4, 1), (2, 1), (1, 1), (1, 2), (1, 4), (1, 4) }, down);
+			// Zooming out in a frame that is not maximized fits the frame to the image (1/4 of 640).
+			tagRECT frame = WindowTable.Get((int)Module1.GetParent(Int(view, 32))).Rect;
+			Assert.Equal(160, frame.right - frame.left);
+
+			Module1.MoveWindow(Int(view, 32), 0, 0, 400, 300, 1);
+			Key(view, 'F');
+			Assert.Equal((1, 2), Zoom(view));
+			// At 2/1 the image is 1280 x 960: a line is 12 by 9 pixels.
+			Send(view, 0x0111u, 32873);
+			foreach (uint arrow in new uint[] { 39, 39, 37, 40, 38, 38 }) Send(view, 0x0100u, arrow);
+			Assert.Equal(new[] { 12, 0 }, WindowTable.Get(Int(view, 32)).ScrollPos);
+		}
+
+		[Fact]
+		public void DisplayLevelMovesWithinItsBoundsAndScalesTheImage()
+		{
+			COpto32View* view = Open();
+			Key(view, 'M');
+			short Level() => *(short*)(Doc(view) + 12268);
+			Assert.Equal((0, 1005 >> 8), (Level(), Shown(view, 10, 5)));
+			for (int i = 0; i < 9; i++) Wheel(view, 4, -120);
+			Assert.Equal((9, 204, 255), (Level(), Shown(view, 1, 2), Shown(view, 10, 5)));
+			for (int i = 0; i < 20; i++) Wheel(view, 4, -120);
+			Assert.Equal(14, Level());
+			for (int i = 0; i < 30; i++) Wheel(view, 4, 120);
+			Assert.Equal((-3, 0, Frame(0, 639, 479) >> 11), (Level(), Shown(view, 10, 5), Shown(view, 639, 479)));
+		}
+
+		[Fact]
+		public void AcquisitionGreysThePanelFillsThePictureAndEndsOnEscape()
+		{
+			COpto32View* view = Open();
+			Key(view, 'E');
+			var panel = (CAcquireSystemDlg*)((byte*)m_app + 2080);
+			Assert.True(WindowTable.Get((int)panel->m_hWnd).Visible);
+			Key(view, 'G');
+			Assert.Equal((1, 1, 1), (Int(Doc(view), 12236), (int)*((byte*)m_app + 7543), panel->m_bAcquire));
+			Assert.False(WindowTable.Get((int)panel->m_ctrlIntTime.m_hWnd).Enabled);
+			Assert.True(OptoCameraDevice.Grabbing);
+			Assert.Equal(Frame(0, 5, 7), Pixel(view, 5, 7));
+			Send(view, 0x0113u, (uint)Int(view, 263572));
+			Assert.Equal((Frame(1, 5, 7), 1), (Pixel(view, 5, 7), Int(view, 263412)));
+
+			// The grabber stops by itself while the view's timer runs: 'S' is refused.
+			Module1.OptoFGrabberStop();
+			Key(view, 'S');
+			Assert.False(OptoCameraDevice.Grabbing);
+			Send(view, 0x0102u, 27);
+			Assert.Equal((0, 0, 0), (Int(Doc(view), 12236), (int)*((byte*)m_app + 7543), panel->m_bAcquire));
+			Assert.Empty(WindowTable.Get(Int(view, 32)).Timers);
+			Key(view, 'S');
+			Assert.True(OptoCameraDevice.Grabbing);
+			Send(view, 0x0102u, 27);
+			Assert.False(OptoCameraDevice.Grabbing);
+		}
+
+		[Fact]
+		public void KeyCommandsRunOnlyWhenTheirRulesAllow()
+		{
+			COpto32View* view = Open();
+			var opened = new System.Collections.Generic.List<string>();
+			WndMap.ModalUser = dialog => opened.Add(WndClass.Of((void*)dialog).Name);
+			Key(view, 'J');
+			Key(view, 'D');
+			Assert.Empty(opened);
+			Assert.Equal(0, OptoCameraDevice.SbuMode);
+
+			Key(view, 'M');
+			Key(view, 'D');
+			Assert.Equal(0, OptoCameraDevice.SbuMode);
+			*(ushort*)((byte*)m_app + 1538) = 18;
+			Key(view, 'D');
+			Key(view, 'J');
+			Assert.Equal((1, "CSetupCorrection"), (OptoCameraDevice.SbuMode, opened.Single()));
+
+			Key(view, 'A');
+			Assert.Equal(Frame(0, 3, 4) + Frame(1, 3, 4), Pixel(view, 3, 4));
+			*(int*)((byte*)view + 3352) = 1;
+			Key(view, 'A');
+			Key(view, 'T');
+			Assert.Equal(Frame(0, 3, 4) + Frame(1, 3, 4), Pixel(view, 3, 4));
+			Assert.Equal(0, OptoCameraDevice.ArmCount);
+			*(int*)((byte*)view + 3352) = 0;
+			Key(view, 'T');
+			Assert.Equal(1, OptoCameraDevice.ArmCount);
+
+			*(ushort*)((byte*)m_app + 1492) = 0;
+			*(int*)(Doc(view) + 12236) = 2;
+			Key(view, 'U');
+			Assert.Equal(0, *(ushort*)((byte*)m_app + 1492));
+			*(int*)(Doc(view) + 12236) = 0;
+			Key(view, 'U');
+			Assert.Equal(15, *(ushort*)((byte*)m_app + 1492));
+		}
+
+		[Fact]
+		public void SweepKeyOpensTheControlUnitPanelWhenTheCameraHasASweepUnit()
+		{
+			COpto32View* view = Open();
+			Win32Window Panel() => WindowTable.Children(0).LastOrDefault(w => w.Visible && WndClass.Of((void*)w.Owner) == Module1.ControlUnitDlgClass);
+			OptoCameraDevice.UnitPresent[1] = OptoCameraDevice.UnitPresent[2] = false;
+			Key(view, 'N');
+			Assert.Null(Panel());
+			OptoCameraDevice.UnitPresent[1] = true;
+			Key(view, 'N');
+			Win32Window panel = Panel();
+			Key(view, 'N');
+			Assert.Same(panel, Panel());
+			Module1.SendMessageA(panel.Handle, Module1.WM_CLOSE, 0u, 0);
+			Assert.Null(Panel());
+		}
+
+		[Fact]
+		public void CalibrationKeyEditsTheProgramsCalibrationsAndKeepsThemOnOk()
+		{
+			COpto32View* view = Open();
+			Module1.SetType(&m_app->m_horizontalCalibration, 2);
+			Module1.SetPixelSize(&m_app->m_verticalCalibration, 6.45);
+			short shown = -1;
+			WndMap.ModalUser = dialog =>
+			{
+				shown = *(short*)((byte*)dialog + 128);
+				Assert.Equal(6.45, Module1.GetPixelSize((CCalibration*)((byte*)dialog + 2800)));
+				Module1.SendMessageA(((CDialog*)dialog)->m_hWnd, 0x0111u, 1593u, 0);
+			};
+			Key(view, 'C');
+			Assert.Equal((2, 1), (shown, m_app->m_horizontalCalibration.type));
+
+			WndMap.ModalUser = dialog =>
+			{
+				Module1.SendMessageA(((CDialog*)dialog)->m_hWnd, 0x0111u, 1594u, 0);
+				Module1.SendMessageA(((CDialog*)dialog)->m_hWnd, 0x0111u, Module1.IDCANCEL, 0);
+			};
+			Key(view, 'C');
+			Assert.Equal(1, m_app->m_horizontalCalibration.type);
+		}
+
+		[Fact]
+		public void ProfileKeysOpenTheProfileWindowsOnThisDocument()
+		{
+			COpto32View* view = Open();
+			foreach (var (key, cls) in new[] { ('H', Module1.HProfileDocClass), ('V', Module1.VProfileDocClass) })
+			{
+				Key(view, key);
+				var profiles = DocTemplates.Views.Keys.Where(d => WndClass.Of((void*)d) == cls && *(int*)((byte*)d + 84) == (int)Doc(view));
+				Assert.Single(profiles);
+			}
+		}
+
+		[Fact]
+		public void CopyPutsTheShownImageOnTheClipboardAsADib()
+		{
+			COpto32View* view = Open();
+			Module1.EmptyClipboard();
+			Send(view, 0x0111u, 0xE122u);
+			Assert.Empty(ClipboardData.Formats);
+			Key(view, 'M');
+			Send(view, 0x0111u, 0xE122u);
+			byte* packed = (byte*)ClipboardData.Formats[8];
+			Assert.Equal((40, 640, 480, 8), (*(int*)packed, *(int*)(packed + 4), *(int*)(packed + 8), (int)*(short*)(packed + 14)));
+			Assert.Equal(Frame(0, 100, 0) >> 8, packed[1064 + 479 * 640 + 100]);
+		}
+
+		[Fact]
+		public void RoiOfOneImageWindowReachesTheOtherImageWindows()
+		{
+			COpto32View* first = Open();
+			WindowTable.Create(m_client, 0, "Static", "", 0x50000000u);
+			COpto32View* second = Open();
+			*(ushort*)(Doc(first) + 12324) = 1;
+			for (int i = 0; i < 24; i++) Doc(first)[12300 + i] = (byte)(i + 1);
+			Module1.ApplyRoiToAllWindows(first);
+			Assert.Equal(Enumerable.Range(1, 24).Select(i => (byte)i), Enumerable.Range(0, 24).Select(i => Doc(second)[12300 + i]));
+			Assert.Equal(0, Doc(second)[12276]);
+		}
+
+		[Fact]
+		public void ReleaseConfigurationKeepsTheSettingsAndPutsThemBackAfterTheDefaults()
+		{
+			COpto32View* view = Open();
+			*(short*)(Doc(view) + 12184) = 5;
+			*(int*)(Doc(view) + 12188) = 3;
+			*(short*)(Doc(view) + 12268) = 4;
+			Send(view, 0x0111u, 32869);
+			Module1.ReleaseConfiguration(view);
+			Assert.Equal((5, 3), (*(short*)(Doc(view) + 12184), Int(Doc(view), 12188)));
+			Assert.Equal((0, (1, 1)), (*(short*)(Doc(view) + 12268), Zoom(view)));
+			Assert.Contains("Accumulation=3", File.ReadAllText(m_ini));
+		}
+	}
+}
