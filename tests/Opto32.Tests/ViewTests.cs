@@ -123,6 +123,8 @@ namespace Opto32.Tests
 			Assert.Equal(Frame(0, 5, 7), Pixel(view, 5, 7));
 			Send(view, 0x0113u, (uint)Int(view, 263572));
 			Assert.Equal((Frame(1, 5, 7), 1), (Pixel(view, 5, 7), Int(view, 263412)));
+			Key(view, 'Q');
+			Assert.Equal((1, 0, Frame(2, 5, 7)), (Int(Doc(view), 12236), Int(view, 263412), Pixel(view, 5, 7)));
 
 			// The grabber stops by itself while the view's timer runs: 'S' is refused.
 			Module1.OptoFGrabberStop();
@@ -170,10 +172,14 @@ namespace Opto32.Tests
 			*(ushort*)((byte*)m_app + 1492) = 0;
 			*(int*)(Doc(view) + 12236) = 2;
 			Key(view, 'U');
-			Assert.Equal(0, *(ushort*)((byte*)m_app + 1492));
+			Key(view, 'O');
+			Assert.Equal((0, 0), (*(ushort*)((byte*)m_app + 1492), *(short*)(Doc(view) + 12252)));
 			*(int*)(Doc(view) + 12236) = 0;
 			Key(view, 'U');
-			Assert.Equal(15, *(ushort*)((byte*)m_app + 1492));
+			Key(view, 'O');
+			Assert.Equal((15, 2, 256), (*(ushort*)((byte*)m_app + 1492), *(short*)(Doc(view) + 12252), *(ushort*)(Doc(view) + 12266)));
+			Key(view, 'I');
+			Assert.EndsWith(": 640 x 480", MessageBoxLog.Texts.Last());
 		}
 
 		[Fact]
