@@ -26,7 +26,7 @@ internal partial class Module1
 
 	/// <summary>Arrow keys on WM_KEYDOWN, the letter commands on WM_KEYUP, Escape on WM_CHAR; the
 	/// wheel, the size, the acquisition timer, the end of the window, the View menu's zoom ratios
-	/// (32869-32875) and Edit Copy (ID_EDIT_COPY).</summary>
+	/// (32869-32875), Edit Copy (ID_EDIT_COPY) and the left button (a distortion grid's point).</summary>
 	internal static unsafe AFX_MSGMAP* GetThisMessageMap()
 	{
 		if (s_opto32ViewMap == null)
@@ -40,9 +40,17 @@ internal partial class Module1
 				MsgMapEntry.Timer((delegate*<void*, uint, void>)(delegate*<COpto32View*, uint, void>)&OnAcquisitionTimer),
 				MsgMapEntry.Message0(0x0002, (delegate*<void*, void>)(delegate*<COpto32View*, void>)&OnDestroyTimers),
 				MsgMapEntry.RangeEx(32869, 32875, (delegate*<void*, uint, int>)(delegate*<COpto32View*, uint, int>)&SetZoomFromMenu),
-				MsgMapEntry.Command(0xE122, (delegate*<void*, void>)(delegate*<COpto32View*, void>)&CopyImageToClipboard));
+				MsgMapEntry.Command(0xE122, (delegate*<void*, void>)(delegate*<COpto32View*, void>)&CopyImageToClipboard),
+				MsgMapEntry.Mouse(0x0201, (delegate*<void*, uint, CPoint, void>)(delegate*<COpto32View*, uint, CPoint, void>)&SelectGridPoint));
 		}
 		return s_opto32ViewMap;
+	}
+
+	/// <summary>The left button in the view: the distortion grid shown over it selects the point
+	/// under the cursor (src/Opto32/COpto32View.cs).</summary>
+	internal static unsafe void SelectGridPoint(COpto32View* view, uint nFlags, CPoint point)
+	{
+		Opto32.COpto32View.SelectGridPoint(*(int*)((byte*)view + 32), point.x, point.y);
 	}
 
 	/// <summary>COpto32View's constructor: zoom 1/1; the rest starts at 0.</summary>

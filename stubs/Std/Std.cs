@@ -185,6 +185,15 @@ namespace std
 	/// <summary>A stream position: +0 the offset, +8 the 64-bit base.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 16)]
 	internal struct PositionPair { }
+
+	/// <summary>basic_string&lt;char&gt; as the distortion grid form names it (the layout of
+	/// RecordBuffer).</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 28)]
+	internal unsafe struct basic_string
+	{
+		/// <summary>basic_string::assign(const char*).</summary>
+		internal static void Assign(basic_string* s, sbyte* text) => Module1.get_at((RecordBuffer*)s, text);
+	}
 }
 
 internal partial class Module1

@@ -5,6 +5,9 @@ using Xunit;
 
 namespace Opto32.Tests
 {
+	// The native image view, not the managed face Opto32.COpto32View.
+	using COpto32View = global::COpto32View;
+
 	public unsafe class ViewTests : IDisposable
 	{
 		private readonly string m_ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
