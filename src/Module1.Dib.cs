@@ -15,11 +15,13 @@ internal partial class Module1
 	internal static unsafe CRuntimeClass* fhm() => s_dibClass != null ? s_dibClass : (s_dibClass = RuntimeClasses.Define("CDib", 84, &CreateDib, GetDibRuntimeClass()));
 
 	/// <summary>CDib's constructor: an empty DIB whose +0 (where C++ keeps the vtable) names its
-	/// class, with its colour table (+4, 256 RGBQUAD) all black.</summary>
+	/// class, with its colour table (+4, 256 RGBQUAD) the grey scale of no display filter, which
+	/// a new image document starts with.</summary>
 	internal static unsafe CDib* fhq(CDib* dib)
 	{
 		*(int*)dib = (int)fhm();
 		*(int*)((byte*)dib + 4) = (int)@new(1024u);
+		fim(dib);
 		return dib;
 	}
 

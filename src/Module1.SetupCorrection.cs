@@ -20,11 +20,14 @@ internal partial class Module1
 		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CSetupCorrectionTabControl*, AFX_MSGMAP*>)&GetSetupCorrectionTabMessageMap,
 	};
 
-	/// <summary>The jitter page's template (its map, data exchange and initialisation are in
-	/// src/Module1.6.cs).</summary>
+	/// <summary>The jitter page: its template, map (src/Module1.MainFrame.cs), data exchange and
+	/// initialisation (src/Module1.6.cs).</summary>
 	internal static readonly unsafe WndClass JitterDlgClass = new WndClass("CJitterDlg")
 	{
 		Controls = Join(Controls("Static", 1015), Controls("Button", 1046, 1365, 1366)),
+		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CJitterDlg*, AFX_MSGMAP*>)&GetJitterDlgMessageMap,
+		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CJitterDlg*, CDataExchange*, void>)&DoJitterDlgDataExchange,
+		OnInitDialog = (delegate*<void*, int>)(delegate*<CJitterDlg*, int>)&OnInitJitterDlg,
 	};
 
 	private static unsafe AFX_MSGMAP* s_setupCorrectionMap;
@@ -52,7 +55,8 @@ internal partial class Module1
 	}
 
 	/// <summary>The tab control (+124) is attached, then gets its two pages: the correction page
-	/// (+84) shown and the jitter page (+88) hidden, both with the settings kept.</summary>
+	/// (+84) shown and the jitter page (+88, its OnInitDialog shows its settings) hidden, both with
+	/// the settings kept.</summary>
 	internal static unsafe int InitializeSetupCorrection(CSetupCorrection* dialog)
 	{
 		var tab = (CSetupCorrectionTabControl*)((byte*)dialog + 124);
@@ -73,7 +77,6 @@ internal partial class Module1
 		*(int*)((byte*)tab + 88) = (int)jitter;
 		*(int*)((byte*)tab + 96) = 0;
 		RestoreCorrectionSettings((int)correction);
-		InitJitterControls(jitter);
 		ShowControl((int)jitter, 0);
 		return 1;
 	}

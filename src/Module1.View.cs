@@ -14,6 +14,7 @@ internal partial class Module1
 		PreCreateWindow = (delegate*<void*, tagCREATESTRUCTA*, int>)(delegate*<COpto32View*, tagCREATESTRUCTA*, int>)&HandleCreate,
 		OnInitialUpdate = (delegate*<void*, void>)(delegate*<COpto32View*, void>)&OnInitialUpdate,
 		OnUpdate = (delegate*<void*, void>)(delegate*<COpto32View*, void>)&OnUpdateView,
+		OnDraw = (delegate*<void*, CDC*, void>)(delegate*<COpto32View*, CDC*, void>)&OnDrawView,
 		GetRuntimeClass = &GetOpto32ViewClass,
 	};
 
@@ -66,6 +67,29 @@ internal partial class Module1
 			*(int*)(*(int*)((byte*)view + 84) + 17788) = 1;
 		}
 		return view;
+	}
+
+	/// <summary>COpto32View::OnDraw: the document's DIB (8 bits a pixel, its 256 grey levels, rows
+	/// bottom-up) stretched to the zoom ratio at the view's origin.</summary>
+	internal static unsafe void OnDrawView(COpto32View* view, CDC* pDC)
+	{
+		CDib* dib = (CDib*)(*(int*)((byte*)view + 84) + 3784);
+		int width = *(int*)((byte*)dib + 8), height = *(int*)((byte*)dib + 12);
+		if (*(int*)((byte*)dib + 16) == 0)
+		{
+			return;
+		}
+		byte* info = stackalloc byte[1064];
+		*(int*)info = 40;
+		*(int*)(info + 4) = width;
+		*(int*)(info + 8) = height;
+		*(short*)(info + 12) = 1;
+		*(short*)(info + 14) = 8;
+		*(int*)(info + 32) = 256;
+		System.Buffer.MemoryCopy((void*)*(int*)((byte*)dib + 4), info + 40, 1024, 1024);
+		CSize size = new CSize { cx = width, cy = height };
+		ScaleSize(view, &size);
+		StretchDIBits(pDC->m_hDC, 0, 0, size.cx, size.cy, 0, 0, width, height, (void*)*(int*)((byte*)dib + 16), info, 0u, 0x00CC0020u);
 	}
 
 	/// <summary>The zoom applied: the scroll sizes are the picture's size at the ratio; after a zoom

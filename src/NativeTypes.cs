@@ -373,3 +373,31 @@ namespace d
 	[StructLayout(LayoutKind.Sequential, Size = 256)]
 	internal struct im { }
 }
+
+// The main frame, the info, linear-calibration and filter dialogs, Lines (src/Module1.6.cs).
+
+/// <summary>The main window (an MDI frame): its tool combo box +1488.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 1572)]
+internal struct CMainFrame { }
+
+/// <summary>The info dialog: the animation's direction +116 and percent +120, the text 1544 +124,
+/// the progress bar 1417 +208, the GDI+ token +292.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 296)]
+internal struct CInfoDlg { }
+
+[StructLayout(LayoutKind.Sequential, Size = 116)]
+internal struct CLinearCalDlg { }
+
+[StructLayout(LayoutKind.Sequential, Size = 116)]
+internal struct CManageFilterDlg { }
+
+/// <summary>Three buffers (+0, +4 doubles, +8 shorts), two counters (+12, +16), a tag byte +20.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 24)]
+internal struct Lines { }
+
+namespace Velsalor.Mfc
+{
+	/// <summary>A combo box (a CComboBox) that keeps the wheel from scrolling it.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 84)]
+	internal struct ComboBox { }
+}

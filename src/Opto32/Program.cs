@@ -7,7 +7,8 @@ namespace Opto32
 	/// <summary>The start: the app object made current in the module state, the camera linked while
 	/// the splash screen shows, the spectrometer connected, the cameras switched on and the sweep
 	/// units' timing controllers taken up, the configuration, and the pixel size asked for when none
-	/// is set; at the end the trigger setup is kept in the configuration.</summary>
+	/// is set; then the main window with an image window until it is closed. At the end the trigger
+	/// setup is kept in the configuration.</summary>
 	internal static unsafe class Program
 	{
 		[STAThread]
@@ -28,6 +29,7 @@ namespace Opto32
 			Module1.ActivateCameras(app, true, true);
 			Module1.StartTimingUnits(app);
 			LoadPixelSize(app, form => form.ShowDialog());
+			RunMainWindow();
 			Module1.WriteTriggerSetup(Module1.GetConfiguration(), Module1.GetTriggerSetup(app));
 			return 0;
 		}
@@ -69,6 +71,19 @@ namespace Opto32
 			}
 			*(int*)((byte*)app + 6400) = (int)spectrometer;
 			return (Hardware.Spectrometer.SpectrometerBase*)spectrometer;
+		}
+
+		/// <summary>The main frame made and shown, an image window opened in it (the document template
+		/// makes its frame, document and view), then the message loop until the main window is
+		/// closed.</summary>
+		internal static void RunMainWindow()
+		{
+			var frame = (CMainFrame*)Module1.@new((uint)sizeof(CMainFrame));
+			Module1.ConstructMainFrame(frame);
+			int hFrame = Module1.LoadFrame((CFrameWnd*)frame, "Opto32");
+			Module1.ShowMainFrameOnce(frame);
+			COpto32View* view = Module1.OpenImageWindow(Module1.GetMdiClient(hFrame));
+			Screen.Run(hFrame);
 		}
 
 		/// <summary>The pixel sizes of the configuration go into the two calibrations; when one is

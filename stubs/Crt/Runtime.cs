@@ -1,4 +1,4 @@
-// Stand-in for the C runtime's time function.
+// Stand-in for the C runtime's time, strstr and _atexit_m functions.
 using System;
 
 internal partial class Module1
@@ -9,5 +9,25 @@ internal partial class Module1
 		long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 		if (timer != null) *timer = now;
 		return now;
+	}
+
+	/// <summary>strstr: the first place sub stands in str, or null.</summary>
+	internal static unsafe sbyte* FindSubstringInString(sbyte* str, sbyte* sub)
+	{
+		for (; ; str++)
+		{
+			int i = 0;
+			while (sub[i] != 0 && str[i] == sub[i]) i++;
+			if (sub[i] == 0) return str;
+			if (*str == 0) return null;
+		}
+	}
+
+	/// <summary>_atexit_m: the function runs when the process ends.</summary>
+	internal static unsafe int _atexit_m(delegate*<void> func)
+	{
+		IntPtr f = (IntPtr)func;
+		AppDomain.CurrentDomain.ProcessExit += (sender, e) => ((delegate*<void>)f)();
+		return 0;
 	}
 }

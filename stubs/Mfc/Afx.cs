@@ -103,6 +103,9 @@ internal partial class Module1
 
 	internal static void AfxThrowMemoryException() => throw new OutOfMemoryException();
 
+	/// <summary>AfxThrowInvalidArgException: a CInvalidArgException.</summary>
+	internal static void AfxThrowInvalidArgException() => throw new ArgumentException("invalid argument");
+
 	internal static void AfxThrowOleException(int sc) => throw new System.Runtime.InteropServices.COMException("OLE error", sc);
 
 	internal static unsafe int strcpy_s(sbyte* dest, uint size, sbyte* src)

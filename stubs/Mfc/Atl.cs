@@ -33,6 +33,21 @@ namespace ATL
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct IAtlStringMgr { }
+
+	/// <summary>A kernel handle.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct CHandle { }
+
+	/// <summary>A registry key: +0 the HKEY, +4 the transaction.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct CRegKey { }
+
+	/// <summary>A critical section (a CRITICAL_SECTION, 24 bytes).</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 24)]
+	internal struct CComCriticalSection { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 1)]
+	internal struct CAtlReleaseManagedClassFactories { }
 }
 
 internal static unsafe class CStringData
@@ -145,6 +160,8 @@ internal partial class Module1
 
 	/// <summary>CString's operator LPCTSTR.</summary>
 	internal static unsafe sbyte* GetText(TextBuffer* str) => GetBuffer(str);
+
+	internal static unsafe sbyte* GetTextBufferString(TextBuffer* str) => GetBuffer(str);
 
 	internal static unsafe int GetTextLength(TextBuffer* str) => CStringData.Length(str);
 

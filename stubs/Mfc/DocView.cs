@@ -62,8 +62,8 @@ internal static unsafe class DocTemplates
 	internal static readonly Dictionary<IntPtr, List<IntPtr>> Views = new Dictionary<IntPtr, List<IntPtr>>();
 
 	/// <summary>CMultiDocTemplate::OpenDocumentFile(NULL): a new document of docClass, its
-	/// OnNewDocument, a frame of frameClass, a child window of parent, and a view of viewClass on
-	/// the document in the frame.</summary>
+	/// OnNewDocument, a frame of frameClass, a child window of parent filling its client area, and
+	/// a view of viewClass on the document in the frame.</summary>
 	internal static CView* OpenNew(CRuntimeClass* docClass, CRuntimeClass* frameClass, CRuntimeClass* viewClass, int parent)
 	{
 		var document = (CDocument*)RuntimeClasses.CreateObject(docClass);
@@ -71,7 +71,9 @@ internal static unsafe class DocTemplates
 		if ((cls?.OnNewDocument != null ? cls.OnNewDocument(document) : Module1.jgo(document)) == 0) return null;
 		var frame = (CWnd*)RuntimeClasses.CreateObject(frameClass);
 		int h = WndMap.CreateWindow(frame, parent, "MDIChild", "", 0x50000000u);
-		return h == 0 ? null : CreateView(viewClass, document, h);
+		if (h == 0) return null;
+		Module1.FillParent(h);
+		return CreateView(viewClass, document, h);
 	}
 
 	/// <summary>CDocTemplate::OpenDocumentFile(NULL): a new document of docClass, its
@@ -85,8 +87,8 @@ internal static unsafe class DocTemplates
 	}
 
 	/// <summary>CFrameWnd::CreateView and CView::OnInitialUpdate: the view joined to the document,
-	/// its window made with the class and style its PreCreateWindow sets (+40, +32), then the
-	/// first update.</summary>
+	/// its window made with the class and style its PreCreateWindow sets (+40, +32) filling the
+	/// frame's client area (RecalcLayout), then the first update.</summary>
 	internal static CView* CreateView(CRuntimeClass* viewClass, CDocument* document, int parent)
 	{
 		var view = (CView*)RuntimeClasses.CreateObject(viewClass);
@@ -101,6 +103,7 @@ internal static unsafe class DocTemplates
 			: WndMap.CreateWindow((CWnd*)view, parent, WindowTable.Ansi((sbyte*)*(int*)((byte*)cs + 40)), "", *(uint*)((byte*)cs + 32));
 		NativeHeap.Free(cs);
 		if (created == 0) return null;
+		if (parent != 0) Module1.FillParent(created);
 		if (cls?.OnInitialUpdate != null) cls.OnInitialUpdate(view);
 		else Module1.InvalidateRect(view->m_hWnd, null, 1);
 		return view;
@@ -109,6 +112,14 @@ internal static unsafe class DocTemplates
 
 internal partial class Module1
 {
+	/// <summary>The window takes its parent's client area.</summary>
+	internal static unsafe void FillParent(int hWnd)
+	{
+		tagRECT client;
+		GetClientRect(GetParent(hWnd), &client);
+		MoveWindow(hWnd, 0, 0, client.right, client.bottom, 1);
+	}
+
 	private static unsafe CRuntimeClass* s_documentClass;
 	private static unsafe CRuntimeClass* s_viewClass;
 	private static readonly Dictionary<string, IntPtr> s_wndClassNames = new Dictionary<string, IntPtr>();

@@ -1,5 +1,8 @@
 // Stand-in for MFC's frame windows: the base handlers the program's frames call
-// (CMDIChildWnd::OnCreate, OnSize and ActivateFrame, CFrameWnd::OnClose).
+// (CMDIChildWnd::OnCreate, OnSize and ActivateFrame, CFrameWnd::OnClose, PreCreateWindow,
+// OnSetFocus and ActivateFrame), LoadFrame with an MDI frame's client window, the MDI frame's
+// active child and a frame's active view, and CToolBar::LoadToolBar.
+using System;
 
 internal partial class Module1
 {
@@ -13,4 +16,91 @@ internal partial class Module1
 
 	/// <summary>CFrameWnd::OnClose: the frame's window is destroyed.</summary>
 	internal static unsafe void FrameWndOnClose(CFrameWnd* self) => DestroyWindow(*(int*)((byte*)self + 32));
+
+	/// <summary>CFrameWnd::PreCreateWindow: MFC's frame class when none is set.</summary>
+	internal static unsafe int PreCreateMdiFrame(CMDIFrameWnd* self, tagCREATESTRUCTA* cs)
+	{
+		if (*(int*)((byte*)cs + 40) == 0)
+		{
+			*(int*)((byte*)cs + 40) = (int)AfxRegisterWndClass(0x000Bu, null, null, null);
+		}
+		return 1;
+	}
+
+	/// <summary>CFrameWnd::LoadFrame for an MDI frame: the class's PreCreateWindow on an
+	/// overlapped window's style, the window (top-level, with its title), then its MDI client
+	/// (AFX_IDW_PANE_FIRST). Returns the frame's window, or 0.</summary>
+	internal static unsafe int LoadFrame(CFrameWnd* self, string title)
+	{
+		var cls = WndClass.Of(self);
+		var cs = (tagCREATESTRUCTA*)NativeHeap.Alloc((uint)sizeof(tagCREATESTRUCTA));
+		*(uint*)((byte*)cs + 32) = 0x00CF0000u;
+		int h = (cls?.PreCreateWindow != null ? cls.PreCreateWindow(self, cs) : PreCreateMdiFrame((CMDIFrameWnd*)self, cs)) == 0 ? 0
+			: WndMap.CreateWindow((CWnd*)self, 0, WindowTable.Ansi((sbyte*)*(int*)((byte*)cs + 40)), title, *(uint*)((byte*)cs + 32));
+		NativeHeap.Free(cs);
+		if (h != 0)
+		{
+			WindowTable.Create(h, 0xE900, "MDIClient", "", 0x50000000u);
+		}
+		return h;
+	}
+
+	/// <summary>CMDIFrameWnd::m_hWndMDIClient: the frame's MDI client window.</summary>
+	internal static int GetMdiClient(int hFrame)
+	{
+		foreach (var child in WindowTable.Children(hFrame))
+		{
+			if (child.ClassName == "MDIClient") return child.Handle;
+		}
+		return 0;
+	}
+
+	/// <summary>CMDIFrameWnd::MDIGetActive: the MDI child opened last (MDI activates a new child),
+	/// or null.</summary>
+	internal static unsafe CMDIChildWnd* MDIGetActive(CMDIFrameWnd* self, int pbMaximized)
+	{
+		Win32Window last = null;
+		foreach (var child in WindowTable.Children(GetMdiClient(*(int*)((byte*)self + 32))))
+		{
+			last = child;
+		}
+		return last == null ? null : (CMDIChildWnd*)WndMap.FromHandle(last.Handle);
+	}
+
+	/// <summary>CFrameWnd::GetActiveView: the view the frame holds (its first child window), or
+	/// null.</summary>
+	internal static unsafe CView* GetActiveView(CFrameWnd* self)
+	{
+		foreach (var child in WindowTable.Children(*(int*)((byte*)self + 32)))
+		{
+			return (CView*)WndMap.FromHandle(child.Handle);
+		}
+		return null;
+	}
+
+	/// <summary>CFrameWnd::OnSetFocus: an MDI frame has no view of its own to pass the focus to
+	/// (Default).</summary>
+	internal static unsafe void OnSetFrameFocus(CFrameWnd* self, CWnd* pOldWnd) => CallDefault((CWnd*)self);
+
+	/// <summary>CFrameWnd::ActivateFrame: the frame shown; a top-level frame appears on the screen.</summary>
+	internal static unsafe void ShowFrameWindow(CFrameWnd* self)
+	{
+		SetControlState((CWnd*)self, 5);
+		if (GetParent(*(int*)((byte*)self + 32)) == null)
+		{
+			Screen.Show(*(int*)((byte*)self + 32));
+		}
+	}
+
+	/// <summary>The base classes' part of the main frame's and its combo box's calls that
+	/// src/Module1.6.cs hands on (Default: the stand-in's window procedure leaves them as they are).</summary>
+	internal static unsafe void UpdateFrameBase(CMDIFrameWnd* self) => CallDefault((CWnd*)self);
+
+	internal static unsafe void InvokeBaseFrameAction(CFrameWnd* self) => CallDefault((CWnd*)self);
+
+	internal static unsafe void InvokeBaseComboBoxAction(CComboBox* self) => CallDefault((CWnd*)self);
+
+	/// <summary>CToolBar::LoadToolBar: the bar's buttons would come from the resource (missing
+	/// art: it keeps none); succeeds for a bar with a window.</summary>
+	internal static unsafe int LoadToolBarResource(CToolBar* self, ushort nIDResource) => *(int*)((byte*)self + 32) != 0 ? 1 : 0;
 }

@@ -23,6 +23,21 @@ internal partial class Module1
 
 	internal static unsafe void BaseOnDestroy(CView* view) => CallDefault((CWnd*)view);
 
+	/// <summary>CView::OnPaint: on the device context (the window's when none is given) with its
+	/// viewport at the view's scroll position (CScrollView::OnPrepareDC), the class's OnDraw.</summary>
+	internal static unsafe void ViewOnPaint(CView* view, HDC__* hdc)
+	{
+		int h = (int)view->m_hWnd;
+		CDC dc = default;
+		AttachDC(&dc, hdc != null ? hdc : GetDC(view->m_hWnd));
+		SetViewportOrgEx(dc.m_hDC, -GetScrollPos(h, 0), -GetScrollPos(h, 1), null);
+		WndClass.Of(view).OnDraw(view, &dc);
+		if (hdc == null)
+		{
+			ReleaseDC(view->m_hWnd, dc.m_hDC);
+		}
+	}
+
 	/// <summary>CScrollView::SetScrollSizes(MM_TEXT, total): a page is a tenth of it, a line a
 	/// tenth of a page; the position stays within the new size.</summary>
 	internal static unsafe void SetScrollSizes(CScrollView* view, CSize sizeTotal)

@@ -24,8 +24,9 @@ internal sealed class DialogControl
 
 /// <summary>What a C++ class's vtable gives the framework: its message map, data exchange and
 /// dialog initialisation, and the dialog template it is made from; for a view its window class
-/// (PreCreateWindow), first update and update, for a document its OnNewDocument; and the
-/// class's runtime class (GetRuntimeClass, for IsKindOf).</summary>
+/// (PreCreateWindow), first update, update and drawing (OnDraw), for a frame its PreCreateWindow,
+/// for a document its OnNewDocument; and the class's runtime class (GetRuntimeClass, for
+/// IsKindOf).</summary>
 internal sealed unsafe class WndClass
 {
 	private static readonly List<WndClass> s_classes = new List<WndClass> { null };
@@ -39,6 +40,7 @@ internal sealed unsafe class WndClass
 	internal delegate*<void*, void> OnInitialUpdate;
 	internal delegate*<void*, int> OnNewDocument;
 	internal delegate*<void*, void> OnUpdate;
+	internal delegate*<void*, CDC*, void> OnDraw;
 	internal delegate*<CRuntimeClass*> GetRuntimeClass;
 
 	internal WndClass(string name)
@@ -170,7 +172,8 @@ internal sealed class DataExchangeFailure : Exception { }
 internal static unsafe class WndMap
 {
 	/// <summary>The window procedure of every window: the message goes to the owner's message map;
-	/// a dialog's OK and Cancel that its map leaves go to CDialog's OnOK and OnCancel.</summary>
+	/// a dialog's OK and Cancel that its map leaves go to CDialog's OnOK and OnCancel, a view's
+	/// WM_PAINT (wParam the device context to paint with) to CView's OnPaint.</summary>
 	internal static int Route(Win32Window w, uint msg, uint wParam, int lParam)
 	{
 		var cls = WndClass.Of((void*)w.Owner);
@@ -181,6 +184,7 @@ internal static unsafe class WndMap
 			if (wParam == Module1.IDOK) Module1.OnOkBase((CDialog*)w.Owner);
 			else if (wParam == Module1.IDCANCEL) Module1.OnCancelBase((CDialog*)w.Owner);
 		}
+		if (msg == 0x000F && cls?.OnDraw != null) Module1.ViewOnPaint((CView*)w.Owner, (HDC__*)wParam);
 		return 0;
 	}
 
@@ -311,11 +315,32 @@ internal partial class Module1
 		return 1;
 	}
 
+	internal static unsafe int SubclassDlgItem(CWnd* self, uint nID, CWnd* pParent) => jfh(self, nID, pParent);
+
+	/// <summary>CWnd::SendMessageToDescendants: each child, and with bDeep their children, gets
+	/// the message.</summary>
+	internal static unsafe void SendMessageToDescendants(int hWnd, uint message, uint wParam, int lParam, int bDeep, int bOnlyPerm)
+	{
+		foreach (var child in WindowTable.Children(hWnd))
+		{
+			WindowTable.Send(child.Handle, message, wParam, (IntPtr)lParam);
+			if (bDeep != 0) SendMessageToDescendants(child.Handle, message, wParam, lParam, bDeep, bOnlyPerm);
+		}
+	}
+
+	/// <summary>CWnd::DestroyWindow.</summary>
+	internal static unsafe int DestroyDialog(CWnd* self) => DestroyWindow((int)self->m_hWnd);
+
+	/// <summary>CWnd::Invalidate.</summary>
+	internal static unsafe void RefreshWindow(CWnd* self) => InvalidateRect(self->m_hWnd, null, 1);
+
 	internal static unsafe int EnableWindow(CWnd* self, int bEnable) => EnableWindow(self->m_hWnd, bEnable);
 
 	internal static unsafe void EnableControl(CWnd* self, int bEnable) => EnableWindow(self->m_hWnd, bEnable);
 
 	internal static unsafe void SetWindowText(CWnd* self, sbyte* lpszString) => SetWindowTextA((int)self->m_hWnd, lpszString);
+
+	internal static unsafe void SetControlText(CWnd* self, sbyte* lpszString) => SetWindowText(self, lpszString);
 
 	/// <summary>CWnd::Default for the current message: the stand-in's window procedure does nothing.</summary>
 	internal static unsafe int CallDefault(CWnd* self) => 0;

@@ -21,6 +21,7 @@ namespace std
 	internal struct _Range_checked_iterator_tag { }
 	internal struct _Unchanged_checked_iterator_base_type_tag { }
 	internal struct _Different_checked_iterator_base_type_tag { }
+	internal struct _Swap_move_tag { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct Allocator3 { }
@@ -117,6 +118,13 @@ namespace std
 
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	internal struct ByteIteratorBase { }
+
+	// vector<string>'s range and iterator-tag holders (src/Module1.6.cs).
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct ElementRange { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct ElementIteratorTag { }
 
 	// vector<string> (ElementVector, src/Module1.4.cs): its allocator (+8) and aux-container holders.
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
@@ -343,6 +351,37 @@ internal partial class Module1
 	}
 
 	internal static unsafe void jbl(RecordBuffer* s) => DestroyRecord(s);
+
+	internal static unsafe void AssignRecord(RecordBuffer* dest, RecordBuffer* src) => jbm(dest, src);
+
+	/// <summary>basic_string(const basic_string&amp;).</summary>
+	internal static unsafe void CopyConstructRecord(RecordBuffer* dest, RecordBuffer* src)
+	{
+		InitString(dest);
+		jbm(dest, src);
+	}
+
+	/// <summary>basic_string::swap: the characters, size and capacity (+4 to +28) change places.</summary>
+	internal static unsafe void SwapRecords(RecordBuffer* left, RecordBuffer* right)
+	{
+		for (int i = 4; i < 28; i += 4)
+		{
+			int value = *(int*)((byte*)left + i);
+			*(int*)((byte*)left + i) = *(int*)((byte*)right + i);
+			*(int*)((byte*)right + i) = value;
+		}
+	}
+
+	/// <summary>The INI file's destructor: its path string's.</summary>
+	internal static unsafe void ClearRecordBuffer(RecordBuffer* s) => DestroyRecord(s);
+
+	/// <summary>The iterators' operator+= (+4 the element pointer): string characters, TIFF
+	/// directory entries (12 bytes), strings (28 bytes).</summary>
+	internal static unsafe void AdvanceByteIterator(std.ByteIteratorBase* iterator, int _Off) => *(int*)((byte*)iterator + 4) += _Off;
+
+	internal static unsafe void AdvanceDirectorIterator(std.DirectorIterator* iterator, int _Off) => *(int*)((byte*)iterator + 4) += _Off * 12;
+
+	internal static unsafe void AdvanceElementIterator(std.ElementIteratorBase* iterator, int _Off) => *(int*)((byte*)iterator + 4) += _Off * 28;
 
 	/// <summary>basic_string::~basic_string.</summary>
 	internal static unsafe void DestroyRecord(RecordBuffer* s)

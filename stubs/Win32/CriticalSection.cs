@@ -19,4 +19,9 @@ internal partial class Module1
 	internal static unsafe void EnterCriticalSection(_RTL_CRITICAL_SECTION* lpCriticalSection) => Monitor.Enter(Section(lpCriticalSection));
 
 	internal static unsafe void LeaveCriticalSection(_RTL_CRITICAL_SECTION* lpCriticalSection) => Monitor.Exit(Section(lpCriticalSection));
+
+	internal static unsafe void DeleteCriticalSection(_RTL_CRITICAL_SECTION* lpCriticalSection)
+	{
+		lock (s_sections) s_sections.Remove((int)lpCriticalSection);
+	}
 }

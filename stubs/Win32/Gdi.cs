@@ -1,5 +1,6 @@
 // Stand-in for gdi32 and the GDI parts of user32: device contexts, brushes and icons are handles
-// from one counter; drawing calls succeed and draw nothing.
+// from one counter; drawing calls succeed and draw nothing, but for StretchDIBits on a device
+// context the screen paints with (stubs/Win32/Screen.cs).
 using System.Collections.Generic;
 
 internal static class GdiHandles
@@ -9,6 +10,8 @@ internal static class GdiHandles
 	/// <summary>A device context's text colour and selected bitmap.</summary>
 	internal static readonly Dictionary<int, uint> TextColors = new Dictionary<int, uint>();
 	internal static readonly Dictionary<int, int> Selected = new Dictionary<int, int>();
+	/// <summary>A device context's viewport origin.</summary>
+	internal static readonly Dictionary<int, (int x, int y)> Viewports = new Dictionary<int, (int, int)>();
 
 	internal static int New()
 	{
@@ -22,7 +25,11 @@ internal partial class Module1
 {
 	internal static unsafe HDC__* GetDC(HWND__* hWnd) => (HDC__*)GdiHandles.New();
 
-	internal static unsafe int ReleaseDC(HWND__* hWnd, HDC__* hDC) => GdiHandles.Live.Remove((int)hDC) ? 1 : 0;
+	internal static unsafe int ReleaseDC(HWND__* hWnd, HDC__* hDC)
+	{
+		GdiHandles.Viewports.Remove((int)hDC);
+		return GdiHandles.Live.Remove((int)hDC) ? 1 : 0;
+	}
 
 	/// <summary>Text is measured in a fixed-pitch font, 8 by 16 pixels a character.</summary>
 	internal static unsafe int GetTextExtentPoint32A(HDC__* hdc, sbyte* lpString, int c, tagSIZE* psizl)
@@ -97,6 +104,24 @@ internal partial class Module1
 	}
 
 	internal static unsafe uint GetTextColor(HDC__* hdc) => GdiHandles.TextColors.TryGetValue((int)hdc, out uint c) ? c : 0u;
+
+	/// <summary>The viewport origin (the point of the window where the context's 0, 0 is).</summary>
+	internal static unsafe int SetViewportOrgEx(HDC__* hdc, int x, int y, tagPOINT* lppt)
+	{
+		GdiHandles.Viewports.TryGetValue((int)hdc, out var old);
+		if (lppt != null) *lppt = new tagPOINT { x = old.x, y = old.y };
+		GdiHandles.Viewports[(int)hdc] = (x, y);
+		return hdc != null ? 1 : 0;
+	}
+
+	/// <summary>The DIB's source rectangle stretched into the destination; drawn on the screen
+	/// when the context is one it paints with. Returns the lines copied.</summary>
+	internal static unsafe int StretchDIBits(HDC__* hdc, int xDest, int yDest, int DestWidth, int DestHeight, int xSrc, int ySrc, int SrcWidth, int SrcHeight, void* lpBits, void* lpbmi, uint iUsage, uint rop)
+	{
+		if (hdc == null) return 0;
+		Screen.DrawDib((int)hdc, xDest, yDest, DestWidth, DestHeight, xSrc, ySrc, SrcWidth, SrcHeight, lpBits, (byte*)lpbmi);
+		return SrcHeight;
+	}
 
 	internal static unsafe int StretchBlt(int hdcDest, int x, int y, int w, int h, HDC__* hdcSrc, int xSrc, int ySrc, int wSrc, int hSrc, uint rop) => hdcDest != 0 ? 1 : 0;
 

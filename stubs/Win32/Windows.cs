@@ -76,6 +76,11 @@ internal static unsafe class WindowTable
 		lock (s_lock) return s_windows.Values.Where(w => w.Parent == parent).OrderBy(w => w.Handle).ToList();
 	}
 
+	internal static List<Win32Window> All()
+	{
+		lock (s_lock) return s_windows.Values.ToList();
+	}
+
 	internal static void Destroy(int h)
 	{
 		foreach (var c in Children(h)) Destroy(c.Handle);
@@ -135,6 +140,14 @@ internal static unsafe class WindowTable
 			case 0x00B1: return 0;                                                // EM_SETSEL
 			case 0x00C5: w.Limit = (int)wParam; return 0;                         // EM_LIMITTEXT
 			case 0x0143: case 0x0180: w.Items.Add(Ansi((sbyte*)lParamPtr)); w.ItemData.Add(0); return w.Items.Count - 1; // CB_/LB_ADDSTRING
+			case 0x0181:                                                          // LB_INSERTSTRING (-1: at the end)
+			{
+				int at = (int)wParam == -1 ? w.Items.Count : (int)wParam;
+				if (at > w.Items.Count) return -1;
+				w.Items.Insert(at, Ansi((sbyte*)lParamPtr));
+				w.ItemData.Insert(at, 0);
+				return at;
+			}
 			case 0x0144: case 0x0182:                                            // CB_/LB_DELETESTRING
 				if (wParam >= (uint)w.Items.Count) return -1;
 				w.Items.RemoveAt((int)wParam);
@@ -211,6 +224,7 @@ internal partial class Module1
 		var w = WindowTable.Get(hWnd);
 		if (w == null) return 0;
 		w.Repaints++;
+		Screen.Invalidate(hWnd);
 		return 1;
 	}
 
@@ -263,6 +277,7 @@ internal partial class Module1
 		foreach (var c in WindowTable.Children(hWnd)) DestroyWindow(c.Handle);
 		if (w.Owner != 0) ((CWnd*)w.Owner)->m_hWnd = null;
 		WindowTable.Destroy(hWnd);
+		Screen.Close(hWnd);
 		return 1;
 	}
 

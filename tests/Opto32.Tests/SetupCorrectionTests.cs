@@ -69,5 +69,34 @@ namespace Opto32.Tests
 			Module1.SendMessageA(tab.Handle, 0x0201u, 0u, (5 << 16) | 10);
 			Assert.Equal(new[] { true, false }, new[] { Page(0).Visible, Page(1).Visible });
 		}
+
+		[Fact]
+		public void JitterPageChecksTheFiltersOfTheStoredWordAndKeepsOneChecked()
+		{
+			Velsalor.IniFile* ini = Module1.GetIniFile(Module1.GetConfiguration());
+			var page = (CJitterDlg*)Module1.@new((uint)sizeof(CJitterDlg));
+			Module1.JitterDlgClass.Construct(page);
+			Module1.WriteIniString(ini, "Jitter", "Filter", "3");
+			Module1.CreateDialogWindow((CDialog*)page, null);
+			int h = (int)((CDialog*)page)->m_hWnd;
+			Win32Window first = WindowTable.Child(h, 1365), second = WindowTable.Child(h, 1366);
+			Assert.Equal(new[] { 1, 1 }, new[] { first.Check, second.Check });
+			Assert.True(Module1.GetDlgItem((CWnd*)page, 1015) == (CWnd*)((byte*)page + 116));
+
+			Module1.WriteIniString(ini, "Jitter", "Filter", "2");
+			Module1.SendMessageA(h, 0x0111u, 2u, 0);
+			Assert.Equal(new[] { 0, 1 }, new[] { first.Check, second.Check });
+
+			second.Check = 0;
+			Module1.SendMessageA(h, 0x0111u, 1366u, 0);
+			Assert.Equal(new[] { 0, 1 }, new[] { first.Check, second.Check });
+			first.Check = 1;
+			second.Check = 0;
+			Module1.SendMessageA(h, 0x0111u, 1366u, 0);
+			Assert.Equal(new[] { 1, 0 }, new[] { first.Check, second.Check });
+			first.Check = 0;
+			Module1.SendMessageA(h, 0x0111u, 1365u, 0);
+			Assert.Equal(new[] { 1, 0 }, new[] { first.Check, second.Check });
+		}
 	}
 }

@@ -118,5 +118,62 @@ namespace Opto32.Tests
 			Module1.SendMessageA(hWnd, 0x0111u, 1049u, 0);
 			Assert.False(WindowTable.Get((int)hWnd).Timers.ContainsKey(timer));
 		}
+
+		[Fact]
+		public void InfoDialogRoundsProgressHalfUpBouncesItsAnimationAndShutsDown()
+		{
+			CInfoDlg* dialog = Create<CInfoDlg>(Module1.InfoDlgClass);
+			var hWnd = ((CDialog*)dialog)->m_hWnd;
+			Win32Window progress = Item(dialog, 1417);
+			Module1.SetProgress(dialog, 37.49);
+			Assert.Equal(37, progress.Pos);
+			Module1.SetProgress(dialog, 37.5);
+			Assert.Equal(38, progress.Pos);
+
+			*(int*)((byte*)dialog + 116) = 1;
+			*(int*)((byte*)dialog + 120) = 80;
+			var positions = new int[5];
+			for (int i = 0; i < 5; i++)
+			{
+				Module1.SendMessageA(hWnd, 0x0113u, 1u, 0);
+				positions[i] = progress.Pos;
+			}
+			Assert.Equal(new[] { 90, 100, 100, 90, 80 }, positions);
+
+			int text = 0;
+			CStringData.Set(&text, "Saving images");
+			Module1.SetInfoText(dialog, (ATL.PackedHandle*)&text);
+			Assert.Equal("Saving images", Item(dialog, 1544).Text);
+			Module1.ShutdownInfoDlg(dialog);
+			Assert.Equal(0, Module1.IsWindow((int)hWnd));
+			CStringData.Release(&text);
+		}
+
+		[Fact]
+		public void FilterArraysGrowByAddAndRefuseAnIndexOutsideThem()
+		{
+			byte* strings = stackalloc byte[20];
+			byte* words = stackalloc byte[20];
+			for (int i = 0; i < 20; i++)
+			{
+				strings[i] = words[i] = 0;
+			}
+			fixed (byte* first = System.Text.Encoding.ASCII.GetBytes("Red\0"), second = System.Text.Encoding.ASCII.GetBytes("Blue\0"))
+			{
+				Assert.Equal(0, Module1.AddStringElementNarrow((CStringArray*)strings, (sbyte*)first));
+				Assert.Equal(1, Module1.AddStringElementNarrow((CStringArray*)strings, (sbyte*)second));
+			}
+			Assert.Equal(0, Module1.AddWordElement((CWordArray*)words, 650));
+			Assert.Equal(1, Module1.AddWordElement((CWordArray*)words, 450));
+			Assert.Equal("Blue", CStringData.Get(Module1.GetStringElementAt((CStringArray*)strings, 1)));
+			Assert.Equal(450, *Module1.GetWordElementAt((CWordArray*)words, 1));
+			Assert.Throws<System.ArgumentException>(() => Module1.GetStringElementAt((CStringArray*)strings, 2));
+			Assert.Throws<System.ArgumentException>(() => Module1.GetWordElementAt((CWordArray*)words, -1));
+
+			Module1.RemoveAllStrings((CStringArray*)strings);
+			Module1.RemoveAllWords((CWordArray*)words);
+			Assert.Equal(0, Module1.GetStringArraySize((CStringArray*)strings));
+			Assert.Throws<System.ArgumentException>(() => Module1.GetWordElementAt((CWordArray*)words, 0));
+		}
 	}
 }

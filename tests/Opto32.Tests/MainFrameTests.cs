@@ -1,0 +1,125 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Opto32.Tests
+{
+	public unsafe class MainFrameTests : IDisposable
+	{
+		private readonly string m_ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
+
+		public MainFrameTests()
+		{
+			Environment.SetEnvironmentVariable("OPTO32_INI", m_ini);
+			Module1.appConfiguration = null;
+			OptoCameraDevice.Reset();
+			COpto32App* app = Program.CreateApp();
+			using (var splash = new FormSplashScreen())
+			{
+				Program.LinkCamera(app, splash);
+			}
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("OPTO32_INI", null);
+			Module1.appConfiguration = null;
+			File.Delete(m_ini);
+			OptoCameraDevice.Reset();
+		}
+
+		private static void Raise(Control control, string name, EventArgs e) => typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
+
+		private static COpto32View* ActiveView(int frame) => (COpto32View*)Module1.GetActiveView((CFrameWnd*)Module1.MDIGetActive((CMDIFrameWnd*)WindowTable.Get(frame).Owner, 0));
+
+		[Fact]
+		public void MainWindowShowsTheImageWindowTakesKeysDrawsTheImageAndEndsWhenClosed()
+		{
+			string title = null;
+			int frame = 0, steps = 0, state = -1;
+			Color shown = Color.Empty, expected = Color.Empty;
+			var driver = new Timer { Interval = 20 };
+			driver.Tick += (sender, e) =>
+			{
+				var form = Application.OpenForms.OfType<Screen.FrameForm>().Single();
+				COpto32View* view = ActiveView(form.Frame);
+				if (frame == 0)
+				{
+					frame = form.Frame;
+					title = form.Text;
+					Raise(form, "OnKeyDown", new KeyEventArgs(Keys.S));
+					Raise(form, "OnKeyUp", new KeyEventArgs(Keys.S));
+					return;
+				}
+				steps = *(int*)((byte*)view + 263412);
+				if (steps < 3)
+				{
+					return;
+				}
+				driver.Stop();
+				using (var bitmap = new Bitmap(form.ClientSize.Width, form.ClientSize.Height))
+				{
+					form.DrawToBitmap(bitmap, new Rectangle(Point.Empty, form.ClientSize));
+					shown = bitmap.GetPixel(100, 10);
+				}
+				byte* dib = (byte*)*(int*)((byte*)view + 84) + 3784;
+				byte level = ((byte*)*(int*)(dib + 16))[(479 - 10) * 640 + 100];
+				expected = Color.FromArgb(level, level, level);
+				Raise(form, "OnKeyPress", new KeyPressEventArgs((char)27));
+				state = *(int*)(*(int*)((byte*)view + 84) + 12236);
+				form.Close();
+			};
+			driver.Start();
+			Program.RunMainWindow();
+			driver.Dispose();
+
+			Assert.Equal("Opto32", title);
+			Assert.True(steps >= 3);
+			Assert.Equal(expected.ToArgb(), shown.ToArgb());
+			Assert.Equal(0, state);
+			Assert.Equal(0, Module1.IsWindow(frame));
+		}
+
+		private static uint s_viewHandle;
+
+		private static int OnActiveView(void* self, uint wParam, int lParam)
+		{
+			s_viewHandle = wParam;
+			return 0;
+		}
+
+		private static AFX_MSGMAP* s_listenerMap;
+
+		private static AFX_MSGMAP* ListenerMap(void* self) => s_listenerMap != null ? s_listenerMap : (s_listenerMap = MessageMaps.Build(MsgMapEntry.OnMessage(0x0402, &OnActiveView)));
+
+		/// <summary>A window of the main frame that takes the active view (WM_USER + 2).</summary>
+		private static readonly WndClass Listener = new WndClass("Listener") { GetMessageMap = &ListenerMap };
+
+		[Fact]
+		public void FocusOnTheMainFrameSendsTheActiveViewToItsWindows()
+		{
+			var frame = (CMainFrame*)Module1.@new((uint)sizeof(CMainFrame));
+			Module1.ConstructMainFrame(frame);
+			int h = Module1.LoadFrame((CFrameWnd*)frame, "Opto32");
+			Assert.Equal(0x8000u, WindowTable.Get(h).Style & 0x8000u);
+			var listener = (CWnd*)Module1.@new(84);
+			Listener.Construct(listener);
+			WndMap.Attach(listener, WindowTable.Create(h, 0, "Static", "", 0x50000000u).Handle);
+
+			s_viewHandle = 1;
+			Module1.SetFocus((int)listener->m_hWnd);
+			Module1.SetFocus(h);
+			Assert.Equal(1u, s_viewHandle);
+
+			COpto32View* view = Module1.OpenImageWindow(Module1.GetMdiClient(h));
+			Module1.SetFocus((int)listener->m_hWnd);
+			Module1.SetFocus(h);
+			Assert.Equal((uint)*(int*)((byte*)view + 32), s_viewHandle);
+			Module1.DestroyWindow(h);
+		}
+	}
+}
