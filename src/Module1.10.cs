@@ -116,7 +116,7 @@ internal partial class Module1
                                 {
                                     *target = 0d;
                                 }
-                                else if (shifted > height)
+                                else if (shifted >= height)
                                 {
                                     *target = 0d;
                                 }
@@ -220,7 +220,7 @@ internal partial class Module1
                             {
                                 *target = 0d;
                             }
-                            else if (shifted > width)
+                            else if (shifted >= width)
                             {
                                 *target = 0d;
                             }
@@ -310,7 +310,7 @@ internal partial class Module1
                                 {
                                     *target = 0d;
                                 }
-                                else if (shift > height)
+                                else if (shift >= height)
                                 {
                                     *target = 0d;
                                 }
@@ -356,7 +356,7 @@ internal partial class Module1
                         {
                             *target = 0d;
                         }
-                        else if (shift > width)
+                        else if (shift >= width)
                         {
                             *target = 0d;
                         }
@@ -1106,7 +1106,7 @@ internal partial class Module1
     {
         // The parent window of this dialog is treated as the spectrometer setup; its values are
         // overwritten before the controls are refreshed.
-        CSpectrometerSetup* setup = (CSpectrometerSetup*)jee(GetParent(*(HWND__**)((nint)config + 32)));
+        CSpectrometerSetup* setup = (CSpectrometerSetup*)jee(GetParent((HWND__*)*(int*)((nint)config + 32)));
         *(int*)((nint)setup + 152) = *(int*)((nint)config + 172);
         *(double*)((nint)setup + 144) = *(double*)((nint)config + 160);
         UpdateControls(setup);

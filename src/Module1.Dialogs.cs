@@ -54,6 +54,16 @@ internal partial class Module1
 		OnInitDialog = (delegate*<void*, int>)(delegate*<CSpectrometerSetup*, int>)&OnInitDialog,
 	};
 
+	/// <summary>The spectrometer setup's parameters panel (+184 of the setup, a child of it): the six
+	/// controls it binds (their kinds are not in the code), OK and Cancel.</summary>
+	internal static readonly unsafe WndClass ParametersConfigClass = new WndClass("CParametersConfig")
+	{
+		Controls = Join(Controls("", 1472, 1350, 1035, 1036, 1034, 1026), Controls("Button", 1, 2)),
+		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CParametersConfig*, AFX_MSGMAP*>)&GetMessageMap,
+		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CParametersConfig*, CDataExchange*, void>)&DoDataExchangeControls,
+		OnInitDialog = (delegate*<void*, int>)(delegate*<CParametersConfig*, int>)&OnInitDialog,
+	};
+
 	/// <summary>The two axis groups: mode radios, options 1040-1043 and the controls each mode
 	/// enables.</summary>
 	internal static readonly unsafe WndClass CalibrationDlgClass = new WndClass("CCalibrationDlg")
@@ -107,6 +117,21 @@ internal partial class Module1
 			s_setupMap = MessageMaps.Build(MsgMapEntry.Command(IDCANCEL, (delegate*<void*, void>)(delegate*<CSpectrometerSetup*, void>)&ApplyIfEnabled));
 		}
 		return s_setupMap;
+	}
+
+	private static unsafe AFX_MSGMAP* s_parametersMap;
+
+	/// <summary>The parameters panel's map: OK pushes its settings to the setup, Cancel resets and
+	/// closes it.</summary>
+	internal static unsafe AFX_MSGMAP* hrc()
+	{
+		if (s_parametersMap == null)
+		{
+			s_parametersMap = MessageMaps.Build(
+				MsgMapEntry.Command(IDOK, (delegate*<void*, void>)(delegate*<CParametersConfig*, void>)&PushSettingsToSpectrometer),
+				MsgMapEntry.Command(IDCANCEL, (delegate*<void*, void>)(delegate*<CParametersConfig*, void>)&ResetAndClose));
+		}
+		return s_parametersMap;
 	}
 
 	internal static unsafe AFX_MSGMAP* GetArithmeticThisMessageMap()
@@ -215,6 +240,10 @@ internal partial class Module1
 			UpdateData((CWnd*)config, 0);
 		}
 	}
+
+	/// <summary>The parameters panel shows its saved parameters again (at its start, and when its
+	/// cancel drops a change).</summary>
+	internal static unsafe void hrr(CParametersConfig* config) => FillParamSave(config);
 
 	/// <summary>The panel's six controls (DoDataExchangeControls) follow enable.</summary>
 	internal static unsafe void ChangeParamData(CParametersConfig* config, [MarshalAs(UnmanagedType.U1)] bool enable)

@@ -373,3 +373,10 @@ namespace d
 	[StructLayout(LayoutKind.Sequential, Size = 256)]
 	internal struct im { }
 }
+
+// Geometric correction (src/Module1.10.cs).
+
+/// <summary>The slot of a GCHandle to a FormGeometricalCorrectionSetup (a 32-bit int).</summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct GcHandleSlot { }
+

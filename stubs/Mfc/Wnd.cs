@@ -299,6 +299,14 @@ internal partial class Module1
 	/// <summary>CDialog::OnInitDialog.</summary>
 	internal static unsafe int jdj(CDialog* self) => InitDialogBase(self);
 
+	internal static unsafe int jcz(CDialog* self) => InitDialogBase(self);
+
+	/// <summary>CDialog::OnCancel.</summary>
+	internal static unsafe void jch(CDialog* self) => CancelDialog(self);
+
+	/// <summary>CWnd::PreTranslateMessage: a window that is no frame translates nothing.</summary>
+	internal static unsafe int jms(CWnd* self, tagMSG* pMsg) => 0;
+
 	/// <summary>CWnd::SetActiveWindow: returns the window that was active.</summary>
 	internal static unsafe CWnd* jdr(CWnd* self) => WndMap.FromHandle(SetActiveWindow((int)self->m_hWnd));
 

@@ -182,6 +182,33 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct rt { }
 
+	// vector<unsigned int> (src/Module1.10.cs): +0 its aux container, +8 the allocator (ta),
+	// +12/+16/+20 begin/end/end of storage; its iterators (sx, tf: +0 the container, +4 the
+	// pointer) and holders.
+	[StructLayout(LayoutKind.Sequential, Size = 24)]
+	internal struct sz { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct sx { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct tf { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 1)]
+	internal struct ta { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct te { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct tg { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct th { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct ti { }
+
 	/// <summary>A stream position: +0 the offset, +8 the 64-bit base.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 16)]
 	internal struct PositionPair { }
@@ -220,6 +247,17 @@ internal partial class Module1
 
 	/// <summary>vector&lt;int&gt;'s const iterator's operator+=.</summary>
 	internal static unsafe void hdu(std.rk* iterator, int _Off)
+	{
+		*(int*)((byte*)iterator + 4) += _Off * 4;
+	}
+
+	internal static void hov() => ThrowLengthError();
+
+	/// <summary>allocator&lt;unsigned int&gt;::allocate.</summary>
+	internal static unsafe uint* hoy(std.ta* allocator, uint count) => (uint*)@new(count * 4);
+
+	/// <summary>vector&lt;unsigned int&gt;'s const iterator's operator+=.</summary>
+	internal static unsafe void hpf(std.sx* iterator, int _Off)
 	{
 		*(int*)((byte*)iterator + 4) += _Off * 4;
 	}

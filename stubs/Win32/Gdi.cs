@@ -121,5 +121,7 @@ internal partial class Module1
 
 	internal static unsafe int Polygon(HDC__* hdc, tagPOINT* apt, int cpt) => hdc != null ? 1 : 0;
 
+	internal static unsafe int Ellipse(HDC__* hdc, int left, int top, int right, int bottom) => hdc != null ? 1 : 0;
+
 	internal static unsafe int DrawFrameControl(int hdc, tagRECT* lprc, uint uType, uint uState) => hdc != 0 ? 1 : 0;
 }

@@ -248,6 +248,22 @@ internal partial class Module1
 		return 1;
 	}
 
+	internal static unsafe int OffsetRect(tagRECT* lprc, int dx, int dy)
+	{
+		if (lprc == null) return 0;
+		lprc->left += dx;
+		lprc->right += dx;
+		lprc->top += dy;
+		lprc->bottom += dy;
+		return 1;
+	}
+
+	/// <summary>The table keeps no menus: a menu bar is drawn as nothing, an item changes
+	/// nothing.</summary>
+	internal static unsafe int DrawMenuBar(HWND__* hWnd) => IsWindow((int)hWnd);
+
+	internal static unsafe int ModifyMenuA(HMENU__* hMnu, uint uPosition, uint uFlags, uint uIDNewItem, sbyte* lpNewItem) => hMnu != null ? 1 : 0;
+
 	internal static unsafe int CopyRect(tagRECT* lprcDst, tagRECT* lprcSrc)
 	{
 		*lprcDst = *lprcSrc;

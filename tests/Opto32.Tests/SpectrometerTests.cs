@@ -93,5 +93,29 @@ namespace Opto32.Tests
 			Module1.UpdateControls(setup);
 			Assert.True(Enabled(setup, 1389)[0]);
 		}
+
+		[Fact]
+		public void ParametersPanelPushesItsValueAndIndexIntoTheSetupAndItsCancelClosesIt()
+		{
+			var setup = (CSpectrometerSetup*)Module1.@new((uint)sizeof(CSpectrometerSetup));
+			Module1.SpectrometerSetupClass.Construct(setup);
+			Module1.CreateDialogWindow((CDialog*)setup, null);
+			var config = (CParametersConfig*)((byte*)setup + 184);
+			Module1.ParametersConfigClass.Construct(config);
+			Module1.CreateDialogWindow((CDialog*)config, (CWnd*)setup);
+			int panel = (int)((CDialog*)config)->m_hWnd;
+			Assert.Equal(new[] { 1472, 1350, 1035, 1036, 1034, 1026 }, Array.ConvertAll(new[] { 176, 344, 428, 512, 596, 764 }, offset => WindowTable.Get(*(int*)((byte*)config + offset + 32)).Id));
+			Module1.SetAcquisitionEnabled(config, true);
+
+			*(double*)((byte*)config + 160) = 546.07;
+			*(int*)((byte*)config + 172) = 2;
+			Module1.SendMessageA(panel, 0x0111u, Module1.IDOK, 0);
+			Assert.Equal((546.07, 2), (*(double*)((byte*)setup + 144), *(int*)((byte*)setup + 152)));
+			Assert.True(WindowTable.Get(panel).Visible);
+
+			Module1.SendMessageA(panel, 0x0111u, Module1.IDCANCEL, 0);
+			Assert.False(WindowTable.Get(panel).Visible);
+			Assert.Equal(0, *((byte*)setup + 172));
+		}
 	}
 }
