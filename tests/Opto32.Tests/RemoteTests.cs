@@ -39,8 +39,27 @@ namespace Opto32.Tests
 		private static bool Within(Func<bool> done)
 		{
 			var clock = Stopwatch.StartNew();
-			while (!done() && clock.ElapsedMilliseconds < 5000) System.Threading.Thread.Sleep(10);
-			return done();
+			while (!done())
+			{
+				if (clock.ElapsedMilliseconds > 5000) return false;
+				System.Threading.Thread.Sleep(10);
+			}
+			return true;
+		}
+
+		private static TcpClient Connect(int port)
+		{
+			var client = new TcpClient();
+			try
+			{
+				client.Connect(IPAddress.Loopback, port);
+				return client;
+			}
+			catch (SocketException)
+			{
+				client.Close();
+				return null;
+			}
 		}
 
 		[Fact]
@@ -54,8 +73,8 @@ namespace Opto32.Tests
 			COpto32View* view = Module1.OpenImageWindow(WindowTable.Create(0, 0, "MDIClient", "", 0x50000000u).Handle);
 			m_thread = Module1.AfxBeginThread(&Module1.SocketThreadProc, view);
 
-			var client = new TcpClient();
-			Assert.True(Within(() => { try { client.Connect(IPAddress.Loopback, port); } catch (SocketException) { } return client.Connected; }));
+			TcpClient client = null;
+			Assert.True(Within(() => (client = Connect(port)) != null));
 			using (client)
 			{
 				client.GetStream().Write(Encoding.ASCII.GetBytes("S1"), 0, 2);
