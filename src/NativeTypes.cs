@@ -374,6 +374,12 @@ namespace d
 	internal struct im { }
 }
 
+// Geometric correction (src/Module1.10.cs).
+
+/// <summary>The slot of a GCHandle to a FormGeometricalCorrectionSetup (a 32-bit int).</summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct GcHandleSlot { }
+
 // The main frame, the info, linear-calibration and filter dialogs, Lines (src/Module1.6.cs).
 
 /// <summary>The main window (an MDI frame): its tool combo box +1488.</summary>
@@ -394,10 +400,3 @@ internal struct CManageFilterDlg { }
 /// <summary>Three buffers (+0, +4 doubles, +8 shorts), two counters (+12, +16), a tag byte +20.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 24)]
 internal struct Lines { }
-
-namespace Velsalor.Mfc
-{
-	/// <summary>A combo box (a CComboBox) that keeps the wheel from scrolling it.</summary>
-	[StructLayout(LayoutKind.Sequential, Size = 84)]
-	internal struct ComboBox { }
-}
