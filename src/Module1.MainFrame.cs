@@ -49,12 +49,17 @@ internal partial class Module1
 	/// <summary>CMainFrame's runtime class (IMPLEMENT_DYNAMIC: made with new, not by class).</summary>
 	internal static unsafe CRuntimeClass* GetRuntimeClassInfo() => s_mainFrameClass != null ? s_mainFrameClass : (s_mainFrameClass = RuntimeClasses.Define("CMainFrame", 1572, null, null));
 
-	/// <summary>The focus on the main frame tells its windows the active view.</summary>
+	/// <summary>The palette handshake: WM_QUERYNEWPALETTE (the frame is to get the focus) sends
+	/// the active view its own handle (SendActiveChildMessage), WM_PALETTECHANGED (its wParam the
+	/// window that has the focus: OnSetMainFrameFocus's pFocusWnd) sends it to all the frame's
+	/// windows, as WM_USER + 2.</summary>
 	internal static unsafe AFX_MSGMAP* MainFrameMessageMap()
 	{
 		if (s_mainFrameMap == null)
 		{
-			s_mainFrameMap = MessageMaps.Build(MsgMapEntry.Focus(0x0007, (delegate*<void*, CWnd*, void>)(delegate*<CMainFrame*, CWnd*, void>)&OnSetMainFrameFocus));
+			s_mainFrameMap = MessageMaps.Build(
+				MsgMapEntry.Query(0x030F, (delegate*<void*, int>)(delegate*<CMainFrame*, int>)&SendActiveChildMessage),
+				MsgMapEntry.Focus(0x0311, (delegate*<void*, CWnd*, void>)(delegate*<CMainFrame*, CWnd*, void>)&OnSetMainFrameFocus));
 		}
 		return s_mainFrameMap;
 	}

@@ -1,6 +1,6 @@
 // Stand-in for MFC's frame windows: the base handlers the program's frames call
 // (CMDIChildWnd::OnCreate, OnSize and ActivateFrame, CFrameWnd::OnClose, PreCreateWindow,
-// OnSetFocus and ActivateFrame), LoadFrame with an MDI frame's client window, the MDI frame's
+// OnPaletteChanged and ActivateFrame), LoadFrame with an MDI frame's client window, the MDI frame's
 // active child and a frame's active view, and CToolBar::LoadToolBar.
 using System;
 
@@ -78,8 +78,7 @@ internal partial class Module1
 		return null;
 	}
 
-	/// <summary>CFrameWnd::OnSetFocus: an MDI frame has no view of its own to pass the focus to
-	/// (Default).</summary>
+	/// <summary>CMDIFrameWnd::OnPaletteChanged (CWnd's: Default).</summary>
 	internal static unsafe void OnSetFrameFocus(CFrameWnd* self, CWnd* pOldWnd) => CallDefault((CWnd*)self);
 
 	/// <summary>CFrameWnd::ActivateFrame: the frame shown; a top-level frame appears on the screen.</summary>

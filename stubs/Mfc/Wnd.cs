@@ -59,7 +59,7 @@ internal sealed unsafe class WndClass
 /// <summary>An entry of a message map: message, notification code, control id range, handler.
 /// The signature says how wParam and lParam become the handler's arguments, as MFC's
 /// AfxSig_* do.</summary>
-internal enum MsgSig { Cmd, Timer, CmdId, CmdIdEx, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate, CtlColor, Focus, Erase }
+internal enum MsgSig { Cmd, Timer, CmdId, CmdIdEx, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate, CtlColor, Focus, Erase, Query }
 
 internal readonly struct MsgMapEntry
 {
@@ -111,7 +111,9 @@ internal readonly struct MsgMapEntry
 	/// <summary>ON_WM_CTLCOLOR_REFLECT: WM_REFLECT_BASE + WM_CTLCOLOR (wParam the DC, lParam
 	/// nCtlColor) as the parent reflects it to its control: (pDC, nCtlColor), returns the brush.</summary>
 	internal static unsafe MsgMapEntry CtlColor(delegate*<void*, CDC*, uint, HBRUSH__*> handler) => new MsgMapEntry(0xBC19, 0, 0, 0, (IntPtr)handler, MsgSig.CtlColor);
-	/// <summary>WM_SETFOCUS, WM_KILLFOCUS: (the other window).</summary>
+	/// <summary>WM_QUERYNEWPALETTE ...: (), returns BOOL.</summary>
+	internal static unsafe MsgMapEntry Query(uint message, delegate*<void*, int> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Query);
+	/// <summary>WM_SETFOCUS, WM_KILLFOCUS, WM_PALETTECHANGED: (the other window).</summary>
 	internal static unsafe MsgMapEntry Focus(uint message, delegate*<void*, CWnd*, void> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Focus);
 	/// <summary>WM_ERASEBKGND: (pDC), returns BOOL.</summary>
 	internal static unsafe MsgMapEntry EraseBkgnd(delegate*<void*, CDC*, int> handler) => new MsgMapEntry(0x0014, 0, 0, 0, (IntPtr)handler, MsgSig.Erase);
@@ -157,6 +159,7 @@ internal static unsafe class MessageMaps
 				case MsgSig.Show: ((delegate*<void*, int, uint, void>)e.Handler)(owner, (int)wParam, (uint)lParam); break;
 				case MsgSig.Activate: ((delegate*<void*, uint, CWnd*, int, void>)e.Handler)(owner, wParam & 0xFFFF, WndMap.FromHandle(lParam), (int)(wParam >> 16)); break;
 				case MsgSig.Focus: ((delegate*<void*, CWnd*, void>)e.Handler)(owner, WndMap.FromHandle((int)wParam)); break;
+				case MsgSig.Query: result = ((delegate*<void*, int>)e.Handler)(owner); break;
 				case MsgSig.Erase: result = ((delegate*<void*, CDC*, int>)e.Handler)(owner, Module1.DeviceContextFromHandle((HDC__*)wParam)); break;
 				case MsgSig.CtlColor: result = (int)((delegate*<void*, CDC*, uint, HBRUSH__*>)e.Handler)(owner, Module1.DeviceContextFromHandle((HDC__*)wParam), (uint)lParam); break;
 			}

@@ -99,8 +99,9 @@ namespace Opto32.Tests
 		/// <summary>A window of the main frame that takes the active view (WM_USER + 2).</summary>
 		private static readonly WndClass Listener = new WndClass("Listener") { GetMessageMap = &ListenerMap };
 
+		/// <summary>The palette handshake Windows starts when the frame is to get the focus.</summary>
 		[Fact]
-		public void FocusOnTheMainFrameSendsTheActiveViewToItsWindows()
+		public void MainFrameSendsTheActiveViewToItsWindowsForThePalette()
 		{
 			var frame = (CMainFrame*)Module1.@new((uint)sizeof(CMainFrame));
 			Module1.ConstructMainFrame(frame);
@@ -111,13 +112,13 @@ namespace Opto32.Tests
 			WndMap.Attach(listener, WindowTable.Create(h, 0, "Static", "", 0x50000000u).Handle);
 
 			s_viewHandle = 1;
-			Module1.SetFocus((int)listener->m_hWnd);
-			Module1.SetFocus(h);
+			Assert.Equal(0, Module1.SendMessageA(h, 0x030Fu, 0u, 0));
+			Module1.SendMessageA(h, 0x0311u, (uint)h, 0);
 			Assert.Equal(1u, s_viewHandle);
 
 			COpto32View* view = Module1.OpenImageWindow(Module1.GetMdiClient(h));
-			Module1.SetFocus((int)listener->m_hWnd);
-			Module1.SetFocus(h);
+			Assert.Equal(1, Module1.SendMessageA(h, 0x030Fu, 0u, 0));
+			Module1.SendMessageA(h, 0x0311u, (uint)h, 0);
 			Assert.Equal((uint)*(int*)((byte*)view + 32), s_viewHandle);
 			Module1.DestroyWindow(h);
 		}
