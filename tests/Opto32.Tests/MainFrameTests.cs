@@ -40,43 +40,52 @@ namespace Opto32.Tests
 		public void MainWindowShowsTheImageWindowTakesKeysDrawsTheImageAndEndsWhenClosed()
 		{
 			string title = null;
-			int frame = 0, steps = 0, state = -1;
+			int frame = 0, steps = 0, state = -1, ticks = 0;
 			Color shown = Color.Empty, expected = Color.Empty;
+			Exception failure = null;
 			var driver = new Timer { Interval = 20 };
 			driver.Tick += (sender, e) =>
 			{
-				var form = Application.OpenForms.OfType<Screen.FrameForm>().Single();
-				COpto32View* view = ActiveView(form.Frame);
-				if (frame == 0)
+				var form = Application.OpenForms.OfType<Screen.FrameForm>().FirstOrDefault();
+				try
 				{
-					frame = form.Frame;
-					title = form.Text;
-					Raise(form, "OnKeyDown", new KeyEventArgs(Keys.S));
-					Raise(form, "OnKeyUp", new KeyEventArgs(Keys.S));
-					return;
+					COpto32View* view = ActiveView(form.Frame);
+					if (frame == 0)
+					{
+						frame = form.Frame;
+						title = form.Text;
+						Raise(form, "OnKeyDown", new KeyEventArgs(Keys.S));
+						Raise(form, "OnKeyUp", new KeyEventArgs(Keys.S));
+						return;
+					}
+					steps = *(int*)((byte*)view + 263412);
+					if (steps < 3 && ++ticks < 250)
+					{
+						return;
+					}
+					using (var bitmap = new Bitmap(form.ClientSize.Width, form.ClientSize.Height))
+					{
+						form.DrawToBitmap(bitmap, new Rectangle(Point.Empty, form.ClientSize));
+						shown = bitmap.GetPixel(100, 10);
+					}
+					byte* dib = (byte*)*(int*)((byte*)view + 84) + 3784;
+					byte level = ((byte*)*(int*)(dib + 16))[(479 - 10) * 640 + 100];
+					expected = Color.FromArgb(level, level, level);
+					Raise(form, "OnKeyPress", new KeyPressEventArgs((char)27));
+					state = *(int*)(*(int*)((byte*)view + 84) + 12236);
 				}
-				steps = *(int*)((byte*)view + 263412);
-				if (steps < 3)
+				catch (Exception exception)
 				{
-					return;
+					failure = exception;
 				}
 				driver.Stop();
-				using (var bitmap = new Bitmap(form.ClientSize.Width, form.ClientSize.Height))
-				{
-					form.DrawToBitmap(bitmap, new Rectangle(Point.Empty, form.ClientSize));
-					shown = bitmap.GetPixel(100, 10);
-				}
-				byte* dib = (byte*)*(int*)((byte*)view + 84) + 3784;
-				byte level = ((byte*)*(int*)(dib + 16))[(479 - 10) * 640 + 100];
-				expected = Color.FromArgb(level, level, level);
-				Raise(form, "OnKeyPress", new KeyPressEventArgs((char)27));
-				state = *(int*)(*(int*)((byte*)view + 84) + 12236);
-				form.Close();
+				form?.Close();
 			};
 			driver.Start();
 			Program.RunMainWindow();
 			driver.Dispose();
 
+			Assert.Null(failure);
 			Assert.Equal("Opto32", title);
 			Assert.True(steps >= 3);
 			Assert.Equal(expected.ToArgb(), shown.ToArgb());
