@@ -74,8 +74,8 @@ namespace Opto32
 		}
 
 		/// <summary>The main frame made and shown, an image window opened in it (the document template
-		/// makes its frame, document and view), then the message loop until the main window is
-		/// closed.</summary>
+		/// makes its frame, document and view) with the view's socket thread (the remote control),
+		/// then the message loop until the main window is closed.</summary>
 		internal static void RunMainWindow()
 		{
 			var frame = (CMainFrame*)Module1.@new((uint)sizeof(CMainFrame));
@@ -83,6 +83,7 @@ namespace Opto32
 			int hFrame = Module1.LoadFrame((CFrameWnd*)frame, "Opto32");
 			Module1.ShowMainFrameOnce(frame);
 			COpto32View* view = Module1.OpenImageWindow(Module1.GetMdiClient(hFrame));
+			Module1.AfxBeginThread(&Module1.SocketThreadProc, view);
 			Screen.Run(hFrame);
 		}
 

@@ -15,6 +15,8 @@ namespace Opto32.Tests
 		public MainFrameTests()
 		{
 			Environment.SetEnvironmentVariable("OPTO32_INI", m_ini);
+			// The view's socket thread listens on a port the system picks.
+			File.WriteAllText(m_ini, "[Remote]\r\nPort=0\r\n");
 			Module1.appConfiguration = null;
 			OptoCameraDevice.Reset();
 			COpto32App* app = Program.CreateApp();
