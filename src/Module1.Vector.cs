@@ -1,5 +1,5 @@
-// Vector helpers of Module1.10.cs and Module1.11.cs that Module1.12.cs calls, moved here while
-// those pieces are out of the build.
+// Vector helpers of Module1.10.cs and Module1.11.cs that Module1.12.cs calls, moved here (they
+// stay here, once, now that those pieces are in the build).
 using System.Runtime.InteropServices;
 using ATL;
 using std;
