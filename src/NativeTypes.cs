@@ -373,3 +373,30 @@ namespace d
 	[StructLayout(LayoutKind.Sequential, Size = 256)]
 	internal struct im { }
 }
+
+// Geometric correction (src/Module1.10.cs).
+
+/// <summary>The slot of a GCHandle to a FormGeometricalCorrectionSetup (a 32-bit int).</summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct GcHandleSlot { }
+
+// The main frame, the info, linear-calibration and filter dialogs, Lines (src/Module1.6.cs).
+
+/// <summary>The main window (an MDI frame): its tool combo box +1488.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 1572)]
+internal struct CMainFrame { }
+
+/// <summary>The info dialog: the animation's direction +116 and percent +120, the text 1544 +124,
+/// the progress bar 1417 +208, the GDI+ token +292.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 296)]
+internal struct CInfoDlg { }
+
+[StructLayout(LayoutKind.Sequential, Size = 116)]
+internal struct CLinearCalDlg { }
+
+[StructLayout(LayoutKind.Sequential, Size = 116)]
+internal struct CManageFilterDlg { }
+
+/// <summary>Three buffers (+0, +4 doubles, +8 shorts), two counters (+12, +16), a tag byte +20.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 24)]
+internal struct Lines { }

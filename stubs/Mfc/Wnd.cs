@@ -24,8 +24,9 @@ internal sealed class DialogControl
 
 /// <summary>What a C++ class's vtable gives the framework: its message map, data exchange and
 /// dialog initialisation, and the dialog template it is made from; for a view its window class
-/// (PreCreateWindow), first update and update, for a document its OnNewDocument; and the
-/// class's runtime class (GetRuntimeClass, for IsKindOf).</summary>
+/// (PreCreateWindow), first update, update and drawing (OnDraw), for a frame its PreCreateWindow,
+/// for a document its OnNewDocument; and the class's runtime class (GetRuntimeClass, for
+/// IsKindOf).</summary>
 internal sealed unsafe class WndClass
 {
 	private static readonly List<WndClass> s_classes = new List<WndClass> { null };
@@ -39,6 +40,7 @@ internal sealed unsafe class WndClass
 	internal delegate*<void*, void> OnInitialUpdate;
 	internal delegate*<void*, int> OnNewDocument;
 	internal delegate*<void*, void> OnUpdate;
+	internal delegate*<void*, CDC*, void> OnDraw;
 	internal delegate*<CRuntimeClass*> GetRuntimeClass;
 
 	internal WndClass(string name)
@@ -57,7 +59,7 @@ internal sealed unsafe class WndClass
 /// <summary>An entry of a message map: message, notification code, control id range, handler.
 /// The signature says how wParam and lParam become the handler's arguments, as MFC's
 /// AfxSig_* do.</summary>
-internal enum MsgSig { Cmd, Timer, CmdId, CmdIdEx, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate, CtlColor, Focus, Erase }
+internal enum MsgSig { Cmd, Timer, CmdId, CmdIdEx, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate, CtlColor, Focus, Erase, Query }
 
 internal readonly struct MsgMapEntry
 {
@@ -109,7 +111,9 @@ internal readonly struct MsgMapEntry
 	/// <summary>ON_WM_CTLCOLOR_REFLECT: WM_REFLECT_BASE + WM_CTLCOLOR (wParam the DC, lParam
 	/// nCtlColor) as the parent reflects it to its control: (pDC, nCtlColor), returns the brush.</summary>
 	internal static unsafe MsgMapEntry CtlColor(delegate*<void*, CDC*, uint, HBRUSH__*> handler) => new MsgMapEntry(0xBC19, 0, 0, 0, (IntPtr)handler, MsgSig.CtlColor);
-	/// <summary>WM_SETFOCUS, WM_KILLFOCUS: (the other window).</summary>
+	/// <summary>WM_QUERYNEWPALETTE ...: (), returns BOOL.</summary>
+	internal static unsafe MsgMapEntry Query(uint message, delegate*<void*, int> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Query);
+	/// <summary>WM_SETFOCUS, WM_KILLFOCUS, WM_PALETTECHANGED: (the other window).</summary>
 	internal static unsafe MsgMapEntry Focus(uint message, delegate*<void*, CWnd*, void> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Focus);
 	/// <summary>WM_ERASEBKGND: (pDC), returns BOOL.</summary>
 	internal static unsafe MsgMapEntry EraseBkgnd(delegate*<void*, CDC*, int> handler) => new MsgMapEntry(0x0014, 0, 0, 0, (IntPtr)handler, MsgSig.Erase);
@@ -155,6 +159,7 @@ internal static unsafe class MessageMaps
 				case MsgSig.Show: ((delegate*<void*, int, uint, void>)e.Handler)(owner, (int)wParam, (uint)lParam); break;
 				case MsgSig.Activate: ((delegate*<void*, uint, CWnd*, int, void>)e.Handler)(owner, wParam & 0xFFFF, WndMap.FromHandle(lParam), (int)(wParam >> 16)); break;
 				case MsgSig.Focus: ((delegate*<void*, CWnd*, void>)e.Handler)(owner, WndMap.FromHandle((int)wParam)); break;
+				case MsgSig.Query: result = ((delegate*<void*, int>)e.Handler)(owner); break;
 				case MsgSig.Erase: result = ((delegate*<void*, CDC*, int>)e.Handler)(owner, Module1.DeviceContextFromHandle((HDC__*)wParam)); break;
 				case MsgSig.CtlColor: result = (int)((delegate*<void*, CDC*, uint, HBRUSH__*>)e.Handler)(owner, Module1.DeviceContextFromHandle((HDC__*)wParam), (uint)lParam); break;
 			}
@@ -170,7 +175,8 @@ internal sealed class DataExchangeFailure : Exception { }
 internal static unsafe class WndMap
 {
 	/// <summary>The window procedure of every window: the message goes to the owner's message map;
-	/// a dialog's OK and Cancel that its map leaves go to CDialog's OnOK and OnCancel.</summary>
+	/// a dialog's OK and Cancel that its map leaves go to CDialog's OnOK and OnCancel, a view's
+	/// WM_PAINT (wParam the device context to paint with) to CView's OnPaint.</summary>
 	internal static int Route(Win32Window w, uint msg, uint wParam, int lParam)
 	{
 		var cls = WndClass.Of((void*)w.Owner);
@@ -181,6 +187,7 @@ internal static unsafe class WndMap
 			if (wParam == Module1.IDOK) Module1.OnOkBase((CDialog*)w.Owner);
 			else if (wParam == Module1.IDCANCEL) Module1.OnCancelBase((CDialog*)w.Owner);
 		}
+		if (msg == 0x000F && cls?.OnDraw != null) Module1.ViewOnPaint((CView*)w.Owner, (HDC__*)wParam);
 		return 0;
 	}
 
@@ -299,6 +306,14 @@ internal partial class Module1
 	/// <summary>CDialog::OnInitDialog.</summary>
 	internal static unsafe int jdj(CDialog* self) => InitDialogBase(self);
 
+	internal static unsafe int jcz(CDialog* self) => InitDialogBase(self);
+
+	/// <summary>CDialog::OnCancel.</summary>
+	internal static unsafe void jch(CDialog* self) => CancelDialog(self);
+
+	/// <summary>CWnd::PreTranslateMessage: a window that is no frame translates nothing.</summary>
+	internal static unsafe int jms(CWnd* self, tagMSG* pMsg) => 0;
+
 	/// <summary>CWnd::SetActiveWindow: returns the window that was active.</summary>
 	internal static unsafe CWnd* jdr(CWnd* self) => WndMap.FromHandle(SetActiveWindow((int)self->m_hWnd));
 
@@ -311,11 +326,32 @@ internal partial class Module1
 		return 1;
 	}
 
+	internal static unsafe int SubclassDlgItem(CWnd* self, uint nID, CWnd* pParent) => jfh(self, nID, pParent);
+
+	/// <summary>CWnd::SendMessageToDescendants: each child, and with bDeep their children, gets
+	/// the message.</summary>
+	internal static unsafe void SendMessageToDescendants(int hWnd, uint message, uint wParam, int lParam, int bDeep, int bOnlyPerm)
+	{
+		foreach (var child in WindowTable.Children(hWnd))
+		{
+			WindowTable.Send(child.Handle, message, wParam, (IntPtr)lParam);
+			if (bDeep != 0) SendMessageToDescendants(child.Handle, message, wParam, lParam, bDeep, bOnlyPerm);
+		}
+	}
+
+	/// <summary>CWnd::DestroyWindow.</summary>
+	internal static unsafe int DestroyDialog(CWnd* self) => DestroyWindow((int)self->m_hWnd);
+
+	/// <summary>CWnd::Invalidate.</summary>
+	internal static unsafe void RefreshWindow(CWnd* self) => InvalidateRect(self->m_hWnd, null, 1);
+
 	internal static unsafe int EnableWindow(CWnd* self, int bEnable) => EnableWindow(self->m_hWnd, bEnable);
 
 	internal static unsafe void EnableControl(CWnd* self, int bEnable) => EnableWindow(self->m_hWnd, bEnable);
 
 	internal static unsafe void SetWindowText(CWnd* self, sbyte* lpszString) => SetWindowTextA((int)self->m_hWnd, lpszString);
+
+	internal static unsafe void SetControlText(CWnd* self, sbyte* lpszString) => SetWindowText(self, lpszString);
 
 	/// <summary>CWnd::Default for the current message: the stand-in's window procedure does nothing.</summary>
 	internal static unsafe int CallDefault(CWnd* self) => 0;

@@ -21,6 +21,7 @@ namespace std
 	internal struct _Range_checked_iterator_tag { }
 	internal struct _Unchanged_checked_iterator_base_type_tag { }
 	internal struct _Different_checked_iterator_base_type_tag { }
+	internal struct _Swap_move_tag { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct Allocator3 { }
@@ -118,6 +119,13 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	internal struct ByteIteratorBase { }
 
+	// vector<string>'s range and iterator-tag holders (src/Module1.6.cs).
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct ElementRange { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct ElementIteratorTag { }
+
 	// vector<string> (ElementVector, src/Module1.4.cs): its allocator (+8) and aux-container holders.
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct ElementHolder { }
@@ -182,6 +190,33 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct rt { }
 
+	// vector<unsigned int> (src/Module1.10.cs): +0 its aux container, +8 the allocator (ta),
+	// +12/+16/+20 begin/end/end of storage; its iterators (sx, tf: +0 the container, +4 the
+	// pointer) and holders.
+	[StructLayout(LayoutKind.Sequential, Size = 24)]
+	internal struct sz { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct sx { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal struct tf { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 1)]
+	internal struct ta { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct te { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct tg { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct th { }
+
+	[StructLayout(LayoutKind.Sequential, Size = 4)]
+	internal struct ti { }
+
 	/// <summary>A stream position: +0 the offset, +8 the 64-bit base.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 16)]
 	internal struct PositionPair { }
@@ -229,6 +264,17 @@ internal partial class Module1
 
 	/// <summary>vector&lt;int&gt;'s const iterator's operator+=.</summary>
 	internal static unsafe void hdu(std.rk* iterator, int _Off)
+	{
+		*(int*)((byte*)iterator + 4) += _Off * 4;
+	}
+
+	internal static void hov() => ThrowLengthError();
+
+	/// <summary>allocator&lt;unsigned int&gt;::allocate.</summary>
+	internal static unsafe uint* hoy(std.ta* allocator, uint count) => (uint*)@new(count * 4);
+
+	/// <summary>vector&lt;unsigned int&gt;'s const iterator's operator+=.</summary>
+	internal static unsafe void hpf(std.sx* iterator, int _Off)
 	{
 		*(int*)((byte*)iterator + 4) += _Off * 4;
 	}
@@ -352,6 +398,37 @@ internal partial class Module1
 	}
 
 	internal static unsafe void jbl(RecordBuffer* s) => DestroyRecord(s);
+
+	internal static unsafe void AssignRecord(RecordBuffer* dest, RecordBuffer* src) => jbm(dest, src);
+
+	/// <summary>basic_string(const basic_string&amp;).</summary>
+	internal static unsafe void CopyConstructRecord(RecordBuffer* dest, RecordBuffer* src)
+	{
+		InitString(dest);
+		jbm(dest, src);
+	}
+
+	/// <summary>basic_string::swap: the characters, size and capacity (+4 to +28) change places.</summary>
+	internal static unsafe void SwapRecords(RecordBuffer* left, RecordBuffer* right)
+	{
+		for (int i = 4; i < 28; i += 4)
+		{
+			int value = *(int*)((byte*)left + i);
+			*(int*)((byte*)left + i) = *(int*)((byte*)right + i);
+			*(int*)((byte*)right + i) = value;
+		}
+	}
+
+	/// <summary>The INI file's destructor: its path string's.</summary>
+	internal static unsafe void ClearRecordBuffer(RecordBuffer* s) => DestroyRecord(s);
+
+	/// <summary>The iterators' operator+= (+4 the element pointer): string characters, TIFF
+	/// directory entries (12 bytes), strings (28 bytes).</summary>
+	internal static unsafe void AdvanceByteIterator(std.ByteIteratorBase* iterator, int _Off) => *(int*)((byte*)iterator + 4) += _Off;
+
+	internal static unsafe void AdvanceDirectorIterator(std.DirectorIterator* iterator, int _Off) => *(int*)((byte*)iterator + 4) += _Off * 12;
+
+	internal static unsafe void AdvanceElementIterator(std.ElementIteratorBase* iterator, int _Off) => *(int*)((byte*)iterator + 4) += _Off * 28;
 
 	/// <summary>basic_string::~basic_string.</summary>
 	internal static unsafe void DestroyRecord(RecordBuffer* s)

@@ -76,6 +76,11 @@ internal static unsafe class WindowTable
 		lock (s_lock) return s_windows.Values.Where(w => w.Parent == parent).OrderBy(w => w.Handle).ToList();
 	}
 
+	internal static List<Win32Window> All()
+	{
+		lock (s_lock) return s_windows.Values.ToList();
+	}
+
 	internal static void Destroy(int h)
 	{
 		foreach (var c in Children(h)) Destroy(c.Handle);
@@ -135,6 +140,14 @@ internal static unsafe class WindowTable
 			case 0x00B1: return 0;                                                // EM_SETSEL
 			case 0x00C5: w.Limit = (int)wParam; return 0;                         // EM_LIMITTEXT
 			case 0x0143: case 0x0180: w.Items.Add(Ansi((sbyte*)lParamPtr)); w.ItemData.Add(0); return w.Items.Count - 1; // CB_/LB_ADDSTRING
+			case 0x0181:                                                          // LB_INSERTSTRING (-1: at the end)
+			{
+				int at = (int)wParam == -1 ? w.Items.Count : (int)wParam;
+				if (at > w.Items.Count) return -1;
+				w.Items.Insert(at, Ansi((sbyte*)lParamPtr));
+				w.ItemData.Insert(at, 0);
+				return at;
+			}
 			case 0x0144: case 0x0182:                                            // CB_/LB_DELETESTRING
 				if (wParam >= (uint)w.Items.Count) return -1;
 				w.Items.RemoveAt((int)wParam);
@@ -211,6 +224,7 @@ internal partial class Module1
 		var w = WindowTable.Get(hWnd);
 		if (w == null) return 0;
 		w.Repaints++;
+		Screen.Invalidate(hWnd);
 		return 1;
 	}
 
@@ -248,6 +262,22 @@ internal partial class Module1
 		return 1;
 	}
 
+	internal static unsafe int OffsetRect(tagRECT* lprc, int dx, int dy)
+	{
+		if (lprc == null) return 0;
+		lprc->left += dx;
+		lprc->right += dx;
+		lprc->top += dy;
+		lprc->bottom += dy;
+		return 1;
+	}
+
+	/// <summary>The table keeps no menus: a menu bar is drawn as nothing, an item changes
+	/// nothing.</summary>
+	internal static unsafe int DrawMenuBar(HWND__* hWnd) => IsWindow((int)hWnd);
+
+	internal static unsafe int ModifyMenuA(HMENU__* hMnu, uint uPosition, uint uFlags, uint uIDNewItem, sbyte* lpNewItem) => hMnu != null ? 1 : 0;
+
 	internal static unsafe int CopyRect(tagRECT* lprcDst, tagRECT* lprcSrc)
 	{
 		*lprcDst = *lprcSrc;
@@ -263,6 +293,7 @@ internal partial class Module1
 		foreach (var c in WindowTable.Children(hWnd)) DestroyWindow(c.Handle);
 		if (w.Owner != 0) ((CWnd*)w.Owner)->m_hWnd = null;
 		WindowTable.Destroy(hWnd);
+		Screen.Close(hWnd);
 		return 1;
 	}
 
