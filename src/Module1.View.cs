@@ -78,7 +78,8 @@ internal partial class Module1
 	}
 
 	/// <summary>COpto32View::OnDraw: the document's DIB (8 bits a pixel, its 256 grey levels, rows
-	/// bottom-up) stretched to the zoom ratio at the view's origin.</summary>
+	/// bottom-up) stretched to the zoom ratio at the view's origin, and over it the distortion grid
+	/// when one shows (src/Opto32/COpto32View.cs).</summary>
 	internal static unsafe void OnDrawView(COpto32View* view, CDC* pDC)
 	{
 		CDib* dib = (CDib*)(*(int*)((byte*)view + 84) + 3784);
@@ -98,6 +99,7 @@ internal partial class Module1
 		CSize size = new CSize { cx = width, cy = height };
 		ScaleSize(view, &size);
 		StretchDIBits(pDC->m_hDC, 0, 0, size.cx, size.cy, 0, 0, width, height, (void*)*(int*)((byte*)dib + 16), info, 0u, 0x00CC0020u);
+		Opto32.COpto32View.DrawGrid(*(int*)((byte*)view + 32), (int)pDC->m_hDC);
 	}
 
 	/// <summary>The zoom applied: the scroll sizes are the picture's size at the ratio; after a zoom

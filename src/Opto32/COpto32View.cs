@@ -24,8 +24,6 @@ namespace Opto32
 
 		private double Scale => (double)*(int*)((byte*)m_view + 263480) / *(int*)((byte*)m_view + 263484);
 
-		private Point Origin => new Point(Module1.GetScrollPos(Window, 0), Module1.GetScrollPos(Window, 1));
-
 		/// <summary>The editor whose grid the view shows.</summary>
 		internal void SetGridEditor(FormEditDistortionGrid editor)
 		{
@@ -58,13 +56,15 @@ namespace Opto32
 			return null;
 		}
 
-		/// <summary>The grid shown over the view's window, drawn after its image.</summary>
-		internal static void DrawGrid(int window, Graphics graphics)
+		/// <summary>The grid shown over the view's window, drawn after its image on the device
+		/// context of its paint.</summary>
+		internal static void DrawGrid(int window, int hdc)
 		{
 			DistortionGrid grid = ShownGrid(window, out COpto32View face);
-			if (grid != null)
+			Graphics graphics = Screen.GraphicsOf(hdc, out Point origin);
+			if (grid != null && graphics != null)
 			{
-				grid.Draw(graphics, face.Scale, face.Origin);
+				grid.Draw(graphics, face.Scale, origin);
 			}
 		}
 
@@ -76,8 +76,7 @@ namespace Opto32
 			if (grid != null)
 			{
 				double scale = face.Scale;
-				Point origin = face.Origin;
-				grid.SelectPoint((x + origin.X) / scale, (y + origin.Y) / scale, 5 / scale);
+				grid.SelectPoint((x + Module1.GetScrollPos(window, 0)) / scale, (y + Module1.GetScrollPos(window, 1)) / scale, 5 / scale);
 				face.Invalidate();
 			}
 		}

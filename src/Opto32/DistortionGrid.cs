@@ -280,10 +280,10 @@ namespace Opto32
 		}
 
 		/// <summary>The lines, and the selected point as a small square, with the image's pixel
-		/// (x, y) at (x * scale - origin.X, y * scale - origin.Y).</summary>
+		/// (x, y) at (origin.X + x * scale, origin.Y + y * scale).</summary>
 		public void Draw(Graphics graphics, double scale, Point origin)
 		{
-			Func<GridPoint, PointF> at = point => new PointF((float)(point.GetX() * scale - origin.X), (float)(point.GetY() * scale - origin.Y));
+			Func<GridPoint, PointF> at = point => new PointF((float)(origin.X + point.GetX() * scale), (float)(origin.Y + point.GetY() * scale));
 			foreach (GridLine line in m_lines)
 			{
 				graphics.DrawLine(Pens.Red, at(line.GetStart()), at(line.GetEnd()));

@@ -82,7 +82,7 @@ namespace Opto32
 			Module1.ConstructMainFrame(frame);
 			int hFrame = Module1.LoadFrame((CFrameWnd*)frame, "Opto32");
 			Module1.ShowMainFrameOnce(frame);
-			COpto32View* view = Module1.OpenImageWindow(Module1.GetMdiClient(hFrame));
+			global::COpto32View* view = Module1.OpenImageWindow(Module1.GetMdiClient(hFrame));
 			Module1.AfxBeginThread(&Module1.SocketThreadProc, view);
 			Screen.Run(hFrame);
 		}

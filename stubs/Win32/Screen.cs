@@ -211,6 +211,18 @@ internal static unsafe class Screen
 		}
 	}
 
+	/// <summary>The graphics a device context of a paint draws with (as Graphics.FromHdc), and
+	/// where the context's point (0, 0) falls in it (its window's origin and viewport); null for
+	/// another context.</summary>
+	internal static Graphics GraphicsOf(int hdc, out Point origin)
+	{
+		origin = Point.Empty;
+		if (!s_paintDCs.TryGetValue(hdc, out var paint)) return null;
+		GdiHandles.Viewports.TryGetValue(hdc, out var viewport);
+		origin = new Point(paint.Origin.X + viewport.x, paint.Origin.Y + viewport.y);
+		return paint.Graphics;
+	}
+
 	/// <summary>StretchDIBits on a device context a paint draws with: the source rectangle of the
 	/// DIB (8 bits a pixel with its colour table; rows bottom-up for a positive height) drawn into
 	/// the destination rectangle, at the context's viewport origin.</summary>

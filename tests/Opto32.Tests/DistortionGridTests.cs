@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -7,12 +8,14 @@ using Xunit;
 
 namespace Opto32.Tests
 {
-	/// <summary>Each test opens an image window as the program does and the distortion grid editor
-	/// on its view's managed face, for a 640 x 480 image, with the grid shown.</summary>
+	/// <summary>Each test opens the main window with an image window as the program does, and the
+	/// distortion grid editor on its view's managed face, for a 640 x 480 image, with the grid
+	/// shown.</summary>
 	public unsafe class DistortionGridTests : IDisposable
 	{
 		private readonly string m_ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
 		private readonly string m_grid = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+		private readonly int m_frame;
 		private readonly global::COpto32View* m_view;
 		private readonly FormEditDistortionGrid m_form = new FormEditDistortionGrid();
 
@@ -26,7 +29,11 @@ namespace Opto32.Tests
 			{
 				Program.LinkCamera(app, splash);
 			}
-			m_view = Module1.OpenImageWindow(WindowTable.Create(0, 0, "MDIClient", "", 0x50000000u).Handle);
+			var frame = (CMainFrame*)Module1.@new((uint)sizeof(CMainFrame));
+			Module1.ConstructMainFrame(frame);
+			m_frame = Module1.LoadFrame((CFrameWnd*)frame, "Opto32");
+			Module1.ShowMainFrameOnce(frame);
+			m_view = Module1.OpenImageWindow(Module1.GetMdiClient(m_frame));
 			m_form.Initialize(new COpto32View(m_view), 640, 480);
 			m_form.Show();
 			Find<CheckBox>("m_chkShowGrid").Checked = true;
@@ -39,6 +46,7 @@ namespace Opto32.Tests
 				m_form.Close();
 			}
 			m_form.Dispose();
+			Module1.DestroyWindow(m_frame);
 			Environment.SetEnvironmentVariable("OPTO32_INI", null);
 			Module1.appConfiguration = null;
 			File.Delete(m_ini);
@@ -148,6 +156,34 @@ namespace Opto32.Tests
 				for (int column = 0; column < 5; column++)
 					Assert.Equal((saved[row, column, 0], saved[row, column, 1]), (grid.GetPoint(row, column).GetX(), grid.GetPoint(row, column).GetY()));
 			Assert.Equal(479.0, grid.GetPoint(3, 3).GetX());
+		}
+
+		/// <summary>Pixel (x, y) of the view as the main window shows it.</summary>
+		private Color Shown(int x, int y)
+		{
+			Form form = Screen.FormOf(m_frame);
+			for (var w = WindowTable.Get(*(int*)((byte*)m_view + 32)); w.Parent != 0; w = WindowTable.Get(w.Parent))
+			{
+				(x, y) = (x + w.Rect.left, y + w.Rect.top);
+			}
+			using (var bitmap = new Bitmap(form.ClientSize.Width, form.ClientSize.Height))
+			{
+				form.DrawToBitmap(bitmap, new Rectangle(Point.Empty, form.ClientSize));
+				return bitmap.GetPixel(x, y);
+			}
+		}
+
+		[Fact]
+		public void GridShowsOverTheViewsImageAtItsZoom()
+		{
+			Module1.UpdateDisplay(m_view);
+			Assert.Equal(Color.Red.ToArgb(), Shown(160, 50).ToArgb());
+
+			Module1.SetZoomFromMenu(m_view, 32872u);
+			Assert.Equal(Color.Red.ToArgb(), Shown(40, 50).ToArgb());
+
+			Find<CheckBox>("m_chkShowGrid").Checked = false;
+			Assert.NotEqual(Color.Red.ToArgb(), Shown(40, 50).ToArgb());
 		}
 
 		[Fact]

@@ -8,6 +8,9 @@ using Xunit;
 
 namespace Opto32.Tests
 {
+	// The native image view, not the managed face Opto32.COpto32View.
+	using COpto32View = global::COpto32View;
+
 	public unsafe class MainFrameTests : IDisposable
 	{
 		private readonly string m_ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");

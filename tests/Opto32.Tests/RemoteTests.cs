@@ -8,6 +8,9 @@ using Xunit;
 
 namespace Opto32.Tests
 {
+	// The native image view, not the managed face Opto32.COpto32View.
+	using COpto32View = global::COpto32View;
+
 	/// <summary>The view's socket thread, started as the start starts it, on a free loopback port
 	/// that the configuration names; the test ends the thread.</summary>
 	public unsafe class RemoteTests : IDisposable
