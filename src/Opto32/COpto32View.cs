@@ -49,7 +49,7 @@ namespace Opto32
 
 		private static DistortionGrid ShownGrid(int window, out COpto32View face)
 		{
-			if (s_gridShown.TryGetValue(window, out face) && face.m_gridEditor != null && !FormEditDistortionGrid.IsFormClosed())
+			if (s_gridShown.TryGetValue(window, out face) && face.m_gridEditor != null)
 			{
 				return face.m_gridEditor.GetGrid();
 			}
