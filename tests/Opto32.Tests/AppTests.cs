@@ -9,28 +9,19 @@ namespace Opto32.Tests
 	/// of its own.</summary>
 	public unsafe class AppTests : IDisposable
 	{
-		private readonly string m_ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
+		private readonly OwnSettings m_settings = new OwnSettings();
 		private readonly COpto32App* m_app;
 
 		public AppTests()
 		{
-			Environment.SetEnvironmentVariable("OPTO32_INI", m_ini);
-			Module1.appConfiguration = null;
-			m_app = Program.CreateApp();
-			using (var splash = new FormSplashScreen())
-			{
-				Program.LinkCamera(m_app, splash);
-			}
+			m_app = OwnSettings.StartApp();
 		}
 
 		public void Dispose()
 		{
 			Module1.ReleaseTimingController(Module1.GetTimingController(m_app, 1));
 			Module1.ReleaseTimingController(Module1.GetTimingController(m_app, 2));
-			Environment.SetEnvironmentVariable("OPTO32_INI", null);
-			Module1.appConfiguration = null;
-			File.Delete(m_ini);
-			OptoCameraDevice.Reset();
+			m_settings.Dispose();
 		}
 
 		private TriggerSetup* Setup => Module1.GetTriggerSetup(m_app);
@@ -114,12 +105,12 @@ namespace Opto32.Tests
 		[Fact]
 		public void TimingUnitsStartFromTheConfigurationAndAnswerForTheSecond()
 		{
-			File.WriteAllText(m_ini, "[SweepUnit1001]\nTimingController=0\n[SweepUnit1002]\nTimingController=3\n");
+			File.WriteAllText(m_settings.File, "[SweepUnit1001]\nTimingController=0\n[SweepUnit1002]\nTimingController=3\n");
 			Assert.True(Module1.StartTimingUnits(m_app));
 			Assert.True(Module1.GetTimingController(m_app, 1) == null && Module1.GetTimingController(m_app, 2) != null);
 			Assert.Equal(1, *((byte*)m_app + 7540));
 
-			File.WriteAllText(m_ini, "[SweepUnit1001]\nTimingController=3\n[SweepUnit1002]\nTimingController=0\n");
+			File.WriteAllText(m_settings.File, "[SweepUnit1001]\nTimingController=3\n[SweepUnit1002]\nTimingController=0\n");
 			Assert.False(Module1.StartTimingUnits(m_app));
 			Assert.True(Module1.IsDeviceReady(Module1.GetTimingController(m_app, 1)));
 		}

@@ -12,11 +12,7 @@ namespace Opto32.Tests
 		/// made from its template on two fresh calibrations.</summary>
 		private static CCalibrationDlg* Open(bool linked)
 		{
-			COpto32App* app = Program.CreateApp();
-			using (var splash = new FormSplashScreen())
-			{
-				Program.LinkCamera(app, splash);
-			}
+			COpto32App* app = OwnSettings.StartApp();
 			if (!linked) Module1.Unlink(Module1.GetStreakCamera(app));
 			var dlg = (CCalibrationDlg*)Module1.@new((uint)sizeof(CCalibrationDlg));
 			Module1.CalibrationDlgClass.Construct(dlg);

@@ -11,11 +11,7 @@ namespace Opto32.Tests
 		/// its poll thread has shown the status (1441 goes off: no unit data at +202).</summary>
 		private static CControlUnitDlg* Open()
 		{
-			COpto32App* app = Program.CreateApp();
-			using (var splash = new FormSplashScreen())
-			{
-				Program.LinkCamera(app, splash);
-			}
+			COpto32App* app = OwnSettings.StartApp();
 			var dialog = (CControlUnitDlg*)Module1.@new((uint)sizeof(CControlUnitDlg));
 			Module1.ControlUnitDlgClass.Construct(dialog);
 			WndMap.CreateDialog((CDialog*)dialog, null);

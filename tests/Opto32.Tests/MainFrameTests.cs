@@ -13,28 +13,18 @@ namespace Opto32.Tests
 
 	public unsafe class MainFrameTests : IDisposable
 	{
-		private readonly string m_ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
+		private readonly OwnSettings m_settings = new OwnSettings();
 
 		public MainFrameTests()
 		{
-			Environment.SetEnvironmentVariable("OPTO32_INI", m_ini);
 			// The view's socket thread listens on a port the system picks.
-			File.WriteAllText(m_ini, "[Remote]\r\nPort=0\r\n");
-			Module1.appConfiguration = null;
-			OptoCameraDevice.Reset();
-			COpto32App* app = Program.CreateApp();
-			using (var splash = new FormSplashScreen())
-			{
-				Program.LinkCamera(app, splash);
-			}
+			File.WriteAllText(m_settings.File, "[Remote]\r\nPort=0\r\n");
+			COpto32App* app = OwnSettings.StartApp();
 		}
 
 		public void Dispose()
 		{
-			Environment.SetEnvironmentVariable("OPTO32_INI", null);
-			Module1.appConfiguration = null;
-			File.Delete(m_ini);
-			OptoCameraDevice.Reset();
+			m_settings.Dispose();
 		}
 
 		private static void Raise(Control control, string name, EventArgs e) => typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
@@ -108,7 +98,7 @@ namespace Opto32.Tests
 
 		private static AFX_MSGMAP* s_listenerMap;
 
-		private static AFX_MSGMAP* ListenerMap(void* self) => s_listenerMap != null ? s_listenerMap : (s_listenerMap = MessageMaps.Build(MsgMapEntry.OnMessage(0x0402, &OnActiveView)));
+		private static AFX_MSGMAP* ListenerMap(void* self) => s_listenerMap != null ? s_listenerMap : (s_listenerMap = MessageMaps.Build(new MsgMapEntry(0x0402, 0, 0, 0, (IntPtr)(delegate*<void*, uint, int, int>)&OnActiveView, MsgSig.Message)));
 
 		/// <summary>A window of the main frame that takes the active view (WM_USER + 2).</summary>
 		private static readonly WndClass Listener = new WndClass("Listener") { GetMessageMap = &ListenerMap };

@@ -7,19 +7,15 @@ namespace Opto32.Tests
 {
 	public unsafe class ProfileTests : IDisposable
 	{
-		private readonly string m_ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
+		private readonly OwnSettings m_settings = new OwnSettings();
 
 		public ProfileTests()
 		{
-			Environment.SetEnvironmentVariable("OPTO32_INI", m_ini);
-			Module1.appConfiguration = null;
 		}
 
 		public void Dispose()
 		{
-			Environment.SetEnvironmentVariable("OPTO32_INI", null);
-			Module1.appConfiguration = null;
-			File.Delete(m_ini);
+			m_settings.Dispose();
 		}
 
 		/// <summary>A horizontal profile window as a document template opens it, its document

@@ -15,14 +15,11 @@ namespace Opto32.Tests
 	/// that the configuration names; the test ends the thread.</summary>
 	public unsafe class RemoteTests : IDisposable
 	{
-		private readonly string m_ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
+		private readonly OwnSettings m_settings = new OwnSettings();
 		private CWinThread* m_thread;
 
 		public RemoteTests()
 		{
-			Environment.SetEnvironmentVariable("OPTO32_INI", m_ini);
-			Module1.appConfiguration = null;
-			OptoCameraDevice.Reset();
 			Program.CreateApp();
 		}
 
@@ -34,9 +31,7 @@ namespace Opto32.Tests
 				thread.Abort();
 				thread.Join();
 			}
-			Environment.SetEnvironmentVariable("OPTO32_INI", null);
-			Module1.appConfiguration = null;
-			File.Delete(m_ini);
+			m_settings.Dispose();
 		}
 
 		private static bool Within(Func<bool> done)
@@ -72,7 +67,7 @@ namespace Opto32.Tests
 			probe.Start();
 			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
-			File.WriteAllText(m_ini, "[Remote]\r\nPort=" + port + "\r\n");
+			File.WriteAllText(m_settings.File, "[Remote]\r\nPort=" + port + "\r\n");
 			COpto32View* view = Module1.OpenImageWindow(WindowTable.Create(0, 0, "MDIClient", "", 0x50000000u).Handle);
 			m_thread = Module1.AfxBeginThread(&Module1.SocketThreadProc, view);
 

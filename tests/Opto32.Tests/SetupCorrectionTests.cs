@@ -6,13 +6,11 @@ namespace Opto32.Tests
 {
 	public unsafe class SetupCorrectionTests : IDisposable
 	{
-		private readonly string m_ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
+		private readonly OwnSettings m_settings = new OwnSettings();
 		private readonly CSetupCorrection* m_dialog;
 
 		public SetupCorrectionTests()
 		{
-			Environment.SetEnvironmentVariable("OPTO32_INI", m_ini);
-			Module1.appConfiguration = null;
 			m_dialog = (CSetupCorrection*)Module1.@new((uint)sizeof(CSetupCorrection));
 			Module1.SetupCorrectionClass.Construct(m_dialog);
 			Module1.CreateDialogWindow((CDialog*)m_dialog, null);
@@ -20,9 +18,7 @@ namespace Opto32.Tests
 
 		public void Dispose()
 		{
-			Environment.SetEnvironmentVariable("OPTO32_INI", null);
-			Module1.appConfiguration = null;
-			File.Delete(m_ini);
+			m_settings.Dispose();
 		}
 
 		private Win32Window Page(int index) => WindowTable.Get(*(int*)(*(int*)((byte*)m_dialog + 208 + index * 4) + 32));

@@ -11,39 +11,30 @@ namespace Opto32.Tests
 	/// an app with the camera linked as the start does.</summary>
 	public unsafe class TimingControllerTests : IDisposable
 	{
-		private readonly string m_ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
+		private readonly OwnSettings m_settings = new OwnSettings();
 		private readonly string m_serial = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
 		private readonly COpto32App* m_app;
 
 		public TimingControllerTests()
 		{
-			Environment.SetEnvironmentVariable("OPTO32_INI", m_ini);
 			Environment.SetEnvironmentVariable("OPTO32_SERIAL", m_serial);
-			Module1.appConfiguration = null;
-			m_app = Program.CreateApp();
-			using (var splash = new FormSplashScreen())
-			{
-				Program.LinkCamera(m_app, splash);
-			}
+			m_app = OwnSettings.StartApp();
 		}
 
 		public void Dispose()
 		{
 			Module1.ReleaseTimingController(Controller(1));
 			Module1.ReleaseTimingController(Controller(2));
-			Environment.SetEnvironmentVariable("OPTO32_INI", null);
+			m_settings.Dispose();
 			Environment.SetEnvironmentVariable("OPTO32_SERIAL", null);
-			Module1.appConfiguration = null;
-			File.Delete(m_ini);
 			File.Delete(m_serial);
-			OptoCameraDevice.Reset();
 		}
 
 		private TCBase* Controller(int unitNo) => (TCBase*)*(int*)((byte*)m_app + 6400 + unitNo * 4);
 
 		private TCBase* TakeUp(int unitNo, string configuration, string serial = "")
 		{
-			File.WriteAllText(m_ini, configuration);
+			File.WriteAllText(m_settings.File, configuration);
 			File.WriteAllText(m_serial, serial);
 			Module1.set_sweep_unit((int)m_app, unitNo);
 			return Controller(unitNo);
@@ -96,11 +87,11 @@ namespace Opto32.Tests
 		[Fact]
 		public void ConnectionDialogShowsSavesAndHandsTheControllerToTheApp()
 		{
-			File.WriteAllText(m_ini, "[SweepUnit1001]\nTimingController=1\nTDCPort=2\n");
+			File.WriteAllText(m_settings.File, "[SweepUnit1001]\nTimingController=1\nTDCPort=2\n");
 			File.WriteAllText(m_serial, "COM3=DG645\n");
 			using (var form = new FormTimingControllerConnection())
 			{
-				form.setData(1, 1001, 1, m_ini);
+				form.setData(1, 1001, 1, m_settings.File);
 				form.Show();
 				Control Find(string name) => form.Controls.Find(name, true)[0];
 				var panel = Find("m_panelTimingController");

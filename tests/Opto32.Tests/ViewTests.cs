@@ -10,31 +10,21 @@ namespace Opto32.Tests
 
 	public unsafe class ViewTests : IDisposable
 	{
-		private readonly string m_ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
+		private readonly OwnSettings m_settings = new OwnSettings();
 		private readonly COpto32App* m_app;
 		/// <summary>The windows' parent, as the main frame's MDI client holds the image windows.</summary>
 		private readonly int m_client;
 
 		public ViewTests()
 		{
-			Environment.SetEnvironmentVariable("OPTO32_INI", m_ini);
-			Module1.appConfiguration = null;
-			OptoCameraDevice.Reset();
-			m_app = Program.CreateApp();
-			using (var splash = new FormSplashScreen())
-			{
-				Program.LinkCamera(m_app, splash);
-			}
+			m_app = OwnSettings.StartApp();
 			m_client = WindowTable.Create(0, 0, "MDIClient", "", 0x50000000u).Handle;
 		}
 
 		public void Dispose()
 		{
 			WndMap.ModalUser = null;
-			Environment.SetEnvironmentVariable("OPTO32_INI", null);
-			Module1.appConfiguration = null;
-			File.Delete(m_ini);
-			OptoCameraDevice.Reset();
+			m_settings.Dispose();
 		}
 
 		private COpto32View* Open() => Module1.OpenImageWindow(m_client);
@@ -277,7 +267,7 @@ namespace Opto32.Tests
 			Module1.ReleaseConfiguration(view);
 			Assert.Equal((5, 3), (*(short*)(Doc(view) + 12184), Int(Doc(view), 12188)));
 			Assert.Equal((0, (1, 1)), (*(short*)(Doc(view) + 12268), Zoom(view)));
-			Assert.Contains("Accumulation=3", File.ReadAllText(m_ini));
+			Assert.Contains("Accumulation=3", File.ReadAllText(m_settings.File));
 		}
 	}
 }
