@@ -102,8 +102,6 @@ internal readonly struct MsgMapEntry
 	internal static unsafe MsgMapEntry Wheel(delegate*<void*, uint, short, CPoint, int> handler) => new MsgMapEntry(0x020A, 0, 0, 0, (IntPtr)handler, MsgSig.Wheel);
 	/// <summary>WM_CREATE: (lpCreateStruct), returns 0 or -1.</summary>
 	internal static unsafe MsgMapEntry Create(delegate*<void*, tagCREATESTRUCTA*, int> handler) => new MsgMapEntry(0x0001, 0, 0, 0, (IntPtr)handler, MsgSig.Create);
-	/// <summary>ON_MESSAGE: (wParam, lParam), returns LRESULT.</summary>
-	internal static unsafe MsgMapEntry OnMessage(uint message, delegate*<void*, uint, int, int> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Message);
 	/// <summary>WM_SHOWWINDOW: (bShow, nStatus).</summary>
 	internal static unsafe MsgMapEntry Show(delegate*<void*, int, uint, void> handler) => new MsgMapEntry(0x0018, 0, 0, 0, (IntPtr)handler, MsgSig.Show);
 	/// <summary>WM_ACTIVATE: (nState, pWndOther, bMinimized).</summary>

@@ -88,8 +88,6 @@ internal static unsafe class Screen
 		return form;
 	}
 
-	internal static Form FormOf(int frame) => s_forms.TryGetValue(frame, out var form) ? form : null;
-
 	/// <summary>The message loop until the frame's window is closed; the windows' timers fire.</summary>
 	internal static void Run(int frame)
 	{

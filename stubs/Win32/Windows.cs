@@ -213,8 +213,6 @@ internal partial class Module1
 
 	internal static unsafe int EnableWindow(HWND__* hWnd, int bEnable) => EnableWindow((int)hWnd, bEnable);
 
-	internal static unsafe int IsWindowEnabled(int hWnd) => WindowTable.Get(hWnd)?.Enabled == true ? 1 : 0;
-
 	internal static unsafe int IsWindow(int hWnd) => WindowTable.Get(hWnd) != null ? 1 : 0;
 
 	internal static unsafe int SetWindowTextA(int hWnd, sbyte* lpString) => WindowTable.Send(hWnd, 0x000C, 0, (IntPtr)lpString);

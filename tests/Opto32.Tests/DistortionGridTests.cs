@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -13,7 +14,7 @@ namespace Opto32.Tests
 	/// shown.</summary>
 	public unsafe class DistortionGridTests : IDisposable
 	{
-		private readonly string m_ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
+		private readonly OwnSettings m_settings = new OwnSettings();
 		private readonly string m_grid = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
 		private readonly int m_frame;
 		private readonly global::COpto32View* m_view;
@@ -21,14 +22,7 @@ namespace Opto32.Tests
 
 		public DistortionGridTests()
 		{
-			Environment.SetEnvironmentVariable("OPTO32_INI", m_ini);
-			Module1.appConfiguration = null;
-			OptoCameraDevice.Reset();
-			COpto32App* app = Program.CreateApp();
-			using (var splash = new FormSplashScreen())
-			{
-				Program.LinkCamera(app, splash);
-			}
+			COpto32App* app = OwnSettings.StartApp();
 			var frame = (CMainFrame*)Module1.@new((uint)sizeof(CMainFrame));
 			Module1.ConstructMainFrame(frame);
 			m_frame = Module1.LoadFrame((CFrameWnd*)frame, "Opto32");
@@ -47,11 +41,8 @@ namespace Opto32.Tests
 			}
 			m_form.Dispose();
 			Module1.DestroyWindow(m_frame);
-			Environment.SetEnvironmentVariable("OPTO32_INI", null);
-			Module1.appConfiguration = null;
-			File.Delete(m_ini);
+			m_settings.Dispose();
 			File.Delete(m_grid);
-			OptoCameraDevice.Reset();
 		}
 
 		private T Find<T>(string name) where T : Control => (T)m_form.Controls.Find(name, true)[0];
@@ -161,7 +152,7 @@ namespace Opto32.Tests
 		/// <summary>Pixel (x, y) of the view as the main window shows it.</summary>
 		private Color Shown(int x, int y)
 		{
-			Form form = Screen.FormOf(m_frame);
+			Form form = Application.OpenForms.OfType<Screen.FrameForm>().First(f => f.Frame == m_frame);
 			for (var w = WindowTable.Get(*(int*)((byte*)m_view + 32)); w.Parent != 0; w = WindowTable.Get(w.Parent))
 			{
 				(x, y) = (x + w.Rect.left, y + w.Rect.top);

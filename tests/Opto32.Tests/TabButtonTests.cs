@@ -1,3 +1,4 @@
+using System;
 using Xunit;
 
 namespace Opto32.Tests
@@ -15,7 +16,7 @@ namespace Opto32.Tests
 
 		private static AFX_MSGMAP* OwnerMap(void* owner)
 		{
-			if (s_ownerMap == null) s_ownerMap = MessageMaps.Build(MsgMapEntry.OnMessage(0x0401u, &OnTabChecked));
+			if (s_ownerMap == null) s_ownerMap = MessageMaps.Build(new MsgMapEntry(0x0401u, 0, 0, 0, (IntPtr)(delegate*<void*, uint, int, int>)&OnTabChecked, MsgSig.Message));
 			return s_ownerMap;
 		}
 
