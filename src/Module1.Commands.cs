@@ -49,7 +49,8 @@ internal partial class Module1
 	}
 
 	/// <summary>'E': the acquisition panel (app +2080) shown, made from its template the first
-	/// time.</summary>
+	/// time; its timer (1, every 250 ms) polls the grabber's status (OnTimer) until it closes
+	/// (CloseAcquirePanel).</summary>
 	internal static unsafe void OpenGrabberSettings(COpto32View* view)
 	{
 		var panel = (CAcquireSystemDlg*)((byte*)CurrentApp() + 2080);
@@ -60,6 +61,7 @@ internal partial class Module1
 		}
 		SetControlState((CWnd*)panel, 5);
 		UpdateControlStates(panel);
+		SetTimer((int)panel->m_hWnd, 1u, 250u, 0);
 	}
 
 	/// <summary>'F': the largest of the View menu's ratios at which the picture fits the view's

@@ -38,14 +38,54 @@ internal partial class Module1
 		return s_controlUnitMap;
 	}
 
-	/// <summary>OnInitDialog: the panel's own part (InitializeDialog), then the status poll
-	/// (StatusTimerControlUnitDlg) as a worker thread, its run flag (+1240) set.</summary>
+	/// <summary>OnInitDialog: the panel's own part (InitializeDialog), the camera's configuration
+	/// (ReadControlUnitConfig), then the status poll (StatusTimerControlUnitDlg) as a worker thread,
+	/// its run flag (+1240) set.</summary>
 	internal static unsafe int OnInitControlUnitDlg(CControlUnitDlg* dialog)
 	{
 		InitializeDialog(dialog);
+		ReadControlUnitConfig(dialog);
 		*(sbyte*)((byte*)dialog + 1240) = 1;
 		AfxBeginThread((delegate*<void*, uint>)&StatusTimerControlUnitDlg, dialog);
 		return 1;
+	}
+
+	/// <summary>The panel's copy of the camera's configuration: the camera's (tagCameraConfig, 32
+	/// bytes) at +172, each present unit's (tagUnitConfig, 518 bytes) at +204 and +722, as
+	/// UpdateControlStates reads them (+202, +718, +1236). The combos list what it reports: each
+	/// unit's speeds (1069, 1070; an SBU's modes), the shutter modes (1615, the item data its
+	/// shutter value); an item's text is its number.</summary>
+	internal static unsafe void ReadControlUnitConfig(CControlUnitDlg* dialog)
+	{
+		Velsalor.StreakCamera* camera = gvd(CurrentApp());
+		byte* config = (byte*)dialog + 172;
+		if (GetConfig(camera, (Velsalor.tagCameraConfig*)config))
+		{
+			for (int i = 0; i < *(ushort*)(config + 12); i++)
+			{
+				AddNumberedItem(dialog, 1615, i, *(ushort*)(config + 14 + 2 * i));
+			}
+		}
+		for (ushort unit = 1; unit <= 2; unit++)
+		{
+			byte* unitConfig = (byte*)dialog + 204 + 518 * (unit - 1);
+			if (GetUnitConfig(camera, unit, (Velsalor.tagUnitConfig*)unitConfig))
+			{
+				for (int i = 0; i < *(ushort*)(unitConfig + 4); i++)
+				{
+					AddNumberedItem(dialog, unit == 1 ? 1069 : 1070, i, (uint)i);
+				}
+			}
+		}
+	}
+
+	private static unsafe void AddNumberedItem(CControlUnitDlg* dialog, int id, int number, uint data)
+	{
+		var combo = (CComboBox*)jdc((CWnd*)dialog, id);
+		fixed (byte* text = System.Text.Encoding.ASCII.GetBytes(number + "\0"))
+		{
+			SetComboItemData(combo, AddString(combo, (sbyte*)text), data);
+		}
 	}
 
 	/// <summary>Closing ends the poll (its run flag cleared) and hides the panel.</summary>

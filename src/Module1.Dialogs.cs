@@ -95,10 +95,17 @@ internal partial class Module1
 		{
 			s_acquireMap = MessageMaps.Build(
 				MsgMapEntry.Timer((delegate*<void*, uint, void>)(delegate*<CAcquireSystemDlg*, uint, void>)&OnTimer),
-				MsgMapEntry.Command(IDCANCEL, (delegate*<void*, void>)(delegate*<CAcquireSystemDlg*, void>)&CloseDialog),
-				MsgMapEntry.Message0(WM_CLOSE, (delegate*<void*, void>)(delegate*<CAcquireSystemDlg*, void>)&CloseDialog));
+				MsgMapEntry.Command(IDCANCEL, (delegate*<void*, void>)(delegate*<CAcquireSystemDlg*, void>)&CloseAcquirePanel),
+				MsgMapEntry.Message0(WM_CLOSE, (delegate*<void*, void>)(delegate*<CAcquireSystemDlg*, void>)&CloseAcquirePanel));
 		}
 		return s_acquireMap;
+	}
+
+	/// <summary>The acquisition panel closes: its status timer (OpenGrabberSettings) is killed.</summary>
+	internal static unsafe void CloseAcquirePanel(CAcquireSystemDlg* self)
+	{
+		KillTimer((int)self->m_hWnd, 1u);
+		CloseDialog(self);
 	}
 
 	internal static unsafe AFX_MSGMAP* GetStatusThisMessageMap()

@@ -26,12 +26,16 @@ namespace Velsalor
 	{
 	}
 
-	[StructLayout(LayoutKind.Sequential, Size = 16)]
+	// The control-unit panel keeps one at +172 (+30: the units present, which enable its device
+	// switches) and the units' tagUnitConfig right after it, at +204 and +722.
+	[StructLayout(LayoutKind.Sequential, Size = 32)]
 	internal struct tagCameraConfig
 	{
 	}
 
-	[StructLayout(LayoutKind.Sequential, Size = 16)]
+	// 518 bytes apart in the control-unit panel; +514 is 65535 when the unit's output cannot be
+	// switched.
+	[StructLayout(LayoutKind.Sequential, Size = 518)]
 	internal struct tagUnitConfig
 	{
 	}

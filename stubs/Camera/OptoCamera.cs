@@ -13,8 +13,11 @@
 //   +24 int panel control   +28 focus           +30 speed unit 1    +32 delay unit 1
 //   +34 speed unit 2        +36 delay unit 2    +40 int unit 1 locked (always 0)
 //   +44 unit 1 type         +46 unit 2 type     +48 int unit 2 locked (always 0)
-// tagCameraConfig (16): +0 int units present, +4 int MCP, +8 int shutter, +12 int option.
-// tagUnitConfig (16): +0 int identifier, +4 int type, +8 ushort speed, +10 ushort delay, +12 int enabled.
+// tagCameraConfig (32): +0 int MCP, +4 int shutter, +8 int option, +12 ushort number of shutter
+//   modes, +14 ushort[8] their shutter values (closed 0, open 1), +30 ushort units present.
+// tagUnitConfig (518): +0 ushort identifier, +2 ushort type, +4 ushort number of speeds (of an SBU,
+//   type 18, its modes; Unit1Speeds/Unit2Speeds, 6), +514 ushort 65535 when the output cannot be
+//   switched (0 here).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,6 +41,7 @@ internal static class OptoCameraDevice
 	internal static readonly bool[] UnitPresent = new bool[3];
 	internal static readonly int[] UnitId = new int[3];
 	internal static readonly int[] UnitType = new int[3];
+	internal static readonly int[] UnitSpeeds = new int[3];
 	internal static bool Mcp, Shutter;
 	internal static int Option;
 	internal static string Serial;
@@ -81,6 +85,7 @@ internal static class OptoCameraDevice
 				UnitPresent[u] = Int("Unit" + u, 1) != 0;
 				UnitId[u] = Int("Unit" + u + "Id", 1000 + u);
 				UnitType[u] = Int("Unit" + u + "Type", u);
+				UnitSpeeds[u] = Int("Unit" + u + "Speeds", 6);
 				Speed[u] = Delay[u] = 0;
 				UnitEnabled[u] = true;
 			}
@@ -254,10 +259,17 @@ internal partial class Module1
 		lock (OptoCameraDevice.Sync)
 		{
 			if (config == null || !OptoCameraDevice.Linked) return 0;
-			*(int*)config = (OptoCameraDevice.Has(1) ? 1 : 0) + (OptoCameraDevice.Has(2) ? 1 : 0);
-			*(int*)((byte*)config + 4) = OptoCameraDevice.Mcp ? 1 : 0;
-			*(int*)((byte*)config + 8) = OptoCameraDevice.Shutter ? 1 : 0;
-			*(int*)((byte*)config + 12) = OptoCameraDevice.Option;
+			byte* p = (byte*)config;
+			for (int i = 0; i < 32; i++) p[i] = 0;
+			*(int*)p = OptoCameraDevice.Mcp ? 1 : 0;
+			*(int*)(p + 4) = OptoCameraDevice.Shutter ? 1 : 0;
+			*(int*)(p + 8) = OptoCameraDevice.Option;
+			if (OptoCameraDevice.Shutter)
+			{
+				*(ushort*)(p + 12) = 2;
+				*(ushort*)(p + 16) = 1;
+			}
+			*(ushort*)(p + 30) = (ushort)((OptoCameraDevice.Has(1) ? 1 : 0) + (OptoCameraDevice.Has(2) ? 1 : 0));
 			return 1;
 		}
 	}
@@ -267,11 +279,11 @@ internal partial class Module1
 		lock (OptoCameraDevice.Sync)
 		{
 			if (config == null || !OptoCameraDevice.Has(unit)) return 0;
-			*(int*)config = OptoCameraDevice.UnitId[unit];
-			*(int*)((byte*)config + 4) = OptoCameraDevice.UnitType[unit];
-			*(ushort*)((byte*)config + 8) = OptoCameraDevice.Speed[unit];
-			*(ushort*)((byte*)config + 10) = OptoCameraDevice.Delay[unit];
-			*(int*)((byte*)config + 12) = OptoCameraDevice.UnitEnabled[unit] ? 1 : 0;
+			ushort* p = (ushort*)config;
+			for (int i = 0; i < 259; i++) p[i] = 0;
+			p[0] = (ushort)OptoCameraDevice.UnitId[unit];
+			p[1] = (ushort)OptoCameraDevice.UnitType[unit];
+			p[2] = (ushort)OptoCameraDevice.UnitSpeeds[unit];
 			return 1;
 		}
 	}

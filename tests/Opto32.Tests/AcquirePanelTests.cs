@@ -1,3 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 
 namespace Opto32.Tests
@@ -34,18 +40,53 @@ namespace Opto32.Tests
 			Assert.True(Enabled(panel->m_ctrlSubFaktLeft.m_hWnd) && Enabled(panel->m_ctrlIntTime.m_hWnd) && Enabled(Module1.GetDialogItem((CWnd*)panel, 1423)->m_hWnd));
 		}
 
+		/// <summary>'E' and 'S' in the main window's loop: the panel's own timer lights the LED
+		/// while the grabber runs and puts it out after Escape; closing the panel ends its timer.</summary>
 		[Fact]
-		public void TimerShowsTheGrabberStatus()
+		public void PanelFollowsTheGrabberWhileTheMainWindowRuns()
 		{
-			CAcquireSystemDlg* panel = CreatePanel();
-			Module1.OptoFGrabberSetAcquisitionMode(1);
-			Module1.OptoFGrabberGrab();
-			Module1.SendMessageA(panel->m_hWnd, 0x0113u, 1u, 0);
-			Assert.Equal(1, WindowTable.Get((int)panel->m_ctrlLED.m_hWnd).Check);
-			Assert.Equal(1, WindowTable.Get((int)panel->m_ctrlLED2.m_hWnd).Check);
-			Module1.OptoFGrabberStop();
-			Module1.SendMessageA(panel->m_hWnd, 0x0113u, 1u, 0);
-			Assert.Equal(0, WindowTable.Get((int)panel->m_ctrlLED.m_hWnd).Check);
+			using (var settings = new OwnSettings())
+			{
+				File.WriteAllText(settings.File, "[Remote]\r\nPort=0\r\n");
+				var panel = (CAcquireSystemDlg*)((byte*)OwnSettings.StartApp() + 2080);
+				var seen = new List<int>();
+				int ticks = 0;
+				var driver = new Timer { Interval = 20 };
+				driver.Tick += (sender, e) =>
+				{
+					var form = Application.OpenForms.OfType<Screen.FrameForm>().First();
+					void Raise(string name, EventArgs args) => typeof(Control).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { args });
+					bool done = ++ticks > 250;
+					try
+					{
+						if (ticks == 1)
+						{
+							Raise("OnKeyUp", new KeyEventArgs(Keys.E));
+							Raise("OnKeyUp", new KeyEventArgs(Keys.S));
+							return;
+						}
+						int led = WindowTable.Get((int)panel->m_ctrlLED.m_hWnd).Check;
+						if (led == 1 - seen.Count) seen.Add(led);
+						if (seen.Count == 1 && OptoCameraDevice.Grabbing) Raise("OnKeyPress", new KeyPressEventArgs((char)27));
+						done |= seen.Count == 2;
+					}
+					catch
+					{
+						done = true;
+					}
+					if (done)
+					{
+						Module1.SendMessageA(panel->m_hWnd, Module1.WM_CLOSE, 0u, 0);
+						driver.Stop();
+						form.Close();
+					}
+				};
+				driver.Start();
+				Program.RunMainWindow();
+				driver.Dispose();
+				Assert.Equal(new[] { 1, 0 }, seen);
+				Assert.Empty(WindowTable.Get((int)panel->m_hWnd).Timers);
+			}
 		}
 	}
 }

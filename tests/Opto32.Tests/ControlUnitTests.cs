@@ -8,7 +8,7 @@ namespace Opto32.Tests
 	public unsafe class ControlUnitTests
 	{
 		/// <summary>The panel on the camera the start links, created the program's way; returns once
-		/// its poll thread has shown the status (1441 goes off: no unit data at +202).</summary>
+		/// its poll thread has shown the status (1447 goes off: nothing sets +1244).</summary>
 		private static CControlUnitDlg* Open()
 		{
 			COpto32App* app = OwnSettings.StartApp();
@@ -16,8 +16,8 @@ namespace Opto32.Tests
 			Module1.ControlUnitDlgClass.Construct(dialog);
 			WndMap.CreateDialog((CDialog*)dialog, null);
 			var clock = Stopwatch.StartNew();
-			while (Enabled(dialog, 1441) && clock.ElapsedMilliseconds < 1000) System.Threading.Thread.Sleep(5);
-			Assert.False(Enabled(dialog, 1441));
+			while (Enabled(dialog, 1447) && clock.ElapsedMilliseconds < 1000) System.Threading.Thread.Sleep(5);
+			Assert.False(Enabled(dialog, 1447));
 			return dialog;
 		}
 
@@ -27,17 +27,10 @@ namespace Opto32.Tests
 
 		private static bool Enabled(CControlUnitDlg* dialog, int id) => WindowTable.Get((int)Item(dialog, id)).Enabled;
 
-		/// <summary>Items (with their item data) as the template gives them, one selected, then the
-		/// control's CBN_SELCHANGE or BN_CLICKED to the panel.</summary>
-		private static void Choose(CControlUnitDlg* dialog, int id, int index, params int[] data)
+		/// <summary>An item of the combo selected, then its CBN_SELCHANGE to the panel.</summary>
+		private static void Choose(CControlUnitDlg* dialog, int id, int index)
 		{
-			HWND__* combo = Item(dialog, id);
-			for (int i = 0; i < data.Length; i++)
-			{
-				fixed (byte* s = new byte[] { (byte)('A' + i), 0 }) Module1.SendMessageA(combo, 0x143u, 0u, (sbyte*)s);
-				Module1.SendMessageA(combo, 0x151u, (uint)i, data[i]);
-			}
-			Module1.SendMessageA(combo, 0x14Eu, (uint)index, 0);
+			Module1.SendMessageA(Item(dialog, id), 0x14Eu, (uint)index, 0);
 			Click(dialog, id, 1);
 		}
 
@@ -49,15 +42,13 @@ namespace Opto32.Tests
 			CControlUnitDlg* dialog = Open();
 			try
 			{
-				Choose(dialog, 1069, 2, 0, 0, 0, 0);
-				Choose(dialog, 1615, 1, 5, 9);
+				Assert.Equal(new[] { 0, 1 }, WindowTable.Get((int)Item(dialog, 1615)).ItemData);
+				Choose(dialog, 1615, 1);
 				Click(dialog, 1443);
-				Click(dialog, 1029);
 				byte* status = stackalloc byte[52];
 				Assert.True(Module1.GetStatus(Module1.GetCamera(), (Velsalor.tagOptoStatus*)status));
-				Assert.Equal(new[] { 2, 9, 0x80 | 8 | 3 }, new int[] { *(ushort*)(status + 30), *(ushort*)(status + 12), *(ushort*)status });
+				Assert.Equal(new[] { 1, 8 | 3 }, new int[] { *(ushort*)(status + 12), *(ushort*)status });
 				Assert.Equal(*(ushort*)status, *(ushort*)((byte*)dialog + 120));
-				Click(dialog, 1028);
 				Click(dialog, 1443);
 				Assert.Equal(0x0F, *(ushort*)((byte*)dialog + 120));
 			}
@@ -77,11 +68,11 @@ namespace Opto32.Tests
 			CControlUnitDlg* tsu = null;
 			try
 			{
-				Choose(sbu, 1070, 3, 0, 0, 0, 0);
+				Choose(sbu, 1070, 3);
 				Assert.Equal(3, OptoCameraDevice.SbuMode);
 				Assert.Equal(0, OptoCameraDevice.Speed[2]);
 				tsu = Open();
-				Choose(tsu, 1070, 1, 0, 0);
+				Choose(tsu, 1070, 1);
 				Assert.Equal(new[] { 1, 3 }, new[] { OptoCameraDevice.Speed[2], OptoCameraDevice.SbuMode });
 			}
 			finally
@@ -101,10 +92,10 @@ namespace Opto32.Tests
 			try
 			{
 				Module1.RefreshStatus(dialog);
-				Assert.Equal(new[] { true, false, true, false, true, false, false, true, false, false }, ids.Select(id => Enabled(dialog, id)));
+				Assert.Equal(new[] { true, false, true, false, true, false, false, true, true, true }, ids.Select(id => Enabled(dialog, id)));
 				OptoCameraDevice.DeviceEnabled = false;
 				Module1.RefreshStatus(dialog);
-				Assert.Equal(new[] { false, false, true, false, false, false, false, false, false, false }, ids.Select(id => Enabled(dialog, id)));
+				Assert.Equal(new[] { false, false, true, false, false, false, false, false, true, false }, ids.Select(id => Enabled(dialog, id)));
 			}
 			finally
 			{

@@ -188,6 +188,17 @@ namespace Opto32.Tests
 			Win32Window panel = Panel();
 			Key(view, 'N');
 			Assert.Same(panel, Panel());
+
+			// Unit 1's speeds as the camera reports them; the third chosen, the device off and on.
+			int Item(int id) => (int)Module1.GetDlgItem((CWnd*)panel.Owner, id)->m_hWnd;
+			void Command(int id, uint code = 0) => Module1.SendMessageA(panel.Handle, 0x0111u, (code << 16) | (uint)id, Item(id));
+			Assert.Equal(new[] { "0", "1", "2", "3", "4", "5" }, WindowTable.Get(Item(1069)).Items);
+			Module1.SendMessageA(Item(1069), 0x14Eu, 2u, 0);
+			Command(1069, 1);
+			Command(1029);
+			bool off = !OptoCameraDevice.DeviceEnabled && WindowTable.Get(Item(1028)).Enabled;
+			Command(1028);
+			Assert.Equal((2, true, true, true), (OptoCameraDevice.Speed[1], off, OptoCameraDevice.DeviceEnabled, WindowTable.Get(Item(1029)).Enabled));
 			Module1.SendMessageA(panel.Handle, Module1.WM_CLOSE, 0u, 0);
 			Assert.Null(Panel());
 		}
