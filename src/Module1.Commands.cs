@@ -86,23 +86,37 @@ internal partial class Module1
 
 	internal static unsafe void StartGrab(COpto32View* view) => StartAcquisition(view);
 
-	/// <summary>'H': a horizontal profile window on this document.</summary>
+	/// <summary>'H': a horizontal profile window on this document, a child frame (CMDIChildWnd)
+	/// in the MDI client of the document's image window: the profile document takes the picture's
+	/// column sums, the view shows all of it on a 1-2-5 scale above their maximum, the profile is
+	/// analysed and the view painted.</summary>
 	internal static unsafe void ShowHistogram(COpto32Doc* document)
 	{
-		CView* view = DocTemplates.OpenNew(fus(), GetHProfileViewClass(), 0);
+		CView* view = DocTemplates.OpenNew(fus(), GetMdiChildWndClass(), GetHProfileViewClass(), ImageWindowClient(document));
 		if (view != null)
 		{
 			SetHProfileDocument((CHProfile32Doc*)view->m_pDocument, document);
+			TakeProfile((byte*)view->m_pDocument, document, false);
+			ResetViewState((CHProfile32View*)view);
+			ScaleToProfile((byte*)view->m_pDocument, 92, (short*)((byte*)view + 100), (short*)((byte*)view + 102));
+			AnalyseHProfile((CHProfile32View*)view);
+			InvalidateRect(view->m_hWnd, null, 1);
 		}
 	}
 
-	/// <summary>'V': a vertical profile window on this document.</summary>
+	/// <summary>'V': a vertical profile window on this document, as 'H' opens the horizontal one,
+	/// on the picture's row sums.</summary>
 	internal static unsafe void ShowValueProfile(COpto32Doc* document)
 	{
-		CView* view = DocTemplates.OpenNew(iut(), GetVProfileViewClass(), 0);
+		CView* view = DocTemplates.OpenNew(iut(), GetMdiChildWndClass(), GetVProfileViewClass(), ImageWindowClient(document));
 		if (view != null)
 		{
 			SetVProfileDocument((CVProfile32Doc*)view->m_pDocument, document);
+			TakeProfile((byte*)view->m_pDocument, document, true);
+			InitializeViewRange((CVProfile32View*)view);
+			ScaleToProfile((byte*)view->m_pDocument, 96, (short*)((byte*)view + 124), (short*)((byte*)view + 126));
+			AnalyseVProfile((CVProfile32View*)view);
+			InvalidateRect(view->m_hWnd, null, 1);
 		}
 	}
 

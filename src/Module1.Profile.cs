@@ -17,6 +17,7 @@ internal partial class Module1
 		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CHProfile32View*, AFX_MSGMAP*>)&GetViewMessageMap,
 		PreCreateWindow = (delegate*<void*, tagCREATESTRUCTA*, int>)(delegate*<CHProfile32View*, tagCREATESTRUCTA*, int>)&PreCreateWindow,
 		OnInitialUpdate = (delegate*<void*, void>)(delegate*<CHProfile32View*, void>)&ResetViewState,
+		OnDraw = (delegate*<void*, CDC*, void>)(delegate*<CHProfile32View*, CDC*, void>)&OnDrawHProfile,
 	};
 
 	private static unsafe CRuntimeClass* s_hProfileDocClass;
@@ -111,10 +112,11 @@ internal partial class Module1
 	}
 
 	/// <summary>After a drag the selection is new: the document's profile is due to be analysed
-	/// again (its dirty flag, as MarkHProfileDirty sets it).</summary>
+	/// again (its dirty flag, as MarkHProfileDirty sets it), and it is.</summary>
 	internal static unsafe void fwx(CHProfile32View* view)
 	{
 		*(int*)(*(int*)((byte*)view + 84) + 124) = 1;
+		AnalyseHProfile(view);
 	}
 
 	/// <summary>A press starts a drag: on a marker (HitTestMarker) the selection moves (1) or its

@@ -16,6 +16,7 @@ internal partial class Module1
 		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CVProfile32View*, AFX_MSGMAP*>)&GetViewMessageMap,
 		PreCreateWindow = (delegate*<void*, tagCREATESTRUCTA*, int>)(delegate*<CVProfile32View*, tagCREATESTRUCTA*, int>)&PreCreateWindow,
 		OnInitialUpdate = (delegate*<void*, void>)(delegate*<CVProfile32View*, void>)&InitializeViewRange,
+		OnDraw = (delegate*<void*, CDC*, void>)(delegate*<CVProfile32View*, CDC*, void>)&OnDrawVProfile,
 	};
 
 	private static unsafe CRuntimeClass* s_vProfileDocClass;
@@ -79,10 +80,11 @@ internal partial class Module1
 	}
 
 	/// <summary>After a drag the selection is new: the document's profile is due to be analysed
-	/// again (its dirty flag, as MarkVProfileDirty sets it).</summary>
+	/// again (its dirty flag, as MarkVProfileDirty sets it), and it is.</summary>
 	internal static unsafe void iwv(CVProfile32View* view)
 	{
 		*(int*)(*(int*)((byte*)view + 84) + 124) = 1;
+		AnalyseVProfile(view);
 	}
 
 	/// <summary>A press starts a drag: on an end of the selection (HitTestSelection) that end is

@@ -1,7 +1,7 @@
 // Stand-in for MFC's frame windows: the base handlers the program's frames call
 // (CMDIChildWnd::OnCreate, OnSize and ActivateFrame, CFrameWnd::OnClose, PreCreateWindow,
 // OnPaletteChanged and ActivateFrame), LoadFrame with an MDI frame's client window, the MDI frame's
-// active child and a frame's active view, and CToolBar::LoadToolBar.
+// active child and a frame's active view, CMDIChildWnd's runtime class and CToolBar::LoadToolBar.
 using System;
 
 internal partial class Module1
@@ -13,6 +13,13 @@ internal partial class Module1
 
 	/// <summary>CMDIChildWnd::ActivateFrame: the frame is shown (-1 is SW_SHOW).</summary>
 	internal static unsafe void MDIChildWndOnShow(CMDIChildWnd* self, int nCmdShow) => SetControlState((CWnd*)self, nCmdShow == -1 ? 5 : nCmdShow);
+
+	private static unsafe CRuntimeClass* s_mdiChildWndClass;
+
+	/// <summary>CMDIChildWnd::GetThisClass: a plain MDI child frame (the profile windows' frame).</summary>
+	internal static unsafe CRuntimeClass* GetMdiChildWndClass() => s_mdiChildWndClass != null ? s_mdiChildWndClass : (s_mdiChildWndClass = RuntimeClasses.Define("CMDIChildWnd", sizeof(CMDIChildWnd), &CreateMdiChildWnd, null));
+
+	private static unsafe CObject* CreateMdiChildWnd() => (CObject*)@new((uint)sizeof(CMDIChildWnd));
 
 	/// <summary>CFrameWnd::OnClose: the frame's window is destroyed.</summary>
 	internal static unsafe void FrameWndOnClose(CFrameWnd* self) => DestroyWindow(*(int*)((byte*)self + 32));

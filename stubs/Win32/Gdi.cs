@@ -1,6 +1,6 @@
 // Stand-in for gdi32 and the GDI parts of user32: device contexts, brushes and icons are handles
-// from one counter; drawing calls succeed and draw nothing, but for StretchDIBits on a device
-// context the screen paints with (stubs/Win32/Screen.cs).
+// from one counter; drawing calls succeed and draw nothing, but for StretchDIBits, MoveToEx/LineTo
+// and TextOutA on a device context the screen paints with (stubs/Win32/Screen.cs).
 using System.Collections.Generic;
 
 internal static class GdiHandles
@@ -10,8 +10,9 @@ internal static class GdiHandles
 	/// <summary>A device context's text colour and selected bitmap.</summary>
 	internal static readonly Dictionary<int, uint> TextColors = new Dictionary<int, uint>();
 	internal static readonly Dictionary<int, int> Selected = new Dictionary<int, int>();
-	/// <summary>A device context's viewport origin.</summary>
+	/// <summary>A device context's viewport origin and current position.</summary>
 	internal static readonly Dictionary<int, (int x, int y)> Viewports = new Dictionary<int, (int, int)>();
+	internal static readonly Dictionary<int, (int x, int y)> Positions = new Dictionary<int, (int, int)>();
 
 	internal static int New()
 	{
@@ -28,6 +29,7 @@ internal partial class Module1
 	internal static unsafe int ReleaseDC(HWND__* hWnd, HDC__* hDC)
 	{
 		GdiHandles.Viewports.Remove((int)hDC);
+		GdiHandles.Positions.Remove((int)hDC);
 		return GdiHandles.Live.Remove((int)hDC) ? 1 : 0;
 	}
 
@@ -121,6 +123,33 @@ internal partial class Module1
 		if (hdc == null) return 0;
 		Screen.DrawDib((int)hdc, xDest, yDest, DestWidth, DestHeight, xSrc, ySrc, SrcWidth, SrcHeight, lpBits, (byte*)lpbmi);
 		return SrcHeight;
+	}
+
+	/// <summary>The current position moved (the previous one in lppt).</summary>
+	internal static unsafe int MoveToEx(HDC__* hdc, int x, int y, tagPOINT* lppt)
+	{
+		GdiHandles.Positions.TryGetValue((int)hdc, out var old);
+		if (lppt != null) *lppt = new tagPOINT { x = old.x, y = old.y };
+		GdiHandles.Positions[(int)hdc] = (x, y);
+		return hdc != null ? 1 : 0;
+	}
+
+	/// <summary>A line of the default (black) pen from the current position to the point, which
+	/// becomes the current position; drawn on the screen when the context is one it paints with.</summary>
+	internal static unsafe int LineTo(HDC__* hdc, int x, int y)
+	{
+		GdiHandles.Positions.TryGetValue((int)hdc, out var from);
+		GdiHandles.Positions[(int)hdc] = (x, y);
+		Screen.DrawLine((int)hdc, from.x, from.y, x, y);
+		return hdc != null ? 1 : 0;
+	}
+
+	/// <summary>c characters of the text at the point (its top left) in the context's text colour;
+	/// drawn on the screen when the context is one it paints with.</summary>
+	internal static unsafe int TextOutA(HDC__* hdc, int x, int y, sbyte* lpString, int c)
+	{
+		Screen.DrawText((int)hdc, x, y, new string(lpString, 0, c), GetTextColor(hdc));
+		return hdc != null ? 1 : 0;
 	}
 
 	internal static unsafe int StretchBlt(int hdcDest, int x, int y, int w, int h, HDC__* hdcSrc, int xSrc, int ySrc, int wSrc, int hSrc, uint rop) => hdcDest != 0 ? 1 : 0;

@@ -2,8 +2,9 @@
 // Windows Forms window with its title, its MDI client filling it. Keys and mouse in it go to the
 // active view of its active MDI child as WM_KEYDOWN, WM_KEYUP, WM_CHAR and mouse messages. It
 // paints by sending each view WM_PAINT with a device context that draws into it: the DIBs that
-// StretchDIBits draws there are drawn through System.Drawing (nothing else of GDI draws). While its
-// message loop runs (Run), the windows' timers send WM_TIMER.
+// StretchDIBits draws there, the lines of MoveToEx/LineTo and the text of TextOutA are drawn through
+// System.Drawing (nothing else of GDI draws); an MDI child covers those opened before it. While
+// its message loop runs (Run), the windows' timers send WM_TIMER.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -182,19 +183,24 @@ internal static unsafe class Screen
 		if (inside || (int)Module1.GetCapture() == view) WindowTable.Send(view, message, MouseKeys(), (IntPtr)(y << 16 | x & 0xFFFF));
 	}
 
+	/// <summary>A window's rectangle in its top-level window.</summary>
+	private static Rectangle Bounds(Win32Window w) => new Rectangle(Origin(w.Handle), new Size(w.Rect.right - w.Rect.left, w.Rect.bottom - w.Rect.top));
+
 	/// <summary>Each visible view of each MDI child gets WM_PAINT with a device context that draws
-	/// into the window, clipped to the view.</summary>
+	/// into the window, clipped to the view less the MDI children opened after its own.</summary>
 	private static void PaintViews(int frame, Graphics g)
 	{
 		g.Clear(SystemColors.AppWorkspace);
-		foreach (var child in WindowTable.Children(Module1.GetMdiClient(frame)).Where(c => c.Visible))
+		var children = WindowTable.Children(Module1.GetMdiClient(frame)).Where(c => c.Visible).ToList();
+		for (int i = 0; i < children.Count; i++)
 		{
-			foreach (var view in WindowTable.Children(child.Handle).Where(v => v.Visible))
+			foreach (var view in WindowTable.Children(children[i].Handle).Where(v => v.Visible))
 			{
 				Point origin = Origin(view.Handle);
 				int hdc = GdiHandles.New();
 				s_paintDCs[hdc] = (g, origin);
-				g.SetClip(new Rectangle(origin, new Size(view.Rect.right - view.Rect.left, view.Rect.bottom - view.Rect.top)));
+				g.SetClip(Bounds(view));
+				foreach (var above in children.Skip(i + 1)) g.ExcludeClip(Bounds(above));
 				try
 				{
 					WindowTable.Send(view.Handle, 0x000F, (uint)hdc, IntPtr.Zero);
@@ -249,6 +255,27 @@ internal static unsafe class Screen
 			g.DrawImage(bitmap, dest, xSrc, bottomUp ? height - ySrc - srcHeight : ySrc, srcWidth, srcHeight, GraphicsUnit.Pixel);
 		}
 	}
+
+	/// <summary>A line on a device context a paint draws with, at the context's viewport origin.</summary>
+	internal static void DrawLine(int hdc, int x1, int y1, int x2, int y2)
+	{
+		Graphics g = GraphicsOf(hdc, out Point origin);
+		g?.DrawLine(Pens.Black, origin.X + x1, origin.Y + y1, origin.X + x2, origin.Y + y2);
+	}
+
+	/// <summary>Text on a device context a paint draws with (its top left at the point, the
+	/// colour a COLORREF), in a fixed-pitch font about 8 by 16 pixels a character.</summary>
+	internal static void DrawText(int hdc, int x, int y, string text, uint color)
+	{
+		Graphics g = GraphicsOf(hdc, out Point origin);
+		if (g == null) return;
+		using (var brush = new SolidBrush(Color.FromArgb((int)(color & 0xFF), (int)(color >> 8 & 0xFF), (int)(color >> 16 & 0xFF))))
+		{
+			g.DrawString(text, s_font, brush, origin.X + x, origin.Y + y);
+		}
+	}
+
+	private static readonly Font s_font = new Font(FontFamily.GenericMonospace, 13f, GraphicsUnit.Pixel);
 
 	/// <summary>Each window timer that is due sends WM_TIMER (every elapse ms, at least 10).</summary>
 	private static void FireTimers()

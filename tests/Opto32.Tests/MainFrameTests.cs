@@ -32,11 +32,12 @@ namespace Opto32.Tests
 		private static COpto32View* ActiveView(int frame) => (COpto32View*)Module1.GetActiveView((CFrameWnd*)Module1.MDIGetActive((CMDIFrameWnd*)WindowTable.Get(frame).Owner, 0));
 
 		[Fact]
-		public void MainWindowShowsTheImageWindowTakesKeysDrawsTheImageAndEndsWhenClosed()
+		public void MainWindowShowsTheImageWindowTakesKeysDrawsTheImageAndItsProfileAndEndsWhenClosed()
 		{
 			string title = null;
 			int frame = 0, steps = 0, state = -1, ticks = 0;
 			Color shown = Color.Empty, expected = Color.Empty;
+			bool profile = false;
 			Exception failure = null;
 			var driver = new Timer { Interval = 20 };
 			driver.Tick += (sender, e) =>
@@ -68,6 +69,15 @@ namespace Opto32.Tests
 					expected = Color.FromArgb(level, level, level);
 					Raise(form, "OnKeyPress", new KeyPressEventArgs((char)27));
 					state = *(int*)(*(int*)((byte*)view + 84) + 12236);
+					// 'H': the profile window covers the image window; its text and its curve in black.
+					Raise(form, "OnKeyUp", new KeyEventArgs(Keys.H));
+					using (var bitmap = new Bitmap(form.ClientSize.Width, form.ClientSize.Height))
+					{
+						form.DrawToBitmap(bitmap, new Rectangle(Point.Empty, form.ClientSize));
+						Func<int, int, bool> dark = (x, y) => bitmap.GetPixel(x, y).R < 100;
+						var column = Enumerable.Range(100, 370).Where(y => bitmap.GetPixel(300, y).ToArgb() != SystemColors.AppWorkspace.ToArgb()).ToList();
+						profile = Enumerable.Range(4, 60).Any(x => Enumerable.Range(4, 16).Any(y => dark(x, y))) && column.Count > 0 && column.All(y => dark(300, y));
+					}
 				}
 				catch (Exception exception)
 				{
@@ -85,6 +95,7 @@ namespace Opto32.Tests
 			Assert.True(steps >= 3);
 			Assert.Equal(expected.ToArgb(), shown.ToArgb());
 			Assert.Equal(0, state);
+			Assert.True(profile);
 			Assert.Equal(0, Module1.IsWindow(frame));
 		}
 

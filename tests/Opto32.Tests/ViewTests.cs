@@ -217,16 +217,46 @@ namespace Opto32.Tests
 			Assert.Equal(1, m_app->m_horizontalCalibration.type);
 		}
 
-		[Fact]
-		public void ProfileKeysOpenTheProfileWindowsOnThisDocument()
+		/// <summary>The view of the profile window ('H' or 'V') on the image view's document, in a
+		/// child frame of the image windows' MDI client; its results (peak, feet, centroid).</summary>
+		private byte* ProfileView(COpto32View* view, char key, out double* results)
 		{
+			Key(view, key);
+			var cls = key == 'H' ? Module1.HProfileDocClass : Module1.VProfileDocClass;
+			var profile = DocTemplates.Views.Keys.Single(d => WndClass.Of((void*)d) == cls && *(int*)((byte*)d + 84) == (int)Doc(view));
+			var profileView = (byte*)DocTemplates.Views[profile].Single();
+			Assert.Equal(m_client, (int)Module1.GetParent(Module1.GetParent(Int(profileView, 32))));
+			results = (double*)((byte*)profile + 5440);
+			return profileView;
+		}
+
+		[Fact]
+		public void ProfileWindowsAnalyseThePicturesColumnAndRowSums()
+		{
+			Module1.MoveWindow(m_client, 0, 0, 639, 400, 1);
 			COpto32View* view = Open();
-			foreach (var (key, cls) in new[] { ('H', Module1.HProfileDocClass), ('V', Module1.VProfileDocClass) })
+			var picture = (CMemPict*)(Doc(view) + 12088);
+			Module1.CreatePict16(picture, 640, 480, 0);
+			Func<int, int, double> peak = (v, centre) => Math.Exp(-(v - centre) * (v - centre) / 72.0);
+			for (int y = 0; y < 480; y++)
 			{
-				Key(view, key);
-				var profiles = DocTemplates.Views.Keys.Where(d => WndClass.Of((void*)d) == cls && *(int*)((byte*)d + 84) == (int)Doc(view));
-				Assert.Single(profiles);
+				for (int x = 0; x < 640; x++)
+				{
+					picture->ptr[y * 640 + x] = (ushort)(10 + 1000 * peak(x, 150) + 600 * peak(x, 420) + 1000 * peak(y, 120) + 500 * peak(y, 330));
+				}
 			}
+			byte* h = ProfileView(view, 'H', out double* results);
+			Assert.Equal(150.0, results[0]);
+			Assert.InRange(results[1], 130, 145);
+			Assert.InRange(results[2], 155, 170);
+			Assert.InRange(results[3], 149.5, 150.5);
+			Module1.SendMessageA(Int(h, 32), 0x0201u, 1, 380);
+			Module1.SendMessageA(Int(h, 32), 0x0200u, 1, 420);
+			Module1.SendMessageA(Int(h, 32), 0x0202u, 0, 460);
+			Assert.Equal(420.0, results[0]);
+
+			ProfileView(view, 'V', out results);
+			Assert.Equal(120.0, results[0]);
 		}
 
 		[Fact]
