@@ -1,12 +1,15 @@
 // The image document's parts that src/Module1.8.cs calls but does not hold: its class (runtime
-// class, constructor, message map), what it does when its frame closes and when its acquisition
-// has stopped, its regions, and the ROI assignment.
+// class, constructor, message map; its title and its frame's close are src/Module1.8.cs's
+// SetDocumentTitle and CloseGrabberAndDocument), what it does when its frame closes and when its
+// acquisition has stopped, its regions, and the ROI assignment.
 internal partial class Module1
 {
 	internal static readonly unsafe WndClass Opto32DocClass = new WndClass("COpto32Doc")
 	{
 		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<COpto32Doc*, AFX_MSGMAP*>)&GetOpto32MessageMap,
 		OnNewDocument = (delegate*<void*, int>)(delegate*<COpto32Doc*, int>)&HasDocumentData,
+		SetTitle = (delegate*<void*, sbyte*, void>)(delegate*<COpto32Doc*, sbyte*, void>)&SetDocumentTitle,
+		CanCloseFrame = (delegate*<void*, CFrameWnd*, int>)(delegate*<COpto32Doc*, CFrameWnd*, int>)&CloseGrabberAndDocument,
 	};
 
 	private static unsafe CRuntimeClass* s_opto32DocClass;

@@ -3,7 +3,7 @@
 // applied to the scroll sizes, its display level, the frame grabber's frames taken into the
 // document's picture (a CMemPict at +12088, so its pixels are the int at +12108 that RefreshImage
 // renders) and shown, the acquisition stepped by the view's timer, the restart, and the two
-// settings ReleaseConfiguration keeps in the configuration ([Acquisition]).
+// settings ReleaseConfiguration keeps in the configuration ([Acquisition]) when the view ends.
 using System.Globalization;
 
 internal partial class Module1
@@ -39,12 +39,20 @@ internal partial class Module1
 				MsgMapEntry.Wheel((delegate*<void*, uint, short, CPoint, int>)(delegate*<COpto32View*, uint, short, CPoint, int>)&OnMouseWheel),
 				MsgMapEntry.Size((delegate*<void*, uint, int, int, void>)(delegate*<COpto32View*, uint, int, int, void>)&OnSizeChanged),
 				MsgMapEntry.Timer((delegate*<void*, uint, void>)(delegate*<COpto32View*, uint, void>)&OnAcquisitionTimer),
-				MsgMapEntry.Message0(0x0002, (delegate*<void*, void>)(delegate*<COpto32View*, void>)&OnDestroyTimers),
+				MsgMapEntry.Message0(0x0002, (delegate*<void*, void>)(delegate*<COpto32View*, void>)&OnDestroyView),
 				MsgMapEntry.RangeEx(32869, 32875, (delegate*<void*, uint, int>)(delegate*<COpto32View*, uint, int>)&SetZoomFromMenu),
 				MsgMapEntry.Command(0xE122, (delegate*<void*, void>)(delegate*<COpto32View*, void>)&CopyImageToClipboard),
 				MsgMapEntry.Mouse(0x0201, (delegate*<void*, uint, CPoint, void>)(delegate*<COpto32View*, uint, CPoint, void>)&SelectGridPoint));
 		}
 		return s_opto32ViewMap;
+	}
+
+	/// <summary>The view's end (WM_DESTROY): its settings kept in the configuration
+	/// (ReleaseConfiguration), then its timers killed.</summary>
+	internal static unsafe void OnDestroyView(COpto32View* view)
+	{
+		ReleaseConfiguration(view);
+		OnDestroyTimers(view);
 	}
 
 	/// <summary>The left button in the view: the distortion grid shown over it selects the point

@@ -1,8 +1,9 @@
 // Stand-in for MFC's document/view framework: runtime classes (IMPLEMENT_DYNCREATE's
 // CRuntimeClass, AfxClassInit's class list, CArchive::ReadObject), the CDocument and CView base
-// calls, window class registration, and a document template's work: a new document and a view
-// on it in a window of the stand-in's window table (in a frame window of its own, for a template
-// with a frame class), the document's views (UpdateAllViews) and the frame a view is in.
+// calls, window class registration, and a document template's work: a new document (its default
+// title) and a view on it in a window of the stand-in's window table (in a frame window of its
+// own, for a template with a frame class), the document's views (UpdateAllViews) and the frame a
+// view is in.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -61,12 +62,13 @@ internal static unsafe class DocTemplates
 	/// <summary>Each document's views (CDocument's view list).</summary>
 	internal static readonly Dictionary<IntPtr, List<IntPtr>> Views = new Dictionary<IntPtr, List<IntPtr>>();
 
-	/// <summary>CMultiDocTemplate::OpenDocumentFile(NULL): a new document of docClass, its
-	/// OnNewDocument, a frame of frameClass, a child window of parent filling its client area, and
-	/// a view of viewClass on the document in the frame.</summary>
+	/// <summary>CMultiDocTemplate::OpenDocumentFile(NULL): a new document of docClass, its default
+	/// title, its OnNewDocument, a frame of frameClass, a child window of parent filling its client
+	/// area, and a view of viewClass on the document in the frame.</summary>
 	internal static CView* OpenNew(CRuntimeClass* docClass, CRuntimeClass* frameClass, CRuntimeClass* viewClass, int parent)
 	{
 		var document = (CDocument*)RuntimeClasses.CreateObject(docClass);
+		SetDefaultTitle(document);
 		var cls = WndClass.Of(document);
 		if ((cls?.OnNewDocument != null ? cls.OnNewDocument(document) : Module1.jgo(document)) == 0) return null;
 		var frame = (CWnd*)RuntimeClasses.CreateObject(frameClass);
@@ -76,14 +78,28 @@ internal static unsafe class DocTemplates
 		return CreateView(viewClass, document, h);
 	}
 
-	/// <summary>CDocTemplate::OpenDocumentFile(NULL): a new document of docClass, its
-	/// OnNewDocument, then a view of viewClass on it in a child window of parent.</summary>
+	/// <summary>CDocTemplate::OpenDocumentFile(NULL): a new document of docClass, its default
+	/// title, its OnNewDocument, then a view of viewClass on it in a child window of parent.</summary>
 	internal static CView* OpenNew(CRuntimeClass* docClass, CRuntimeClass* viewClass, int parent)
 	{
 		var document = (CDocument*)RuntimeClasses.CreateObject(docClass);
+		SetDefaultTitle(document);
 		var cls = WndClass.Of(document);
 		if ((cls?.OnNewDocument != null ? cls.OnNewDocument(document) : Module1.jgo(document)) == 0) return null;
 		return CreateView(viewClass, document, parent);
+	}
+
+	/// <summary>CDocTemplate::SetDefaultTitle: the template holds no document name (its resource
+	/// string is missing), so a new document is titled "Untitled", through its class's SetTitle
+	/// (else CDocument's).</summary>
+	internal static void SetDefaultTitle(CDocument* document)
+	{
+		fixed (byte* title = System.Text.Encoding.ASCII.GetBytes("Untitled\0"))
+		{
+			var cls = WndClass.Of(document);
+			if (cls?.SetTitle != null) cls.SetTitle(document, (sbyte*)title);
+			else Module1.jgn(document, (sbyte*)title);
+		}
 	}
 
 	/// <summary>CFrameWnd::CreateView and CView::OnInitialUpdate: the view joined to the document,

@@ -1,8 +1,10 @@
 // Stand-in for MFC's frame windows: the base handlers the program's frames call
-// (CMDIChildWnd::OnCreate, OnSize and ActivateFrame, CFrameWnd::OnClose, PreCreateWindow,
-// OnPaletteChanged and ActivateFrame), LoadFrame with an MDI frame's client window, the MDI frame's
-// active child and a frame's active view, and CToolBar::LoadToolBar.
+// (CMDIChildWnd::OnCreate, OnSize and ActivateFrame, CFrameWnd::OnClose (each document asked
+// whether its frame may close), PreCreateWindow, OnPaletteChanged and ActivateFrame), LoadFrame
+// with an MDI frame's client window, the MDI frame's active child and a frame's active view, and
+// CToolBar::LoadToolBar.
 using System;
+using System.Linq;
 
 internal partial class Module1
 {
@@ -14,8 +16,31 @@ internal partial class Module1
 	/// <summary>CMDIChildWnd::ActivateFrame: the frame is shown (-1 is SW_SHOW).</summary>
 	internal static unsafe void MDIChildWndOnShow(CMDIChildWnd* self, int nCmdShow) => SetControlState((CWnd*)self, nCmdShow == -1 ? 5 : nCmdShow);
 
-	/// <summary>CFrameWnd::OnClose: the frame's window is destroyed.</summary>
-	internal static unsafe void FrameWndOnClose(CFrameWnd* self) => DestroyWindow(*(int*)((byte*)self + 32));
+	/// <summary>CFrameWnd::OnClose: each document with a view in the frame (for the main frame,
+	/// in its MDI children) is asked through its CanCloseFrame (its class's, else CDocument's)
+	/// whether the frame may close; when all agree, the frame's window is destroyed.</summary>
+	internal static unsafe void FrameWndOnClose(CFrameWnd* self)
+	{
+		int h = *(int*)((byte*)self + 32);
+		foreach (var entry in DocTemplates.Views.ToArray())
+		{
+			var document = (CDocument*)entry.Key;
+			if (!entry.Value.Any(view => IsWithin((int)((CView*)view)->m_hWnd, h))) continue;
+			var cls = WndClass.Of(document);
+			if ((cls?.CanCloseFrame != null ? cls.CanCloseFrame(document, self) : jlj(document, self)) == 0) return;
+		}
+		DestroyWindow(h);
+	}
+
+	/// <summary>The window is hAncestor or lies within it.</summary>
+	private static unsafe bool IsWithin(int hWnd, int hAncestor)
+	{
+		for (int w = hWnd; w != 0; w = (int)GetParent(w))
+		{
+			if (w == hAncestor) return true;
+		}
+		return false;
+	}
 
 	/// <summary>CFrameWnd::PreCreateWindow: MFC's frame class when none is set.</summary>
 	internal static unsafe int PreCreateMdiFrame(CMDIFrameWnd* self, tagCREATESTRUCTA* cs)

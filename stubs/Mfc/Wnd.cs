@@ -39,6 +39,8 @@ internal sealed unsafe class WndClass
 	internal delegate*<void*, tagCREATESTRUCTA*, int> PreCreateWindow;
 	internal delegate*<void*, void> OnInitialUpdate;
 	internal delegate*<void*, int> OnNewDocument;
+	internal delegate*<void*, sbyte*, void> SetTitle;
+	internal delegate*<void*, CFrameWnd*, int> CanCloseFrame;
 	internal delegate*<void*, void> OnUpdate;
 	internal delegate*<void*, CDC*, void> OnDraw;
 	internal delegate*<CRuntimeClass*> GetRuntimeClass;

@@ -1,6 +1,7 @@
 // Stand-in for the display: a top-level frame of the window table, once shown, appears as a
 // Windows Forms window with its title, its MDI client filling it. Keys and mouse in it go to the
-// active view of its active MDI child as WM_KEYDOWN, WM_KEYUP, WM_CHAR and mouse messages. It
+// active view of its active MDI child as WM_KEYDOWN, WM_KEYUP, WM_CHAR (made from the key down, as
+// TranslateMessage makes it) and mouse messages; the keys held down in it are kept. It
 // paints by sending each view WM_PAINT with a device context that draws into it: the DIBs that
 // StretchDIBits draws there are drawn through System.Drawing (nothing else of GDI draws). While its
 // message loop runs (Run), the windows' timers send WM_TIMER.
@@ -37,11 +38,28 @@ internal static unsafe class Screen
 
 		protected override bool IsInputKey(Keys keyData) => true;
 
-		protected override void OnKeyDown(KeyEventArgs e) => SendKey(Frame, 0x0100, (uint)e.KeyCode, 1);
+		/// <summary>WM_KEYDOWN, then the character the key gives as WM_CHAR (as TranslateMessage
+		/// makes it); the key is held down.</summary>
+		protected override void OnKeyDown(KeyEventArgs e)
+		{
+			s_held[(int)e.KeyCode & 0xFF] = true;
+			SendKey(Frame, 0x0100, (uint)e.KeyCode, 1);
+			char c = e.Alt ? '\0' : CharOf(e.KeyCode, e.Shift ^ IsKeyLocked(Keys.CapsLock), e.Control);
+			if (c != 0) SendKey(Frame, 0x0102, c, 1);
+		}
 
-		protected override void OnKeyUp(KeyEventArgs e) => SendKey(Frame, 0x0101, (uint)e.KeyCode, unchecked((int)0xC0000001));
+		protected override void OnKeyUp(KeyEventArgs e)
+		{
+			s_held[(int)e.KeyCode & 0xFF] = false;
+			SendKey(Frame, 0x0101, (uint)e.KeyCode, unchecked((int)0xC0000001));
+		}
 
-		protected override void OnKeyPress(KeyPressEventArgs e) => SendKey(Frame, 0x0102, e.KeyChar, 1);
+		/// <summary>Keys let go outside the window are not held in it.</summary>
+		protected override void OnDeactivate(EventArgs e)
+		{
+			Array.Clear(s_held, 0, s_held.Length);
+			base.OnDeactivate(e);
+		}
 
 		protected override void OnMouseDown(MouseEventArgs e) => SendMouse(Frame, e.Button == MouseButtons.Right ? 0x0204u : e.Button == MouseButtons.Middle ? 0x0207u : 0x0201u, e.Location);
 
@@ -150,6 +168,38 @@ internal static unsafe class Screen
 			p.Offset(w.Rect.left, w.Rect.top);
 		}
 		return p;
+	}
+
+	/// <summary>The keys held down in the frames' windows, by virtual-key code.</summary>
+	private static readonly bool[] s_held = new bool[256];
+
+	/// <summary>The key (a virtual-key code) is held down in a frame's window.</summary>
+	internal static bool IsKeyDown(int vKey) => (uint)vKey < 256u && s_held[vKey];
+
+	private const string Plain = "0123456789;=,-./`[\\]'", Shifted = ")!@#$%^&*(:+<_>?~{|}\"";
+
+	/// <summary>The character a key gives on a US keyboard, as TranslateMessage makes it: a letter
+	/// (upper case when shifted; with Ctrl its control code), a digit or punctuation (its shifted
+	/// sign), the numeric pad's digits and signs, space, Backspace, Tab, Enter and Escape; with
+	/// Ctrl only the letters give one. 0 for a key that gives none.</summary>
+	private static char CharOf(Keys key, bool shift, bool control)
+	{
+		int k = (int)key;
+		if (k >= 'A' && k <= 'Z') return (char)(control ? k - 64 : shift ? k : k + 32);
+		if (control) return '\0';
+		int i = k >= 0x30 && k <= 0x39 ? k - 0x30 : k >= 0xBA && k <= 0xC0 ? k - 0xBA + 10 : k >= 0xDB && k <= 0xDE ? k - 0xDB + 17 : -1;
+		if (i >= 0) return (shift ? Shifted : Plain)[i];
+		if (k >= 0x60 && k <= 0x69) return (char)('0' + k - 0x60);
+		switch (k)
+		{
+			case 0x08: case 0x09: case 0x0D: case 0x1B: case 0x20: return (char)k;
+			case 0x6A: return '*';
+			case 0x6B: return '+';
+			case 0x6D: return '-';
+			case 0x6E: return '.';
+			case 0x6F: return '/';
+		}
+		return '\0';
 	}
 
 	private static void SendKey(int frame, uint message, uint key, int lParam)

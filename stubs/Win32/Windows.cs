@@ -326,8 +326,9 @@ internal partial class Module1
 
 	internal static unsafe int IsZoomed(HWND__* hWnd) => IsZoomed((int)hWnd);
 
-	/// <summary>There is no keyboard to read: no key is down.</summary>
-	internal static short GetAsyncKeyState(int vKey) => 0;
+	/// <summary>The most significant bit set while the key is held down in a frame's window on the
+	/// screen.</summary>
+	internal static short GetAsyncKeyState(int vKey) => Screen.IsKeyDown(vKey) ? unchecked((short)0x8000) : (short)0;
 
 	internal static unsafe int IsWindowVisible(int hWnd) => WindowTable.Get(hWnd)?.Visible == true ? 1 : 0;
 

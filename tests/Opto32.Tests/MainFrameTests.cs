@@ -35,7 +35,8 @@ namespace Opto32.Tests
 		public void MainWindowShowsTheImageWindowTakesKeysDrawsTheImageAndEndsWhenClosed()
 		{
 			string title = null;
-			int frame = 0, steps = 0, state = -1, ticks = 0;
+			int frame = 0, steps = 0, state = -1, ticks = 0, escapeSeen = 0, heldAfter = -1;
+			bool grabbingAtClose = false;
 			Color shown = Color.Empty, expected = Color.Empty;
 			Exception failure = null;
 			var driver = new Timer { Interval = 20 };
@@ -66,8 +67,15 @@ namespace Opto32.Tests
 					byte* dib = (byte*)*(int*)((byte*)view + 84) + 3784;
 					byte level = ((byte*)*(int*)(dib + 16))[(479 - 10) * 640 + 100];
 					expected = Color.FromArgb(level, level, level);
-					Raise(form, "OnKeyPress", new KeyPressEventArgs((char)27));
+					// Escape as key down and up only: its character comes from the key down.
+					Raise(form, "OnKeyDown", new KeyEventArgs(Keys.Escape));
+					escapeSeen = Module1.WaitForKeyPress(view);
+					Raise(form, "OnKeyUp", new KeyEventArgs(Keys.Escape));
+					heldAfter = Module1.GetAsyncKeyState(27);
 					state = *(int*)(*(int*)((byte*)view + 84) + 12236);
+					Raise(form, "OnKeyDown", new KeyEventArgs(Keys.S));
+					Raise(form, "OnKeyUp", new KeyEventArgs(Keys.S));
+					grabbingAtClose = OptoCameraDevice.Grabbing;
 				}
 				catch (Exception exception)
 				{
@@ -84,7 +92,11 @@ namespace Opto32.Tests
 			Assert.Equal("Opto32", title);
 			Assert.True(steps >= 3);
 			Assert.Equal(expected.ToArgb(), shown.ToArgb());
-			Assert.Equal(0, state);
+			Assert.Equal((0, 1, 0), (state, escapeSeen, heldAfter));
+			// Closing gives the grabber back and keeps the view's settings.
+			Assert.True(grabbingAtClose);
+			Assert.Equal((false, 0), (OptoCameraDevice.Grabbing, OptoCameraDevice.GrabberLock));
+			Assert.Contains("[Acquisition]", File.ReadAllText(m_settings.File));
 			Assert.Equal(0, Module1.IsWindow(frame));
 		}
 

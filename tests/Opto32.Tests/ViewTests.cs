@@ -172,7 +172,7 @@ namespace Opto32.Tests
 			Key(view, 'O');
 			Assert.Equal((15, 2, 256), (*(ushort*)((byte*)m_app + 1492), *(short*)(Doc(view) + 12252), *(ushort*)(Doc(view) + 12266)));
 			Key(view, 'I');
-			Assert.EndsWith(": 640 x 480", MessageBoxLog.Texts.Last());
+			Assert.Equal("Untitled: 640 x 480", MessageBoxLog.Texts.Last());
 		}
 
 		[Fact]
@@ -257,14 +257,14 @@ namespace Opto32.Tests
 		}
 
 		[Fact]
-		public void ReleaseConfigurationKeepsTheSettingsAndPutsThemBackAfterTheDefaults()
+		public void EndOfTheViewKeepsTheSettingsAndPutsThemBackAfterTheDefaults()
 		{
 			COpto32View* view = Open();
 			*(short*)(Doc(view) + 12184) = 5;
 			*(int*)(Doc(view) + 12188) = 3;
 			*(short*)(Doc(view) + 12268) = 4;
 			Send(view, 0x0111u, 32869);
-			Module1.ReleaseConfiguration(view);
+			Module1.DestroyWindow((int)Module1.GetParent(Int(view, 32)));
 			Assert.Equal((5, 3), (*(short*)(Doc(view) + 12184), Int(Doc(view), 12188)));
 			Assert.Equal((0, (1, 1)), (*(short*)(Doc(view) + 12268), Zoom(view)));
 			Assert.Contains("Accumulation=3", File.ReadAllText(m_settings.File));
