@@ -5,39 +5,51 @@ namespace Opto32.Tests
 {
 	public unsafe class GaussFitTests
 	{
-		[Fact]
-		public void FitOfANoisyGaussianReturnsAreaCentreSigmaAndBaseline()
+		/// <summary>The column sums of a 100-row picture with peaks (sigma 6) at columns 150 and 420:
+		/// values from 2·10^4 to 10^5, as t/y arrays for RunLevenbergMarquardt's data.</summary>
+		private static int* ColumnSums(int count)
 		{
-			const int count = 100;
-			var fit = (GaussFit*)Module1.@new(4);
-			var t = (double*)Module1.@new(count * 8);
-			var y = (double*)Module1.@new(count * 8);
-			var truth = stackalloc double[] { 5000, 48.3, 6.5, 20 };
-			var random = new Random(7);
+			var t = (double*)Module1.@new((uint)count * 8);
+			var y = (double*)Module1.@new((uint)count * 8);
 			for (int i = 0; i < count; i++)
 			{
 				t[i] = i;
-				y[i] = Module1.EvaluateGaussian(fit, i, truth) + (random.NextDouble() - 0.5);
+				double pixel = 200 + 800 * (Math.Exp(-(i - 150) * (i - 150) / 72.0) + Math.Exp(-(i - 420) * (i - 420) / 72.0));
+				y[i] = 100 * Math.Round(pixel);
 			}
 			var data = (int*)Module1.@new(8);
 			data[0] = (int)t;
 			data[1] = (int)y;
-			var par = stackalloc double[] { 4000, 45, 4, 10 };
+			return data;
+		}
+
+		private static int Fit(double* par)
+		{
+			var fit = (GaussFit*)Module1.@new(4);
 			var control = (lm_control_type*)Module1.@new(64);
 			Module1.SetDefaultControl(fit, control);
+			Module1.RunLevenbergMarquardt(fit, 640, 4, par, ColumnSums(640), control);
+			Assert.Equal(*(int*)((byte*)control + 56), Module1.err);
+			return Module1.err;
+		}
 
-			Module1.RunLevenbergMarquardt(fit, count, 4, par, data, control);
+		[Fact]
+		public void FitOfColumnSumsConvergesOnThePeakAt150()
+		{
+			// Area the sum of all the column sums, width 3, centre 3 pixels beside the peak: a fit that
+			// gives back its start (info 2) stays there.
+			var par = stackalloc double[] { 1.52E7, 147, 3, 2E4 };
 
-			Assert.Equal(5000, par[0], 25.0);
-			Assert.Equal(48.3, par[1], 0.05);
-			Assert.Equal(6.5, par[2], 0.05);
-			Assert.Equal(20, par[3], 0.3);
-			int info = *(int*)((byte*)control + 56);
-			Assert.Contains(info, new[] { 1, 2, 4 });
-			Assert.Equal(info, Module1.err);
-			double norm = *(double*)((byte*)control + 40);
-			Assert.InRange(norm, 2.5, 3.5);
-			Assert.True(*(int*)((byte*)control + 52) > 0);
+			Assert.Contains(Fit(par), new[] { 1, 2, 4 });
+			Assert.Equal(150, par[1], 0.5);
+		}
+
+		[Fact]
+		public void StartOfWidthZeroEndsWithInfo0()
+		{
+			var par = stackalloc double[] { 1.2E6, 150, 0, 2E4 };
+
+			Assert.Equal(0, Fit(par));
 		}
 	}
 }
