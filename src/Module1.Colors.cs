@@ -51,6 +51,21 @@ internal partial class Module1
 		return (HBRUSH__*)*(int*)((nint)self + brush + 4);
 	}
 
+	/// <summary>The colour dialog opens on the window it was given: both sliders over the
+	/// display's 256 grey levels (TBM_SETRANGE) at its start and end, the label and the preview's
+	/// palette, and the preview timer (+1440) that its WM_DESTROY kills.</summary>
+	internal static unsafe int InitColorDialog(CColorDlg* self)
+	{
+		InitDialogBase((CDialog*)self);
+		SendMessageA(*(int*)((nint)self + 148), 1030u, 0u, 255 << 16);
+		SendMessageA(*(int*)((nint)self + 232), 1030u, 0u, 255 << 16);
+		UpdateColorDlgRange(self);
+		UpdateColorDlgLabels(self);
+		UpdateColorDlgPalette(self);
+		*(int*)((nint)self + 1440) = (int)SetTimer(*(int*)((nint)self + 32), 1u, 500u, 0);
+		return 1;
+	}
+
 	/// <summary>The sliders show the range: 1466 (+200) its start, 1467 (+116) its end.</summary>
 	internal static unsafe void UpdateColorDlgRange(CColorDlg* self)
 	{

@@ -81,6 +81,7 @@ internal partial class Module1
 		Controls = Join(Controls("msctls_trackbar32", 1467, 1466), Controls("Static", 1067), Controls("Button", 1049)),
 		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CColorDlg*, AFX_MSGMAP*>)&GetColorDlgMessageMap,
 		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CColorDlg*, CDataExchange*, void>)&DoColorDlgDataExchange,
+		OnInitDialog = (delegate*<void*, int>)(delegate*<CColorDlg*, int>)&InitColorDialog,
 	};
 
 	private static unsafe AFX_MSGMAP* s_acquireMap;

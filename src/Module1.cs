@@ -1061,8 +1061,29 @@ internal static unsafe partial class Module1
         return self->type;
     }
 
+    /// <summary>
+    /// Each group's linear parameters in the edits its type 1 enables, in the order it enables
+    /// them: index, value and slope in 1596, 1601, 1597 (first group, +120) and 1606, 1611, 1607
+    /// (second group, +2800). 1600 and 1610 are given no field.
+    /// </summary>
     internal static unsafe void DoCalibrationDataExchange(CCalibrationDlg* self, CDataExchange* pDX)
     {
+        int[] ids = { 1596, 1601, 1597, 1606, 1611, 1607 };
+        for (int group = 0; group < 2; group++)
+        {
+            var calibration = (CCalibration*)((nint)self + (group == 0 ? 120 : 2800));
+            short pixel;
+            double value;
+            double slope;
+            GetLinearParams(calibration, &pixel, &value, &slope);
+            DDX_Text(pDX, ids[group * 3], &pixel);
+            DDX_Text(pDX, ids[group * 3 + 1], &value);
+            DDX_Text(pDX, ids[group * 3 + 2], &slope);
+            if (pDX->m_bSaveAndValidate != 0)
+            {
+                SetLinearParams(calibration, pixel, value, slope);
+            }
+        }
     }
 
     internal static unsafe AFX_MSGMAP* GetCalibrationMessageMap(CCalibrationDlg* self)

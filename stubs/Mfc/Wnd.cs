@@ -1,8 +1,9 @@
 // Stand-in for MFC's window classes: the handle map (CWnd::FromHandle, attached controls),
-// dialogs made from the program's templates, DDX_Control, UpdateData, and message-map dispatch.
+// dialogs made from the program's templates, DDX_Control, DDX_Text, UpdateData, and message-map dispatch.
 // A CWnd-derived object keeps at +0, where MFC keeps its vtable, the index of its WndClass.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 /// <summary>A control of a dialog template: id, window class, text, style.</summary>
@@ -386,6 +387,31 @@ internal partial class Module1
 		var child = PrepareCtrl(pDX, nIDC);
 		if (pDX->m_bSaveAndValidate != 0) CStringData.Set(value, child.Text);
 		else child.Text = CStringData.Get(value);
+	}
+
+	/// <summary>DDX_Text for a short ("%hd") and a double ("%.15g"): the member to the control, or
+	/// the control's text to the member when saving; a text that is no number of the member's kind
+	/// is refused with MFC's message and the exchange fails.</summary>
+	internal static unsafe void DDX_Text(CDataExchange* pDX, int nIDC, short* value)
+	{
+		var child = PrepareCtrl(pDX, nIDC);
+		if (pDX->m_bSaveAndValidate == 0) child.Text = value->ToString(CultureInfo.InvariantCulture);
+		else if (short.TryParse(child.Text.Trim(' ', '\t'), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out short parsed)) *value = parsed;
+		else RefuseText("Please enter an integer.");
+	}
+
+	internal static unsafe void DDX_Text(CDataExchange* pDX, int nIDC, double* value)
+	{
+		var child = PrepareCtrl(pDX, nIDC);
+		if (pDX->m_bSaveAndValidate == 0) child.Text = value->ToString("G15", CultureInfo.InvariantCulture);
+		else if (double.TryParse(child.Text.Trim(' ', '\t'), NumberStyles.Float, CultureInfo.InvariantCulture, out double parsed)) *value = parsed;
+		else RefuseText("Please enter a number.");
+	}
+
+	private static void RefuseText(string message)
+	{
+		MessageBoxLog.Answer(message, 0x30u);
+		throw new DataExchangeFailure();
 	}
 
 	/// <summary>DDV_MaxChars: a longer text is refused on saving (MFC's message, then the exchange

@@ -105,9 +105,10 @@ internal static unsafe class WindowTable
 		int lParam = (int)lParamPtr.ToInt64();
 		var w = Get(h);
 		if (w == null) return 0;
-		if (w.ClassName == "msctls_trackbar32" && (msg == 0x0400 || msg == 0x0405))
+		if (w.ClassName == "msctls_trackbar32" && (msg == 0x0400 || msg == 0x0405 || msg == 0x0406))
 		{
 			if (msg == 0x0400) return w.Pos;                                      // TBM_GETPOS
+			if (msg == 0x0406) { w.RangeMin = (short)lParam; w.RangeMax = (short)(lParam >> 16); lParam = w.Pos; } // TBM_SETRANGE
 			w.Pos = Math.Max(w.RangeMin, Math.Min(w.RangeMax, lParam));          // TBM_SETPOS
 			return 0;
 		}

@@ -165,12 +165,10 @@ namespace Opto32.Tests
 			*(ushort*)((byte*)m_app + 1492) = 0;
 			*(int*)(Doc(view) + 12236) = 2;
 			Key(view, 'U');
-			Key(view, 'O');
-			Assert.Equal((0, 0), (*(ushort*)((byte*)m_app + 1492), *(short*)(Doc(view) + 12252)));
+			Assert.Equal(0, *(ushort*)((byte*)m_app + 1492));
 			*(int*)(Doc(view) + 12236) = 0;
 			Key(view, 'U');
-			Key(view, 'O');
-			Assert.Equal((15, 2, 256), (*(ushort*)((byte*)m_app + 1492), *(short*)(Doc(view) + 12252), *(ushort*)(Doc(view) + 12266)));
+			Assert.Equal(15, *(ushort*)((byte*)m_app + 1492));
 			Key(view, 'I');
 			Assert.EndsWith(": 640 x 480", MessageBoxLog.Texts.Last());
 		}
@@ -193,28 +191,60 @@ namespace Opto32.Tests
 		}
 
 		[Fact]
-		public void CalibrationKeyEditsTheProgramsCalibrationsAndKeepsThemOnOk()
+		public void CalibrationKeyTakesTheTypedLinearParametersOnOkAndRefusesOneThatIsNoNumber()
 		{
 			COpto32View* view = Open();
-			Module1.SetType(&m_app->m_horizontalCalibration, 2);
-			Module1.SetPixelSize(&m_app->m_verticalCalibration, 6.45);
-			short shown = -1;
+			Module1.SetLinearParams(&m_app->m_verticalCalibration, 7, 2, 0.25);
+			string[] Texts(int h, params int[] ids) => ids.Select(id => WindowTable.Child(h, id).Text).ToArray();
 			WndMap.ModalUser = dialog =>
 			{
-				shown = *(short*)((byte*)dialog + 128);
-				Assert.Equal(6.45, Module1.GetPixelSize((CCalibration*)((byte*)dialog + 2800)));
-				Module1.SendMessageA(((CDialog*)dialog)->m_hWnd, 0x0111u, 1593u, 0);
+				int h = (int)((CDialog*)dialog)->m_hWnd;
+				Assert.Equal(new[] { "7", "2", "0.25" }, Texts(h, 1606, 1611, 1607));
+				Module1.SendMessageA(h, 0x0111u, 1593u, 0);
+				(WindowTable.Child(h, 1596).Text, WindowTable.Child(h, 1601).Text, WindowTable.Child(h, 1597).Text) = ("100", "5", "0.5");
 			};
 			Key(view, 'C');
-			Assert.Equal((2, 1), (shown, m_app->m_horizontalCalibration.type));
+			Assert.Equal(15.0, Module1.PixelToValue(&m_app->m_horizontalCalibration, (short)120));
 
+			string[] shown = null;
+			bool open = false;
 			WndMap.ModalUser = dialog =>
 			{
-				Module1.SendMessageA(((CDialog*)dialog)->m_hWnd, 0x0111u, 1594u, 0);
-				Module1.SendMessageA(((CDialog*)dialog)->m_hWnd, 0x0111u, Module1.IDCANCEL, 0);
+				int h = (int)((CDialog*)dialog)->m_hWnd;
+				shown = Texts(h, 1596, 1601, 1597);
+				WindowTable.Child(h, 1597).Text = "";
+				Module1.SendMessageA(h, 0x0111u, Module1.IDOK, 0);
+				open = WindowTable.Get(h).Visible;
 			};
 			Key(view, 'C');
-			Assert.Equal(1, m_app->m_horizontalCalibration.type);
+			Assert.Equal(("100 5 0.5", true, "Please enter a number."), (string.Join(" ", shown), open, MessageBoxLog.Texts.Last()));
+			Assert.Equal(15.0, Module1.PixelToValue(&m_app->m_horizontalCalibration, (short)120));
+		}
+
+		[Fact]
+		public void ColourKeyShowsTheDisplayWindowAndTheDocumentTakesTheSlidersOnOk()
+		{
+			COpto32View* view = Open();
+			Win32Window shown = null;
+			WndMap.ModalUser = dialog =>
+			{
+				int h = (int)((CDialog*)dialog)->m_hWnd;
+				shown = WindowTable.Get(h);
+				Win32Window start = WindowTable.Child(h, 1466), end = WindowTable.Child(h, 1467);
+				Assert.Equal((0, 255, "0 - 255", 1), (start.Pos, end.Pos, WindowTable.Child(h, 1067).Text, shown.Timers.Count));
+				foreach (var (slider, pos) in new[] { (end, 200), (start, 50) })
+				{
+					Module1.SendMessageA(slider.Handle, 0x0405u, 1u, pos);
+					Module1.SendMessageA(h, 0x0115u, ((uint)pos << 16) | 5u, slider.Handle);
+				}
+			};
+			*(int*)(Doc(view) + 12236) = 2;
+			Key(view, 'O');
+			Assert.Null(shown);
+			*(int*)(Doc(view) + 12236) = 0;
+			Key(view, 'O');
+			Assert.Equal((2, 50, 151), (*(short*)(Doc(view) + 12252), *(short*)(Doc(view) + 12264), *(ushort*)(Doc(view) + 12266)));
+			Assert.Empty(shown.Timers);
 		}
 
 		[Fact]
