@@ -710,6 +710,26 @@ internal partial class Module1
         return holder;
     }
 
+    internal static unsafe RecordBuffer* MoveBackwardRecords(RecordBuffer* first, RecordBuffer* last, RecordBuffer* dest)
+    {
+        // Records are 28 bytes; end is dest plus the same byte span as first..last, rounded to
+        // whole records.
+        RecordBuffer* end = (RecordBuffer*)(((nint)last - (nint)first) / 28 * 28 + (nint)dest);
+        RecordBuffer* current = first;
+        if (current != last)
+        {
+            nint offset = (nint)dest - (nint)first;
+            do
+            {
+                // Despite the name, records are copied front to back, so an overlapping
+                // destination above first would be overwritten before it is read.
+                jbm((RecordBuffer*)((nint)current + offset), current);
+                current = (RecordBuffer*)((nint)current + 28);
+            } while (current != last);
+        }
+        return end;
+    }
+
     internal static unsafe int* MoveBackwardInts(int* first, int* last, int* dest)
     {
         int count = (int)(last - first);
@@ -1110,5 +1130,10 @@ internal partial class Module1
         *(int*)((nint)setup + 152) = *(int*)((nint)config + 172);
         *(double*)((nint)setup + 144) = *(double*)((nint)config + 160);
         UpdateControls(setup);
+    }
+
+    internal static unsafe void EnableSpectrometerSetup(CParametersConfig* config, [MarshalAs(UnmanagedType.U1)] bool enable)
+    {
+        EnableControls((CSpectrometerSetup*)jee(GetParent((HWND__*)*(int*)((nint)config + 32))), enable);
     }
 };

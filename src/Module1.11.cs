@@ -87,6 +87,33 @@ internal partial class Module1
   }
 
   /// <summary>
+  /// All three pointers are cleared first. A zero capacity therefore leaves an empty vector and
+  /// returns false without allocating.
+  /// </summary>
+  [return: MarshalAs(UnmanagedType.U1)]
+  internal static unsafe bool ReserveCapacity(PointerVector* a, uint _Capacity)
+  {
+    *(int*)((nint)a + 12) = 0;
+    *(int*)((nint)a + 16) = 0;
+    *(int*)((nint)a + 20) = 0;
+    if (_Capacity == 0)
+    {
+      return false;
+    }
+    // 1073741823 is 0x3FFFFFFF, the largest element count whose size in bytes (4 per element)
+    // still fits in 32 bits.
+    if (1073741823 < _Capacity)
+    {
+      ThrowLengthError();
+    }
+    PackedHandle* m = AllocateElements((Allocator3*)((nint)a + 8), _Capacity);
+    *(int*)((nint)a + 12) = (int)m;
+    *(int*)((nint)a + 16) = (int)m;
+    *(int*)((nint)a + 20) = (int)((int)_Capacity * 4 + (nint)m);
+    return true;
+  }
+
+  /// <summary>
   /// Allocates a 4-byte block that stores a pointer back to the owner. The flag lets the finally
   /// block free the block only if an exception leaves it unset. A failed allocation stores null in
   /// the owner.

@@ -609,6 +609,11 @@ internal partial class Module1
         return (Velsalor.SweepUnitData**)result;
     }
 
+    internal static unsafe int GetSweepUnitWidth(Velsalor.SweepUnitData* a)
+    {
+        return *(int*)((nint)a + 8);
+    }
+
     internal static unsafe int GetSweepUnitHeight(Velsalor.SweepUnitData* a)
     {
         return *(int*)((nint)a + 4);

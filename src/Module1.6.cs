@@ -753,6 +753,27 @@ internal partial class Module1
 		return JitterDlgMessageMap();
 	}
 
+	/// <summary>
+	/// The stored word encodes both radio checks. Bit 0 sets the check on 1365 and the next bit
+	/// sets the check on 1366. For example, 3 checks both, and 2 checks only 1366. The image number
+	/// goes straight into the check state of 1046.
+	/// </summary>
+	internal static unsafe void InitJitterControls(CJitterDlg* dialog)
+	{
+		Velsalor.AppConfiguration* configuration = GetConfiguration();
+		int* imageNumber = (int*)((byte*)dialog + 268);
+		LoadIntSetting(configuration, imageNumber, 0);
+		ushort* checkIndex = (ushort*)((byte*)dialog + 272);
+		LoadWordSetting(configuration, checkIndex, (ushort)1);
+		SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)dialog, 1046) + 32), 241u, (uint)*imageNumber, 0);
+		SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)dialog, 1365) + 32), 241u, (uint)(*checkIndex % 2), 0);
+		CWnd* secondRadio = GetDlgItem((CWnd*)dialog, 1366);
+		ushort index = *checkIndex;
+		SendMessageA(*(int*)((byte*)secondRadio + 32), 241u, (uint)((index - index % 2) / 2), 0);
+		ImageRefresh(dialog);
+		FilterRefresh(dialog);
+	}
+
 	internal static unsafe int OnInitJitterDlg(CJitterDlg* dialog)
 	{
 		// The control must be subclassed before the settings are loaded, because the refresh calls

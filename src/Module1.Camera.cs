@@ -59,9 +59,4 @@ internal partial class Module1
 	{
 		return (Velsalor.StreakCamera*)*(int*)((byte*)app + 6420);
 	}
-
-    internal static unsafe int GetSweepUnitWidth(Velsalor.SweepUnitData* a)
-    {
-        return *(int*)((nint)a + 8);
-    }
 }

@@ -1,8 +1,7 @@
 // The setup-correction dialog of src/Module1.11.cs: its template, message maps and tab control
 // with the correction page (CCorrection, src/Module1.3.cs) and the jitter page (CJitterDlg); the
 // pages' settings kept in the program's configuration ([Correction] Limit, Value, LimitValue;
-// [Jitter] Image, Filter). The jitter page's InitJitterControls of src/Module1.6.cs, which
-// src/Module1.11.cs calls, is moved here.
+// [Jitter] Image, Filter).
 using System.Text;
 
 internal partial class Module1
@@ -154,26 +153,4 @@ internal partial class Module1
 	internal static unsafe void FilterRefresh(CJitterDlg* dialog)
 	{
 	}
-
-	/// <summary>
-	/// The stored word encodes both radio checks. Bit 0 sets the check on 1365 and the next bit
-	/// sets the check on 1366. For example, 3 checks both, and 2 checks only 1366. The image number
-	/// goes straight into the check state of 1046.
-	/// </summary>
-	internal static unsafe void InitJitterControls(CJitterDlg* dialog)
-	{
-		Velsalor.AppConfiguration* configuration = GetConfiguration();
-		int* imageNumber = (int*)((byte*)dialog + 268);
-		LoadIntSetting(configuration, imageNumber, 0);
-		ushort* checkIndex = (ushort*)((byte*)dialog + 272);
-		LoadWordSetting(configuration, checkIndex, (ushort)1);
-		SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)dialog, 1046) + 32), 241u, (uint)*imageNumber, 0);
-		SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)dialog, 1365) + 32), 241u, (uint)(*checkIndex % 2), 0);
-		CWnd* secondRadio = GetDlgItem((CWnd*)dialog, 1366);
-		ushort index = *checkIndex;
-		SendMessageA(*(int*)((byte*)secondRadio + 32), 241u, (uint)((index - index % 2) / 2), 0);
-		ImageRefresh(dialog);
-		FilterRefresh(dialog);
-	}
-
 }

@@ -1,16 +1,9 @@
 // The PI Acton spectrometer's serial port (CSerialPort's opening, monitoring and release) and its
-// probe; the parameters panel's EnableSpectrometerSetup of src/Module1.10.cs, which
-// src/Module1.11.cs calls (moved here).
-using System.Runtime.InteropServices;
+// probe.
 using System.Text;
 
 internal partial class Module1
 {
-    internal static unsafe void EnableSpectrometerSetup(CParametersConfig* config, [MarshalAs(UnmanagedType.U1)] bool enable)
-    {
-        EnableControls((CSpectrometerSetup*)jee(GetParent((HWND__*)*(int*)((nint)config + 32))), enable);
-    }
-
 	/// <summary>CSerialPort::InitPort: COM port portnr opened (its handle at +44), with the events
 	/// watched (+144) and the write buffer's size (+148) kept; FALSE when the port does not open.
 	/// The stand-in's ports take no line settings (baud, parity, data and stop bits).</summary>
