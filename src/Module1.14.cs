@@ -69,15 +69,15 @@ internal unsafe partial class Module1
     internal static unsafe int GetPcGatingModeCount(Velsalor.Configuration.TSPCGating* gating) => 7;
 
     /// <summary>
-    /// Maps the stored PC gating mode (0–6) to a hardware code, as ApplyPcGating sends it. Any value
-    /// outside 0–6 gives 1, the same code as mode 0.
+    /// Maps the stored PC gating mode (0–6) to a hardware code. Any value outside 0–6 gives 0, the
+    /// same code as mode 0.
     /// </summary>
     internal static unsafe int GetPcGatingCode(Velsalor.Configuration.TSPCGating* gating)
     {
-        int code = 1;
+        int code = 0;
         switch (*(int*)((nuint)gating + 4))
         {
-            case 0: code = 1; break;
+            case 0: code = 0; break;
             case 1: code = 2; break;
             case 2: code = 10; break;
             case 3: code = 11; break;

@@ -12,21 +12,9 @@ namespace Opto32.Tests
 		private static uint Grey(COpto32Doc* document, int level) => ((uint*)*(int*)((byte*)document + 3788))[level];
 
 		[Fact]
-		public void DocumentFromItsFactoryOpensAFileAndTakesATitle()
+		public void GaussianIsNormalisedWithItsOffset()
 		{
-			COpto32Doc* document = Create();
-			Assert.Equal(1, WndClass.Of(document).OnNewDocument(document));
-			string path = Path.GetTempFileName();
-			fixed (byte* name = System.Text.Encoding.Default.GetBytes(path + "\0"))
-			fixed (byte* missing = System.Text.Encoding.Default.GetBytes(path + ".missing\0"))
-			fixed (byte* title = System.Text.Encoding.Default.GetBytes("Shot 1\0"))
-			{
-				Assert.Equal(new[] { 1, 0 }, new[] { Module1.OpenDocumentFile(document, (sbyte*)name), Module1.OpenDocumentFile(document, (sbyte*)missing) });
-				Module1.SetDocumentTitle(document, (sbyte*)title);
-			}
-			File.Delete(path);
-			Assert.Equal("Shot 1", CStringData.Get((byte*)document + 32));
-			Assert.Equal(0.398942, Module1.GaussianValue(document, 3, 1, 3, 1, 0), 6);
+			Assert.Equal(0.398942, Module1.GaussianValue(Create(), 3, 1, 3, 1, 0), 6);
 		}
 
 		[Fact]

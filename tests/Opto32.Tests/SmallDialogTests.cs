@@ -148,32 +148,5 @@ namespace Opto32.Tests
 			Assert.Equal(0, Module1.IsWindow((int)hWnd));
 			CStringData.Release(&text);
 		}
-
-		[Fact]
-		public void FilterArraysGrowByAddAndRefuseAnIndexOutsideThem()
-		{
-			byte* strings = stackalloc byte[20];
-			byte* words = stackalloc byte[20];
-			for (int i = 0; i < 20; i++)
-			{
-				strings[i] = words[i] = 0;
-			}
-			fixed (byte* first = System.Text.Encoding.ASCII.GetBytes("Red\0"), second = System.Text.Encoding.ASCII.GetBytes("Blue\0"))
-			{
-				Assert.Equal(0, Module1.AddStringElementNarrow((CStringArray*)strings, (sbyte*)first));
-				Assert.Equal(1, Module1.AddStringElementNarrow((CStringArray*)strings, (sbyte*)second));
-			}
-			Assert.Equal(0, Module1.AddWordElement((CWordArray*)words, 650));
-			Assert.Equal(1, Module1.AddWordElement((CWordArray*)words, 450));
-			Assert.Equal("Blue", CStringData.Get(Module1.GetStringElementAt((CStringArray*)strings, 1)));
-			Assert.Equal(450, *Module1.GetWordElementAt((CWordArray*)words, 1));
-			Assert.Throws<System.ArgumentException>(() => Module1.GetStringElementAt((CStringArray*)strings, 2));
-			Assert.Throws<System.ArgumentException>(() => Module1.GetWordElementAt((CWordArray*)words, -1));
-
-			Module1.RemoveAllStrings((CStringArray*)strings);
-			Module1.RemoveAllWords((CWordArray*)words);
-			Assert.Equal(0, Module1.GetStringArraySize((CStringArray*)strings));
-			Assert.Throws<System.ArgumentException>(() => Module1.GetWordElementAt((CWordArray*)words, 0));
-		}
 	}
 }

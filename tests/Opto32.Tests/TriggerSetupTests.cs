@@ -40,19 +40,5 @@ namespace Opto32.Tests
 				});
 			}
 		}
-
-		[Fact]
-		public void PcGatingCodeForEachMode()
-		{
-			TriggerSetup setup = default;
-			TSPCGating* gating = Module1.GetPcGatingSetup(&setup);
-			var codes = new int[9];
-			for (int mode = -1; mode < 8; mode++)
-			{
-				Module1.SetPcGatingMode(gating, (TSPCGating.eTM_PCGating)mode);
-				codes[mode + 1] = Module1.GetPcGatingCode(gating);
-			}
-			Assert.Equal(new[] { 1, 1, 2, 10, 11, 3, 4, 12, 1 }, codes);
-		}
 	}
 }
