@@ -35,12 +35,11 @@ internal partial class Module1
 		return dc;
 	}
 
-	/// <summary>CDC::Attach: the handle is both the output and the attribute DC.</summary>
+	/// <summary>CDC::Attach: the handle is the output DC.</summary>
 	internal static unsafe int AttachDC(CDC* self, HDC__* hDC)
 	{
 		if (hDC == null) return 0;
 		self->m_hDC = hDC;
-		self->m_hAttribDC = hDC;
 		return 1;
 	}
 

@@ -12,15 +12,14 @@ internal static unsafe class RuntimeClasses
 	private static readonly List<IntPtr> s_factories = new List<IntPtr> { IntPtr.Zero };
 	private static CRuntimeClass* s_first;
 
-	/// <summary>A class's CRuntimeClass: name, object size, factory (CreateObject), base class.</summary>
+	/// <summary>A class's CRuntimeClass: name, factory (CreateObject), base class (the object size
+	/// is not kept).</summary>
 	internal static CRuntimeClass* Define(string name, int size, delegate*<CObject*> create, CRuntimeClass* baseClass)
 	{
 		var cls = (CRuntimeClass*)NativeHeap.Alloc(24);
 		var text = (sbyte*)NativeHeap.Alloc((uint)name.Length + 1);
 		for (int i = 0; i < name.Length; i++) text[i] = (sbyte)name[i];
 		cls->m_lpszClassName = text;
-		cls->m_nObjectSize = size;
-		cls->m_wSchema = 0xFFFF;
 		cls->m_pBaseClass = baseClass;
 		if (create != null)
 		{

@@ -78,15 +78,13 @@ internal struct CWinThread { }
 [StructLayout(LayoutKind.Sequential, Size = 192)]
 internal struct CWinApp { }
 
-/// <summary>+0 the class name, +4 the object size, +8 the schema, +12 the factory (its index in
-/// RuntimeClasses), +16 the base class, +20 the next class of the module's list.</summary>
+/// <summary>+0 the class name, +12 the factory (its index in RuntimeClasses), +16 the base class,
+/// +20 the next class of the module's list.</summary>
 [StructLayout(LayoutKind.Explicit, Size = 24)]
 internal unsafe struct CRuntimeClass
 {
 	[FieldOffset(0)] private int className;
 	internal sbyte* m_lpszClassName { get => (sbyte*)className; set => className = (int)value; }
-	[FieldOffset(4)] internal int m_nObjectSize;
-	[FieldOffset(8)] internal uint m_wSchema;
 	[FieldOffset(12)] internal int m_nFactory;
 	[FieldOffset(16)] private int baseClass;
 	internal CRuntimeClass* m_pBaseClass { get => (CRuntimeClass*)baseClass; set => baseClass = (int)value; }
@@ -94,14 +92,12 @@ internal unsafe struct CRuntimeClass
 	internal CRuntimeClass* m_pNextClass { get => (CRuntimeClass*)nextClass; set => nextClass = (int)value; }
 }
 
-/// <summary>+4 the output DC, +8 the attribute DC.</summary>
+/// <summary>+4 the output DC.</summary>
 [StructLayout(LayoutKind.Explicit, Size = 16)]
 internal unsafe struct CDC
 {
 	[FieldOffset(4)] private int hDC;
 	internal HDC__* m_hDC { get => (HDC__*)hDC; set => hDC = (int)value; }
-	[FieldOffset(8)] private int hAttribDC;
-	internal HDC__* m_hAttribDC { get => (HDC__*)hAttribDC; set => hAttribDC = (int)value; }
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 8)]

@@ -5,8 +5,8 @@
 // file named by the OPTO32_SERIAL environment variable, else Serial.ini beside the program, read
 // at each open. A port without a device does not open, nor does a port that is already open; the
 // ports asked for are kept in the order asked.
-// A device keeps the lines written to it and answers what it is asked; ReadFile gives back what it
-// has answered, and nothing (as on a time-out) when it has not.
+// A device answers each line it is asked; ReadFile gives back what it has answered, and nothing (as
+// on a time-out) when it has not.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,7 +14,6 @@ using System.Text;
 
 internal abstract class SerialDevice
 {
-	internal readonly List<string> Written = new List<string>();
 	internal readonly Queue<byte> Answer = new Queue<byte>();
 	private readonly StringBuilder m_line = new StringBuilder();
 
@@ -31,7 +30,6 @@ internal abstract class SerialDevice
 		if (m_line.Length == 0) return;
 		string line = m_line.ToString();
 		m_line.Clear();
-		Written.Add(line);
 		string answer = Ask(line);
 		if (answer != null)
 			foreach (byte c in Encoding.ASCII.GetBytes(answer + "\r\n")) Answer.Enqueue(c);

@@ -28,7 +28,6 @@ internal sealed class Win32Window
 	internal readonly int[] ScrollPos = new int[2];
 	internal int Step = 10;
 	internal int Limit;
-	internal uint DisabledArrows;
 	internal int Image;
 	internal int Repaints;
 	/// <summary>How a dialog ended (EndDialog), 0 while it runs.</summary>
@@ -348,13 +347,10 @@ internal partial class Module1
 		*lpRect = w != null ? w.Rect : default;
 	}
 
-	/// <summary>Keeps which arrows are disabled (ESB_ENABLE_BOTH is 0).</summary>
+	/// <summary>Succeeds for a window; its arrows are not drawn.</summary>
 	internal static unsafe int EnableScrollBar(HWND__* hWnd, uint wSBflags, uint wArrows)
 	{
-		var w = WindowTable.Get((int)hWnd);
-		if (w == null) return 0;
-		w.DisabledArrows = wArrows;
-		return 1;
+		return WindowTable.Get((int)hWnd) != null ? 1 : 0;
 	}
 
 	internal static unsafe uint SetTimer(int hWnd, uint nIDEvent, uint uElapse, int lpTimerFunc)
