@@ -28,7 +28,6 @@ internal sealed class Win32Window
 	internal readonly int[] ScrollPos = new int[2];
 	internal int Step = 10;
 	internal int Limit;
-	internal uint DisabledArrows;
 	internal int Image;
 	internal int Repaints;
 	/// <summary>How a dialog ended (EndDialog), 0 while it runs.</summary>
@@ -105,9 +104,10 @@ internal static unsafe class WindowTable
 		int lParam = (int)lParamPtr.ToInt64();
 		var w = Get(h);
 		if (w == null) return 0;
-		if (w.ClassName == "msctls_trackbar32" && (msg == 0x0400 || msg == 0x0405))
+		if (w.ClassName == "msctls_trackbar32" && (msg == 0x0400 || msg == 0x0405 || msg == 0x0406))
 		{
 			if (msg == 0x0400) return w.Pos;                                      // TBM_GETPOS
+			if (msg == 0x0406) { w.RangeMin = (short)lParam; w.RangeMax = (short)(lParam >> 16); lParam = w.Pos; } // TBM_SETRANGE
 			w.Pos = Math.Max(w.RangeMin, Math.Min(w.RangeMax, lParam));          // TBM_SETPOS
 			return 0;
 		}
@@ -349,13 +349,10 @@ internal partial class Module1
 		*lpRect = w != null ? w.Rect : default;
 	}
 
-	/// <summary>Keeps which arrows are disabled (ESB_ENABLE_BOTH is 0).</summary>
+	/// <summary>Succeeds for a window; its arrows are not drawn.</summary>
 	internal static unsafe int EnableScrollBar(HWND__* hWnd, uint wSBflags, uint wArrows)
 	{
-		var w = WindowTable.Get((int)hWnd);
-		if (w == null) return 0;
-		w.DisabledArrows = wArrows;
-		return 1;
+		return WindowTable.Get((int)hWnd) != null ? 1 : 0;
 	}
 
 	internal static unsafe uint SetTimer(int hWnd, uint nIDEvent, uint uElapse, int lpTimerFunc)
