@@ -28,7 +28,6 @@ internal sealed class Win32Window
 	internal readonly int[] ScrollPos = new int[2];
 	internal int Step = 10;
 	internal int Limit;
-	internal uint DisabledArrows;
 	internal int Image;
 	internal int Repaints;
 	/// <summary>How a dialog ended (EndDialog), 0 while it runs.</summary>
@@ -105,9 +104,10 @@ internal static unsafe class WindowTable
 		int lParam = (int)lParamPtr.ToInt64();
 		var w = Get(h);
 		if (w == null) return 0;
-		if (w.ClassName == "msctls_trackbar32" && (msg == 0x0400 || msg == 0x0405))
+		if (w.ClassName == "msctls_trackbar32" && (msg == 0x0400 || msg == 0x0405 || msg == 0x0406))
 		{
 			if (msg == 0x0400) return w.Pos;                                      // TBM_GETPOS
+			if (msg == 0x0406) { w.RangeMin = (short)lParam; w.RangeMax = (short)(lParam >> 16); lParam = w.Pos; } // TBM_SETRANGE
 			w.Pos = Math.Max(w.RangeMin, Math.Min(w.RangeMax, lParam));          // TBM_SETPOS
 			return 0;
 		}
@@ -326,8 +326,9 @@ internal partial class Module1
 
 	internal static unsafe int IsZoomed(HWND__* hWnd) => IsZoomed((int)hWnd);
 
-	/// <summary>There is no keyboard to read: no key is down.</summary>
-	internal static short GetAsyncKeyState(int vKey) => 0;
+	/// <summary>The most significant bit set while the key is held down in a frame's window on the
+	/// screen.</summary>
+	internal static short GetAsyncKeyState(int vKey) => Screen.IsKeyDown(vKey) ? unchecked((short)0x8000) : (short)0;
 
 	internal static unsafe int IsWindowVisible(int hWnd) => WindowTable.Get(hWnd)?.Visible == true ? 1 : 0;
 
@@ -348,13 +349,10 @@ internal partial class Module1
 		*lpRect = w != null ? w.Rect : default;
 	}
 
-	/// <summary>Keeps which arrows are disabled (ESB_ENABLE_BOTH is 0).</summary>
+	/// <summary>Succeeds for a window; its arrows are not drawn.</summary>
 	internal static unsafe int EnableScrollBar(HWND__* hWnd, uint wSBflags, uint wArrows)
 	{
-		var w = WindowTable.Get((int)hWnd);
-		if (w == null) return 0;
-		w.DisabledArrows = wArrows;
-		return 1;
+		return WindowTable.Get((int)hWnd) != null ? 1 : 0;
 	}
 
 	internal static unsafe uint SetTimer(int hWnd, uint nIDEvent, uint uElapse, int lpTimerFunc)

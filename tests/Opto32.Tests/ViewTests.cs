@@ -165,14 +165,12 @@ namespace Opto32.Tests
 			*(ushort*)((byte*)m_app + 1492) = 0;
 			*(int*)(Doc(view) + 12236) = 2;
 			Key(view, 'U');
-			Key(view, 'O');
-			Assert.Equal((0, 0), (*(ushort*)((byte*)m_app + 1492), *(short*)(Doc(view) + 12252)));
+			Assert.Equal(0, *(ushort*)((byte*)m_app + 1492));
 			*(int*)(Doc(view) + 12236) = 0;
 			Key(view, 'U');
-			Key(view, 'O');
-			Assert.Equal((15, 2, 256), (*(ushort*)((byte*)m_app + 1492), *(short*)(Doc(view) + 12252), *(ushort*)(Doc(view) + 12266)));
+			Assert.Equal(15, *(ushort*)((byte*)m_app + 1492));
 			Key(view, 'I');
-			Assert.EndsWith(": 640 x 480", MessageBoxLog.Texts.Last());
+			Assert.Equal("Untitled: 640 x 480", MessageBoxLog.Texts.Last());
 		}
 
 		[Fact]
@@ -204,40 +202,102 @@ namespace Opto32.Tests
 		}
 
 		[Fact]
-		public void CalibrationKeyEditsTheProgramsCalibrationsAndKeepsThemOnOk()
+		public void CalibrationKeyTakesTheTypedLinearParametersOnOkAndRefusesOneThatIsNoNumber()
 		{
 			COpto32View* view = Open();
-			Module1.SetType(&m_app->m_horizontalCalibration, 2);
-			Module1.SetPixelSize(&m_app->m_verticalCalibration, 6.45);
-			short shown = -1;
+			Module1.SetLinearParams(&m_app->m_verticalCalibration, 7, 2, 0.25);
+			string[] Texts(int h, params int[] ids) => ids.Select(id => WindowTable.Child(h, id).Text).ToArray();
 			WndMap.ModalUser = dialog =>
 			{
-				shown = *(short*)((byte*)dialog + 128);
-				Assert.Equal(6.45, Module1.GetPixelSize((CCalibration*)((byte*)dialog + 2800)));
-				Module1.SendMessageA(((CDialog*)dialog)->m_hWnd, 0x0111u, 1593u, 0);
+				int h = (int)((CDialog*)dialog)->m_hWnd;
+				Assert.Equal(new[] { "7", "2", "0.25" }, Texts(h, 1606, 1611, 1607));
+				Module1.SendMessageA(h, 0x0111u, 1593u, 0);
+				(WindowTable.Child(h, 1596).Text, WindowTable.Child(h, 1601).Text, WindowTable.Child(h, 1597).Text) = ("100", "5", "0.5");
 			};
 			Key(view, 'C');
-			Assert.Equal((2, 1), (shown, m_app->m_horizontalCalibration.type));
+			Assert.Equal(15.0, Module1.PixelToValue(&m_app->m_horizontalCalibration, (short)120));
 
+			string[] shown = null;
+			bool open = false;
 			WndMap.ModalUser = dialog =>
 			{
-				Module1.SendMessageA(((CDialog*)dialog)->m_hWnd, 0x0111u, 1594u, 0);
-				Module1.SendMessageA(((CDialog*)dialog)->m_hWnd, 0x0111u, Module1.IDCANCEL, 0);
+				int h = (int)((CDialog*)dialog)->m_hWnd;
+				shown = Texts(h, 1596, 1601, 1597);
+				WindowTable.Child(h, 1597).Text = "";
+				Module1.SendMessageA(h, 0x0111u, Module1.IDOK, 0);
+				open = WindowTable.Get(h).Visible;
 			};
 			Key(view, 'C');
-			Assert.Equal(1, m_app->m_horizontalCalibration.type);
+			Assert.Equal(("100 5 0.5", true, "Please enter a number."), (string.Join(" ", shown), open, MessageBoxLog.Texts.Last()));
+			Assert.Equal(15.0, Module1.PixelToValue(&m_app->m_horizontalCalibration, (short)120));
 		}
 
 		[Fact]
-		public void ProfileKeysOpenTheProfileWindowsOnThisDocument()
+		public void ColourKeyShowsTheDisplayWindowAndTheDocumentTakesTheSlidersOnOk()
 		{
 			COpto32View* view = Open();
-			foreach (var (key, cls) in new[] { ('H', Module1.HProfileDocClass), ('V', Module1.VProfileDocClass) })
+			Win32Window shown = null;
+			WndMap.ModalUser = dialog =>
 			{
-				Key(view, key);
-				var profiles = DocTemplates.Views.Keys.Where(d => WndClass.Of((void*)d) == cls && *(int*)((byte*)d + 84) == (int)Doc(view));
-				Assert.Single(profiles);
+				int h = (int)((CDialog*)dialog)->m_hWnd;
+				shown = WindowTable.Get(h);
+				Win32Window start = WindowTable.Child(h, 1466), end = WindowTable.Child(h, 1467);
+				Assert.Equal((0, 255, "0 - 255", 1), (start.Pos, end.Pos, WindowTable.Child(h, 1067).Text, shown.Timers.Count));
+				foreach (var (slider, pos) in new[] { (end, 200), (start, 50) })
+				{
+					Module1.SendMessageA(slider.Handle, 0x0405u, 1u, pos);
+					Module1.SendMessageA(h, 0x0115u, ((uint)pos << 16) | 5u, slider.Handle);
+				}
+			};
+			*(int*)(Doc(view) + 12236) = 2;
+			Key(view, 'O');
+			Assert.Null(shown);
+			*(int*)(Doc(view) + 12236) = 0;
+			Key(view, 'O');
+			Assert.Equal((2, 50, 151), (*(short*)(Doc(view) + 12252), *(short*)(Doc(view) + 12264), *(ushort*)(Doc(view) + 12266)));
+			Assert.Empty(shown.Timers);
+		}
+
+		/// <summary>The view of the profile window ('H' or 'V') on the image view's document, in a
+		/// child frame of the image windows' MDI client; its results (peak, feet, centroid).</summary>
+		private byte* ProfileView(COpto32View* view, char key, out double* results)
+		{
+			Key(view, key);
+			var cls = key == 'H' ? Module1.HProfileDocClass : Module1.VProfileDocClass;
+			var profile = DocTemplates.Views.Keys.Single(d => WndClass.Of((void*)d) == cls && *(int*)((byte*)d + 84) == (int)Doc(view));
+			var profileView = (byte*)DocTemplates.Views[profile].Single();
+			Assert.Equal(m_client, (int)Module1.GetParent(Module1.GetParent(Int(profileView, 32))));
+			results = (double*)((byte*)profile + 5440);
+			return profileView;
+		}
+
+		[Fact]
+		public void ProfileWindowsAnalyseThePicturesColumnAndRowSums()
+		{
+			Module1.MoveWindow(m_client, 0, 0, 639, 400, 1);
+			COpto32View* view = Open();
+			var picture = (CMemPict*)(Doc(view) + 12088);
+			Module1.CreatePict16(picture, 640, 480, 0);
+			Func<int, int, double> peak = (v, centre) => Math.Exp(-(v - centre) * (v - centre) / 72.0);
+			for (int y = 0; y < 480; y++)
+			{
+				for (int x = 0; x < 640; x++)
+				{
+					picture->ptr[y * 640 + x] = (ushort)(10 + 1000 * peak(x, 150) + 600 * peak(x, 420) + 1000 * peak(y, 120) + 500 * peak(y, 330));
+				}
 			}
+			byte* h = ProfileView(view, 'H', out double* results);
+			Assert.Equal(150.0, results[0]);
+			Assert.InRange(results[1], 130, 145);
+			Assert.InRange(results[2], 155, 170);
+			Assert.InRange(results[3], 149.5, 150.5);
+			Module1.SendMessageA(Int(h, 32), 0x0201u, 1, 380);
+			Module1.SendMessageA(Int(h, 32), 0x0200u, 1, 420);
+			Module1.SendMessageA(Int(h, 32), 0x0202u, 0, 460);
+			Assert.Equal(420.0, results[0]);
+
+			ProfileView(view, 'V', out results);
+			Assert.Equal(120.0, results[0]);
 		}
 
 		[Fact]
@@ -268,14 +328,14 @@ namespace Opto32.Tests
 		}
 
 		[Fact]
-		public void ReleaseConfigurationKeepsTheSettingsAndPutsThemBackAfterTheDefaults()
+		public void EndOfTheViewKeepsTheSettingsAndPutsThemBackAfterTheDefaults()
 		{
 			COpto32View* view = Open();
 			*(short*)(Doc(view) + 12184) = 5;
 			*(int*)(Doc(view) + 12188) = 3;
 			*(short*)(Doc(view) + 12268) = 4;
 			Send(view, 0x0111u, 32869);
-			Module1.ReleaseConfiguration(view);
+			Module1.DestroyWindow((int)Module1.GetParent(Int(view, 32)));
 			Assert.Equal((5, 3), (*(short*)(Doc(view) + 12184), Int(Doc(view), 12188)));
 			Assert.Equal((0, (1, 1)), (*(short*)(Doc(view) + 12268), Zoom(view)));
 			Assert.Contains("Accumulation=3", File.ReadAllText(m_settings.File));
