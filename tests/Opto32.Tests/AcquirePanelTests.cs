@@ -67,7 +67,11 @@ namespace Opto32.Tests
 						}
 						int led = WindowTable.Get((int)panel->m_ctrlLED.m_hWnd).Check;
 						if (led == 1 - seen.Count) seen.Add(led);
-						if (seen.Count == 1 && OptoCameraDevice.Grabbing) Raise("OnKeyPress", new KeyPressEventArgs((char)27));
+						if (seen.Count == 1 && OptoCameraDevice.Grabbing)
+						{
+							Raise("OnKeyDown", new KeyEventArgs(Keys.Escape));
+							Raise("OnKeyUp", new KeyEventArgs(Keys.Escape));
+						}
 						done |= seen.Count == 2;
 					}
 					catch
