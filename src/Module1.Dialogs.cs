@@ -39,13 +39,6 @@ internal partial class Module1
 		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CAcquireSystemDlg*, CDataExchange*, void>)&BindControls,
 	};
 
-	internal static readonly unsafe WndClass StatusDialogClass = new WndClass("CStatusDialog")
-	{
-		Controls = Join(Controls("Static", 1357, 1544), Controls("msctls_progress32", 1417), Controls("Button", 2)),
-		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CStatusDialog*, AFX_MSGMAP*>)&GetMessageMap,
-		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CStatusDialog*, CDataExchange*, void>)&DoDataExchange,
-	};
-
 	internal static readonly unsafe WndClass SpectrometerSetupClass = new WndClass("CSpectrometerSetup")
 	{
 		Controls = Controls("Button", 1, 2, 1005, 1036, 1075, 1351, 1358, 1389),

@@ -17,21 +17,6 @@ internal partial class Module1
 		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CInfoDlg*, CDataExchange*, void>)&DoInfoDlgDataExchange,
 	};
 
-	internal static readonly unsafe WndClass LinearCalDlgClass = new WndClass("CLinearCalDlg")
-	{
-		Controls = Controls("Button", 1, 2),
-		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CLinearCalDlg*, AFX_MSGMAP*>)&GetLinearCalDlgMessageMap,
-		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CLinearCalDlg*, CDataExchange*, void>)&DoLinearCalDlgDataExchange,
-	};
-
-	internal static readonly unsafe WndClass ManageFilterDlgClass = new WndClass("CManageFilterDlg")
-	{
-		Controls = Controls("Button", 1, 2),
-		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CManageFilterDlg*, AFX_MSGMAP*>)&GetManageFilterMessageMap,
-		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CManageFilterDlg*, CDataExchange*, void>)&DoManageFilterDlgDataExchange,
-		OnInitDialog = (delegate*<void*, int>)(delegate*<CManageFilterDlg*, int>)&OnInitManageFilterDlg,
-	};
-
 	private static unsafe AFX_MSGMAP* s_mainFrameMap;
 	private static unsafe AFX_MSGMAP* s_infoDlgMap;
 	private static unsafe AFX_MSGMAP* s_jitterDlgMap;
@@ -91,12 +76,6 @@ internal partial class Module1
 	internal static unsafe AFX_MSGMAP* LinearCalDlgMessageMap() => s_linearCalDlgMap != null ? s_linearCalDlgMap : (s_linearCalDlgMap = MessageMaps.Build());
 
 	internal static unsafe AFX_MSGMAP* ManageFilterMessageMap() => s_manageFilterMap != null ? s_manageFilterMap : (s_manageFilterMap = MessageMaps.Build());
-
-	internal static unsafe int OnInitManageFilterDlg(CManageFilterDlg* dialog)
-	{
-		InitManageFilterDlg(dialog);
-		return 1;
-	}
 
 	/// <summary>The destructor of ATL's CAtlReleaseManagedClassFactories, which RegisterExitHandler
 	/// runs at the end: no class factories are registered here to release.</summary>

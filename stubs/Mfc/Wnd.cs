@@ -62,7 +62,7 @@ internal sealed unsafe class WndClass
 /// <summary>An entry of a message map: message, notification code, control id range, handler.
 /// The signature says how wParam and lParam become the handler's arguments, as MFC's
 /// AfxSig_* do.</summary>
-internal enum MsgSig { Cmd, Timer, CmdId, CmdIdEx, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate, CtlColor, Focus, Erase, Query }
+internal enum MsgSig { Cmd, Timer, CmdIdEx, Key, Mouse, Size, Scroll, Wheel, Create, Message, Show, Activate, CtlColor, Focus, Erase, Query }
 
 internal readonly struct MsgMapEntry
 {
@@ -88,8 +88,6 @@ internal readonly struct MsgMapEntry
 	internal static unsafe MsgMapEntry Message0(uint message, delegate*<void*, void> handler) => new MsgMapEntry(message, 0, 0, 0, (IntPtr)handler, MsgSig.Cmd);
 	/// <summary>ON_CONTROL / ON_BN_CLICKED / ON_CBN_SELCHANGE ...: WM_COMMAND with a notification code.</summary>
 	internal static unsafe MsgMapEntry Notify(uint code, uint id, delegate*<void*, void> handler) => new MsgMapEntry(0x0111, code, id, id, (IntPtr)handler, MsgSig.Cmd);
-	/// <summary>ON_COMMAND_RANGE / ON_CONTROL_RANGE: the handler gets the control id.</summary>
-	internal static unsafe MsgMapEntry Range(uint code, uint first, uint last, delegate*<void*, uint, void> handler) => new MsgMapEntry(0x0111, code, first, last, (IntPtr)handler, MsgSig.CmdId);
 	/// <summary>ON_COMMAND_EX_RANGE: the handler gets the command id and returns whether it
 	/// handled it.</summary>
 	internal static unsafe MsgMapEntry RangeEx(uint first, uint last, delegate*<void*, uint, int> handler) => new MsgMapEntry(0x0111, 0, first, last, (IntPtr)handler, MsgSig.CmdIdEx);
@@ -148,7 +146,6 @@ internal static unsafe class MessageMaps
 			{
 				case MsgSig.Cmd: ((delegate*<void*, void>)e.Handler)(owner); break;
 				case MsgSig.Timer: ((delegate*<void*, uint, void>)e.Handler)(owner, wParam); break;
-				case MsgSig.CmdId: ((delegate*<void*, uint, void>)e.Handler)(owner, id); break;
 				case MsgSig.CmdIdEx: result = ((delegate*<void*, uint, int>)e.Handler)(owner, id); break;
 				case MsgSig.Key: ((delegate*<void*, uint, uint, uint, void>)e.Handler)(owner, wParam, (uint)lParam & 0xFFFF, (uint)lParam >> 16); break;
 				case MsgSig.Mouse: ((delegate*<void*, uint, CPoint, void>)e.Handler)(owner, wParam, point); break;

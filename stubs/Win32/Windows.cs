@@ -132,8 +132,6 @@ internal static unsafe class WindowTable
 		switch (msg)
 		{
 			case 0x000C: w.Text = Ansi((sbyte*)lParamPtr); return 1;                // WM_SETTEXT
-			case 0x000D: return CopyAnsi(w.Text, (sbyte*)lParamPtr, (int)wParam);    // WM_GETTEXT
-			case 0x000E: return w.Text.Length;                                    // WM_GETTEXTLENGTH
 			case 0x00F0: return w.Check;                                          // BM_GETCHECK
 			case 0x00F1: w.Check = (int)wParam; return 0;                         // BM_SETCHECK
 			case 0x00F7: { int old = w.Image; w.Image = lParam; return old; }     // BM_SETIMAGE
@@ -154,12 +152,9 @@ internal static unsafe class WindowTable
 				w.ItemData.RemoveAt((int)wParam);
 				if (w.CurSel >= w.Items.Count) w.CurSel = -1;
 				return w.Items.Count;
-			case 0x0146: case 0x018B: return w.Items.Count;                       // CB_/LB_GETCOUNT
+			case 0x0146: return w.Items.Count;                                    // CB_GETCOUNT
 			case 0x0147: case 0x0188: return w.CurSel;                            // CB_/LB_GETCURSEL
-			case 0x0148: case 0x0189:                                             // CB_/LB_GETLBTEXT
-				if (wParam >= (uint)w.Items.Count) return -1;
-				return CopyAnsi(w.Items[(int)wParam], (sbyte*)lParamPtr, w.Items[(int)wParam].Length + 1);
-			case 0x014B: case 0x0184: w.Items.Clear(); w.ItemData.Clear(); w.CurSel = -1; return 0; // CB_/LB_RESETCONTENT
+			case 0x014B: w.Items.Clear(); w.ItemData.Clear(); w.CurSel = -1; return 0; // CB_RESETCONTENT
 			case 0x0150: return wParam < (uint)w.ItemData.Count ? w.ItemData[(int)wParam] : -1; // CB_GETITEMDATA
 			case 0x0151:                                                          // CB_SETITEMDATA
 				if (wParam >= (uint)w.ItemData.Count) return -1;
@@ -168,7 +163,7 @@ internal static unsafe class WindowTable
 			case 0x014E: case 0x0186:                                             // CB_/LB_SETCURSEL
 				w.CurSel = wParam < (uint)w.Items.Count ? (int)wParam : -1;
 				return w.CurSel;
-			case 0x0158: case 0x01A2:                                             // CB_/LB_FINDSTRINGEXACT
+			case 0x0158:                                                          // CB_FINDSTRINGEXACT
 			{
 				string s = Ansi((sbyte*)lParamPtr);
 				int start = (int)wParam + 1;
@@ -185,7 +180,6 @@ internal static unsafe class WindowTable
 			case 0x0404: { int old = w.Step; w.Step = (int)wParam; return old; } // PBM_SETSTEP
 			case 0x0405: { int old = w.Pos; w.Pos += w.Step; if (w.Pos > w.RangeMax) w.Pos = w.RangeMin; return old; } // PBM_STEPIT
 			case 0x0406: w.RangeMin = (int)wParam; w.RangeMax = lParam; return 0; // PBM_SETRANGE32
-			case 0x0408: return w.Pos;                                            // PBM_GETPOS
 			default:
 				return WndMap.Route(w, msg, wParam, lParam);
 		}
