@@ -95,8 +95,8 @@ internal partial class Module1
 		CancelDialog((CDialog*)dialog);
 	}
 
-	/// <summary>The app's streak camera (+6420, where the start keeps it).</summary>
-	internal static unsafe Velsalor.StreakCamera* gvd(COpto32App* app) => (Velsalor.StreakCamera*)*(int*)((byte*)app + 6420);
+	/// <summary>The app's streak camera.</summary>
+	internal static unsafe Velsalor.StreakCamera* gvd(COpto32App* app) => GetStreakCamera(app);
 
 	/// <summary>The controls follow the status just read; the device is on while bit 0x80 is
 	/// clear.</summary>

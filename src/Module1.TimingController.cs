@@ -21,7 +21,7 @@ internal partial class Module1
 		int* slot = (int*)(app + 6400 + sweepUnitNo * 4);
 		ReleaseTimingController((TCBase*)*slot);
 		*slot = 0;
-		StreakCamera* camera = (StreakCamera*)*(int*)(app + 6420);
+		StreakCamera* camera = GetStreakCamera((COpto32App*)app);
 		bool exist;
 		uint id;
 		if (camera == null || !IsSweepUnitPresent(camera, (ushort)sweepUnitNo, &exist) || !exist || !GetSweepUnitId(camera, (uint)sweepUnitNo, &id))
