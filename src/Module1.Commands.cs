@@ -8,7 +8,7 @@ internal partial class Module1
 {
 	private static unsafe CControlUnitDlg* s_controlUnitDlg;
 
-	private static unsafe COpto32App* CurrentApp() => (COpto32App*)*(int*)((byte*)AfxGetModuleState() + 4);
+	private static unsafe COpto32App* CurrentApp() => (COpto32App*)AfxGetApp();
 
 	/// <summary>'A': the grabber's frames added onto the document's picture with the picture
 	/// arithmetic, as many as its accumulation (+12188, at least one); the views show the sum at

@@ -54,7 +54,7 @@ internal partial class Module1
 	/// state that StartAcquisition gave it.</summary>
 	internal static unsafe void OnAcquisitionStopped(COpto32Doc* document)
 	{
-		COpto32App* app = (COpto32App*)*(int*)((byte*)AfxGetModuleState() + 4);
+		COpto32App* app = CurrentApp();
 		if (app != null)
 		{
 			SetAcquireState((CAcquireSystemDlg*)((byte*)app + 2080), 0);
