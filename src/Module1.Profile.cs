@@ -112,10 +112,10 @@ internal partial class Module1
 	}
 
 	/// <summary>After a drag the selection is new: the document's profile is due to be analysed
-	/// again (its dirty flag, as MarkHProfileDirty sets it), and it is.</summary>
+	/// again (MarkHProfileDirty), and it is.</summary>
 	internal static unsafe void fwx(CHProfile32View* view)
 	{
-		*(int*)(*(int*)((byte*)view + 84) + 124) = 1;
+		MarkHProfileDirty((CHProfile32Doc*)*(int*)((byte*)view + 84));
 		AnalyseHProfile(view);
 	}
 

@@ -80,10 +80,10 @@ internal partial class Module1
 	}
 
 	/// <summary>After a drag the selection is new: the document's profile is due to be analysed
-	/// again (its dirty flag, as MarkVProfileDirty sets it), and it is.</summary>
+	/// again (MarkVProfileDirty), and it is.</summary>
 	internal static unsafe void iwv(CVProfile32View* view)
 	{
-		*(int*)(*(int*)((byte*)view + 84) + 124) = 1;
+		MarkVProfileDirty((CVProfile32Doc*)*(int*)((byte*)view + 84));
 		AnalyseVProfile(view);
 	}
 
