@@ -196,8 +196,8 @@ internal partial class Module1
 	/// acquisition mode. bForce repaints the panel as well.</summary>
 	internal static unsafe void ShowCameraStatus(CAcquireSystemDlg* self, int bForce)
 	{
-		SendMessageA(self->m_ctrlLED.m_hWnd, 241u, (uint)(self->m_Status.Status != 0 ? 1 : 0), 0);
-		SendMessageA(self->m_ctrlLED2.m_hWnd, 241u, (uint)self->m_Status.AcquisitionMode, 0);
+		SetCheck((CButton*)&self->m_ctrlLED, self->m_Status.Status != 0 ? 1 : 0);
+		SetCheck((CButton*)&self->m_ctrlLED2, self->m_Status.AcquisitionMode);
 		if (bForce != 0)
 		{
 			UpdateWindow((int)self->m_hWnd);

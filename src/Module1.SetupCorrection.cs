@@ -95,7 +95,7 @@ internal partial class Module1
 	internal static unsafe void RestoreCorrectionSettings(int page)
 	{
 		Velsalor.IniFile* ini = GetIniFile(GetConfiguration());
-		SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)page, 1092) + 32), 241u, uint.Parse(ReadIniString(ini, "Correction", "Limit", "0")), 0);
+		SetCheck((CButton*)GetDlgItem((CWnd*)page, 1092), (int)uint.Parse(ReadIniString(ini, "Correction", "Limit", "0")));
 		SetItemText(page, 1011, ReadIniString(ini, "Correction", "Value", ""));
 		SetItemText(page, 1012, ReadIniString(ini, "Correction", "LimitValue", ""));
 		UpdateCorrectionLimit((CCorrection*)page);
@@ -124,8 +124,8 @@ internal partial class Module1
 	internal static unsafe void ApplyJitterSettings(int page)
 	{
 		Velsalor.IniFile* ini = GetIniFile(GetConfiguration());
-		int image = SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)page, 1046) + 32), 240u, 0u, 0);
-		int filter = SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)page, 1365) + 32), 240u, 0u, 0) | SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)page, 1366) + 32), 240u, 0u, 0) << 1;
+		int image = GetCheck((CButton*)GetDlgItem((CWnd*)page, 1046));
+		int filter = GetCheck((CButton*)GetDlgItem((CWnd*)page, 1365)) | GetCheck((CButton*)GetDlgItem((CWnd*)page, 1366)) << 1;
 		*(int*)((byte*)page + 268) = image;
 		*(ushort*)((byte*)page + 272) = (ushort)filter;
 		WriteIniString(ini, "Jitter", "Image", image.ToString());
