@@ -102,12 +102,14 @@ internal partial class Module1
 
 	/// <summary>The profile position under a point: the client area's width spans the range shown
 	/// (+138 to +140) from left to right.</summary>
-	internal static unsafe int fwi(CHProfile32View* view, CPoint point)
+	internal static unsafe int fwi(CHProfile32View* view, CPoint point) => ProfilePositionAt((CWnd*)view, *(short*)((byte*)view + 138), *(short*)((byte*)view + 140), point);
+
+	/// <summary>The position under a point of a profile view whose client area's width spans start
+	/// to end from left to right.</summary>
+	private static unsafe int ProfilePositionAt(CWnd* view, short start, short end, CPoint point)
 	{
 		tagRECT client;
-		GetClientRect((HWND__*)*(int*)((byte*)view + 32), &client);
-		short start = *(short*)((byte*)view + 138);
-		short end = *(short*)((byte*)view + 140);
+		GetClientBounds(view, &client);
 		return client.right <= 0 ? start : start + (int)Math.Round((double)point.x * (end - start) / client.right);
 	}
 

@@ -1,8 +1,6 @@
 // The vertical profile window's parts that src/Module1.14.cs calls but does not hold: its
 // document and view classes (runtime classes, constructors, message maps), the position under the
 // mouse, the mouse selection and the arrow keys; and the uniformity dialog's message map.
-using System;
-
 internal partial class Module1
 {
 	internal static readonly unsafe WndClass VProfileDocClass = new WndClass("CVProfile32Doc")
@@ -70,14 +68,7 @@ internal partial class Module1
 
 	/// <summary>The profile position under a point: the client area's width spans the range shown
 	/// (+158 to +160) from left to right.</summary>
-	internal static unsafe int iwe(CVProfile32View* view, CPoint point)
-	{
-		tagRECT client;
-		GetClientRect((HWND__*)*(int*)((byte*)view + 32), &client);
-		short start = *(short*)((byte*)view + 158);
-		short end = *(short*)((byte*)view + 160);
-		return client.right <= 0 ? start : start + (int)Math.Round((double)point.x * (end - start) / client.right);
-	}
+	internal static unsafe int iwe(CVProfile32View* view, CPoint point) => ProfilePositionAt((CWnd*)view, *(short*)((byte*)view + 158), *(short*)((byte*)view + 160), point);
 
 	/// <summary>After a drag the selection is new: the document's profile is due to be analysed
 	/// again (MarkVProfileDirty), and it is.</summary>
