@@ -113,15 +113,22 @@ internal partial class Module1
 		}
 		uint size = (uint)(((width + 3) & ~3) * height);
 		byte* packed = (byte*)GlobalAlloc(66u, 40u + 1024u + size);
-		*(int*)packed = 40;
-		*(int*)(packed + 4) = width;
-		*(int*)(packed + 8) = height;
-		*(short*)(packed + 12) = 1;
-		*(short*)(packed + 14) = 8;
+		WriteDibInfo(dib, packed);
 		*(uint*)(packed + 20) = size;
-		*(int*)(packed + 32) = 256;
-		System.Buffer.MemoryCopy((void*)*(int*)((byte*)dib + 4), packed + 40, 1024, 1024);
 		System.Buffer.MemoryCopy(rows, packed + 1064, size, size);
 		return packed;
+	}
+
+	/// <summary>The DIB's BITMAPINFO (1064 bytes, zeroed): its BITMAPINFOHEADER (its size, 8 bits
+	/// a pixel) and its 256 grey levels.</summary>
+	private static unsafe void WriteDibInfo(CDib* dib, byte* info)
+	{
+		*(int*)info = 40;
+		*(int*)(info + 4) = *(int*)((byte*)dib + 8);
+		*(int*)(info + 8) = *(int*)((byte*)dib + 12);
+		*(short*)(info + 12) = 1;
+		*(short*)(info + 14) = 8;
+		*(int*)(info + 32) = 256;
+		System.Buffer.MemoryCopy((void*)*(int*)((byte*)dib + 4), info + 40, 1024, 1024);
 	}
 }

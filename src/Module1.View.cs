@@ -97,13 +97,7 @@ internal partial class Module1
 			return;
 		}
 		byte* info = stackalloc byte[1064];
-		*(int*)info = 40;
-		*(int*)(info + 4) = width;
-		*(int*)(info + 8) = height;
-		*(short*)(info + 12) = 1;
-		*(short*)(info + 14) = 8;
-		*(int*)(info + 32) = 256;
-		System.Buffer.MemoryCopy((void*)*(int*)((byte*)dib + 4), info + 40, 1024, 1024);
+		WriteDibInfo(dib, info);
 		CSize size = new CSize { cx = width, cy = height };
 		ScaleSize(view, &size);
 		StretchDIBits(pDC->m_hDC, 0, 0, size.cx, size.cy, 0, 0, width, height, (void*)*(int*)((byte*)dib + 16), info, 0u, 0x00CC0020u);
