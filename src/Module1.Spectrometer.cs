@@ -1,7 +1,5 @@
 // The PI Acton spectrometer's serial port (CSerialPort's opening, monitoring and release) and its
 // probe.
-using System.Text;
-
 internal partial class Module1
 {
 	/// <summary>CSerialPort::InitPort: COM port portnr opened (its handle at +44), with the events
@@ -30,17 +28,6 @@ internal partial class Module1
 	/// in "ok".</summary>
 	internal static unsafe int CheckPIActonResponse(CSerialPort* port)
 	{
-		int comm = *(int*)((byte*)port + 44);
-		byte[] probe = Encoding.ASCII.GetBytes("?NM\r");
-		byte* answer = stackalloc byte[64];
-		uint count;
-		fixed (byte* p = probe)
-		{
-			if (WriteFile(comm, p, (uint)probe.Length, &count, null) == 0 || ReadFile(comm, answer, 64u, &count, null) == 0)
-			{
-				return 0;
-			}
-		}
-		return Encoding.ASCII.GetString(answer, (int)count).TrimEnd().EndsWith("ok") ? 1 : 0;
+		return AskSerialPort(*(int*)((byte*)port + 44), "?NM\r", 64).EndsWith("ok") ? 1 : 0;
 	}
 }

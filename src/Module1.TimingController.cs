@@ -105,21 +105,28 @@ internal partial class Module1
 		return true;
 	}
 
-	/// <summary>Writes a command line to the DG645 and reads its answer line ("" when none).</summary>
-	internal static unsafe string AskDG645(TCDG645* a, string command)
+	/// <summary>Writes a command to a serial port and reads its answer, at most size bytes, trimmed
+	/// ("" when none).</summary>
+	internal static unsafe string AskSerialPort(int comm, string command, int size)
 	{
-		int port = *(int*)((byte*)a + 60);
-		byte[] text = Encoding.ASCII.GetBytes(command + "\r\n");
-		byte* answer = stackalloc byte[256];
+		byte[] text = Encoding.ASCII.GetBytes(command);
+		byte* answer = stackalloc byte[size];
 		uint count;
 		fixed (byte* p = text)
 		{
-			if (port == 0 || WriteFile(port, p, (uint)text.Length, &count, null) == 0 || ReadFile(port, answer, 256u, &count, null) == 0)
+			if (WriteFile(comm, p, (uint)text.Length, &count, null) == 0 || ReadFile(comm, answer, (uint)size, &count, null) == 0)
 			{
 				return "";
 			}
 		}
 		return Encoding.ASCII.GetString(answer, (int)count).Trim();
+	}
+
+	/// <summary>Writes a command line to the DG645 and reads its answer line ("" when none).</summary>
+	internal static unsafe string AskDG645(TCDG645* a, string command)
+	{
+		int port = *(int*)((byte*)a + 60);
+		return port == 0 ? "" : AskSerialPort(port, command + "\r\n", 256);
 	}
 
 	/// <summary>The DG645's port is open.</summary>
