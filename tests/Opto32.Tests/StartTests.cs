@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -55,9 +53,7 @@ namespace Opto32.Tests
 		[Fact]
 		public void StartAsksPixelSizeOnFirstRunAndKeepsItInTheConfiguration()
 		{
-			string ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
-			Environment.SetEnvironmentVariable("OPTO32_INI", ini);
-			Module1.appConfiguration = null;
+			using var settings = new OwnSettings();
 			COpto32App* app = Program.CreateApp();
 			var okStates = new bool[3];
 			int asked = 0;
@@ -84,9 +80,6 @@ namespace Opto32.Tests
 			Program.LoadPixelSize(app, form => { asked++; return DialogResult.Cancel; });
 			Assert.Equal(1, asked);
 			Assert.Equal(6.45, Module1.GetPixelSize(&app->m_verticalCalibration));
-			Environment.SetEnvironmentVariable("OPTO32_INI", null);
-			Module1.appConfiguration = null;
-			File.Delete(ini);
 		}
 	}
 }
