@@ -110,10 +110,7 @@ namespace Opto32.Tests
 		{
 			var path = Path.GetTempFileName();
 			var stream = new FileStream(path, FileMode.Create);
-			var ar = (CArchive*)Module1.@new((uint)sizeof(CArchive));
-			ar->m_pFile = (CFile*)Module1.@new(16u);
-			*(int*)((byte*)ar->m_pFile + 4) = CFileStreams.Streams.Count;
-			CFileStreams.Streams.Add(stream);
+			CArchive* ar = DibTests.Archive(stream, 0);
 			int str = 0;
 			try
 			{

@@ -6,7 +6,8 @@ namespace Opto32.Tests
 {
 	public unsafe class DibTests
 	{
-		private static CArchive* Archive(FileStream stream, int mode)
+		/// <summary>An archive (mode 1 loading, 0 storing) on the file the stream has open.</summary>
+		internal static CArchive* Archive(FileStream stream, int mode)
 		{
 			var ar = (CArchive*)Module1.@new((uint)sizeof(CArchive));
 			ar->m_nMode = mode;

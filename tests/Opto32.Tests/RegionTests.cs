@@ -6,15 +6,6 @@ namespace Opto32.Tests
 {
 	public unsafe class RegionTests
 	{
-		private static CArchive* Archive(FileStream stream)
-		{
-			var ar = (CArchive*)Module1.@new((uint)sizeof(CArchive));
-			ar->m_pFile = (CFile*)Module1.@new(16u);
-			*(int*)((byte*)ar->m_pFile + 4) = CFileStreams.Streams.Count;
-			CFileStreams.Streams.Add(stream);
-			return ar;
-		}
-
 		[Fact]
 		public void RectangleReadsBackEqualAndAShortFileThrowsEndOfFile()
 		{
@@ -24,19 +15,19 @@ namespace Opto32.Tests
 				var rect = new tagRECT { left = 10, top = -20, right = 110, bottom = 70 };
 				using (var stream = new FileStream(path, FileMode.Create))
 				{
-					Module1.WriteRect(Archive(stream), &rect);
+					Module1.WriteRect(DibTests.Archive(stream, 0), &rect);
 				}
 				var read = (tagRECT*)Module1.@new(16u);
 				using (var stream = new FileStream(path, FileMode.Open))
 				{
-					Module1.ReadRect(Archive(stream), read);
+					Module1.ReadRect(DibTests.Archive(stream, 1), read);
 				}
 				Assert.Equal(1, Module1.EqualRect(&rect, read));
 
 				File.WriteAllBytes(path, new byte[10]);
 				using (var stream = new FileStream(path, FileMode.Open))
 				{
-					var e = Assert.Throws<CArchiveException>(() => Module1.ReadRect(Archive(stream), read));
+					var e = Assert.Throws<CArchiveException>(() => Module1.ReadRect(DibTests.Archive(stream, 1), read));
 					Assert.Equal(CArchiveException.endOfFile, e.m_cause);
 				}
 			}
