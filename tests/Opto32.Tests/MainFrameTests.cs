@@ -19,7 +19,7 @@ namespace Opto32.Tests
 		{
 			// The view's socket thread listens on a port the system picks.
 			File.WriteAllText(m_settings.File, "[Remote]\r\nPort=0\r\n");
-			COpto32App* app = OwnSettings.StartApp();
+			OwnSettings.StartApp();
 		}
 
 		public void Dispose()

@@ -9,10 +9,6 @@ namespace Opto32.Tests
 	{
 		private readonly OwnSettings m_settings = new OwnSettings();
 
-		public ProfileTests()
-		{
-		}
-
 		public void Dispose()
 		{
 			m_settings.Dispose();
