@@ -282,7 +282,8 @@ internal static unsafe class Screen
 	/// the destination rectangle, at the context's viewport origin.</summary>
 	internal static void DrawDib(int hdc, int xDest, int yDest, int destWidth, int destHeight, int xSrc, int ySrc, int srcWidth, int srcHeight, void* bits, byte* info)
 	{
-		if (!s_paintDCs.TryGetValue(hdc, out var paint) || bits == null || *(short*)(info + 14) != 8) return;
+		Graphics g = GraphicsOf(hdc, out Point origin);
+		if (g == null || bits == null || *(short*)(info + 14) != 8) return;
 		int width = *(int*)(info + 4), height = Math.Abs(*(int*)(info + 8));
 		bool bottomUp = *(int*)(info + 8) > 0;
 		int stride = (width + 3) & ~3;
@@ -297,11 +298,9 @@ internal static unsafe class Screen
 				for (int x = 0; x < width; x++) target[x] = colors[source[x]] | 0xFF000000u;
 			}
 			bitmap.UnlockBits(data);
-			GdiHandles.Viewports.TryGetValue(hdc, out var viewport);
-			var g = paint.Graphics;
 			g.InterpolationMode = InterpolationMode.NearestNeighbor;
 			g.PixelOffsetMode = PixelOffsetMode.Half;
-			var dest = new Rectangle(paint.Origin.X + viewport.x + xDest, paint.Origin.Y + viewport.y + yDest, destWidth, destHeight);
+			var dest = new Rectangle(origin.X + xDest, origin.Y + yDest, destWidth, destHeight);
 			g.DrawImage(bitmap, dest, xSrc, bottomUp ? height - ySrc - srcHeight : ySrc, srcWidth, srcHeight, GraphicsUnit.Pixel);
 		}
 	}
