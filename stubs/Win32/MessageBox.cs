@@ -1,7 +1,6 @@
 // Stand-in for user32's message box and MFC's AfxMessageBox: nothing is shown and nothing
 // blocks; the text is recorded and the box's default button is the answer.
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 
 internal static class MessageBoxLog
 {
@@ -26,7 +25,7 @@ internal partial class Module1
 {
 	internal static unsafe int MessageBoxA(int hWnd, sbyte* lpText, sbyte* lpCaption, uint uType)
 	{
-		return MessageBoxLog.Answer(lpText == null ? "" : Marshal.PtrToStringAnsi((System.IntPtr)lpText), uType);
+		return MessageBoxLog.Answer(WindowTable.Ansi(lpText), uType);
 	}
 
 	internal static unsafe int MessageBoxA(HWND__* hWnd, sbyte* lpText, sbyte* lpCaption, uint uType) => MessageBoxA((int)hWnd, lpText, lpCaption, uType);
