@@ -82,7 +82,6 @@ internal static unsafe class WindowTable
 
 	internal static void Destroy(int h)
 	{
-		foreach (var c in Children(h)) Destroy(c.Handle);
 		lock (s_lock) s_windows.Remove(h);
 	}
 
