@@ -339,8 +339,7 @@ internal partial class Module1
 	{
 		for (; _First != _Last; _First++, _Dest++)
 		{
-			InitString(_Dest);
-			jbm(_Dest, _First);
+			CopyConstructRecord(_Dest, _First);
 		}
 		return _Dest;
 	}
