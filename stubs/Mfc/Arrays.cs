@@ -43,32 +43,20 @@ internal partial class Module1
 
 	internal static unsafe void SetWordArraySize(CWordArray* array, int nNewSize, int nGrowBy) => SetArraySize((byte*)array, nNewSize, nGrowBy, 2);
 
-	/// <summary>CStringArray::SetAtGrow: the array grows to hold nIndex, whose string becomes a
-	/// copy of newElement.</summary>
-	internal static unsafe void SetStringAtGrow(CStringArray* array, int nIndex, PackedHandle* newElement)
+	/// <summary>CArray::SetAtGrow: the array grows to hold nIndex; the element's address.</summary>
+	private static unsafe byte* ElementAtGrow(byte* array, int nIndex, int elementSize)
 	{
-		if (nIndex >= *(int*)((byte*)array + 8))
+		if (nIndex >= *(int*)(array + 8))
 		{
-			SetStringArraySize(array, nIndex + 1, -1);
+			SetArraySize(array, nIndex + 1, -1, elementSize);
 		}
-		AssignText((PackedHandle*)(*(int*)((byte*)array + 4) + nIndex * 4), newElement);
+		return (byte*)*(int*)(array + 4) + nIndex * elementSize;
 	}
 
-	internal static unsafe void SetStringAtGrow(CStringArray* array, int nIndex, sbyte* newElement)
-	{
-		if (nIndex >= *(int*)((byte*)array + 8))
-		{
-			SetStringArraySize(array, nIndex + 1, -1);
-		}
-		jdf((PackedHandle*)(*(int*)((byte*)array + 4) + nIndex * 4), newElement);
-	}
+	/// <summary>CStringArray::SetAtGrow: the string at nIndex becomes a copy of newElement.</summary>
+	internal static unsafe void SetStringAtGrow(CStringArray* array, int nIndex, PackedHandle* newElement) => AssignText((PackedHandle*)ElementAtGrow((byte*)array, nIndex, 4), newElement);
 
-	internal static unsafe void SetWordAtGrow(CWordArray* array, int nIndex, ushort newElement)
-	{
-		if (nIndex >= *(int*)((byte*)array + 8))
-		{
-			SetWordArraySize(array, nIndex + 1, -1);
-		}
-		*(ushort*)(*(int*)((byte*)array + 4) + nIndex * 2) = newElement;
-	}
+	internal static unsafe void SetStringAtGrow(CStringArray* array, int nIndex, sbyte* newElement) => jdf((PackedHandle*)ElementAtGrow((byte*)array, nIndex, 4), newElement);
+
+	internal static unsafe void SetWordAtGrow(CWordArray* array, int nIndex, ushort newElement) => *(ushort*)ElementAtGrow((byte*)array, nIndex, 2) = newElement;
 }
