@@ -417,11 +417,7 @@ internal partial class Module1
 	/// fails); otherwise the last control is limited to nChars (EM_LIMITTEXT).</summary>
 	internal static unsafe void DDV_MaxChars(CDataExchange* pDX, PackedHandle* value, int nChars)
 	{
-		if (pDX->m_bSaveAndValidate != 0 && CStringData.Length(value) > nChars)
-		{
-			MessageBoxLog.Answer("Please enter no more than " + nChars + " characters.", 0x30u);
-			throw new DataExchangeFailure();
-		}
+		if (pDX->m_bSaveAndValidate != 0 && CStringData.Length(value) > nChars) RefuseText("Please enter no more than " + nChars + " characters.");
 		SendMessageA(pDX->m_hWndLastControl, 0x00C5u, (uint)nChars, 0);
 	}
 
