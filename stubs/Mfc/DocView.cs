@@ -66,31 +66,15 @@ internal static unsafe class DocTemplates
 	/// area, and a view of viewClass on the document in the frame.</summary>
 	internal static CView* OpenNew(CRuntimeClass* docClass, CRuntimeClass* frameClass, CRuntimeClass* viewClass, int parent)
 	{
-		var document = NewDocument(docClass);
-		if (document == null) return null;
+		var document = (CDocument*)RuntimeClasses.CreateObject(docClass);
+		SetDefaultTitle(document);
+		var cls = WndClass.Of(document);
+		if ((cls?.OnNewDocument != null ? cls.OnNewDocument(document) : Module1.jgo(document)) == 0) return null;
 		var frame = (CWnd*)RuntimeClasses.CreateObject(frameClass);
 		int h = WndMap.CreateWindow(frame, parent, "MDIChild", "", 0x50000000u);
 		if (h == 0) return null;
 		Module1.FillParent(h);
 		return CreateView(viewClass, document, h);
-	}
-
-	/// <summary>CDocTemplate::OpenDocumentFile(NULL): a new document of docClass, its default
-	/// title, its OnNewDocument, then a view of viewClass on it in a child window of parent.</summary>
-	internal static CView* OpenNew(CRuntimeClass* docClass, CRuntimeClass* viewClass, int parent)
-	{
-		var document = NewDocument(docClass);
-		return document == null ? null : CreateView(viewClass, document, parent);
-	}
-
-	/// <summary>A new document of docClass, its default title, its OnNewDocument (its class's, else
-	/// CDocument's); null when that fails.</summary>
-	private static CDocument* NewDocument(CRuntimeClass* docClass)
-	{
-		var document = (CDocument*)RuntimeClasses.CreateObject(docClass);
-		SetDefaultTitle(document);
-		var cls = WndClass.Of(document);
-		return (cls?.OnNewDocument != null ? cls.OnNewDocument(document) : Module1.jgo(document)) == 0 ? null : document;
 	}
 
 	/// <summary>CDocTemplate::SetDefaultTitle: the template holds no document name (its resource

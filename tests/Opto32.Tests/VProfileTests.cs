@@ -6,14 +6,15 @@ namespace Opto32.Tests
 	public unsafe class VProfileTests
 	{
 		/// <summary>A vertical profile window as a document template opens it, its document
-		/// spanning first..last and the view showing all of it.</summary>
+		/// spanning first..last and the view showing all of it in a window 100 pixels wide.</summary>
 		private static CVProfile32View* Open(int first, int last)
 		{
-			var view = (CVProfile32View*)DocTemplates.OpenNew(Module1.iut(), Module1.GetVProfileViewClass(), 0);
+			var view = (CVProfile32View*)DocTemplates.OpenNew(Module1.iut(), Module1.GetMdiChildWndClass(), Module1.GetVProfileViewClass(), 0);
 			var document = (byte*)((CView*)view)->m_pDocument;
 			*(int*)(document + 96) = first;
 			*(int*)(document + 104) = last;
 			Module1.InitializeViewRange(view);
+			WindowTable.Get((int)((CView*)view)->m_hWnd).Rect = new tagRECT { right = 100, bottom = 100 };
 			return view;
 		}
 
