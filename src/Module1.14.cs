@@ -289,7 +289,7 @@ internal unsafe partial class Module1
         {
             leftLevel = pArray[i] + leftLevel;
         }
-        leftLevel /= (double)(maxIndex + 1);
+        leftLevel /= (double)(maxIndex - first + 1);
 
         int found = 0;
         int leftIndex = first;
@@ -320,16 +320,16 @@ internal unsafe partial class Module1
         {
             leftBaseline = pArray[cursor] + leftBaseline;
         }
-        leftBaseline /= (double)(leftIndex + 1);
+        leftBaseline /= (double)(leftIndex - first + 1);
         while (leftLevel - leftBaseline > 0.0)
         {
             leftLevel = leftBaseline;
             leftBaseline = 0.0;
-            for (cursor = 0; cursor <= leftIndex; cursor++)
+            for (cursor = first; cursor <= leftIndex; cursor++)
             {
                 leftBaseline = pArray[cursor] + leftBaseline;
             }
-            leftBaseline /= (double)(leftIndex + 1);
+            leftBaseline /= (double)(leftIndex - first + 1);
             if (leftBaseline < leftLevel)
             {
                 found = 0;
@@ -362,7 +362,7 @@ internal unsafe partial class Module1
         {
             rightLevel = pArray[i] + rightLevel;
         }
-        rightLevel /= (uint)((int)length - maxIndex);
+        rightLevel /= (uint)(last - maxIndex + 1);
 
         int foundRight = 0;
         int rightIndex = last;
@@ -390,7 +390,7 @@ internal unsafe partial class Module1
         {
             rightBaseline = pArray[cursor] + rightBaseline;
         }
-        rightBaseline /= (uint)((int)length - rightIndex);
+        rightBaseline /= (uint)(last - rightIndex + 1);
         while (rightLevel - rightBaseline > 0.0)
         {
             rightLevel = rightBaseline;
@@ -399,10 +399,11 @@ internal unsafe partial class Module1
             {
                 rightBaseline = pArray[cursor] + rightBaseline;
             }
-            rightBaseline /= (uint)((int)length - rightIndex);
-            if (leftBaseline < leftLevel)
+            rightBaseline /= (uint)(last - rightIndex + 1);
+            if (rightBaseline < rightLevel)
             {
                 foundRight = 0;
+                cursor = rightIndex - 1;
                 int lastIndex = (int)(length - 1u);
                 if (cursor <= lastIndex)
                 {

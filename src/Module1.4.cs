@@ -890,7 +890,7 @@ internal partial class Module1
 		{
 			previousLeft = pArray[i] + previousLeft;
 		}
-		previousLeft = previousLeft / (peak + 1);
+		previousLeft = previousLeft / (peak - first + 1);
 		bool found = false;
 		int left = first;
 		int index = peak;
@@ -918,18 +918,18 @@ internal partial class Module1
 			averageLeft = pArray[index] + averageLeft;
 			index++;
 		}
-		averageLeft = averageLeft / (left + 1);
+		averageLeft = averageLeft / (left - first + 1);
 		while (previousLeft - averageLeft > 0.0)
 		{
 			previousLeft = averageLeft;
 			averageLeft = 0.0;
-			index = 0;
+			index = first;
 			while (index <= left)
 			{
 				averageLeft = pArray[index] + averageLeft;
 				index++;
 			}
-			averageLeft = averageLeft / (left + 1);
+			averageLeft = averageLeft / (left - first + 1);
 			if (averageLeft < previousLeft)
 			{
 				found = false;
@@ -961,7 +961,7 @@ internal partial class Module1
 		{
 			previousRight = pArray[i] + previousRight;
 		}
-		previousRight = previousRight / (uint)((int)length - peak);
+		previousRight = previousRight / (uint)(last - peak + 1);
 		found = false;
 		int right = last;
 		index = peak;
@@ -989,7 +989,7 @@ internal partial class Module1
 			averageRight = pArray[index] + averageRight;
 			index++;
 		}
-		averageRight = averageRight / (uint)((int)length - right);
+		averageRight = averageRight / (uint)(last - right + 1);
 		while (previousRight - averageRight > 0.0)
 		{
 			previousRight = averageRight;
@@ -1000,10 +1000,11 @@ internal partial class Module1
 				averageRight = pArray[index] + averageRight;
 				index++;
 			}
-			averageRight = averageRight / (uint)((int)length - right);
-			if (averageLeft < previousLeft)
+			averageRight = averageRight / (uint)(last - right + 1);
+			if (averageRight < previousRight)
 			{
 				found = false;
+				index = right - 1;
 				uint end = length - 1u;
 				if (index <= (int)end)
 				{

@@ -181,10 +181,11 @@ internal partial class Module1
                 rightBaseMean = (double)pArray[b] + rightBaseMean;
             }
             rightBaseMean /= (uint)((int)length - rightIndex);
-            if (leftBaseMean < leftMean)
+            if (rightBaseMean < rightMean)
             {
                 found = 0;
-                // b equals last + 1 after the summing loop, so this inner search does not run.
+                // The search restarts one before the current edge, mirroring the left side.
+                b = rightIndex - 1;
                 if (b <= last)
                 {
                     while (found == 0)
@@ -1014,9 +1015,10 @@ internal partial class Module1
                 rightBaseMean = pArray[b] + rightBaseMean;
             }
             rightBaseMean /= (uint)((int)length - rightIndex);
-            if (leftBaseMean < leftMean)
+            if (rightBaseMean < rightMean)
             {
                 found = 0;
+                b = rightIndex - 1;
                 if (b <= last)
                 {
                     while (found == 0)

@@ -51,6 +51,13 @@ namespace Opto32.Tests
 			Assert.Equal(3940.0 / 385, centroid, 12);
 			Assert.Equal(8.5, Module1.ComputeMedianPosition(view, profile, 21, left, centroid));
 			Assert.Equal(11.75, Module1.ComputeMedianPosition(view, profile, 21, right, centroid));
+
+			// Markers 6..14: the means are taken over the range alone, (10+10+40+70+100)/5 = 46 on
+			// the left and (100+85+55+25+10)/5 = 55 on the right, so the feet are 8 and 13.
+			*(short*)((byte*)view + 124) = 6;
+			*(short*)((byte*)view + 126) = 14;
+			Module1.ComputePeakPositions(view, profile, 21, &left, &right, &peak);
+			Assert.Equal((8.0, 13.0, 10.0), (left, right, peak));
 		}
 
 		[Fact]

@@ -48,6 +48,13 @@ namespace Opto32.Tests
 				*(short*)((byte*)view + 146) = 119;
 				Module1.FindPeakBounds(view, p, 41, &left, &right, &peak);
 				Assert.Equal(19.0, peak);
+
+				// Selection 110..130 is indices 10..30: the means over it alone, 537 / 11 on each side,
+				// put the bounds at 15 and 25.
+				*(short*)((byte*)view + 144) = 110;
+				*(short*)((byte*)view + 146) = 130;
+				Module1.FindPeakBounds(view, p, 41, &left, &right, &peak);
+				Assert.Equal((15.0, 25.0, 20.0), (left, right, peak));
 			}
 		}
 
