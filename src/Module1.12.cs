@@ -614,11 +614,11 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Only assigns when the pointer is already null, so an existing camera is kept.
+	/// Forgets the shared camera, so the next GetCamera creates a new one.
 	/// </summary>
 	internal unsafe static void ResetCamera()
 	{
-		if (s_pGlobalStreakCamera == null)
+		if (s_pGlobalStreakCamera != null)
 		{
 			s_pGlobalStreakCamera = null;
 		}

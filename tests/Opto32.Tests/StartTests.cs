@@ -41,6 +41,11 @@ namespace Opto32.Tests
 			Assert.True(Module1.IsSweepUnitPresent(camera, 2, &exist) && exist);
 			Assert.False(Module1.IsSweepUnitPresent(camera, 3, &exist));
 			Assert.False(Module1.IsSweepUnitPresent(camera, 0, &exist));
+
+			// A reset forgets the shared camera; it is put back for the other tests.
+			Module1.ResetCamera();
+			Assert.False(Module1.HasCamera());
+			Module1.s_pGlobalStreakCamera = camera;
 		}
 
 		private static void Type(FormRequestPixelSize form, string name, string text)
