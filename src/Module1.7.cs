@@ -1131,8 +1131,8 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Writes ptr1 + ptr2, or ptr1 + constant, clamped to plus or minus 2147483000. The sum itself
-    /// is computed in int, so it can wrap before the clamp is checked.
+    /// Writes ptr1 + ptr2, or ptr1 + constant, clamped to plus or minus 2147483000. The sum is
+    /// computed in long, so it cannot wrap before the clamp is checked.
     /// </summary>
     internal static unsafe void AddSaturated32(CMemPict32* pict, int* ptr1, int* ptr2, double constant)
     {
@@ -1146,7 +1146,7 @@ internal partial class Module1
                 var i = count;
                 do
                 {
-                    var sum = offset + *ptr1;
+                    var sum = (long)offset + *ptr1;
                     if (2147483000 < sum)
                     {
                         sum = 2147483000;
@@ -1155,7 +1155,7 @@ internal partial class Module1
                     {
                         sum = -2147483000;
                     }
-                    *dst = sum;
+                    *dst = (int)sum;
                     dst++;
                     ptr1++;
                     i -= 1U;
@@ -1168,7 +1168,7 @@ internal partial class Module1
             var i = count;
             do
             {
-                var sum = *ptr2 + *ptr1;
+                var sum = (long)*ptr2 + *ptr1;
                 if (2147483000 < sum)
                 {
                     sum = 2147483000;
@@ -1177,7 +1177,7 @@ internal partial class Module1
                 {
                     sum = -2147483000;
                 }
-                *dst = sum;
+                *dst = (int)sum;
                 dst++;
                 ptr1++;
                 ptr2++;
@@ -1202,7 +1202,7 @@ internal partial class Module1
                 var i = count;
                 do
                 {
-                    var difference = *ptr1 - offset;
+                    var difference = (long)*ptr1 - offset;
                     if (2147483000 < difference)
                     {
                         difference = 2147483000;
@@ -1211,7 +1211,7 @@ internal partial class Module1
                     {
                         difference = -2147483000;
                     }
-                    *dst = difference;
+                    *dst = (int)difference;
                     dst++;
                     ptr1++;
                     i -= 1U;
@@ -1224,7 +1224,7 @@ internal partial class Module1
             var i = count;
             do
             {
-                var difference = *ptr1 - *ptr2;
+                var difference = (long)*ptr1 - *ptr2;
                 if (2147483000 < difference)
                 {
                     difference = 2147483000;
@@ -1233,7 +1233,7 @@ internal partial class Module1
                 {
                     difference = -2147483000;
                 }
-                *dst = difference;
+                *dst = (int)difference;
                 dst++;
                 ptr1++;
                 ptr2++;

@@ -89,6 +89,8 @@ namespace Opto32.Tests
 		[InlineData("add", new[] { 10, 2147483640, -2147482999 }, null, -5.5, new[] { 5, 2147483000, -2147483000 })]
 		[InlineData("sub", new[] { 5, 2147483000, -2147483000 }, new[] { 7, -600, 600 }, 0.0, new[] { -2, 2147483000, -2147483000 })]
 		[InlineData("sub", new[] { 5, 2147482999, -2147482999 }, null, -5.5, new[] { 10, 2147483000, -2147482994 })]
+		[InlineData("add", new[] { 2000000000, -2000000000, 0 }, new[] { 2000000000, -2000000000, 0 }, 0.0, new[] { 2147483000, -2147483000, 0 })]
+		[InlineData("sub", new[] { 2000000000, -2000000000, 0 }, new[] { -2000000000, 2000000000, 0 }, 0.0, new[] { 2147483000, -2147483000, 0 })]
 		public void Arithmetic32SaturatesAtBothEnds(string op, int[] a, int[] b, double k, int[] expected)
 		{
 			CMemPict32 pict = default;
