@@ -468,7 +468,7 @@ internal partial class Module1
 
 	/// <summary>
 	/// An empty vector with a null start reports 0. Otherwise the count is the byte span between
-	/// +12 and +20 divided by the 28-byte record size. For example, 84 bytes gives 3.
+	/// +12 and +16 divided by the 28-byte record size. For example, 84 bytes gives 3.
 	/// </summary>
 	internal static unsafe uint GetElementCount(std.ElementVector* vector)
 	{
@@ -477,7 +477,7 @@ internal partial class Module1
 		{
 			return 0u;
 		}
-		return (uint)((*(int*)((byte*)vector + 20) - first) / 28);
+		return (uint)((*(int*)((byte*)vector + 16) - first) / 28);
 	}
 
 	/// <summary>
@@ -1001,7 +1001,7 @@ internal partial class Module1
 
 	internal static unsafe uint GetToolBarButtonState(CToolBarCtrl* toolBar, uint nID)
 	{
-		return (uint)SendMessageA(*(int*)((byte*)toolBar + 32), 1049u, nID, 0);
+		return (uint)SendMessageA(*(int*)((byte*)toolBar + 32), 1042u, nID, 0);
 	}
 
 	internal static unsafe int LoadToolBarBitmap(CToolBar* toolBar, uint nIDResource)
@@ -1040,7 +1040,7 @@ internal partial class Module1
 
 	internal static unsafe int GetListBoxCount(CListBox* listBox)
 	{
-		return SendMessageA(*(int*)((byte*)listBox + 32), 392u, 0u, 0);
+		return SendMessageA(*(int*)((byte*)listBox + 32), 395u, 0u, 0);
 	}
 
 	/// <summary>
