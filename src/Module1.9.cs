@@ -596,14 +596,19 @@ internal partial class Module1
     }
     /// <summary>
     /// Puts the document's DIB on the clipboard as CF_DIB (format 8). Nothing is copied when the
-    /// DIB handle cannot be created. Once SetClipboardData succeeds, the system owns the handle.
+    /// DIB handle cannot be created, or when the clipboard cannot be opened (the handle is then
+    /// freed). Once SetClipboardData succeeds, the system owns the handle.
     /// </summary>
     internal static unsafe void CopyImageToClipboard(COpto32View* view)
     {
         void* dibHandle = CreateDibHandle((CDib*)((byte*)*(COpto32Doc**)((byte*)view + 84) + 3784));
         if (dibHandle != null)
         {
-            OpenClipboard(*(int*)((byte*)view + 32));
+            if (OpenClipboard(*(int*)((byte*)view + 32)) == 0)
+            {
+                GlobalFree(dibHandle);
+                return;
+            }
             EmptyClipboard();
             SetClipboardData(8u, dibHandle);
             CloseClipboard();

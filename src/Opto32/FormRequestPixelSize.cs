@@ -119,6 +119,7 @@ namespace Opto32
 			this.m_tbPixelSizeVertical.Text = "0.0";
 			this.m_tbPixelSizeVertical.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
 			this.m_tbPixelSizeVertical.KeyUp += new System.Windows.Forms.KeyEventHandler(this.m_tbPixelSizeVertical_KeyUp);
+			this.m_tbPixelSizeVertical.TextChanged += (sender, e) => this.m_tbPixelSizeVertical_KeyUp(sender, null);
 			this.m_tbPixelSizeVertical.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.m_tbPixelSizeVertical_KeyPress);
 			// 
 			// m_tbPixelSizeHorizontal
@@ -131,6 +132,7 @@ namespace Opto32
 			this.m_tbPixelSizeHorizontal.Text = "0.0";
 			this.m_tbPixelSizeHorizontal.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
 			this.m_tbPixelSizeHorizontal.KeyUp += new System.Windows.Forms.KeyEventHandler(this.m_tbPixelSizeHorizontal_KeyUp);
+			this.m_tbPixelSizeHorizontal.TextChanged += (sender, e) => this.m_tbPixelSizeHorizontal_KeyUp(sender, null);
 			this.m_tbPixelSizeHorizontal.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.m_tbPixelSizeHorizontal_KeyPress);
 			// 
 			// m_lbCCDAxisVerticalUnit
@@ -300,7 +302,8 @@ namespace Opto32
 
 		/// <summary>
 		/// This check runs on KeyUp because during KeyPress the Text property does not yet include
-		/// the new character.
+		/// the new character, and on TextChanged for edits made without a key (the context menu's
+		/// cut, delete and paste).
 		/// </summary>
 		private void m_tbPixelSizeHorizontal_KeyUp(object sender, KeyEventArgs e)
 		{
