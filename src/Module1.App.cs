@@ -1,4 +1,4 @@
-// The app's parts that src/Module1.8.cs calls but does not hold: the streak camera's and the
+// The app's parts that src/Module1.AppDocument.cs calls but does not hold: the streak camera's and the
 // readout camera's switch-on steps, the wait after a trigger is set, a sweep unit's timing
 // controller taken up, the readout camera's destructor; and the about box's class and map.
 using Hardware.TimingController;

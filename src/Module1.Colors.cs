@@ -1,5 +1,5 @@
 // The colour dialog's range, labels, palette and preview, and the colour label's class, blinking
-// and colours (src/Module1.2.cs holds the rest of both).
+// and colours (src/Module1.CalibrationDlg.cs holds the rest of both).
 internal partial class Module1
 {
 	internal static readonly unsafe WndClass ColorStaticClass = new WndClass("CColorStaticST")

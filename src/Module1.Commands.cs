@@ -1,4 +1,4 @@
-// The image view's key commands that src/Module1.9.cs dispatches (DispatchKeyCommand, OnArrowKey)
+// The image view's key commands that src/Module1.ImageView.cs dispatches (DispatchKeyCommand, OnArrowKey)
 // but does not hold. The sources say no more of them than their names, keys and enabling rules;
 // each runs the part of the program that its name names.
 using System;

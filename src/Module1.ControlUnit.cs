@@ -1,4 +1,4 @@
-// The streak camera's control-unit panel (src/Module1.3.cs): its template, message map, start of
+// The streak camera's control-unit panel (src/Module1.Curve.cs): its template, message map, start of
 // the status poll, and the helpers its functions call.
 internal partial class Module1
 {

@@ -1,4 +1,4 @@
-// The correction and comment dialogs of src/Module1.3.cs: their templates and message maps.
+// The correction and comment dialogs of src/Module1.Curve.cs: their templates and message maps.
 internal partial class Module1
 {
 	internal static readonly unsafe WndClass CorrectionClass = new WndClass("CCorrection")

@@ -225,7 +225,7 @@ internal partial class Module1
 	}
 
 	/// <summary>The parameters panel (+184) closes without its change, as its own cancel
-	/// (ResetAndClose, src/Module1.10.cs) closes it.</summary>
+	/// (ResetAndClose, src/Module1.GeometricCorrection.cs) closes it.</summary>
 	internal static unsafe void AbortResourcesChangement(CSpectrometerSetup* setup)
 	{
 		*(byte*)((byte*)setup + 172) = 0;

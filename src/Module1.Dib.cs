@@ -1,6 +1,6 @@
-// CDib's runtime class and constructor (src/Module1.3.cs holds its creation, class init and
+// CDib's runtime class and constructor (src/Module1.Curve.cs holds its creation, class init and
 // reading through CArchive), and the display filters the image document applies to its DIB
-// (src/Module1.8.cs): each sets the DIB's 256 grey levels. The image view (src/Module1.9.cs) renders
+// (src/Module1.AppDocument.cs): each sets the DIB's 256 grey levels. The image view (src/Module1.ImageView.cs) renders
 // the document's picture into the DIB's 8-bit rows (+8 width, +12 height, +16 the rows, bottom-up,
 // each a multiple of 4 bytes) and copies it to the clipboard.
 internal partial class Module1

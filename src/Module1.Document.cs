@@ -1,5 +1,5 @@
-// The image document's parts that src/Module1.8.cs calls but does not hold: its class (runtime
-// class, constructor, message map; its title and its frame's close are src/Module1.8.cs's
+// The image document's parts that src/Module1.AppDocument.cs calls but does not hold: its class (runtime
+// class, constructor, message map; its title and its frame's close are src/Module1.AppDocument.cs's
 // SetDocumentTitle and CloseGrabberAndDocument), what it does when its frame closes and when its
 // acquisition has stopped, its regions, and the ROI assignment.
 internal partial class Module1

@@ -1,5 +1,5 @@
 // The image windows' frame (CChildFrame) as the framework sees it: its class, message map and
-// runtime class (src/Module1.2.cs holds its handlers).
+// runtime class (src/Module1.CalibrationDlg.cs holds its handlers).
 internal partial class Module1
 {
 	internal static readonly unsafe WndClass ChildFrameClass = new WndClass("CChildFrame")

@@ -1,4 +1,4 @@
-// The Gaussian fit's missing core (src/Module1.4.cs): lmfit's lm_lmdif, which
+// The Gaussian fit's missing core (src/Module1.HProfileDoc.cs): lmfit's lm_lmdif, which
 // RunLevenbergMarquardt calls as fub, handed to MathNet.Numerics' Levenberg–Marquardt minimiser;
 // the status it leaves in the global err; and the infinity test of the residual norm.
 using System;

@@ -1,6 +1,6 @@
 // The main frame (CMainFrame) and the info, jitter, linear-calibration and filter dialogs of
-// src/Module1.6.cs as the framework sees them: their classes, templates and message maps, the
-// main frame's constructor and runtime class; and the exit handler src/Module1.6.cs registers.
+// src/Module1.MainFrameDialogs.cs as the framework sees them: their classes, templates and message maps, the
+// main frame's constructor and runtime class; and the exit handler src/Module1.MainFrameDialogs.cs registers.
 internal partial class Module1
 {
 	internal static readonly unsafe WndClass MainFrameClass = new WndClass("CMainFrame")

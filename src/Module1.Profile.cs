@@ -1,4 +1,4 @@
-// The horizontal profile window's parts that src/Module1.4.cs and Module1.5.cs call but do not
+// The horizontal profile window's parts that src/Module1.HProfileDoc.cs and Module1.HProfileView.cs call but do not
 // hold: its document and view classes (runtime classes, constructors, message maps), the position
 // under the mouse, the mouse selection, the rescale after a linear/log switch and the 'D' key;
 // and the gamma dialog's message map.

@@ -1,7 +1,7 @@
-// The profile windows' middle that src/Module1.4.cs, Module1.5.cs and Module1.14.cs leave out: the
+// The profile windows' middle that src/Module1.HProfileDoc.cs, Module1.HProfileView.cs and Module1.VProfileView.cs leave out: the
 // profile a profile document takes from its image document's picture, the analysis that the
 // views run on it (peak and feet, centroid, half-maximum crossings, the Gaussian fit), and the
-// views' OnDraw through CCurve's mapping (src/Module1.3.cs).
+// views' OnDraw through CCurve's mapping (src/Module1.Curve.cs).
 // Both profile documents keep the picture's rectangle at +92/+96/+100/+104 (left, top, right,
 // bottom: the horizontal profile runs over +92..+100, the vertical one over +96..+104), the
 // profile (int per position, on the native heap) at +128, the results at +5440 (peak, left and

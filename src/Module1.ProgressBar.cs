@@ -1,4 +1,4 @@
-// The progress bar in the status bar (CProgressBar of src/Module1.11.cs, a CProgressCtrl): its
+// The progress bar in the status bar (CProgressBar of src/Module1.ProgressBarAndSensorSize.cs, a CProgressCtrl): its
 // runtime class, constructor, message map and placing beside its message.
 internal partial class Module1
 {

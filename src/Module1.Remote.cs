@@ -1,4 +1,4 @@
-// Remote control over a socket: the view's socket thread (SocketThreadProc, src/Module1.9.cs)
+// Remote control over a socket: the view's socket thread (SocketThreadProc, src/Module1.ImageView.cs)
 // serves one client at a time on the address and port of the configuration ([Remote] Address,
 // loopback by default, and Port); the text a client sends is the view's text input.
 using System.Globalization;

@@ -1,5 +1,5 @@
-// The setup-correction dialog of src/Module1.11.cs: its template, message maps and tab control
-// with the correction page (CCorrection, src/Module1.3.cs) and the jitter page (CJitterDlg); the
+// The setup-correction dialog of src/Module1.ProgressBarAndSensorSize.cs: its template, message maps and tab control
+// with the correction page (CCorrection, src/Module1.Curve.cs) and the jitter page (CJitterDlg); the
 // pages' settings kept in the program's configuration ([Correction] Limit, Value, LimitValue;
 // [Jitter] Image, Filter).
 using System.Text;
@@ -20,7 +20,7 @@ internal partial class Module1
 	};
 
 	/// <summary>The jitter page: its template, map (src/Module1.MainFrame.cs), data exchange and
-	/// initialisation (src/Module1.6.cs).</summary>
+	/// initialisation (src/Module1.MainFrameDialogs.cs).</summary>
 	internal static readonly unsafe WndClass JitterDlgClass = new WndClass("CJitterDlg")
 	{
 		Controls = Join(Controls("Static", 1015), Controls("Button", 1046, 1365, 1366)),

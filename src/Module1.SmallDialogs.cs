@@ -1,4 +1,4 @@
-// The password, photon-counting and sequence dialogs of src/Module1.11.cs: their templates and
+// The password, photon-counting and sequence dialogs of src/Module1.ProgressBarAndSensorSize.cs: their templates and
 // message maps, and the photon-counting dialog's update and mode.
 internal partial class Module1
 {

@@ -1,4 +1,4 @@
-// The tab button's message map and bitmaps (CSXButton of src/Module1.13.cs).
+// The tab button's message map and bitmaps (CSXButton of src/Module1.SweepUnitData.cs).
 internal partial class Module1
 {
 	private static unsafe AFX_MSGMAP* s_tabButtonMap;

@@ -1,4 +1,4 @@
-// The vertical profile window's parts that src/Module1.14.cs calls but does not hold: its
+// The vertical profile window's parts that src/Module1.VProfileView.cs calls but does not hold: its
 // document and view classes (runtime classes, constructors, message maps), the position under the
 // mouse, the mouse selection and the arrow keys; and the uniformity dialog's message map.
 internal partial class Module1

@@ -1,4 +1,4 @@
-// The image view's parts that src/Module1.9.cs calls but does not hold: its class (runtime class,
+// The image view's parts that src/Module1.ImageView.cs calls but does not hold: its class (runtime class,
 // constructor, message map) and the image window a document template opens with it; its zoom
 // applied to the scroll sizes, its display level, the frame grabber's frames taken into the
 // document's picture (a CMemPict at +12088, so its pixels are the int at +12108 that RefreshImage

@@ -105,7 +105,7 @@ namespace Hardware.Spectrometer
 	internal struct SpectrometerBase { }
 }
 
-/// <summary>A static text with its own colours and blinking (src/Module1.2.cs; src/Module1.3.cs sets
+/// <summary>A static text with its own colours and blinking (src/Module1.CalibrationDlg.cs; src/Module1.Curve.cs sets
 /// its blink timer and the parent it notifies). +84 blink timer id, +88 text colour, +92/+96 blink text
 /// colours, +100 background colour, +104/+108 blink background colours, +112/+116 text/background
 /// blinking, +120/+124 their blink phases, +128/+136/+144 the background brushes, +152 parent,
@@ -113,11 +113,11 @@ namespace Hardware.Spectrometer
 [StructLayout(LayoutKind.Sequential, Size = 160)]
 internal struct CColorStaticST { }
 
-/// <summary>The transit-time correction record (src/Module1.14.cs, src/Module1.13.cs).</summary>
+/// <summary>The transit-time correction record (src/Module1.VProfileView.cs, src/Module1.SweepUnitData.cs).</summary>
 [StructLayout(LayoutKind.Sequential, Size = 20)]
 internal struct TransitTimeCorrectionData { }
 
-// Calibration dialog, colour dialog, colour label and child frame (src/Module1.2.cs).
+// Calibration dialog, colour dialog, colour label and child frame (src/Module1.CalibrationDlg.cs).
 
 /// <summary>The colour dialog: sliders +116 (1467) and +200 (1466), the preview +284 (1067), the
 /// range start +368 and length +370, the preview's 256 grey levels +372 (RGBQUAD), the preview
@@ -129,7 +129,7 @@ internal struct CColorDlg { }
 [StructLayout(LayoutKind.Sequential, Size = 244)]
 internal struct CChildFrame { }
 
-// Control-unit panel, profile curve, correction and comment dialogs, DIB (src/Module1.3.cs).
+// Control-unit panel, profile curve, correction and comment dialogs, DIB (src/Module1.Curve.cs).
 
 /// <summary>The streak camera's control-unit panel: the camera status (Velsalor.tagOptoStatus) at
 /// +120, unit data at +202/+718/+1236, the poll thread's run flag at +1240, +1248 set while
@@ -166,7 +166,7 @@ internal struct CDib { }
 [StructLayout(LayoutKind.Sequential, Size = 12)]
 internal struct TIFF_TAG { }
 
-// The vertical profile window and the uniformity dialog (src/Module1.14.cs).
+// The vertical profile window and the uniformity dialog (src/Module1.VProfileView.cs).
 /// <summary>+84 the image document, +96/+104 the first and last position, +116 a flag, +124 the
 /// dirty flag, +5488.. the Gaussian fit (area, centre, sigma, baseline), +5644 the lock.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 5672)]
@@ -181,7 +181,7 @@ internal struct CVProfile32View { }
 [StructLayout(LayoutKind.Sequential, Size = 116)]
 internal struct CUniformityDlg { }
 
-// Timing controllers and the tab button (src/Module1.13.cs, src/Module1.TimingController.cs).
+// Timing controllers and the tab button (src/Module1.SweepUnitData.cs, src/Module1.TimingController.cs).
 namespace Hardware.TimingController
 {
 	/// <summary>What every timing controller begins with: +4 its sweep unit number, +32 its device
@@ -218,7 +218,7 @@ internal struct CTDCSerialPort { }
 internal struct CSXButton { }
 
 // Spectrometer, setup-correction, sequence, photon-counting and password dialogs, progress bar,
-// readout sensor and ROI (src/Module1.11.cs).
+// readout sensor and ROI (src/Module1.ProgressBarAndSensorSize.cs).
 namespace Hardware.Spectrometer
 {
 	/// <summary>A PI Acton spectrometer on RS-232: +4 connected, +8 its serial port, +160 busy,
@@ -282,7 +282,7 @@ internal struct _CPING { }
 [StructLayout(LayoutKind.Sequential, Size = 265736)]
 internal struct COpto32View { }
 
-/// <summary>The jitter dialog (src/Module1.6.cs): control 1015 at +116, the image option +268, the
+/// <summary>The jitter dialog (src/Module1.MainFrameDialogs.cs): control 1015 at +116, the image option +268, the
 /// filter options (a word: bit 0 radio 1365, bit 1 radio 1366) +272.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 276)]
 internal struct CJitterDlg { }
@@ -294,7 +294,7 @@ namespace Velsalor
 	internal struct ReadOutCamera { }
 }
 
-// Horizontal profile window, Gaussian fit, image information (src/Module1.4.cs, Module1.5.cs).
+// Horizontal profile window, Gaussian fit, image information (src/Module1.HProfileDoc.cs, Module1.HProfileView.cs).
 
 /// <summary>The profile document: +84 the image document, +88 live, +92/+100 first and last
 /// position, +116 a flag, +5488.. the Gaussian fit (area, centre, sigma, baseline), +5520.. the
@@ -343,7 +343,7 @@ namespace Velsalor.Imaging
 	internal struct sTIFF_IMAGE_FILE_DIRECTOR { }
 }
 
-// The application, the image document and the about box (src/Module1.8.cs).
+// The application, the image document and the about box (src/Module1.AppDocument.cs).
 
 /// <summary>The image document: a CDocument (+32 title), its DIB +3784, its lock +12064, its
 /// picture (CMemPict) +12088, the subtraction +12184 and accumulation +12188 settings, the readout
@@ -374,13 +374,13 @@ namespace d
 	internal struct im { }
 }
 
-// Geometric correction (src/Module1.10.cs).
+// Geometric correction (src/Module1.GeometricCorrection.cs).
 
 /// <summary>The slot of a GCHandle to a FormGeometricalCorrectionSetup (a 32-bit int).</summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct GcHandleSlot { }
 
-// The main frame, the info, linear-calibration and filter dialogs, Lines (src/Module1.6.cs).
+// The main frame, the info, linear-calibration and filter dialogs, Lines (src/Module1.MainFrameDialogs.cs).
 
 /// <summary>The main window (an MDI frame): its tool combo box +1488.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 1572)]

@@ -3,7 +3,7 @@ using System.Drawing;
 
 namespace Opto32
 {
-	/// <summary>The managed face of the image view (the native COpto32View of src/Module1.9.cs):
+	/// <summary>The managed face of the image view (the native COpto32View of src/Module1.ImageView.cs):
 	/// the distortion grid editor paints the view again through it and shows its grid over the
 	/// view's image, at the view's zoom (+263480 over +263484) and scroll position; while the grid
 	/// shows, a click in the view selects the grid point under it.</summary>

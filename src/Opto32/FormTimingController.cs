@@ -1,6 +1,6 @@
 namespace Opto32
 {
-	// The timing-controller and trigger-setup forms: the app keeps handles to them (src/Module1.8.cs),
+	// The timing-controller and trigger-setup forms: the app keeps handles to them (src/Module1.AppDocument.cs),
 	// and nothing in the program gives them any content or opens them.
 
 	public class FormTimingController : System.Windows.Forms.Form

@@ -1,6 +1,6 @@
 // The program's own streak-camera types, as opaque blocks of their 32-bit size; the code reads
-// them at fixed byte offsets (src/Module1.12.cs, Module1.13.cs, Module1.3.cs).
-// Module1.13.cs names the camera bare (`StreakCamera*`) as well as qualified.
+// them at fixed byte offsets (src/Module1.StreakCamera.cs, Module1.SweepUnitData.cs, Module1.Curve.cs).
+// Module1.SweepUnitData.cs names the camera bare (`StreakCamera*`) as well as qualified.
 global using StreakCamera = Velsalor.StreakCamera;
 using System.Runtime.InteropServices;
 

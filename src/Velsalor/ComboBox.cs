@@ -1,5 +1,5 @@
 // The program's wheel-safe combo box (Velsalor.Mfc.ComboBox, a CComboBox: +32 its window): its
-// PreTranslateMessage (FilterMouseWheel, src/Module1.10.cs) lets the wheel through only over it.
+// PreTranslateMessage (FilterMouseWheel, src/Module1.GeometricCorrection.cs) lets the wheel through only over it.
 using System.Runtime.InteropServices;
 
 namespace Velsalor.Mfc

@@ -124,7 +124,7 @@ internal partial class Module1
 	}
 
 	/// <summary>The base classes' part of the main frame's and its combo box's calls that
-	/// src/Module1.6.cs hands on (Default: the stand-in's window procedure leaves them as they are).</summary>
+	/// src/Module1.MainFrameDialogs.cs hands on (Default: the stand-in's window procedure leaves them as they are).</summary>
 	internal static unsafe void UpdateFrameBase(CMDIFrameWnd* self) => CallDefault((CWnd*)self);
 
 	internal static unsafe void InvokeBaseFrameAction(CFrameWnd* self) => CallDefault((CWnd*)self);

@@ -47,7 +47,7 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 28)]
 	internal struct RecordBuffer { }
 
-	// vector<SweepUnitData*> (src/Module1.13.cs): its allocator, aux container and holders, and
+	// vector<SweepUnitData*> (src/Module1.SweepUnitData.cs): its allocator, aux container and holders, and
 	// its iterators (+0 the aux container, +4 the element pointer).
 	internal struct _Scalar_ptr_iterator_tag { }
 
@@ -65,7 +65,7 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct _Container_base_aux { }
 
-	// vector<CString> (src/Module1.11.cs): the owners of its aux containers, and its pointer and
+	// vector<CString> (src/Module1.ProgressBarAndSensorSize.cs): the owners of its aux containers, and its pointer and
 	// size holders.
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct AuxContainerOwner { }
@@ -106,7 +106,7 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	internal struct ElementIterator { }
 
-	/// <summary>vector&lt;CString&gt;'s aux-container holders (src/Module1.8.cs).</summary>
+	/// <summary>vector&lt;CString&gt;'s aux-container holders (src/Module1.AppDocument.cs).</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct qn { }
 
@@ -119,14 +119,14 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	internal struct ByteIteratorBase { }
 
-	// vector<string>'s range and iterator-tag holders (src/Module1.6.cs).
+	// vector<string>'s range and iterator-tag holders (src/Module1.MainFrameDialogs.cs).
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct ElementRange { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct ElementIteratorTag { }
 
-	// vector<string> (ElementVector, src/Module1.4.cs): its allocator (+8) and aux-container holders.
+	// vector<string> (ElementVector, src/Module1.HProfileDoc.cs): its allocator (+8) and aux-container holders.
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct ElementHolder { }
 
@@ -136,7 +136,7 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct kc { }
 
-	/// <summary>vector&lt;sTIFF_IMAGE_FILE_DIRECTOR&gt; (src/Module1.5.cs): +8 the allocator,
+	/// <summary>vector&lt;sTIFF_IMAGE_FILE_DIRECTOR&gt; (src/Module1.HProfileView.cs): +8 the allocator,
 	/// +12/+16/+20 the pointers.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
 	internal struct AllocatorTraits { }
@@ -163,7 +163,7 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct AllocatorStateHolder { }
 
-	// vector<int> (the image document's regions, src/Module1.8.cs): +0 its aux container, +8 the
+	// vector<int> (the image document's regions, src/Module1.AppDocument.cs): +0 its aux container, +8 the
 	// allocator, +12/+16/+20 begin/end/end of storage; its iterators (+0 the container, +4 the
 	// pointer) and holders.
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
@@ -190,7 +190,7 @@ namespace std
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
 	internal struct rt { }
 
-	// vector<unsigned int> (src/Module1.10.cs): +0 its aux container, +8 the allocator (ta),
+	// vector<unsigned int> (src/Module1.GeometricCorrection.cs): +0 its aux container, +8 the allocator (ta),
 	// +12/+16/+20 begin/end/end of storage; its iterators (sx, tf: +0 the container, +4 the
 	// pointer) and holders.
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
@@ -332,7 +332,7 @@ internal partial class Module1
 		return CopyRange(_First, _Last, _Dest);
 	}
 
-	/// <summary>vector&lt;string&gt;::_Buy (Module1.4.cs holds it as ReserveCapacity).</summary>
+	/// <summary>vector&lt;string&gt;::_Buy (Module1.HProfileDoc.cs holds it as ReserveCapacity).</summary>
 	internal static unsafe bool ReserveRecords(ElementVector* vector, uint _Capacity) => ReserveCapacity(vector, _Capacity);
 
 	internal static unsafe RecordBuffer* UninitCopyRecords(ElementVector* vector, RecordBuffer* _First, RecordBuffer* _Last, RecordBuffer* _Dest)
@@ -344,7 +344,7 @@ internal partial class Module1
 		return _Dest;
 	}
 
-	/// <summary>vector&lt;string&gt;::_Tidy (Module1.4.cs holds it as ReleaseStorage).</summary>
+	/// <summary>vector&lt;string&gt;::_Tidy (Module1.HProfileDoc.cs holds it as ReleaseStorage).</summary>
 	internal static unsafe void TidyRecords(ElementVector* vector) => ReleaseStorage(vector);
 
 	/// <summary>basic_string(): empty, in the inline buffer.</summary>
