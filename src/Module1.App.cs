@@ -14,12 +14,10 @@ internal partial class Module1
 
 	private static unsafe AFX_MSGMAP* s_aboutMap;
 
-	internal static unsafe AFX_MSGMAP* gwy() => s_aboutMap != null ? s_aboutMap : (s_aboutMap = MessageMaps.Build());
-
-	internal static unsafe void gwa(COpto32App* app, bool readDirect, bool open) => SetOpenState(app, readDirect, open);
+	internal static unsafe AFX_MSGMAP* GetAboutThisMessageMap() => s_aboutMap != null ? s_aboutMap : (s_aboutMap = MessageMaps.Build());
 
 	/// <summary>The streak camera's shutter opened or closed, when the camera has one (readDirect
-	/// as the camera's own queries take it); the switch-on closes it (gwa).</summary>
+	/// as the camera's own queries take it); the switch-on (ActivateCameras) closes it.</summary>
 	internal static unsafe void SetOpenState(COpto32App* app, bool readDirect, bool open)
 	{
 		StreakCamera* camera = GetStreakCamera(app);
@@ -30,18 +28,18 @@ internal partial class Module1
 	}
 
 	/// <summary>The trigger setup's photocathode and MCP gating applied to the streak camera.</summary>
-	internal static unsafe void gwc(COpto32App* app)
+	internal static unsafe void ApplyGatings(COpto32App* app)
 	{
 		ApplyPcGating(app);
 		ApplyMcpGating(app);
 	}
 
 	/// <summary>The readout camera starts on its whole sensor.</summary>
-	internal static unsafe void gwe(COpto32App* app) => InitializeSensorSize(GetReadOutCamera(app));
+	internal static unsafe void StartReadOutCamera(COpto32App* app) => InitializeSensorSize(GetReadOutCamera(app));
 
 	/// <summary>The camera is given the time to take a setting, then its status is read into the
 	/// app (+1492) again.</summary>
-	internal static unsafe void gwj(COpto32App* app, uint milliseconds)
+	internal static unsafe void WaitForCameraStatus(COpto32App* app, uint milliseconds)
 	{
 		Sleep(milliseconds);
 		GetStatus(GetStreakCamera(app), (Velsalor.tagOptoStatus*)((byte*)app + 1492));
@@ -49,7 +47,7 @@ internal partial class Module1
 
 	/// <summary>The sweep unit's timing controller taken up from the configuration; true when it
 	/// is there and ready.</summary>
-	internal static unsafe bool gwr(COpto32App* app, int unitNo)
+	internal static unsafe bool StartTimingController(COpto32App* app, int unitNo)
 	{
 		set_sweep_unit((int)app, unitNo);
 		TCBase* tc = GetTimingController(app, unitNo);
@@ -57,5 +55,5 @@ internal partial class Module1
 	}
 
 	/// <summary>ReadOutCamera's destructor: its sensor size's.</summary>
-	internal static unsafe void hvh(ReadOutCamera* camera) => ReleaseSensorSize((SensorSizeData*)camera);
+	internal static unsafe void DestroyReadOutCamera(ReadOutCamera* camera) => ReleaseSensorSize((SensorSizeData*)camera);
 }

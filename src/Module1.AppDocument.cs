@@ -14,14 +14,14 @@ internal unsafe partial class Module1
         // The read-out camera is started only when the caller asks for it and the attached flag at
         // offset 7752 is set; passing true for a camera that is absent does nothing.
         if (activateReadoutCamera && IsReadOutCameraAttached(app))
-            gwe(app);
+            StartReadOutCamera(app);
         // The streak camera pointer lives at offset 6420 and is used only when IsLinked reports it
         // as connected.
         if (activateStreakCamera && IsLinked(*(Velsalor.StreakCamera**)((byte*)app + 6420)))
         {
-            // gwa runs before gwc for the streak camera; keep this order if the steps are changed.
-            gwa(app, false, false);
-            gwc(app);
+            // SetOpenState runs before ApplyGatings for the streak camera; keep this order if the steps are changed.
+            SetOpenState(app, false, false);
+            ApplyGatings(app);
         }
         // Every path through the method reaches this call, but an exception in the calls above
         // would leave the section entered.
@@ -92,9 +92,9 @@ internal unsafe partial class Module1
                 }
 
                 SetTriggerCath(*(Velsalor.StreakCamera**)((byte*)app + 6420), trigger);
-                // gwj is always called with 50 straight after the trigger is set; the MCP path
+                // WaitForCameraStatus is always called with 50 straight after the trigger is set; the MCP path
                 // passes the same value.
-                gwj(app, 50u);
+                WaitForCameraStatus(app, 50u);
             }
         }
     }
@@ -151,7 +151,7 @@ internal unsafe partial class Module1
 
                 // The MCP path uses SetTrigger, whereas the photocathode path uses SetTriggerCath.
                 SetTrigger(*(Velsalor.StreakCamera**)((byte*)app + 6420), trigger);
-                gwj(app, 50u);
+                WaitForCameraStatus(app, 50u);
             }
         }
     }
@@ -235,10 +235,10 @@ internal unsafe partial class Module1
         // the section has left it.
         EnterCriticalSection(section);
         LeaveCriticalSection(section);
-        gwr(app, 1);
+        StartTimingController(app, 1);
         // Unit 1 is started first and its result is discarded; the return value is unit 2's result
         // alone.
-        return gwr(app, 2);
+        return StartTimingController(app, 2);
     }
 
     internal static Hardware.Spectrometer.SpectrometerBase* GetSpectrometer(COpto32App* app)
@@ -259,7 +259,7 @@ internal unsafe partial class Module1
         DDX_Text(pDX, 1073, (PackedHandle*)((byte*)dialog + 132));
     }
 
-    internal static AFX_MSGMAP* GetAboutMessageMap(CAboutDlg* dialog) { return gwy(); }
+    internal static AFX_MSGMAP* GetAboutMessageMap(CAboutDlg* dialog) { return GetAboutThisMessageMap(); }
 
     internal static void ToggleEnabled(COpto32App* app)
     {
@@ -280,8 +280,8 @@ internal unsafe partial class Module1
 
         if (camera != null)
         {
-            // hvh runs before the memory is freed, as in DeleteReadOutCamera.
-            hvh(camera);
+            // DestroyReadOutCamera runs before the memory is freed, as in DeleteReadOutCamera.
+            DestroyReadOutCamera(camera);
             delete((void*)camera);
             *(int*)((byte*)app + 7616) = 0;
         }
@@ -290,12 +290,12 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Bit 0 of flags decides whether the memory is freed after hvh; the pointer is returned even
+    /// Bit 0 of flags decides whether the memory is freed after DestroyReadOutCamera; the pointer is returned even
     /// when it has been deleted.
     /// </summary>
     internal static void* DeleteReadOutCamera(Velsalor.ReadOutCamera* camera, uint flags)
     {
-        hvh(camera);
+        DestroyReadOutCamera(camera);
         if ((flags & 1U) != 0) delete((void*)camera);
         return camera;
     }
@@ -415,8 +415,8 @@ internal unsafe partial class Module1
             if (current != last)
                 do
                 {
-                    // Each element is destroyed with jdl before the block holding it is freed.
-                    jdl(current);
+                    // Each element is destroyed with DestroyHandle before the block holding it is freed.
+                    DestroyHandle(current);
                     current = (PackedHandle*)((byte*)current + 4);
                 } while (current != last)
             ;
@@ -437,7 +437,7 @@ internal unsafe partial class Module1
         if (_First != _Last)
             do
             {
-                jdl(current);
+                DestroyHandle(current);
                 current = (PackedHandle*)((byte*)current + 4);
             } while (current != _Last)
         ;
@@ -468,7 +468,7 @@ internal unsafe partial class Module1
         if (_First != _Last)
             do
             {
-                jdl(current);
+                DestroyHandle(current);
                 current = (PackedHandle*)((byte*)current + 4);
             } while (current != _Last)
         ;
@@ -488,22 +488,22 @@ internal unsafe partial class Module1
         if (_First != _Last)
             do
             {
-                jdl(_First);
+                DestroyHandle(_First);
                 _First = (PackedHandle*)((byte*)_First + 4);
             } while (_First != _Last)
         ;
     }
 
-    internal static void DestroyElement(Allocator3* allocator, PackedHandle* _Ptr) { jdl(_Ptr); }
+    internal static void DestroyElement(Allocator3* allocator, PackedHandle* _Ptr) { DestroyHandle(_Ptr); }
 
-    internal static void DestroyObject(PackedHandle* _Ptr) { jdl(_Ptr); }
+    internal static void DestroyObject(PackedHandle* _Ptr) { DestroyHandle(_Ptr); }
 
     /// <summary>
-    /// Bit 0 of flags selects whether the object's memory is freed after jdl runs.
+    /// Bit 0 of flags selects whether the object's memory is freed after DestroyHandle runs.
     /// </summary>
     internal static void* DeleteObject(PackedHandle* item, uint flags)
     {
-        jdl(item);
+        DestroyHandle(item);
         if ((flags & 1U) != 0) delete((void*)item);
         return item;
     }
@@ -563,7 +563,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Allocates 17920 bytes and constructs the document with gzp; if construction throws, the raw
+    /// Allocates 17920 bytes and constructs the document with ConstructOpto32Doc; if construction throws, the raw
     /// block is released through the unwind helper before the exception is rethrown.
     /// </summary>
     internal static CObject* CreateOpto32Document()
@@ -571,7 +571,7 @@ internal unsafe partial class Module1
         COpto32Doc* document = (COpto32Doc*)(@new(17920u));
         try
         {
-            if (document != null) return (CObject*)gzp(document);
+            if (document != null) return (CObject*)ConstructOpto32Doc(document);
             return null;
         }
 
@@ -582,9 +582,9 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static CRuntimeClass* GetOpto32RuntimeClass() { return jgr(); }
+    internal static CRuntimeClass* GetOpto32RuntimeClass() { return GetDocumentClass(); }
 
-    internal static AFX_MSGMAP* GetOpto32MessageMap(COpto32Doc* document) { return gzj(); }
+    internal static AFX_MSGMAP* GetOpto32MessageMap(COpto32Doc* document) { return GetOpto32DocThisMessageMap(); }
 
     /// <summary>
     /// The filter kind at offset 12252 picks the call: 0 takes no parameter, 1 takes the double at
@@ -597,17 +597,17 @@ internal unsafe partial class Module1
         {
             case 0:
             {
-                fim((CDib*)((byte*)document + 3784));
+                ApplyLinearFilter((CDib*)((byte*)document + 3784));
                 break;
             }
             case 1:
             {
-                fip((CDib*)((byte*)document + 3784), *(double*)((byte*)document + 12256));
+                ApplyGammaFilter((CDib*)((byte*)document + 3784), *(double*)((byte*)document + 12256));
                 break;
             }
             case 2:
             {
-                fit(
+                ApplyWindowFilter(
                     (CDib*)((byte*)document + 3784),
                     *(short*)((byte*)document + 12264),
                     *(ushort*)((byte*)document + 12266),
@@ -619,10 +619,10 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static int HasDocumentData(COpto32Doc* document)
+    internal static int OnNewOpto32Document(COpto32Doc* document)
     {
         int result;
-        if (jgo((CDocument*)document) != 0) result = 1;
+        if (OnNewDocumentBase((CDocument*)document) != 0) result = 1;
         else
         {
             result = 0;
@@ -633,13 +633,13 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Walks the four region slots from offset 17848. A slot of zero is skipped, and the walk stops
-    /// early when haa returns 0 for an active slot.
+    /// early when UpdateRegion returns 0 for an active slot.
     /// </summary>
     internal static void UpdateRegions(COpto32Doc* document, int scaling, int update_roi)
     {
         int index = 0;
         int* region = (int*)((byte*)document + 17848);
-        while (*region == 0 || haa(document, (short)index, scaling, update_roi) != 0)
+        while (*region == 0 || UpdateRegion(document, (short)index, scaling, update_roi) != 0)
         {
             index++;
             region++;
@@ -651,16 +651,16 @@ internal unsafe partial class Module1
     {
         // The ROI entries are 24 bytes each from offset 12276, chosen by the index at 12324; for
         // example, index 2 gives offset 12324.
-        hwd(
-            *(int*)((byte*)AfxGetModuleState() + 4) + 184,
+        CopyRoi(
+            (Roi*)(*(int*)((byte*)AfxGetModuleState() + 4) + 184),
             (Roi*)((byte*)document + *(ushort*)((byte*)document + 12324) * 24 + 12276)
         );
     }
 
     internal static void ApplyRoiToAltState(COpto32Doc* document)
     {
-        hwd(
-            *(int*)((byte*)AfxGetModuleState() + 4) + 208,
+        CopyRoi(
+            (Roi*)(*(int*)((byte*)AfxGetModuleState() + 4) + 208),
             (Roi*)((byte*)document + *(ushort*)((byte*)document + 12324) * 24 + 12276)
         );
     }
@@ -671,18 +671,18 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int CloseGrabberAndDocument(COpto32Doc* document, CFrameWnd* pFrame)
     {
-        gzz(document);
+        PrepareToCloseFrame(document);
         if (*(int*)((byte*)document + 17788) != 0)
         {
             OptoFGrabberStop();
             COpto32App* app = *(COpto32App**)((byte*)AfxGetModuleState() + 4);
             if (app != null) ClearPendingState(app);
-            hbu(document);
+            OnAcquisitionStopped(document);
             OptoFGrabberLock(0);
             Sleep(500u);
         }
 
-        return jlj((CDocument*)document, pFrame);
+        return CanCloseFrameBase((CDocument*)document, pFrame);
     }
 
     /// <summary>
@@ -695,7 +695,7 @@ internal unsafe partial class Module1
         {
             std.rl* regions = (std.rl*)((byte*)document + 17796);
             if (unitNo <= (uint)((*(int*)((byte*)regions + 16) - *(int*)((byte*)regions + 12)) >> 2))
-                return *hcf(regions, unitNo - 1);
+                return *ElementAt(regions, unitNo - 1);
         }
 
         return -1;
@@ -704,7 +704,7 @@ internal unsafe partial class Module1
     internal static int OpenDocumentFile(COpto32Doc* document, sbyte* lpszPathName)
     {
         int result;
-        if (jli((CDocument*)document, lpszPathName) != 0) result = 1;
+        if (OnOpenDocumentBase((CDocument*)document, lpszPathName) != 0) result = 1;
         else
         {
             result = 0;
@@ -715,7 +715,7 @@ internal unsafe partial class Module1
 
     internal static void ResetDocument(COpto32Doc* document)
     {
-        hbh(document);
+        ResetDocumentContents(document);
     }
 
     /// <summary>
@@ -731,7 +731,7 @@ internal unsafe partial class Module1
 
     internal static void SetDocumentTitle(COpto32Doc* document, sbyte* lpszTitle)
     {
-        jgn((CDocument*)document, lpszTitle);
+        SetTitleBase((CDocument*)document, lpszTitle);
         // Changing the title also reruns the region update with scaling and ROI update both on.
         UpdateRegions(document, 1, 1);
     }
@@ -856,9 +856,9 @@ internal unsafe partial class Module1
         *(int*)((byte*)vector + 20) = 0;
         if (_Capacity == 0U) return false;
         // 1073741823 is the largest count whose byte size, times 4, still fits in 32 bits; larger
-        // requests go to hdl.
-        if (1073741823u < _Capacity) hdl();
-        int* storage = (int*)(hdo((std.rn*)((byte*)vector + 8), _Capacity));
+        // requests go to ThrowLengthError.
+        if (1073741823u < _Capacity) ThrowLengthError();
+        int* storage = (int*)(AllocateElements((std.rn*)((byte*)vector + 8), _Capacity));
         *(int**)((byte*)vector + 12) = storage;
         *(int**)((byte*)vector + 16) = storage;
         *(int**)((byte*)vector + 20) = (int*)(((int)_Capacity * 4) + (byte*)storage);
@@ -1038,7 +1038,7 @@ internal unsafe partial class Module1
 
     internal static std.rm* AdvanceIterator(std.rm* iterator, int _Off)
     {
-        hdu((std.rk*)iterator, _Off);
+        AdvanceIntIterator((std.rk*)iterator, _Off);
         return iterator;
     }
 

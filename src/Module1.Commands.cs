@@ -59,7 +59,7 @@ internal partial class Module1
 			AcquireSystemDlgClass.Construct(panel);
 			CreateDialogWindow((CDialog*)panel, null);
 		}
-		SetControlState((CWnd*)panel, 5);
+		ShowWindow((CWnd*)panel, 5);
 		UpdateControlStates(panel);
 		SetTimer((int)panel->m_hWnd, 1u, 250u, 0);
 	}
@@ -94,7 +94,7 @@ internal partial class Module1
 	/// analysed and the view painted.</summary>
 	internal static unsafe void ShowHistogram(COpto32Doc* document)
 	{
-		CView* view = DocTemplates.OpenNew(fus(), GetMdiChildWndClass(), GetHProfileViewClass(), ImageWindowClient(document));
+		CView* view = DocTemplates.OpenNew(GetHProfileDocClass(), GetMdiChildWndClass(), GetHProfileViewClass(), ImageWindowClient(document));
 		if (view != null)
 		{
 			SetHProfileDocument((CHProfile32Doc*)view->m_pDocument, document);
@@ -110,7 +110,7 @@ internal partial class Module1
 	/// on the picture's row sums.</summary>
 	internal static unsafe void ShowValueProfile(COpto32Doc* document)
 	{
-		CView* view = DocTemplates.OpenNew(iut(), GetMdiChildWndClass(), GetVProfileViewClass(), ImageWindowClient(document));
+		CView* view = DocTemplates.OpenNew(GetVProfileDocClass(), GetMdiChildWndClass(), GetVProfileViewClass(), ImageWindowClient(document));
 		if (view != null)
 		{
 			SetVProfileDocument((CVProfile32Doc*)view->m_pDocument, document);
@@ -202,7 +202,7 @@ internal partial class Module1
 	{
 		COpto32App* app = CurrentApp();
 		ReadTriggerSetup(GetConfiguration(), GetTriggerSetup(app));
-		gwc(app);
+		ApplyGatings(app);
 		RefreshSweepTrigger(app);
 	}
 

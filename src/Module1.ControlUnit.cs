@@ -18,7 +18,7 @@ internal partial class Module1
 	/// <summary>Speed combos 1069/1070 and shutter combo 1615 on a new selection (CBN_SELCHANGE),
 	/// device on/off 1028/1029 and the unit outputs 1443/1444 on a click, activation by the mouse,
 	/// and closing.</summary>
-	internal static unsafe AFX_MSGMAP* fdj()
+	internal static unsafe AFX_MSGMAP* GetControlUnitThisMessageMap()
 	{
 		if (s_controlUnitMap == null)
 		{
@@ -57,7 +57,7 @@ internal partial class Module1
 	/// shutter value); an item's text is its number.</summary>
 	internal static unsafe void ReadControlUnitConfig(CControlUnitDlg* dialog)
 	{
-		Velsalor.StreakCamera* camera = gvd(CurrentApp());
+		Velsalor.StreakCamera* camera = GetStreakCamera(CurrentApp());
 		byte* config = (byte*)dialog + 172;
 		if (GetConfig(camera, (Velsalor.tagCameraConfig*)config))
 		{
@@ -81,7 +81,7 @@ internal partial class Module1
 
 	private static unsafe void AddNumberedItem(CControlUnitDlg* dialog, int id, int number, uint data)
 	{
-		var combo = (CComboBox*)jdc((CWnd*)dialog, id);
+		var combo = (CComboBox*)GetDlgItem((CWnd*)dialog, id);
 		fixed (byte* text = System.Text.Encoding.ASCII.GetBytes(number + "\0"))
 		{
 			SetComboItemData(combo, AddString(combo, (sbyte*)text), data);
@@ -95,16 +95,13 @@ internal partial class Module1
 		CancelDialog((CDialog*)dialog);
 	}
 
-	/// <summary>The app's streak camera.</summary>
-	internal static unsafe Velsalor.StreakCamera* gvd(COpto32App* app) => GetStreakCamera(app);
-
 	/// <summary>The controls follow the status just read; the device is on while bit 0x80 is
 	/// clear.</summary>
-	internal static unsafe void fdm(CControlUnitDlg* dialog)
+	internal static unsafe void UpdateControlsFromStatus(CControlUnitDlg* dialog)
 	{
 		UpdateControlStates(dialog, (*(ushort*)((byte*)dialog + 120) & 0x80) == 0 ? 1 : 0);
 	}
 
 	/// <summary>The panel is repainted with the status just read.</summary>
-	internal static unsafe void fdn(CControlUnitDlg* dialog) => UpdateWindow(*(int*)((byte*)dialog + 32));
+	internal static unsafe void RepaintControlUnit(CControlUnitDlg* dialog) => UpdateWindow(*(int*)((byte*)dialog + 32));
 }

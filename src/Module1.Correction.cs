@@ -20,7 +20,7 @@ internal partial class Module1
 	private static unsafe AFX_MSGMAP* s_commentMap;
 
 	/// <summary>A click on the limit check box 1092 (BN_CLICKED) shows the edit that goes with it.</summary>
-	internal static unsafe AFX_MSGMAP* fet()
+	internal static unsafe AFX_MSGMAP* GetCorrectionThisMessageMap()
 	{
 		if (s_correctionMap == null)
 		{
@@ -29,10 +29,7 @@ internal partial class Module1
 		return s_correctionMap;
 	}
 
-	/// <summary>The dialog starts with the edits its limit check box selects.</summary>
-	internal static unsafe void fez(CCorrection* correction) => UpdateCorrectionLimit(correction);
-
-	internal static unsafe AFX_MSGMAP* fdc()
+	internal static unsafe AFX_MSGMAP* GetCommentThisMessageMap()
 	{
 		if (s_commentMap == null)
 		{

@@ -67,13 +67,13 @@ internal partial class Module1
     {
         // AreStringsEqual is true on a zero compare result. IsStringMatch returns the opposite,
         // true when the strings differ.
-        return jff(str1, psz2) == 0 ? true : false;
+        return CompareText(str1, psz2) == 0 ? true : false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool IsStringMatch(PackedHandle* str1, sbyte* psz2)
     {
-        return (byte)((jff(str1, psz2) == 0) ? 0 : 1) != 0;
+        return (byte)((CompareText(str1, psz2) == 0) ? 0 : 1) != 0;
     }
 
     internal unsafe static void ExchangeCommentText(CCommentDlg* dialog, CDataExchange* pDX)
@@ -86,7 +86,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetCommentMessageMap(CCommentDlg* dialog)
     {
-        return fdc();
+        return GetCommentThisMessageMap();
     }
 
     internal unsafe static Velsalor.tagOptoStatus* ResetOptoStatus(Velsalor.tagOptoStatus* status)
@@ -133,7 +133,7 @@ internal partial class Module1
 
     internal unsafe static void InitializeDialog(CControlUnitDlg* dialog)
     {
-        jdj((CDialog*)dialog);
+        InitDialogBase((CDialog*)dialog);
     }
 
     internal unsafe static void ExchangeControlData(CControlUnitDlg* dialog, CDataExchange* pDX)
@@ -142,7 +142,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetControlUnitMessageMap(CControlUnitDlg* dialog)
     {
-        return fdj();
+        return GetControlUnitThisMessageMap();
     }
 
     internal unsafe static void UpdateControlStates(CControlUnitDlg* dialog, int bState)
@@ -153,9 +153,9 @@ internal partial class Module1
         int firstUnit = status & 1;
         int secondUnit = (status >> 1) & 1;
         int enable = (*(int*)((byte*)dialog + 1244) == 0) ? 0 : bState;
-        jcy(jdc((CWnd*)dialog, 1447), enable);
+        EnableWindow(GetDlgItem((CWnd*)dialog, 1447), enable);
         enable = (bState != 0 && *(ushort*)((byte*)dialog + 202) > 0) ? 1 : 0;
-        jcy(jdc((CWnd*)dialog, 1441), enable);
+        EnableWindow(GetDlgItem((CWnd*)dialog, 1441), enable);
         // 65535 in the unit's stored value disables its control even when the unit is present.
         if (65535 == *(ushort*)((byte*)dialog + 718)) {
             enable = 0;
@@ -163,39 +163,39 @@ internal partial class Module1
         else {
             enable = (firstUnit != 0 && bState != 0) ? 1 : 0;
         }
-        jcy(jdc((CWnd*)dialog, 1443), enable);
+        EnableWindow(GetDlgItem((CWnd*)dialog, 1443), enable);
         if (65535 == *(ushort*)((byte*)dialog + 1236)) {
             enable = 0;
         }
         else {
             enable = (secondUnit != 0 && bState != 0) ? 1 : 0;
         }
-        jcy(jdc((CWnd*)dialog, 1444), enable);
+        EnableWindow(GetDlgItem((CWnd*)dialog, 1444), enable);
         enable = (*(short*)((byte*)dialog + 202) != 0) ? 1 : 0;
-        jcy(jdc((CWnd*)dialog, 1029), enable);
+        EnableWindow(GetDlgItem((CWnd*)dialog, 1029), enable);
         enable = (*(short*)((byte*)dialog + 202) != 0) ? 1 : 0;
-        jcy(jdc((CWnd*)dialog, 1028), enable);
+        EnableWindow(GetDlgItem((CWnd*)dialog, 1028), enable);
         enable = (firstUnit != 0 && secondUnit != 0 && bState != 0) ? 1 : 0;
-        jcy(jdc((CWnd*)dialog, 1338), enable);
+        EnableWindow(GetDlgItem((CWnd*)dialog, 1338), enable);
         enable = (firstUnit != 0 && secondUnit != 0 && bState != 0) ? 1 : 0;
-        jcy(jdc((CWnd*)dialog, 1339), enable);
-        jcy(jdc((CWnd*)dialog, 1085), firstUnit);
-        jcy(jdc((CWnd*)dialog, 1086), secondUnit);
+        EnableWindow(GetDlgItem((CWnd*)dialog, 1339), enable);
+        EnableWindow(GetDlgItem((CWnd*)dialog, 1085), firstUnit);
+        EnableWindow(GetDlgItem((CWnd*)dialog, 1086), secondUnit);
         if (*(int*)((byte*)dialog + 160) != 0) {
             enable = 0;
         }
         else {
             enable = (firstUnit != 0 && bState != 0) ? 1 : 0;
         }
-        jcy(jdc((CWnd*)dialog, 1069), enable);
+        EnableWindow(GetDlgItem((CWnd*)dialog, 1069), enable);
         if (*(int*)((byte*)dialog + 168) != 0) {
             enable = 0;
         }
         else {
             enable = (secondUnit != 0 && bState != 0) ? 1 : 0;
         }
-        jcy(jdc((CWnd*)dialog, 1070), enable);
-        jcy(jdc((CWnd*)dialog, 1615), bState);
+        EnableWindow(GetDlgItem((CWnd*)dialog, 1070), enable);
+        EnableWindow(GetDlgItem((CWnd*)dialog, 1615), bState);
     }
 
     internal unsafe static void StoreSelectedIndex(CControlUnitDlg* dialog)
@@ -203,9 +203,9 @@ internal partial class Module1
         COpto32App* app = (COpto32App*)(*(int*)((nint)AfxGetModuleState() + 4));
         // 327 is CB_GETCURSEL. The current selection index is stored and sent as the speed for
         // unit 1.
-        ushort selection = (ushort)SendMessageA(*(int*)((nint)jdc((CWnd*)dialog, 1069) + 32), 327u, 0u, 0);
+        ushort selection = (ushort)SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)dialog, 1069) + 32), 327u, 0u, 0);
         *(short*)((byte*)dialog + 150) = (short)selection;
-        SetSpeed(gvd(app), 1, selection);
+        SetSpeed(GetStreakCamera(app), 1, selection);
     }
 
     internal unsafe static void ApplyRangeSelection(CControlUnitDlg* dialog)
@@ -213,27 +213,27 @@ internal partial class Module1
         COpto32App* app = (COpto32App*)(*(int*)((nint)AfxGetModuleState() + 4));
         // With model code 18 the range box selects a mode instead of a speed for unit 2.
         if (18 == *(ushort*)((nint)app + 1538)) {
-            int mode = SendMessageA(*(int*)((nint)jdc((CWnd*)dialog, 1070) + 32), 327u, 0u, 0);
-            SetSbuMode(gvd(app), mode);
+            int mode = SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)dialog, 1070) + 32), 327u, 0u, 0);
+            SetSbuMode(GetStreakCamera(app), mode);
         }
         else {
-            HWND__* hWnd = (HWND__*)(*(int*)((nint)jdc((CWnd*)dialog, 1070) + 32));
+            HWND__* hWnd = (HWND__*)(*(int*)((nint)GetDlgItem((CWnd*)dialog, 1070) + 32));
             *(short*)((byte*)dialog + 154) = (short)SendMessageA(hWnd, 327u, 0u, 0);
         }
         if (18 != *(ushort*)((nint)app + 1538)) {
-            SetSpeed(gvd(app), 2, *(ushort*)((byte*)dialog + 154));
+            SetSpeed(GetStreakCamera(app), 2, *(ushort*)((byte*)dialog + 154));
         }
     }
 
     internal unsafe static void ApplyListSelection(CControlUnitDlg* dialog)
     {
-        int selection = SendMessageA(*(int*)((nint)jdc((CWnd*)dialog, 1615) + 32), 327u, 0u, 0);
+        int selection = SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)dialog, 1615) + 32), 327u, 0u, 0);
         // 336 is CB_GETITEMDATA. The shutter value is the item data of the selection, not its
         // index.
-        uint shutter = (uint)SendMessageA(*(int*)((nint)jdc((CWnd*)dialog, 1615) + 32), 336u, (uint)selection, 0);
+        uint shutter = (uint)SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)dialog, 1615) + 32), 336u, (uint)selection, 0);
         COpto32App* app = (COpto32App*)(*(int*)((nint)AfxGetModuleState() + 4));
         if (app != null) {
-            SetShutter(gvd(app), shutter);
+            SetShutter(GetStreakCamera(app), shutter);
         }
     }
 
@@ -244,10 +244,10 @@ internal partial class Module1
         // Bit 0x80 of the status word is tested before enabling, and is required to be clear
         // before disabling. The status is then reread and the controls refreshed.
         if ((*(ushort*)status & 0x80) != 0) {
-            EnableDevice(gvd(app), true);
-            GetStatus(gvd(app), (Velsalor.tagOptoStatus*)status);
-            fdm(dialog);
-            fdn(dialog);
+            EnableDevice(GetStreakCamera(app), true);
+            GetStatus(GetStreakCamera(app), (Velsalor.tagOptoStatus*)status);
+            UpdateControlsFromStatus(dialog);
+            RepaintControlUnit(dialog);
         }
     }
 
@@ -258,14 +258,14 @@ internal partial class Module1
         // Bits 2 and 3 of the status word give the output states of units 1 and 2. Each toggle
         // inverts its bit through the device and then reads the status back.
         if ((*(ushort*)status & 4) != 0) {
-            EnableUnit(gvd(app), 1, false);
+            EnableUnit(GetStreakCamera(app), 1, false);
         }
         else {
-            EnableUnit(gvd(app), 1, true);
+            EnableUnit(GetStreakCamera(app), 1, true);
         }
-        GetStatus(gvd(app), (Velsalor.tagOptoStatus*)status);
-        fdm(dialog);
-        fdn(dialog);
+        GetStatus(GetStreakCamera(app), (Velsalor.tagOptoStatus*)status);
+        UpdateControlsFromStatus(dialog);
+        RepaintControlUnit(dialog);
     }
 
     internal unsafe static void ToggleSecondOutput(CControlUnitDlg* dialog)
@@ -273,14 +273,14 @@ internal partial class Module1
         COpto32App* app = (COpto32App*)(*(int*)((nint)AfxGetModuleState() + 4));
         CControlUnitDlg* status = (CControlUnitDlg*)((byte*)dialog + 120);
         if ((*(ushort*)status & 8) != 0) {
-            EnableUnit(gvd(app), 2, false);
+            EnableUnit(GetStreakCamera(app), 2, false);
         }
         else {
-            EnableUnit(gvd(app), 2, true);
+            EnableUnit(GetStreakCamera(app), 2, true);
         }
-        GetStatus(gvd(app), (Velsalor.tagOptoStatus*)status);
-        fdm(dialog);
-        fdn(dialog);
+        GetStatus(GetStreakCamera(app), (Velsalor.tagOptoStatus*)status);
+        UpdateControlsFromStatus(dialog);
+        RepaintControlUnit(dialog);
     }
 
     internal unsafe static void DisableOptoOutput(CControlUnitDlg* dialog)
@@ -288,10 +288,10 @@ internal partial class Module1
         COpto32App* app = (COpto32App*)(*(int*)((nint)AfxGetModuleState() + 4));
         CControlUnitDlg* status = (CControlUnitDlg*)((byte*)dialog + 120);
         if ((*(ushort*)status & 0x80) == 0) {
-            EnableDevice(gvd(app), false);
-            GetStatus(gvd(app), (Velsalor.tagOptoStatus*)status);
-            fdm(dialog);
-            fdn(dialog);
+            EnableDevice(GetStreakCamera(app), false);
+            GetStatus(GetStreakCamera(app), (Velsalor.tagOptoStatus*)status);
+            UpdateControlsFromStatus(dialog);
+            RepaintControlUnit(dialog);
         }
     }
 
@@ -300,14 +300,14 @@ internal partial class Module1
         // The flag set in OnActivateState records activation state 1 (active), so this call is
         // skipped while the dialog is active.
         if (*(sbyte*)((byte*)dialog + 1248) == 0) {
-            jdr((CWnd*)dialog);
+            SetActiveWindow((CWnd*)dialog);
         }
-        jds((CWnd*)dialog);
+        CallDefault((CWnd*)dialog);
     }
 
     internal unsafe static void OnActivateState(CControlUnitDlg* dialog, uint nState, CWnd* pWndOther, int bMinimized)
     {
-        jds((CWnd*)dialog);
+        CallDefault((CWnd*)dialog);
         switch (nState) {
             case 0u:
                 *(sbyte*)((byte*)dialog + 1248) = 0;
@@ -320,20 +320,20 @@ internal partial class Module1
 
     internal unsafe static int RefreshStatus(CControlUnitDlg* dialog)
     {
-        GetStatus(gvd((COpto32App*)(*(int*)((nint)AfxGetModuleState() + 4))), (Velsalor.tagOptoStatus*)((byte*)dialog + 120));
-        fdm(dialog);
-        fdn(dialog);
+        GetStatus(GetStreakCamera((COpto32App*)(*(int*)((nint)AfxGetModuleState() + 4))), (Velsalor.tagOptoStatus*)((byte*)dialog + 120));
+        UpdateControlsFromStatus(dialog);
+        RepaintControlUnit(dialog);
         return 1;
     }
 
     internal unsafe static void OnActivateWindow(CWnd* wnd, uint nState, CWnd* pWndOther, int bMinimized)
     {
-        jds(wnd);
+        CallDefault(wnd);
     }
 
     internal unsafe static void OnLeftButtonDown(CWnd* wnd, uint nFlags, CPoint point)
     {
-        jds(wnd);
+        CallDefault(wnd);
     }
 
     internal unsafe static uint GetComboItemData(CComboBox* comboBox, int nIndex)
@@ -374,7 +374,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetCorrectionMessageMap(CCorrection* correction)
     {
-        return fet();
+        return GetCorrectionThisMessageMap();
     }
 
     internal unsafe static void ResetCorrection(CCorrection* correction)
@@ -383,18 +383,18 @@ internal partial class Module1
 
     internal unsafe static int InitializeCorrection(CCorrection* correction)
     {
-        jfh((CWnd*)((byte*)correction + 216), 1014u, (CWnd*)correction);
-        fez(correction);
+        SubclassDlgItem((CWnd*)((byte*)correction + 216), 1014u, (CWnd*)correction);
+        UpdateCorrectionLimit(correction);
         return 1;
     }
 
     internal unsafe static void UpdateCorrectionLimit(CCorrection* correction)
     {
-        CWnd* limitButton = jdc((CWnd*)correction, 1092);
+        CWnd* limitButton = GetDlgItem((CWnd*)correction, 1092);
         *(int*)((nint)correction + 376) = (int)limitButton;
         *(int*)((nint)correction + 124) = SendMessageA(*(int*)((nint)limitButton + 32), 240u, 0u, 0);
-        jdz(jdc((CWnd*)correction, 1011), (*(int*)((nint)correction + 124) == 0) ? 1 : 0);
-        jdz(jdc((CWnd*)correction, 1012), *(int*)((nint)correction + 124));
+        ShowWindow(GetDlgItem((CWnd*)correction, 1011), (*(int*)((nint)correction + 124) == 0) ? 1 : 0);
+        ShowWindow(GetDlgItem((CWnd*)correction, 1012), *(int*)((nint)correction + 124));
     }
 
     internal unsafe static short ConvertToCurveIndex(CCurve* curve, double value)
@@ -723,7 +723,7 @@ internal partial class Module1
 
     internal unsafe static void SetTitle(CCurve* curve, sbyte* title)
     {
-        jdf((PackedHandle*)((nint)curve + 8260), title);
+        AssignText((PackedHandle*)((nint)curve + 8260), title);
     }
 
     internal unsafe static void SetTitleDisplay(CCurve* curve, int display)
@@ -733,7 +733,7 @@ internal partial class Module1
 
     internal unsafe static void SetSecondTitle(CCurve* curve, sbyte* title)
     {
-        jdf((PackedHandle*)((nint)curve + 8268), title);
+        AssignText((PackedHandle*)((nint)curve + 8268), title);
     }
 
     internal unsafe static void SetSecondTitleDisplay(CCurve* curve, int display)
@@ -767,7 +767,7 @@ internal partial class Module1
 
     internal unsafe static void SetAxisTitle(CCurve* curve, sbyte* title)
     {
-        jdf((PackedHandle*)((nint)curve + 10960), title);
+        AssignText((PackedHandle*)((nint)curve + 10960), title);
     }
 
     internal unsafe static void SetAxisTitleDisplay(CCurve* curve, int display)
@@ -869,7 +869,7 @@ internal partial class Module1
 
     internal unsafe static int CreatePenObject(CPen* pen, int nPenStyle, int nWidth, uint crColor)
     {
-        return jdy((CGdiObject*)pen, (void*)CreatePen(nPenStyle, nWidth, crColor));
+        return AttachGdiObject((CGdiObject*)pen, (void*)CreatePen(nPenStyle, nWidth, crColor));
     }
 
     internal unsafe static int GetDcHandleField(CDC* dc)
@@ -884,7 +884,7 @@ internal partial class Module1
 
     internal unsafe static int CreateFontObject(CFont* font, int nHeight, int nWidth, int nEscapement, int nOrientation, int nWeight, byte bItalic, byte bUnderline, byte cStrikeOut, byte nCharSet, byte nOutPrecision, byte nClipPrecision, byte nQuality, byte nPitchAndFamily, sbyte* lpszFacename)
     {
-        return jdy((CGdiObject*)font, (void*)CreateFontA(nHeight, nWidth, nEscapement, nOrientation, nWeight, bItalic, bUnderline, cStrikeOut, nCharSet, nOutPrecision, nClipPrecision, nQuality, nPitchAndFamily, lpszFacename));
+        return AttachGdiObject((CGdiObject*)font, (void*)CreateFontA(nHeight, nWidth, nEscapement, nOrientation, nWeight, bItalic, bUnderline, cStrikeOut, nCharSet, nOutPrecision, nClipPrecision, nQuality, nPitchAndFamily, lpszFacename));
     }
 
     internal static float ceilf(float _X)
@@ -912,7 +912,7 @@ internal partial class Module1
         CDib* dib = (CDib*)@new(84u);
         try {
             if (dib != null) {
-                return (CObject*)fhq(dib);
+                return (CObject*)ConstructDib(dib);
             }
             return null;
         }
@@ -927,17 +927,17 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetDibRuntimeClass()
     {
-        return jfo();
+        return GetObjectClass();
     }
 
     internal unsafe static void InitDibClass()
     {
-        AfxClassInit(fhm());
+        AfxClassInit(GetDibClass());
     }
 
     internal unsafe static CArchive* ReadDib(CArchive* ar, CDib** pOb)
     {
-        *pOb = (CDib*)jfn(ar, fhm());
+        *pOb = (CDib*)ReadObject(ar, GetDibClass());
         return ar;
     }
 

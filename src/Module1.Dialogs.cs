@@ -124,7 +124,7 @@ internal partial class Module1
 
 	/// <summary>The parameters panel's map: OK pushes its settings to the setup, Cancel resets and
 	/// closes it.</summary>
-	internal static unsafe AFX_MSGMAP* hrc()
+	internal static unsafe AFX_MSGMAP* GetParametersConfigThisMessageMap()
 	{
 		if (s_parametersMap == null)
 		{
@@ -241,10 +241,6 @@ internal partial class Module1
 			UpdateData((CWnd*)config, 0);
 		}
 	}
-
-	/// <summary>The parameters panel shows its saved parameters again (at its start, and when its
-	/// cancel drops a change).</summary>
-	internal static unsafe void hrr(CParametersConfig* config) => FillParamSave(config);
 
 	/// <summary>The panel's six controls (DoDataExchangeControls) follow enable.</summary>
 	internal static unsafe void ChangeParamData(CParametersConfig* config, [MarshalAs(UnmanagedType.U1)] bool enable)

@@ -9,19 +9,19 @@ internal partial class Module1
 	private static unsafe CRuntimeClass* s_objectClass;
 
 	/// <summary>CObject::GetThisClass.</summary>
-	internal static unsafe CRuntimeClass* jfo() => s_objectClass != null ? s_objectClass : (s_objectClass = RuntimeClasses.Define("CObject", 4, null, null));
+	internal static unsafe CRuntimeClass* GetObjectClass() => s_objectClass != null ? s_objectClass : (s_objectClass = RuntimeClasses.Define("CObject", 4, null, null));
 
 	/// <summary>CDib's class: made by CreateDib, derived from CObject (GetDibRuntimeClass).</summary>
-	internal static unsafe CRuntimeClass* fhm() => s_dibClass != null ? s_dibClass : (s_dibClass = RuntimeClasses.Define("CDib", 84, &CreateDib, GetDibRuntimeClass()));
+	internal static unsafe CRuntimeClass* GetDibClass() => s_dibClass != null ? s_dibClass : (s_dibClass = RuntimeClasses.Define("CDib", 84, &CreateDib, GetDibRuntimeClass()));
 
 	/// <summary>CDib's constructor: an empty DIB whose +0 (where C++ keeps the vtable) names its
 	/// class, with its colour table (+4, 256 RGBQUAD) the grey scale of no display filter, which
 	/// a new image document starts with.</summary>
-	internal static unsafe CDib* fhq(CDib* dib)
+	internal static unsafe CDib* ConstructDib(CDib* dib)
 	{
-		*(int*)dib = (int)fhm();
+		*(int*)dib = (int)GetDibClass();
 		*(int*)((byte*)dib + 4) = (int)@new(1024u);
-		fim(dib);
+		ApplyLinearFilter(dib);
 		return dib;
 	}
 
@@ -33,7 +33,7 @@ internal partial class Module1
 	}
 
 	/// <summary>No filter: the levels shown as they are, a linear grey scale.</summary>
-	internal static unsafe void fim(CDib* dib)
+	internal static unsafe void ApplyLinearFilter(CDib* dib)
 	{
 		for (int i = 0; i < 256; i++)
 		{
@@ -42,7 +42,7 @@ internal partial class Module1
 	}
 
 	/// <summary>Gamma: level i shows as 255 (i / 255)^gamma.</summary>
-	internal static unsafe void fip(CDib* dib, double gamma)
+	internal static unsafe void ApplyGammaFilter(CDib* dib, double gamma)
 	{
 		for (int i = 0; i < 256; i++)
 		{
@@ -53,7 +53,7 @@ internal partial class Module1
 	/// <summary>A window of length levels from start, as the colour dialog's preview shows it: black
 	/// up to the start, white from its end, a ramp between. The display level is the renderer's
 	/// (the levels the DIB holds are already at it).</summary>
-	internal static unsafe void fit(CDib* dib, short start, ushort length, short level)
+	internal static unsafe void ApplyWindowFilter(CDib* dib, short start, ushort length, short level)
 	{
 		int span = System.Math.Max(length - 1, 1);
 		for (int i = 0; i < 256; i++)

@@ -1,6 +1,6 @@
 // The Gaussian fit's missing core (src/Module1.HProfileDoc.cs): lmfit's lm_lmdif, which
-// RunLevenbergMarquardt calls as fub, handed to MathNet.Numerics' Levenberg–Marquardt minimiser;
-// the status it leaves in the global err; and the infinity test of the residual norm.
+// RunLevenbergMarquardt calls, handed to MathNet.Numerics' Levenberg–Marquardt minimiser;
+// the status it leaves in the global err.
 using System;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.Optimization;
@@ -9,8 +9,6 @@ internal partial class Module1
 {
 	/// <summary>The last fit's status (lm_control_type's info).</summary>
 	internal static int err;
-
-	internal static bool fuh(double value) => double.IsInfinity(value);
 
 	/// <summary>Minimises the sum of squares of fvec = y − EvaluateGaussian(t, x) over the m
 	/// samples of data (+0 t, +4 y: arrays of m doubles) from the n parameters at x, which get the
@@ -21,7 +19,7 @@ internal partial class Module1
 	/// parameter, and diag scales the parameters: mode 1 sets it to the column norms of the start's
 	/// Jacobian (1 for a zero column), otherwise the caller's is used; the minimiser gets 1/diag as
 	/// its scales. factor and the work arrays are lmdif's own and not used here.</summary>
-	internal static unsafe void fub(GaussFit* a, int m, int n, double* x, double* fvec, double ftol, double xtol, double gtol, int maxfev, double epsfcn, double* diag, int mode, double factor, int* info, int* nfev, double* fjac, int* ipvt, double* qtf, double* wa1, double* wa2, double* wa3, double* wa4, void* data)
+	internal static unsafe void lm_lmdif(GaussFit* a, int m, int n, double* x, double* fvec, double ftol, double xtol, double gtol, int maxfev, double epsfcn, double* diag, int mode, double factor, int* info, int* nfev, double* fjac, int* ipvt, double* qtf, double* wa1, double* wa2, double* wa3, double* wa4, void* data)
 	{
 		double* t = (double*)*(int*)data;
 		double* y = (double*)*(int*)((byte*)data + 4);
@@ -61,7 +59,7 @@ internal partial class Module1
 		};
 		var times = Vector<double>.Build.Dense(m, i => t[i]);
 		var start = Vector<double>.Build.Dense(n, i => x[i]);
-		if (model(start, times).Exists(v => IsNaN(v) || fuh(v)))
+		if (model(start, times).Exists(v => IsNaN(v) || double.IsInfinity(v)))
 		{
 			*info = 0;
 		}

@@ -529,9 +529,9 @@ internal partial class Module1
         // 1073741823 is the largest count whose byte size (count * 4) still fits in 32 bits.
         if (1073741823u < capacity)
         {
-            hov();
+            ThrowLengthError();
         }
-        uint* buffer = hoy((std.ta*)((nint)vector + 8), capacity);
+        uint* buffer = AllocateElements((std.ta*)((nint)vector + 8), capacity);
         *(uint**)((nint)vector + 12) = buffer;
         *(uint**)((nint)vector + 16) = buffer;
         *(uint**)((nint)vector + 20) = buffer + capacity;
@@ -667,7 +667,7 @@ internal partial class Module1
 
     internal static unsafe std.tf* OffsetIterator(std.tf* iterator, int offset)
     {
-        hpf((std.sx*)iterator, offset);
+        AdvanceUIntIterator((std.sx*)iterator, offset);
         return iterator;
     }
 
@@ -723,7 +723,7 @@ internal partial class Module1
             {
                 // Despite the name, records are copied front to back, so an overlapping
                 // destination above first would be overwritten before it is read.
-                jbm((RecordBuffer*)((nint)current + offset), current);
+                AssignRecord((RecordBuffer*)((nint)current + offset), current);
                 current = (RecordBuffer*)((nint)current + 28);
             } while (current != last);
         }
@@ -815,7 +815,7 @@ internal partial class Module1
             nint offset = (nint)dest - (nint)first;
             do
             {
-                jbm((RecordBuffer*)((nint)current + offset), current);
+                AssignRecord((RecordBuffer*)((nint)current + offset), current);
                 current = (RecordBuffer*)((nint)current + 28);
             } while (current != last);
         }
@@ -915,7 +915,7 @@ internal partial class Module1
         {
             do
             {
-                jbm(dest, first);
+                AssignRecord(dest, first);
                 dest = (RecordBuffer*)((nint)dest + 28);
                 first = (RecordBuffer*)((nint)first + 28);
             } while (first != last);
@@ -1046,17 +1046,17 @@ internal partial class Module1
 
     internal static unsafe int CreateSocketEndpoint(CSocket* socket, uint socketPort, int socketType, sbyte* socketAddress)
     {
-        return jlx((CAsyncSocket*)socket, socketPort, socketType, 63, socketAddress);
+        return CreateSocket((CAsyncSocket*)socket, socketPort, socketType, 63, socketAddress);
     }
 
     internal static unsafe void HandleKeyInput(CWnd* window, uint character, uint repeatCount, uint flags)
     {
-        jds(window);
+        CallDefault(window);
     }
 
     internal static unsafe void HandleMouseEvent(CWnd* window, uint flags, CPoint point)
     {
-        jds(window);
+        CallDefault(window);
     }
 
     internal static unsafe int IsWindowZoomed(CWnd* window)
@@ -1082,14 +1082,14 @@ internal partial class Module1
     internal static unsafe int FilterMouseWheel(Velsalor.Mfc.ComboBox* comboBox, tagMSG* message)
     {
         const int WM_MOUSEWHEEL = 522;
-        // A wheel message whose position fails the hqx check is consumed here by returning 1, so
+        // A wheel message whose position fails the IsPointOverComboBox check is consumed here by returning 1, so
         // it never reaches the combo box.
-        if (*(int*)((nint)message + 4) == WM_MOUSEWHEEL && !hqx(comboBox, *(int*)((nint)message + 20), *(int*)((nint)message + 24)))
+        if (*(int*)((nint)message + 4) == WM_MOUSEWHEEL && !IsPointOverComboBox(comboBox, *(int*)((nint)message + 20), *(int*)((nint)message + 24)))
         {
             return 1;
         }
         // All other messages go through the normal pre-translation.
-        return jms((CWnd*)comboBox, message);
+        return PreTranslateMessageBase((CWnd*)comboBox, message);
     }
 
     internal static unsafe void DoDataExchangeControls(CParametersConfig* config, CDataExchange* dataExchange)
@@ -1104,13 +1104,13 @@ internal partial class Module1
 
     internal static unsafe AFX_MSGMAP* GetMessageMap(CParametersConfig* config)
     {
-        return hrc();
+        return GetParametersConfigThisMessageMap();
     }
 
     internal static unsafe int OnInitDialog(CParametersConfig* config)
     {
-        jcz((CDialog*)config);
-        hrr(config);
+        InitDialogBase((CDialog*)config);
+        FillParamSave(config);
         return 1;
     }
 
@@ -1118,15 +1118,15 @@ internal partial class Module1
     {
         // Acquisition is switched off before the dialog state is reset and the dialog closed.
         SetAcquisitionEnabled(config, false);
-        hrr(config);
-        jch((CDialog*)config);
+        FillParamSave(config);
+        CancelDialog((CDialog*)config);
     }
 
     internal static unsafe void PushSettingsToSpectrometer(CParametersConfig* config)
     {
         // The parent window of this dialog is treated as the spectrometer setup; its values are
         // overwritten before the controls are refreshed.
-        CSpectrometerSetup* setup = (CSpectrometerSetup*)jee(GetParent((HWND__*)*(int*)((nint)config + 32)));
+        CSpectrometerSetup* setup = (CSpectrometerSetup*)WindowFromHandle(GetParent((HWND__*)*(int*)((nint)config + 32)));
         *(int*)((nint)setup + 152) = *(int*)((nint)config + 172);
         *(double*)((nint)setup + 144) = *(double*)((nint)config + 160);
         UpdateControls(setup);
@@ -1134,6 +1134,6 @@ internal partial class Module1
 
     internal static unsafe void EnableSpectrometerSetup(CParametersConfig* config, [MarshalAs(UnmanagedType.U1)] bool enable)
     {
-        EnableControls((CSpectrometerSetup*)jee(GetParent((HWND__*)*(int*)((nint)config + 32))), enable);
+        EnableControls((CSpectrometerSetup*)WindowFromHandle(GetParent((HWND__*)*(int*)((nint)config + 32))), enable);
     }
 };

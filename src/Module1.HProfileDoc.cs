@@ -81,7 +81,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Refines each xd[i], starting from xu[i], by a damped Newton-style iteration so that Σ fjj(x
+	/// Refines each xd[i], starting from xu[i], by a damped Newton-style iteration so that Σ Math.Pow(x
 	/// − par[0], k)·par[k] for k = 0..6 meets the target xu[i]. par must hold at least 7 values.
 	/// Returns 1004 as soon as one entry fails to settle within 500 steps. Entries already refined
 	/// stay updated, and later ones keep their start value.
@@ -108,7 +108,7 @@ internal partial class Module1
 					double offset = *position - *par;
 					for (int k = 0; k < 7; k++)
 					{
-						value = fjj(offset, k) * *(double*)(k * 8 + (nint)par) + value;
+						value = Math.Pow(offset, k) * *(double*)(k * 8 + (nint)par) + value;
 					}
 					value -= *(double*)(index * 8 + (nint)xu);
 					// Each step moves by half of value/slope, which damps the iteration. A zero
@@ -117,8 +117,8 @@ internal partial class Module1
 					double slope = 0.0;
 					for (int k = 1; k < 7; k++)
 					{
-						// Term k weights par[k] by k and by fjj(offset, k − 1).
-						slope = fjj(offset, k - 1) * (double)k * *(double*)(k * 8 + (nint)par) + slope;
+						// Term k weights par[k] by k and by Math.Pow(offset, k − 1).
+						slope = Math.Pow(offset, k - 1) * (double)k * *(double*)(k * 8 + (nint)par) + slope;
 					}
 					*position -= value / slope * 0.5;
 					iterations++;
@@ -183,14 +183,14 @@ internal partial class Module1
 		{
 			return false;
 		}
-		// Same limit as GetMaxSize; larger requests are passed to fsr.
+		// Same limit as GetMaxSize; larger requests are passed to ThrowLengthError.
 		if (153391689u < _Capacity)
 		{
-			fsr();
+			ThrowLengthError();
 		}
 		// Elements are 28 bytes; +12, +16 and +20 hold begin, end and end of capacity as 32-bit
 		// values.
-		std.RecordBuffer* buffer = fsu((std.ElementHolder*)((nint)a + 8), _Capacity);
+		std.RecordBuffer* buffer = AllocateElements((std.ElementHolder*)((nint)a + 8), _Capacity);
 		*(int*)((nint)a + 12) = (int)buffer;
 		*(int*)((nint)a + 16) = (int)buffer;
 		*(int*)((nint)a + 20) = (int)((int)_Capacity * 28 + (nint)buffer);
@@ -198,7 +198,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Destroys each 28-byte element with jbl, frees the buffer and clears all three pointers, so a
+	/// Destroys each 28-byte element with DestroyRecord, frees the buffer and clears all three pointers, so a
 	/// second call finds begin 0 and does nothing.
 	/// </summary>
 	internal unsafe static void ReleaseStorage(std.ElementVector* a)
@@ -212,7 +212,7 @@ internal partial class Module1
 			{
 				do
 				{
-					jbl(item);
+					DestroyRecord(item);
 					item = (std.RecordBuffer*)((nint)item + 28);
 				}
 				while (item != last);
@@ -285,7 +285,7 @@ internal partial class Module1
 		{
 			do
 			{
-				jbl(_First);
+				DestroyRecord(_First);
 				_First = (std.RecordBuffer*)((nint)_First + 28);
 			}
 			while (_First != _Last);
@@ -338,7 +338,7 @@ internal partial class Module1
 			std.RecordBuffer* ptr = _First;
 			do
 			{
-				jbl(ptr);
+				DestroyRecord(ptr);
 				ptr = (std.RecordBuffer*)((nint)ptr + 28);
 			}
 			while (ptr != _Last);
@@ -361,7 +361,7 @@ internal partial class Module1
 		{
 			do
 			{
-				jbl(_First);
+				DestroyRecord(_First);
 				_First = (std.RecordBuffer*)((nint)_First + 28);
 			}
 			while (_First != _Last);
@@ -370,21 +370,21 @@ internal partial class Module1
 
 	internal unsafe static void DestroyElement(std.ElementHolder* a, std.RecordBuffer* _Ptr)
 	{
-		jbl(_Ptr);
+		DestroyRecord(_Ptr);
 	}
 
 	internal unsafe static void DestroyItem(std.RecordBuffer* _Ptr)
 	{
-		jbl(_Ptr);
+		DestroyRecord(_Ptr);
 	}
 
 	/// <summary>
-	/// Bit 0 of _Flags decides whether the memory is freed after jbl; the pointer is returned
+	/// Bit 0 of _Flags decides whether the memory is freed after DestroyRecord; the pointer is returned
 	/// either way.
 	/// </summary>
 	internal unsafe static void* DestroyAndFree(std.RecordBuffer* _Ptr, uint _Flags)
 	{
-		jbl(_Ptr);
+		DestroyRecord(_Ptr);
 		if ((_Flags & 1) != 0)
 		{
 			delete((void*)_Ptr);
@@ -444,7 +444,7 @@ internal partial class Module1
 
 	internal unsafe static void ForwardDataExchange(CGammaDlg* a)
 	{
-		jdj((CDialog*)a);
+		InitDialogBase((CDialog*)a);
 	}
 
 	internal unsafe static void OnDataExchange(CGammaDlg* a, CDataExchange* pDX)
@@ -453,7 +453,7 @@ internal partial class Module1
 
 	internal unsafe static AFX_MSGMAP* GetDialogMessageMap(CGammaDlg* a)
 	{
-		return ftm();
+		return GetGammaThisMessageMap();
 	}
 
 	/// <summary>
@@ -509,7 +509,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// The int at +48 is passed to fub multiplied by n_par + 1; with 4 parameters that gives 1000.
+	/// The int at +48 is passed to lm_lmdif multiplied by n_par + 1; with 4 parameters that gives 1000.
 	/// </summary>
 	internal unsafe static void SetDefaultControl(GaussFit* a, lm_control_type* control)
 	{
@@ -522,8 +522,8 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Status at +56 is 9 when a work buffer cannot be allocated, 10 when fub leaves it negative,
-	/// otherwise fub's value, and it is copied to err. The norm of the final residuals goes to +40.
+	/// Status at +56 is 9 when a work buffer cannot be allocated, 10 when lm_lmdif leaves it negative,
+	/// otherwise lm_lmdif's value, and it is copied to err. The norm of the final residuals goes to +40.
 	/// </summary>
 	internal unsafe static void RunLevenbergMarquardt(GaussFit* a, int m_dat, int n_par, double* par, void* data, lm_control_type* control)
 	{
@@ -551,7 +551,7 @@ internal partial class Module1
 		}
 		*(int*)((nint)control + 56) = 0;
 		*(int*)((nint)control + 52) = 0;
-		fub(a, m_dat, n_par, par, residuals, *(double*)control, *(double*)((nint)control + 8), *(double*)((nint)control + 16), (n_par + 1) * *(int*)((nint)control + 48), *(double*)((nint)control + 24), diagonal, 1, *(double*)((nint)control + 32), (int*)((nint)control + 56), (int*)((nint)control + 52), jacobian, pivots, projected, work1, work2, work3, work4, data);
+		lm_lmdif(a, m_dat, n_par, par, residuals, *(double*)control, *(double*)((nint)control + 8), *(double*)((nint)control + 16), (n_par + 1) * *(int*)((nint)control + 48), *(double*)((nint)control + 24), diagonal, 1, *(double*)((nint)control + 32), (int*)((nint)control + 56), (int*)((nint)control + 52), jacobian, pivots, projected, work1, work2, work3, work4, data);
 		*(double*)((nint)control + 40) = ComputeResidualNorm(a, m_dat, residuals);
 		if (*(int*)((nint)control + 56) < 0)
 		{
@@ -605,7 +605,7 @@ internal partial class Module1
 				smallSum = ratio * smallSum * ratio + 1.0;
 				smallMax = value;
 			}
-			else if (value != 0.0 && !fuh(value) && !IsNaN(value))
+			else if (value != 0.0 && !double.IsInfinity(value) && !IsNaN(value))
 			{
 				// NaN fails every earlier comparison and would arrive here; the IsNaN test in the
 				// condition keeps it out of smallSum.
@@ -691,7 +691,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// If fuv throws, the raw 5672-byte block is released through DeleteBuffer; a null allocation
+	/// If ConstructHProfileDoc throws, the raw 5672-byte block is released through DeleteBuffer; a null allocation
 	/// yields null.
 	/// </summary>
 	internal unsafe static CObject* CreateProfileDocument()
@@ -703,7 +703,7 @@ internal partial class Module1
 		{
 			if (ptr != null)
 			{
-				result = fuv(ptr);
+				result = ConstructHProfileDoc(ptr);
 			}
 			else
 			{
@@ -723,28 +723,28 @@ internal partial class Module1
 
 	internal unsafe static CRuntimeClass* GetDocumentRuntimeClass()
 	{
-		return jgr();
+		return GetDocumentClass();
 	}
 
 	internal unsafe static void InitializeDocumentClass()
 	{
-		AfxClassInit(fus());
+		AfxClassInit(GetHProfileDocClass());
 	}
 
 	internal unsafe static CArchive* ReadDocumentPointer(CArchive* ar, CHProfile32Doc** pOb)
 	{
-		*(int*)pOb = (int)jfn(ar, fus());
+		*(int*)pOb = (int)ReadObject(ar, GetHProfileDocClass());
 		return ar;
 	}
 
-	internal unsafe static int IsDocumentModified(CHProfile32Doc* a)
+	internal unsafe static int OnNewHProfileDocument(CHProfile32Doc* a)
 	{
-		return (jgo((CDocument*)a) != 0) ? 1 : 0;
+		return (OnNewDocumentBase((CDocument*)a) != 0) ? 1 : 0;
 	}
 
 	internal unsafe static AFX_MSGMAP* GetDocumentMessageMap(CHProfile32Doc* a)
 	{
-		return fva();
+		return GetHProfileDocThisMessageMap();
 	}
 
 	internal unsafe static void UnlockDocument(CHProfile32Doc* a)
@@ -789,7 +789,7 @@ internal partial class Module1
 		{
 			if (ptr != null)
 			{
-				result = fwa(ptr);
+				result = ConstructHProfileView(ptr);
 			}
 			else
 			{
@@ -809,12 +809,12 @@ internal partial class Module1
 
 	internal unsafe static CRuntimeClass* GetViewRuntimeClass2()
 	{
-		return jhc();
+		return GetViewClass();
 	}
 
 	internal unsafe static AFX_MSGMAP* GetViewMessageMap(CHProfile32View* a)
 	{
-		return fwe();
+		return GetHProfileViewThisMessageMap();
 	}
 
 	/// <summary>
@@ -1152,7 +1152,7 @@ internal partial class Module1
 		AfxGetModuleState();
 		HICON__* icon = LoadIconA(AfxFindResourceHandle(193u, 14), (sbyte*)(nuint)193);
 		*(int*)((nint)cs + 40) = (int)AfxRegisterWndClass(4131u, 0, (HBRUSH__*)GetStockObject(5), icon);
-		return jgx((CView*)a, cs);
+		return PreCreateWindowBase((CView*)a, cs);
 	}
 
 	internal unsafe static void OnBeginPrinting(CHProfile32View* a, CDC* pDC, CPrintInfo* pInfo)
@@ -1232,7 +1232,7 @@ internal partial class Module1
 				}
 				// Step for the offset at +112; a scale of 500 gives 10. An offset the step does
 				// not divide is rounded down, to a multiple of 1000 below magnitude 1000 (456
-				// becomes 0), otherwise to a multiple of fjj(10, digits − 1). It is then lowered
+				// becomes 0), otherwise to a multiple of Math.Pow(10, digits − 1). It is then lowered
 				// by 1 until the step divides it.
 				int num2 = (int)(d / 50.0);
 				if (num2 > 0 && (int)(*(double*)((nint)a + 112)) % num2 != 0)
@@ -1245,7 +1245,7 @@ internal partial class Module1
 					else
 					{
 						int num5 = (int)Math.Floor(Math.Log10(num3)) + 1;
-						double num6 = fjj(10.0, num5 - 1);
+						double num6 = Math.Pow(10.0, num5 - 1);
 						*(double*)((nint)a + 112) = Math.Floor(*(double*)((nint)a + 112) / num6) * num6;
 					}
 					while ((int)(*(double*)((nint)a + 112)) % num2 != 0)

@@ -89,7 +89,7 @@ internal partial class Module1
                         // A larger offset is rounded up at its leading digit. For example, 23456
                         // has 5 digits, so unit is 10^4 and the result is 30000.
                         int digits = (int)Math.Floor(Math.Log10(magnitude)) + 1;
-                        double unit = Module1.fjj(10, digits - 1);
+                        double unit = Math.Pow(10, digits - 1);
                         *(double*)((byte*)view + 112) = Math.Ceiling(*(double*)((byte*)view + 112) / unit) * unit;
                     }
                     // If rounding still leaves the offset off the tick grid, it is nudged up by 1
@@ -118,9 +118,9 @@ internal partial class Module1
         short selectionStart;
         int selectionEnd;
         short viewEnd;
-        // The release point is converted by fwi into a profile position on the same scale as the
+        // The release point is converted by HProfilePositionAt into a profile position on the same scale as the
         // selection and view fields.
-        int position = Module1.fwi(view, point);
+        int position = Module1.HProfilePositionAt(view, point);
         // The drag takes effect only when both the drag-active short at 128 and the int at 132 are
         // 1. Otherwise the selection is cleared to -1/-1, which the zoom handlers read as "no
         // selection".
@@ -184,15 +184,15 @@ internal partial class Module1
                         break;
                     }
             }
-            // fwx runs only after a valid drag, never for the cleared case.
-            Module1.fwx(view);
+            // ReanalyseHProfileSelection runs only after a valid drag, never for the cleared case.
+            Module1.ReanalyseHProfileSelection(view);
         }
         // Capture is released and the drag flag is cleared on every path, so a rejected drag still
         // ends cleanly.
         Module1.ReleaseCapture();
         *(short*)((byte*)view + 128) = 0;
         Module1.InvalidateRect(*(int*)((byte*)view + 32), 0, 1);
-        Module1.jds((CWnd*)view);
+        Module1.CallDefault((CWnd*)view);
     }
 
     /// <summary>
@@ -246,7 +246,7 @@ internal partial class Module1
                 }
             }
         }
-        int stepSize = (int)(Module1.fjj(10, exponent) * factor);
+        int stepSize = (int)(Math.Pow(10, exponent) * factor);
         if (stepSize < 1)
         {
             stepSize = 1;
@@ -331,7 +331,7 @@ internal partial class Module1
                 }
             }
         }
-        int stepSize = (int)(Module1.fjj(10, exponent) * factor);
+        int stepSize = (int)(Math.Pow(10, exponent) * factor);
         if (stepSize < 1)
         {
             stepSize = 1;
@@ -505,12 +505,12 @@ internal partial class Module1
         {
             short exponent = *(short*)((byte*)view + 106);
             short decades = *(short*)((byte*)view + 104);
-            double lowest = Math.Pow(10, decades + exponent) * *(short*)((byte*)view + 100) / 1000 / Module1.fjj(10, decades);
+            double lowest = Math.Pow(10, decades + exponent) * *(short*)((byte*)view + 100) / 1000 / Math.Pow(10, decades);
             if (lowest > 1E-07)
             {
                 short newExponent = (short)(exponent - 1);
                 *(short*)((byte*)view + 106) = newExponent;
-                *(double*)((byte*)view + 112) = Module1.fjj(10, newExponent);
+                *(double*)((byte*)view + 112) = Math.Pow(10, newExponent);
             }
         }
         Module1.InvalidateRect(*(int*)((byte*)view + 32), 0, 1);
@@ -535,7 +535,7 @@ internal partial class Module1
             {
                 short newExponent = (short)(exponent + 1);
                 *(short*)((byte*)view + 106) = newExponent;
-                *(double*)((byte*)view + 112) = Module1.fjj(10, newExponent);
+                *(double*)((byte*)view + 112) = Math.Pow(10, newExponent);
             }
         }
         Module1.InvalidateRect(*(int*)((byte*)view + 32), 0, 1);
@@ -550,14 +550,14 @@ internal partial class Module1
         *(short*)((byte*)view + 100) = 1;
         *(short*)((byte*)view + 102) = 2;
         *(double*)((byte*)view + 112) = 0;
-        Module1.fwf(view);
+        Module1.RescaleAfterScaleSwitch(view);
         Module1.InvalidateRect(*(int*)((byte*)view + 32), 0, 1);
     }
 
     internal static unsafe void EnableLogScale(CHProfile32View* view)
     {
         *(int*)((byte*)view + 92) = 1;
-        Module1.fwf(view);
+        Module1.RescaleAfterScaleSwitch(view);
         Module1.InvalidateRect(*(int*)((byte*)view + 32), 0, 1);
     }
 
@@ -574,7 +574,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Toggles series one and stores the new state through esy. Turning it off resets both doubles
+    /// Toggles series one and stores the new state through WriteSeriesOne. Turning it off resets both doubles
     /// at 5560 and 5568 to -1. The int at 5520 records whether either series is still on.
     /// </summary>
     internal static unsafe void ToggleSeriesOne(CHProfile32View* view)
@@ -583,7 +583,7 @@ internal partial class Module1
         CHProfile32Doc* document = (CHProfile32Doc*)*(int*)((byte*)view + 84);
         int enabled = *(int*)((byte*)document + 5524) == 0 ? 1 : 0;
         *(int*)((byte*)document + 5524) = enabled;
-        Module1.esy(configuration, enabled);
+        Module1.WriteSeriesOne(configuration, enabled);
         int current = *(int*)((byte*)document + 5524);
         if (current == 0)
         {
@@ -610,7 +610,7 @@ internal partial class Module1
             *(double*)((byte*)document + 5584) = -1;
             *(double*)((byte*)document + 5592) = -1;
         }
-        Module1.esz(configuration, enabled);
+        Module1.WriteSeriesTwo(configuration, enabled);
         int anyEnabled = *(int*)((byte*)document + 5524) == 0 && *(int*)((byte*)document + 5528) == 0 ? 0 : 1;
         *(int*)((byte*)document + 5520) = anyEnabled;
         Module1.InvalidateRect(*(int*)((byte*)view + 32), 0, 1);
@@ -622,7 +622,7 @@ internal partial class Module1
         CHProfile32Doc* document = (CHProfile32Doc*)*(int*)((byte*)view + 84);
         int enabled = *(int*)((byte*)document + 5540) == 0 ? 1 : 0;
         *(int*)((byte*)document + 5540) = enabled;
-        Module1.eta(configuration, enabled);
+        Module1.WriteMarkerOne(configuration, enabled);
         Module1.InvalidateRect(*(int*)((byte*)view + 32), 0, 1);
     }
 
@@ -632,7 +632,7 @@ internal partial class Module1
         CHProfile32Doc* document = (CHProfile32Doc*)*(int*)((byte*)view + 84);
         int enabled = *(int*)((byte*)document + 5532) == 0 ? 1 : 0;
         *(int*)((byte*)document + 5532) = enabled;
-        Module1.etc(configuration, enabled);
+        Module1.WriteMarkerTwo(configuration, enabled);
         Module1.InvalidateRect(*(int*)((byte*)view + 32), 0, 1);
     }
 
@@ -642,7 +642,7 @@ internal partial class Module1
         CHProfile32Doc* document = (CHProfile32Doc*)*(int*)((byte*)view + 84);
         int enabled = *(int*)((byte*)document + 5544) == 0 ? 1 : 0;
         *(int*)((byte*)document + 5544) = enabled;
-        Module1.etb(configuration, enabled);
+        Module1.WriteMarkerThree(configuration, enabled);
         Module1.InvalidateRect(*(int*)((byte*)view + 32), 0, 1);
     }
 
@@ -652,7 +652,7 @@ internal partial class Module1
         CHProfile32Doc* document = (CHProfile32Doc*)*(int*)((byte*)view + 84);
         int enabled = *(int*)((byte*)document + 5536) == 0 ? 1 : 0;
         *(int*)((byte*)document + 5536) = enabled;
-        Module1.etd(configuration, enabled);
+        Module1.WriteMarkerFour(configuration, enabled);
         Module1.InvalidateRect(*(int*)((byte*)view + 32), 0, 1);
     }
 
@@ -662,7 +662,7 @@ internal partial class Module1
         CHProfile32Doc* document = (CHProfile32Doc*)*(int*)((byte*)view + 84);
         int enabled = *(int*)((byte*)document + 5548) == 0 ? 1 : 0;
         *(int*)((byte*)document + 5548) = enabled;
-        Module1.eth(configuration, enabled);
+        Module1.WriteMarkerFive(configuration, enabled);
         Module1.InvalidateRect(*(int*)((byte*)view + 32), 0, 1);
     }
 
@@ -695,16 +695,16 @@ internal partial class Module1
                     break;
                 }
         }
-        Module1.jds((CWnd*)view);
+        Module1.CallDefault((CWnd*)view);
     }
 
     internal static unsafe void OnViewResize(CHProfile32View* view, uint nType, int cx, int cy)
     {
-        Module1.jds((CWnd*)view);
+        Module1.CallDefault((CWnd*)view);
     }
 
     /// <summary>
-    /// Key-up 'D' (68) passes the document to fvo when one is attached. 'W' (87) toggles series
+    /// Key-up 'D' (68) passes the document to ToggleDocumentFlag when one is attached. 'W' (87) toggles series
     /// one.
     /// </summary>
     internal static unsafe void OnShortcutKeyUp(CHProfile32View* view, uint nChar, uint nRepCnt, uint nFlags)
@@ -714,7 +714,7 @@ internal partial class Module1
             CHProfile32Doc* document = (CHProfile32Doc*)*(int*)((byte*)view + 84);
             if (document != null)
             {
-                Module1.fvo(document);
+                Module1.ToggleDocumentFlag(document);
             }
         }
         else if (nChar == 87)
@@ -725,17 +725,17 @@ internal partial class Module1
 
     internal static unsafe void OnWindowResizeDefault(CWnd* window, uint nType, int cx, int cy)
     {
-        Module1.jds(window);
+        Module1.CallDefault(window);
     }
 
     internal static unsafe void OnKeyDownDefault(CWnd* window, uint nChar, uint nRepCnt, uint nFlags)
     {
-        Module1.jds(window);
+        Module1.CallDefault(window);
     }
 
     internal static unsafe void OnMouseDownDefault(CWnd* window, uint nFlags, CPoint point)
     {
-        Module1.jds(window);
+        Module1.CallDefault(window);
     }
 
     /// <summary>
@@ -754,12 +754,12 @@ internal partial class Module1
 
     internal static unsafe void OnMouseUpDefault(CWnd* window, uint nFlags, CPoint point)
     {
-        Module1.jds(window);
+        Module1.CallDefault(window);
     }
 
     internal static unsafe CWnd* CaptureMouse(CWnd* window)
     {
-        CWnd* previous = Module1.jee(Module1.SetCapture(*(int*)((byte*)window + 32)));
+        CWnd* previous = Module1.WindowFromHandle(Module1.SetCapture(*(int*)((byte*)window + 32)));
         return previous;
     }
 
@@ -771,7 +771,7 @@ internal partial class Module1
 
     internal static unsafe int CreateBitmapObject(CBitmap* bitmap, int nWidth, int nHeight, uint nPlanes, uint nBitcount, void* lpBits)
     {
-        return Module1.jdy((CGdiObject*)bitmap, (void*)Module1.CreateBitmap(nWidth, nHeight, nPlanes, nBitcount, lpBits));
+        return Module1.AttachGdiObject((CGdiObject*)bitmap, (void*)Module1.CreateBitmap(nWidth, nHeight, nPlanes, nBitcount, lpBits));
     }
 
     internal static unsafe void* GetGdiHandle(CGdiObject* gdiObject)
@@ -815,12 +815,12 @@ internal partial class Module1
 
     internal static unsafe CWnd* GetControlById(CWnd* window, int nID, int bOnlyPerm)
     {
-        return Module1.fzp(*(int*)((byte*)window + 32), nID, bOnlyPerm);
+        return Module1.GetDescendantWindow(*(int*)((byte*)window + 32), nID, bOnlyPerm);
     }
 
     internal static unsafe CWnd* GetFocusedWindow()
     {
-        return Module1.jee(Module1.GetFocus());
+        return Module1.WindowFromHandle(Module1.GetFocus());
     }
 
     internal static unsafe ATL.IAtlStringMgr* GetStringManager()
@@ -1015,12 +1015,12 @@ internal partial class Module1
             return false;
         }
         // 357913941 is the largest count of 12-byte entries that fits in a 32-bit size, so larger
-        // requests go to gbo before any allocation.
+        // requests go to ThrowLengthError before any allocation.
         if (capacity > 357913941)
         {
-            Module1.gbo();
+            Module1.ThrowLengthError();
         }
-        Velsalor.Imaging.sTIFF_IMAGE_FILE_DIRECTOR* storage = Module1.gbr((std.Allocator2*)((byte*)traits + 8), capacity);
+        Velsalor.Imaging.sTIFF_IMAGE_FILE_DIRECTOR* storage = Module1.AllocateElements((std.Allocator2*)((byte*)traits + 8), capacity);
         *(int*)((byte*)traits + 12) = (int)storage;
         *(int*)((byte*)traits + 16) = (int)storage;
         *(int*)((byte*)traits + 20) = (int)capacity * 12 + (int)storage;

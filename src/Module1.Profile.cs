@@ -9,7 +9,7 @@ internal partial class Module1
 	internal static readonly unsafe WndClass HProfileDocClass = new WndClass("CHProfile32Doc")
 	{
 		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CHProfile32Doc*, AFX_MSGMAP*>)&GetDocumentMessageMap,
-		OnNewDocument = (delegate*<void*, int>)(delegate*<CHProfile32Doc*, int>)&IsDocumentModified,
+		OnNewDocument = (delegate*<void*, int>)(delegate*<CHProfile32Doc*, int>)&OnNewHProfileDocument,
 	};
 
 	internal static readonly unsafe WndClass HProfileViewClass = new WndClass("CHProfile32View")
@@ -28,7 +28,7 @@ internal partial class Module1
 
 	/// <summary>CHProfile32Doc's runtime class: created by CreateProfileDocument, based on
 	/// CDocument (GetDocumentRuntimeClass).</summary>
-	internal static unsafe CRuntimeClass* fus() => s_hProfileDocClass != null ? s_hProfileDocClass : (s_hProfileDocClass = RuntimeClasses.Define("CHProfile32Doc", 5672, &CreateProfileDocument, GetDocumentRuntimeClass()));
+	internal static unsafe CRuntimeClass* GetHProfileDocClass() => s_hProfileDocClass != null ? s_hProfileDocClass : (s_hProfileDocClass = RuntimeClasses.Define("CHProfile32Doc", 5672, &CreateProfileDocument, GetDocumentRuntimeClass()));
 
 	/// <summary>CHProfile32View's runtime class: created by CreateProfileView, based on CView.</summary>
 	internal static unsafe CRuntimeClass* GetHProfileViewClass() => s_hProfileViewClass != null ? s_hProfileViewClass : (s_hProfileViewClass = RuntimeClasses.Define("CHProfile32View", 384, &CreateProfileView, GetViewRuntimeClass2()));
@@ -36,7 +36,7 @@ internal partial class Module1
 	/// <summary>CHProfile32Doc's constructor: the series and marker switches that
 	/// ToggleSeries*/ToggleMarker* keep in the configuration; a series that is off has no values
 	/// (-1).</summary>
-	internal static unsafe CHProfile32Doc* fuv(CHProfile32Doc* document)
+	internal static unsafe CHProfile32Doc* ConstructHProfileDoc(CHProfile32Doc* document)
 	{
 		HProfileDocClass.Construct(document);
 		Velsalor.AppConfiguration* configuration = GetConfiguration();
@@ -57,7 +57,7 @@ internal partial class Module1
 
 	/// <summary>CHProfile32View's constructor: no selection, the linear scale 1×10^2 with offset 0
 	/// (ResetLinearDefaults' defaults), one log decade.</summary>
-	internal static unsafe CHProfile32View* fwa(CHProfile32View* view)
+	internal static unsafe CHProfile32View* ConstructHProfileView(CHProfile32View* view)
 	{
 		HProfileViewClass.Construct(view);
 		*(short*)((byte*)view + 100) = 1;
@@ -68,11 +68,11 @@ internal partial class Module1
 		return view;
 	}
 
-	internal static unsafe AFX_MSGMAP* fva() => s_hProfileDocMap != null ? s_hProfileDocMap : (s_hProfileDocMap = MessageMaps.Build());
+	internal static unsafe AFX_MSGMAP* GetHProfileDocThisMessageMap() => s_hProfileDocMap != null ? s_hProfileDocMap : (s_hProfileDocMap = MessageMaps.Build());
 
-	internal static unsafe AFX_MSGMAP* ftm() => s_gammaMap != null ? s_gammaMap : (s_gammaMap = MessageMaps.Build());
+	internal static unsafe AFX_MSGMAP* GetGammaThisMessageMap() => s_gammaMap != null ? s_gammaMap : (s_gammaMap = MessageMaps.Build());
 
-	internal static unsafe AFX_MSGMAP* fwe()
+	internal static unsafe AFX_MSGMAP* GetHProfileViewThisMessageMap()
 	{
 		if (s_hProfileViewMap == null)
 		{
@@ -87,22 +87,19 @@ internal partial class Module1
 		return s_hProfileViewMap;
 	}
 
-	/// <summary>The 'D' key: the document's flag (+116), as its ToggleDocumentFlag switches it.</summary>
-	internal static unsafe void fvo(CHProfile32Doc* document) => ToggleDocumentFlag(document);
-
 	/// <summary>After a switch between linear and log: on the log scale the offset is the axis'
 	/// lowest decade, 10^(+106), as Lower/RaiseVerticalOffset keep it.</summary>
-	internal static unsafe void fwf(CHProfile32View* view)
+	internal static unsafe void RescaleAfterScaleSwitch(CHProfile32View* view)
 	{
 		if (*(int*)((byte*)view + 92) != 0)
 		{
-			*(double*)((byte*)view + 112) = fjj(10, *(short*)((byte*)view + 106));
+			*(double*)((byte*)view + 112) = Math.Pow(10, *(short*)((byte*)view + 106));
 		}
 	}
 
 	/// <summary>The profile position under a point: the client area's width spans the range shown
 	/// (+138 to +140) from left to right.</summary>
-	internal static unsafe int fwi(CHProfile32View* view, CPoint point) => ProfilePositionAt((CWnd*)view, *(short*)((byte*)view + 138), *(short*)((byte*)view + 140), point);
+	internal static unsafe int HProfilePositionAt(CHProfile32View* view, CPoint point) => ProfilePositionAt((CWnd*)view, *(short*)((byte*)view + 138), *(short*)((byte*)view + 140), point);
 
 	/// <summary>The position under a point of a profile view whose client area's width spans start
 	/// to end from left to right.</summary>
@@ -115,7 +112,7 @@ internal partial class Module1
 
 	/// <summary>After a drag the selection is new: the document's profile is due to be analysed
 	/// again (MarkHProfileDirty), and it is.</summary>
-	internal static unsafe void fwx(CHProfile32View* view)
+	internal static unsafe void ReanalyseHProfileSelection(CHProfile32View* view)
 	{
 		MarkHProfileDirty((CHProfile32Doc*)*(int*)((byte*)view + 84));
 		AnalyseHProfile(view);
@@ -126,7 +123,7 @@ internal partial class Module1
 	/// until the release (FinishSelectionDrag).</summary>
 	internal static unsafe void StartSelectionDrag(CHProfile32View* view, uint nFlags, CPoint point)
 	{
-		short position = (short)fwi(view, point);
+		short position = (short)HProfilePositionAt(view, point);
 		short mode = HitTestMarker(view, position);
 		if (mode == 0)
 		{
@@ -147,6 +144,6 @@ internal partial class Module1
 		{
 			*(int*)((byte*)view + 132) = 1;
 		}
-		jds((CWnd*)view);
+		CallDefault((CWnd*)view);
 	}
 }

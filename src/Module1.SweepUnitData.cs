@@ -109,7 +109,7 @@ internal partial class Module1
         {
             ThrowLengthError();
         }
-        Velsalor.SweepUnitData** ptr = iiz((std.Allocator*)((nint)a + 8), _Capacity);
+        Velsalor.SweepUnitData** ptr = AllocateElements((std.Allocator*)((nint)a + 8), _Capacity);
         *(int*)((nint)a + 12) = (int)ptr;
         *(int*)((nint)a + 16) = (int)ptr;
         *(int*)((nint)a + 20) = (int)(_Capacity * 4 + (nint)ptr);
@@ -288,13 +288,13 @@ internal partial class Module1
 
     internal static unsafe std.VectorIterator* AdvanceIterator(std.VectorIterator* a, int _Off)
     {
-        ijf((std.ListIterator*)a, _Off);
+        AdvanceListIterator((std.ListIterator*)a, _Off);
         return a;
     }
 
     internal static unsafe std.VectorIterator* RetreatIterator(std.VectorIterator* a, int _Off)
     {
-        ijf((std.ListIterator*)a, -_Off);
+        AdvanceListIterator((std.ListIterator*)a, -_Off);
         return a;
     }
 
@@ -645,7 +645,7 @@ internal partial class Module1
 
     internal static unsafe AFX_MSGMAP* GetMessageMap(CSXButton* a)
     {
-        return ikx();
+        return GetTabButtonThisMessageMap();
     }
 
     internal static unsafe void InvalidateButton(CSXButton* a)
@@ -659,12 +659,12 @@ internal partial class Module1
 
     internal static unsafe int SetBitmaps(CSXButton* a, uint nID, int nWidth, int nHeight)
     {
-        return ilc(a, nID, nWidth, nHeight, 0u, 0);
+        return LoadButtonBitmaps(a, nID, nWidth, nHeight, 0u, 0);
     }
 
     internal static unsafe int SetBitmapsWithMask(CSXButton* a, uint nID, int nWidth, int nHeight, uint crTransparentMask)
     {
-        return ilc(a, nID, nWidth, nHeight, crTransparentMask, 1);
+        return LoadButtonBitmaps(a, nID, nWidth, nHeight, crTransparentMask, 1);
     }
 
     internal static unsafe void SetTabColor(CSXButton* a, uint crTab)
@@ -685,13 +685,13 @@ internal partial class Module1
         CWnd* ptr;
         if (num != 0u)
         {
-            ptr = jee(num);
+            ptr = WindowFromHandle(num);
         }
         else
         {
-            ptr = jee(GetParent(*(int*)((nint)a + 32)));
+            ptr = WindowFromHandle(GetParent(*(int*)((nint)a + 32)));
         }
-        uint num2 = (uint)jfc((CWnd*)a);
+        uint num2 = (uint)GetDlgCtrlID((CWnd*)a);
         SendMessageA(*(int*)((nint)ptr + 32), 1025u, num2, 0);
         int num3 = *(int*)((nint)a + 140);
         *(int*)((nint)a + 140) = bState;
@@ -762,11 +762,11 @@ internal partial class Module1
         CWnd* result;
         if (num != 0u)
         {
-            result = jee(num);
+            result = WindowFromHandle(num);
         }
         else
         {
-            result = jee(GetParent(*(int*)((nint)a + 32)));
+            result = WindowFromHandle(GetParent(*(int*)((nint)a + 32)));
         }
         return result;
     }
@@ -837,10 +837,10 @@ internal partial class Module1
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool UpdateReadyState(Hardware.TimingController.TCDG645* a)
     {
-        bool flag = inw(a);
+        bool flag = IsDG645PortOpen(a);
         if (flag)
         {
-            flag = inx(a);
+            flag = IsDG645Connected(a);
         }
         *(bool*)((nint)a + 56) = flag;
         return flag;
@@ -849,7 +849,7 @@ internal partial class Module1
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool IsDelayReady(Hardware.TimingController.TCDG645* a)
     {
-        return iny(a);
+        return AreDG645DelaysSet(a);
     }
 
     internal static unsafe void LockDelaySection(Hardware.TimingController.TCDG645* a)
@@ -1016,7 +1016,7 @@ internal partial class Module1
     /// </summary>
     internal static double RoundToDigits(ushort digits, double value)
     {
-        return System.Math.Floor(fjj(10.0, (int)digits) * value + 0.5) * fjj(10.0, -(int)digits);
+        return System.Math.Floor(System.Math.Pow(10.0, (int)digits) * value + 0.5) * System.Math.Pow(10.0, -(int)digits);
     }
 
     /// <summary>

@@ -4,7 +4,7 @@ internal partial class Module1
 	private static unsafe AFX_MSGMAP* s_tabButtonMap;
 
 	/// <summary>The button draws itself; its map routes nothing the code handles.</summary>
-	internal static unsafe AFX_MSGMAP* ikx()
+	internal static unsafe AFX_MSGMAP* GetTabButtonThisMessageMap()
 	{
 		if (s_tabButtonMap == null)
 		{
@@ -18,7 +18,7 @@ internal partial class Module1
 	/// monochrome mask of its crTransparentMask pixels (+120); the button repaints. The art is a
 	/// blank placeholder.
 	/// </summary>
-	internal static unsafe int ilc(CSXButton* a, uint nID, int nWidth, int nHeight, uint crTransparentMask, int bUseMask)
+	internal static unsafe int LoadButtonBitmaps(CSXButton* a, uint nID, int nWidth, int nHeight, uint crTransparentMask, int bUseMask)
 	{
 		void* bitmap = LoadBitmapA(AfxFindResourceHandle((ushort)nID, 2), nID);
 		if (bitmap == null)

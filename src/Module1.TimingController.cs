@@ -131,21 +131,21 @@ internal partial class Module1
 
 	/// <summary>The DG645's port is open.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool inw(TCDG645* a)
+	internal static unsafe bool IsDG645PortOpen(TCDG645* a)
 	{
 		return *(int*)((byte*)a + 60) != 0;
 	}
 
 	/// <summary>The device on the port identifies itself as a DG645.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool inx(TCDG645* a)
+	internal static unsafe bool IsDG645Connected(TCDG645* a)
 	{
 		return AskDG645(a, "*IDN?").Contains(",DG645,");
 	}
 
 	/// <summary>The DG645 has completed the operations it was given (its delays are set).</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool iny(TCDG645* a)
+	internal static unsafe bool AreDG645DelaysSet(TCDG645* a)
 	{
 		return AskDG645(a, "*OPC?") == "1";
 	}

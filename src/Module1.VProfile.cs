@@ -6,7 +6,7 @@ internal partial class Module1
 	internal static readonly unsafe WndClass VProfileDocClass = new WndClass("CVProfile32Doc")
 	{
 		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CVProfile32Doc*, AFX_MSGMAP*>)&GetDocMessageMap,
-		OnNewDocument = (delegate*<void*, int>)(delegate*<CVProfile32Doc*, int>)&IsDocumentDirty,
+		OnNewDocument = (delegate*<void*, int>)(delegate*<CVProfile32Doc*, int>)&OnNewVProfileDocument,
 	};
 
 	internal static readonly unsafe WndClass VProfileViewClass = new WndClass("CVProfile32View")
@@ -25,12 +25,12 @@ internal partial class Module1
 
 	/// <summary>CVProfile32Doc's runtime class: created by CreateUniformityDlgObject, based on
 	/// CDocument (GetRuntimeClass3).</summary>
-	internal static unsafe CRuntimeClass* iut() => s_vProfileDocClass != null ? s_vProfileDocClass : (s_vProfileDocClass = RuntimeClasses.Define("CVProfile32Doc", 5672, &CreateUniformityDlgObject, GetRuntimeClass3()));
+	internal static unsafe CRuntimeClass* GetVProfileDocClass() => s_vProfileDocClass != null ? s_vProfileDocClass : (s_vProfileDocClass = RuntimeClasses.Define("CVProfile32Doc", 5672, &CreateUniformityDlgObject, GetRuntimeClass3()));
 
 	/// <summary>CVProfile32View's runtime class: created by CreateViewObject2, based on CView.</summary>
 	internal static unsafe CRuntimeClass* GetVProfileViewClass() => s_vProfileViewClass != null ? s_vProfileViewClass : (s_vProfileViewClass = RuntimeClasses.Define("CVProfile32View", 360, &CreateViewObject2, GetViewRuntimeClass()));
 
-	internal static unsafe CVProfile32Doc* iuw(CVProfile32Doc* document)
+	internal static unsafe CVProfile32Doc* ConstructVProfileDoc(CVProfile32Doc* document)
 	{
 		VProfileDocClass.Construct(document);
 		return document;
@@ -38,7 +38,7 @@ internal partial class Module1
 
 	/// <summary>CVProfile32View's constructor: no selection, the linear scale 1×10^2 with offset
 	/// 0 (the horizontal profile's linear defaults), one log decade.</summary>
-	internal static unsafe CVProfile32View* ivw(CVProfile32View* view)
+	internal static unsafe CVProfile32View* ConstructVProfileView(CVProfile32View* view)
 	{
 		VProfileViewClass.Construct(view);
 		*(short*)((byte*)view + 124) = 1;
@@ -49,11 +49,11 @@ internal partial class Module1
 		return view;
 	}
 
-	internal static unsafe AFX_MSGMAP* ivd() => s_vProfileDocMap != null ? s_vProfileDocMap : (s_vProfileDocMap = MessageMaps.Build());
+	internal static unsafe AFX_MSGMAP* GetVProfileDocThisMessageMap() => s_vProfileDocMap != null ? s_vProfileDocMap : (s_vProfileDocMap = MessageMaps.Build());
 
-	internal static unsafe AFX_MSGMAP* iul() => s_uniformityMap != null ? s_uniformityMap : (s_uniformityMap = MessageMaps.Build());
+	internal static unsafe AFX_MSGMAP* GetUniformityThisMessageMap() => s_uniformityMap != null ? s_uniformityMap : (s_uniformityMap = MessageMaps.Build());
 
-	internal static unsafe AFX_MSGMAP* iwa()
+	internal static unsafe AFX_MSGMAP* GetVProfileViewThisMessageMap()
 	{
 		if (s_vProfileViewMap == null)
 		{
@@ -68,11 +68,11 @@ internal partial class Module1
 
 	/// <summary>The profile position under a point: the client area's width spans the range shown
 	/// (+158 to +160) from left to right.</summary>
-	internal static unsafe int iwe(CVProfile32View* view, CPoint point) => ProfilePositionAt((CWnd*)view, *(short*)((byte*)view + 158), *(short*)((byte*)view + 160), point);
+	internal static unsafe int VProfilePositionAt(CVProfile32View* view, CPoint point) => ProfilePositionAt((CWnd*)view, *(short*)((byte*)view + 158), *(short*)((byte*)view + 160), point);
 
 	/// <summary>After a drag the selection is new: the document's profile is due to be analysed
 	/// again (MarkVProfileDirty), and it is.</summary>
-	internal static unsafe void iwv(CVProfile32View* view)
+	internal static unsafe void ReanalyseVProfileSelection(CVProfile32View* view)
 	{
 		MarkVProfileDirty((CVProfile32Doc*)*(int*)((byte*)view + 84));
 		AnalyseVProfile(view);
@@ -83,7 +83,7 @@ internal partial class Module1
 	/// starts at the point (mode 0). The view takes the mouse until the release.</summary>
 	internal static unsafe void OnLeftButtonDown(CVProfile32View* view, uint nFlags, CPoint point)
 	{
-		short position = (short)iwe(view, point);
+		short position = (short)VProfilePositionAt(view, point);
 		short mode = HitTestSelection(view, position);
 		if (mode == 0)
 		{
@@ -94,7 +94,7 @@ internal partial class Module1
 		*(short*)((byte*)view + 148) = 1;
 		*(int*)((byte*)view + 152) = 0;
 		SetCapture(*(int*)((byte*)view + 32));
-		jds((CWnd*)view);
+		CallDefault((CWnd*)view);
 	}
 
 	/// <summary>A move with the button down makes the press a drag.</summary>
@@ -104,7 +104,7 @@ internal partial class Module1
 		{
 			*(int*)((byte*)view + 152) = 1;
 		}
-		jds((CWnd*)view);
+		CallDefault((CWnd*)view);
 	}
 
 	/// <summary>The arrow keys as in the horizontal profile: Left and Right pan, Up lowers the
@@ -118,6 +118,6 @@ internal partial class Module1
 			case 39: ShiftRangeRight(view); break;
 			case 40: IncreaseAxisOffset(view); break;
 		}
-		jds((CWnd*)view);
+		CallDefault((CWnd*)view);
 	}
 }

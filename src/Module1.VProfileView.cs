@@ -119,7 +119,7 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static unsafe AFX_MSGMAP* GetMessageMap(CUniformityDlg* dialog) => iul();
+    internal static unsafe AFX_MSGMAP* GetMessageMap(CUniformityDlg* dialog) => GetUniformityThisMessageMap();
 
     /// <summary>
     /// Raw memory is allocated first and constructed second. The flag is set only after the
@@ -133,7 +133,7 @@ internal unsafe partial class Module1
         CVProfile32Doc* document;
         try
         {
-            document = (memory != null) ? iuw(memory) : null;
+            document = (memory != null) ? ConstructVProfileDoc(memory) : null;
             constructed = true;
         }
         finally
@@ -146,17 +146,17 @@ internal unsafe partial class Module1
         return (CObject*)document;
     }
 
-    internal static unsafe CRuntimeClass* GetRuntimeClass3() => jgr();
+    internal static unsafe CRuntimeClass* GetRuntimeClass3() => GetDocumentClass();
 
-    internal static unsafe void InitUniformityDlgClass() => AfxClassInit(iut());
+    internal static unsafe void InitUniformityDlgClass() => AfxClassInit(GetVProfileDocClass());
 
     internal static unsafe CArchive* ReadDocumentFromArchive(CArchive* ar, CVProfile32Doc** pOb)
     {
-        *(int*)pOb = (int)jfn(ar, iut());
+        *(int*)pOb = (int)ReadObject(ar, GetVProfileDocClass());
         return ar;
     }
 
-    internal static unsafe int IsDocumentDirty(CVProfile32Doc* document) => (jgo((CDocument*)document) != 0) ? 1 : 0;
+    internal static unsafe int OnNewVProfileDocument(CVProfile32Doc* document) => (OnNewDocumentBase((CDocument*)document) != 0) ? 1 : 0;
 
     /// <summary>
     /// Releases the lock embedded at document+5644. It must pair with an earlier enter on the same
@@ -164,7 +164,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe void UnlockDocument(CVProfile32Doc* document) => LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((nuint)document + 5644u));
 
-    internal static unsafe AFX_MSGMAP* GetDocMessageMap(CVProfile32Doc* document) => ivd();
+    internal static unsafe AFX_MSGMAP* GetDocMessageMap(CVProfile32Doc* document) => GetVProfileDocThisMessageMap();
 
     /// <summary>
     /// Flips the flag between 0 and 1. Any nonzero value counts as set and becomes 0.
@@ -178,7 +178,7 @@ internal unsafe partial class Module1
         CVProfile32View* view;
         try
         {
-            view = (memory != null) ? ivw(memory) : null;
+            view = (memory != null) ? ConstructVProfileView(memory) : null;
             constructed = true;
         }
         finally
@@ -191,9 +191,9 @@ internal unsafe partial class Module1
         return (CObject*)view;
     }
 
-    internal static unsafe CRuntimeClass* GetViewRuntimeClass() => jhc();
+    internal static unsafe CRuntimeClass* GetViewRuntimeClass() => GetViewClass();
 
-    internal static unsafe AFX_MSGMAP* GetViewMessageMap(CVProfile32View* view) => iwa();
+    internal static unsafe AFX_MSGMAP* GetViewMessageMap(CVProfile32View* view) => GetVProfileViewThisMessageMap();
 
     /// <summary>
     /// Normal density scaled by area A plus constant C. 6.28318 approximates 2π. With A=1, sigma=1,
@@ -543,7 +543,7 @@ internal unsafe partial class Module1
         AfxGetModuleState();
         HICON__* cursor = LoadCursorA(AfxFindResourceHandle((sbyte*)1080, (sbyte*)12), (sbyte*)1080);
         *(int*)((nuint)cs + 40u) = (int)AfxRegisterWndClass(4131u, cursor, (HBRUSH__*)GetStockObject(5), icon);
-        return jgx((CView*)view, cs);
+        return PreCreateWindowBase((CView*)view, cs);
     }
 
     internal static unsafe void OnBeginPrinting(CVProfile32View* view, CDC* pDC, CPrintInfo* pInfo)
@@ -636,7 +636,7 @@ internal unsafe partial class Module1
                     else
                     {
                         int digits = (int)Math.Floor(Math.Log10(magnitude)) + 1;
-                        double unit = fjj(10.0, digits - 1);
+                        double unit = Math.Pow(10.0, digits - 1);
                         *(double*)((nuint)view + 136u) = Math.Floor(*(double*)((nuint)view + 136u) / unit) * unit;
                     }
                     if ((int)(*(double*)((nuint)view + 136u)) % step != 0)
@@ -711,7 +711,7 @@ internal unsafe partial class Module1
                     else
                     {
                         int digits = (int)Math.Floor(Math.Log10(magnitude)) + 1;
-                        double unit = fjj(10.0, digits - 1);
+                        double unit = Math.Pow(10.0, digits - 1);
                         *(double*)((nuint)view + 136u) = Math.Ceiling(*(double*)((nuint)view + 136u) / unit) * unit;
                     }
                     if ((int)(*(double*)((nuint)view + 136u)) % step != 0)
@@ -735,7 +735,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe void OnLeftButtonUp(CVProfile32View* view, uint nFlags, CPoint point)
     {
-        int position = iwe(view, point);
+        int position = VProfilePositionAt(view, point);
         if (*(short*)((nuint)view + 148u) == 1 && *(int*)((nuint)view + 152u) == 1)
         {
             int dragMode = *(short*)((nuint)view + 156u);
@@ -780,7 +780,7 @@ internal unsafe partial class Module1
                         break;
                     }
             }
-            iwv(view);
+            ReanalyseVProfileSelection(view);
         }
         else
         {
@@ -790,7 +790,7 @@ internal unsafe partial class Module1
         ReleaseCapture();
         *(short*)((nuint)view + 148u) = 0;
         InvalidateRect((HWND__*)*(int*)((nuint)view + 32u), null, 1);
-        jds((CWnd*)view);
+        CallDefault((CWnd*)view);
     }
 
     /// <summary>
@@ -805,10 +805,10 @@ internal unsafe partial class Module1
             short zoom = *(short*)((nuint)view + 128u);
             // In zoom mode the offset exponent is lowered only while the resulting scale stays
             // above 1e-7. The offset is then set to 10^exponent.
-            if (Math.Pow(10.0, zoom + offsetExponent) * (double)(*(short*)((nuint)view + 124u)) / 1000.0 / fjj(10.0, zoom) > 1E-07)
+            if (Math.Pow(10.0, zoom + offsetExponent) * (double)(*(short*)((nuint)view + 124u)) / 1000.0 / Math.Pow(10.0, zoom) > 1E-07)
             {
                 short decreased = (*(short*)((nuint)view + 130u) = (short)(offsetExponent - 1));
-                *(double*)((nuint)view + 136u) = fjj(10.0, decreased);
+                *(double*)((nuint)view + 136u) = Math.Pow(10.0, decreased);
             }
         }
         else
@@ -829,7 +829,7 @@ internal unsafe partial class Module1
             if (Math.Pow(10.0, *(short*)((nuint)view + 128u) + offsetExponent) * (double)(*(short*)((nuint)view + 124u)) / 1000.0 < 10000000.0)
             {
                 short increased = (*(short*)((nuint)view + 130u) = (short)(offsetExponent + 1));
-                *(double*)((nuint)view + 136u) = fjj(10.0, increased);
+                *(double*)((nuint)view + 136u) = Math.Pow(10.0, increased);
             }
         }
         else
@@ -892,7 +892,7 @@ internal unsafe partial class Module1
         {
             factor = 1;
         }
-        int rawStep = (int)(fjj(10.0, exponent) * (double)factor);
+        int rawStep = (int)(Math.Pow(10.0, exponent) * (double)factor);
         ushort step = (ushort)((1 > rawStep) ? 1 : rawStep);
         // The shift is clamped so the start never goes below the document minimum at document+96.
         // Nothing moves when the start already sits there. Otherwise the shift is at least 1, and
@@ -962,7 +962,7 @@ internal unsafe partial class Module1
         {
             factor = 1;
         }
-        int rawStep = (int)(fjj(10.0, exponent) * (double)factor);
+        int rawStep = (int)(Math.Pow(10.0, exponent) * (double)factor);
         ushort step = (ushort)((1 > rawStep) ? 1 : rawStep);
         int target = step + rangeEnd;
         int maximum = *(int*)((nuint)document + 104u);

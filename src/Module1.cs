@@ -211,7 +211,7 @@ internal static unsafe partial class Module1
 
     internal static unsafe void InitProgress(CAcquireSystemDlg* self)
     {
-        SetControlState((CWnd*)&self->m_ctrlTextAcquire, 5);
+        ShowWindow((CWnd*)&self->m_ctrlTextAcquire, 5);
     }
 
     internal static unsafe void OnTimer(CAcquireSystemDlg* self, uint nIDEvent)
@@ -230,7 +230,7 @@ internal static unsafe partial class Module1
     internal static unsafe void ResetProgress(CAcquireSystemDlg* self)
     {
         ResetAcquireView(self);
-        SetControlState((CWnd*)&self->m_ctrlTextAcquire, 0);
+        ShowWindow((CWnd*)&self->m_ctrlTextAcquire, 0);
     }
 
     internal static unsafe void CloseDialog(CAcquireSystemDlg* self)

@@ -12,7 +12,7 @@ internal partial class Module1
 {
 	/// <summary>Whether the point (screen coordinates, as a message's pt) is over the combo box's
 	/// window.</summary>
-	internal static unsafe bool hqx(Velsalor.Mfc.ComboBox* comboBox, int x, int y)
+	internal static unsafe bool IsPointOverComboBox(Velsalor.Mfc.ComboBox* comboBox, int x, int y)
 	{
 		tagRECT rect;
 		GetWindowRect((HWND__*)*(int*)((byte*)comboBox + 32), &rect);

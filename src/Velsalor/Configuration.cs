@@ -125,7 +125,7 @@ internal partial class Module1
 	}
 
 	/// <summary>The profile window's series and marker switches, kept in [HProfile]; a new
-	/// profile document reads them back (fuv).</summary>
+	/// profile document reads them back (ConstructHProfileDoc).</summary>
 	internal static unsafe int ReadProfileSwitch(Velsalor.AppConfiguration* configuration, string key)
 	{
 		return int.Parse(ReadIniString(GetIniFile(configuration), "HProfile", key, "0"), CultureInfo.InvariantCulture);
@@ -136,17 +136,17 @@ internal partial class Module1
 		WriteIniString(GetIniFile(configuration), "HProfile", key, value.ToString(CultureInfo.InvariantCulture));
 	}
 
-	internal static unsafe void esy(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "SeriesOne", value);
+	internal static unsafe void WriteSeriesOne(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "SeriesOne", value);
 
-	internal static unsafe void esz(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "SeriesTwo", value);
+	internal static unsafe void WriteSeriesTwo(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "SeriesTwo", value);
 
-	internal static unsafe void eta(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerOne", value);
+	internal static unsafe void WriteMarkerOne(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerOne", value);
 
-	internal static unsafe void etc(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerTwo", value);
+	internal static unsafe void WriteMarkerTwo(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerTwo", value);
 
-	internal static unsafe void etb(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerThree", value);
+	internal static unsafe void WriteMarkerThree(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerThree", value);
 
-	internal static unsafe void etd(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerFour", value);
+	internal static unsafe void WriteMarkerFour(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerFour", value);
 
-	internal static unsafe void eth(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerFive", value);
+	internal static unsafe void WriteMarkerFive(Velsalor.AppConfiguration* configuration, int value) => WriteProfileSwitch(configuration, "MarkerFive", value);
 }

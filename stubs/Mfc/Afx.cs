@@ -77,8 +77,6 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal static unsafe int jdy(CGdiObject* self, void* hObject) => AttachGdiObject(self, hObject);
-
 	/// <summary>AfxBeginThread: a worker thread running pfnThreadProc(pParam); it does not keep the
 	/// process alive. The CWinThread keeps at +0 its index in WinThreads.Started.</summary>
 	internal static unsafe CWinThread* AfxBeginThread(delegate*<void*, uint> pfnThreadProc, void* pParam)

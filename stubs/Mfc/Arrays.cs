@@ -56,7 +56,7 @@ internal partial class Module1
 	/// <summary>CStringArray::SetAtGrow: the string at nIndex becomes a copy of newElement.</summary>
 	internal static unsafe void SetStringAtGrow(CStringArray* array, int nIndex, PackedHandle* newElement) => AssignText((PackedHandle*)ElementAtGrow((byte*)array, nIndex, 4), newElement);
 
-	internal static unsafe void SetStringAtGrow(CStringArray* array, int nIndex, sbyte* newElement) => jdf((PackedHandle*)ElementAtGrow((byte*)array, nIndex, 4), newElement);
+	internal static unsafe void SetStringAtGrow(CStringArray* array, int nIndex, sbyte* newElement) => AssignText((PackedHandle*)ElementAtGrow((byte*)array, nIndex, 4), newElement);
 
 	internal static unsafe void SetWordAtGrow(CWordArray* array, int nIndex, ushort newElement) => *(ushort*)ElementAtGrow((byte*)array, nIndex, 2) = newElement;
 }

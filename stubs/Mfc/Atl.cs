@@ -114,8 +114,6 @@ internal partial class Module1
 
 	internal static unsafe void DestroyHandle(PackedHandle* str) => CStringData.Release(str);
 
-	internal static unsafe void jdl(PackedHandle* str) => DestroyHandle(str);
-
 	/// <summary>CString's destructor, for a CString passed by value.</summary>
 	internal static unsafe void ReleasePackedHandle(PackedHandle* str) => DestroyHandle(str);
 
@@ -133,7 +131,7 @@ internal partial class Module1
 	internal static unsafe void EmptyText(TextBuffer* str) => CStringData.Release(str);
 
 	/// <summary>CString::operator=(LPCSTR): new characters holding a copy of psz.</summary>
-	internal static unsafe void jdf(PackedHandle* str, sbyte* psz)
+	internal static unsafe void AssignText(PackedHandle* str, sbyte* psz)
 	{
 		int n = 0;
 		while (psz[n] != 0) n++;
@@ -144,7 +142,7 @@ internal partial class Module1
 
 	/// <summary>CString::Compare (strcmp): below, at or above zero as the string sorts before,
 	/// with or after psz.</summary>
-	internal static unsafe int jff(PackedHandle* str, sbyte* psz)
+	internal static unsafe int CompareText(PackedHandle* str, sbyte* psz)
 	{
 		byte empty = 0;
 		byte* a = *(int*)str == 0 ? &empty : (byte*)*(int*)str, b = (byte*)psz;
@@ -152,11 +150,7 @@ internal partial class Module1
 		return *a - *b;
 	}
 
-	internal static unsafe void AssignText(PackedHandle* str, sbyte* psz) => jdf(str, psz);
-
 	internal static unsafe void AssignText(PackedHandle* dest, PackedHandle* src) => AssignString((TextBuffer*)dest, (TextBuffer*)src);
-
-	internal static unsafe int CompareText(PackedHandle* str, sbyte* psz) => jff(str, psz);
 
 	/// <summary>CString's operator LPCTSTR.</summary>
 	internal static unsafe sbyte* GetText(TextBuffer* str) => GetBuffer(str);

@@ -69,7 +69,7 @@ internal static unsafe class DocTemplates
 		var document = (CDocument*)RuntimeClasses.CreateObject(docClass);
 		SetDefaultTitle(document);
 		var cls = WndClass.Of(document);
-		if ((cls?.OnNewDocument != null ? cls.OnNewDocument(document) : Module1.jgo(document)) == 0) return null;
+		if ((cls?.OnNewDocument != null ? cls.OnNewDocument(document) : Module1.OnNewDocumentBase(document)) == 0) return null;
 		var frame = (CWnd*)RuntimeClasses.CreateObject(frameClass);
 		int h = WndMap.CreateWindow(frame, parent, "MDIChild", "", 0x50000000u);
 		if (h == 0) return null;
@@ -86,7 +86,7 @@ internal static unsafe class DocTemplates
 		{
 			var cls = WndClass.Of(document);
 			if (cls?.SetTitle != null) cls.SetTitle(document, (sbyte*)title);
-			else Module1.jgn(document, (sbyte*)title);
+			else Module1.SetTitleBase(document, (sbyte*)title);
 		}
 	}
 
@@ -103,7 +103,7 @@ internal static unsafe class DocTemplates
 		var cs = (tagCREATESTRUCTA*)NativeHeap.Alloc((uint)sizeof(tagCREATESTRUCTA));
 		*(int*)((byte*)cs + 12) = parent;
 		*(uint*)((byte*)cs + 32) = 0x50000000u;
-		int created = (cls?.PreCreateWindow != null ? cls.PreCreateWindow(view, cs) : Module1.jgx(view, cs)) == 0 ? 0
+		int created = (cls?.PreCreateWindow != null ? cls.PreCreateWindow(view, cs) : Module1.PreCreateWindowBase(view, cs)) == 0 ? 0
 			: WndMap.CreateWindow((CWnd*)view, parent, WindowTable.Ansi((sbyte*)*(int*)((byte*)cs + 40)), "", *(uint*)((byte*)cs + 32));
 		NativeHeap.Free(cs);
 		if (created == 0) return null;
@@ -129,10 +129,10 @@ internal partial class Module1
 	private static readonly Dictionary<string, IntPtr> s_wndClassNames = new Dictionary<string, IntPtr>();
 
 	/// <summary>CDocument::GetThisClass.</summary>
-	internal static unsafe CRuntimeClass* jgr() => s_documentClass != null ? s_documentClass : (s_documentClass = RuntimeClasses.Define("CDocument", 76, null, null));
+	internal static unsafe CRuntimeClass* GetDocumentClass() => s_documentClass != null ? s_documentClass : (s_documentClass = RuntimeClasses.Define("CDocument", 76, null, null));
 
 	/// <summary>CView::GetThisClass.</summary>
-	internal static unsafe CRuntimeClass* jhc() => s_viewClass != null ? s_viewClass : (s_viewClass = RuntimeClasses.Define("CView", 88, null, null));
+	internal static unsafe CRuntimeClass* GetViewClass() => s_viewClass != null ? s_viewClass : (s_viewClass = RuntimeClasses.Define("CView", 88, null, null));
 
 	internal static unsafe void AfxClassInit(CRuntimeClass* pNewClass) => RuntimeClasses.Init(pNewClass);
 
@@ -140,7 +140,7 @@ internal partial class Module1
 	/// schema, the class name's length and the name give an object of that class, which must be
 	/// of the class asked for (its data follows through its Serialize, which the classes read
 	/// this way leave to CObject's, reading nothing).</summary>
-	internal static unsafe CObject* jfn(CArchive* ar, CRuntimeClass* pClassRefRequested)
+	internal static unsafe CObject* ReadObject(CArchive* ar, CRuntimeClass* pClassRefRequested)
 	{
 		ushort tag = 0, schema = 0, length = 0;
 		ReadArchive(ar, &tag, 2);
@@ -159,19 +159,19 @@ internal partial class Module1
 	}
 
 	/// <summary>CDocument::OnNewDocument: the new document is unmodified.</summary>
-	internal static unsafe int jgo(CDocument* document)
+	internal static unsafe int OnNewDocumentBase(CDocument* document)
 	{
 		document->m_bModified = 0;
 		return 1;
 	}
 
 	/// <summary>CDocument::SetTitle: the title (+32).</summary>
-	internal static unsafe void jgn(CDocument* document, sbyte* lpszTitle) => jdf((PackedHandle*)((byte*)document + 32), lpszTitle);
+	internal static unsafe void SetTitleBase(CDocument* document, sbyte* lpszTitle) => AssignText((PackedHandle*)((byte*)document + 32), lpszTitle);
 
 	/// <summary>CDocument::OnOpenDocument: the file must open for reading, else the failure is
 	/// told and the result is FALSE; the document's Serialize then reads it (the image document
 	/// leaves it to CObject's, reading nothing) and the document is unmodified.</summary>
-	internal static unsafe int jli(CDocument* document, sbyte* lpszPathName)
+	internal static unsafe int OnOpenDocumentBase(CDocument* document, sbyte* lpszPathName)
 	{
 		try
 		{
@@ -188,7 +188,7 @@ internal partial class Module1
 
 	/// <summary>CDocument::CanCloseFrame: the frame may close unless the document is modified and
 	/// the user cancels when asked to save it.</summary>
-	internal static unsafe int jlj(CDocument* document, CFrameWnd* pFrame)
+	internal static unsafe int CanCloseFrameBase(CDocument* document, CFrameWnd* pFrame)
 	{
 		if (document->m_bModified == 0)
 		{
@@ -231,7 +231,7 @@ internal partial class Module1
 	}
 
 	/// <summary>CView::PreCreateWindow: MFC's class for views when none is set; siblings clipped.</summary>
-	internal static unsafe int jgx(CView* view, tagCREATESTRUCTA* cs)
+	internal static unsafe int PreCreateWindowBase(CView* view, tagCREATESTRUCTA* cs)
 	{
 		if (*(int*)((byte*)cs + 40) == 0)
 		{

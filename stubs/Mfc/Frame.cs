@@ -14,7 +14,7 @@ internal partial class Module1
 	internal static unsafe void MDIChildWndOnSize(CMDIChildWnd* self, uint nType, int cx, int cy) => CallDefault((CWnd*)self);
 
 	/// <summary>CMDIChildWnd::ActivateFrame: the frame is shown (-1 is SW_SHOW).</summary>
-	internal static unsafe void MDIChildWndOnShow(CMDIChildWnd* self, int nCmdShow) => SetControlState((CWnd*)self, nCmdShow == -1 ? 5 : nCmdShow);
+	internal static unsafe void MDIChildWndOnShow(CMDIChildWnd* self, int nCmdShow) => ShowWindow((CWnd*)self, nCmdShow == -1 ? 5 : nCmdShow);
 
 	private static unsafe CRuntimeClass* s_mdiChildWndClass;
 
@@ -34,7 +34,7 @@ internal partial class Module1
 			var document = (CDocument*)entry.Key;
 			if (!entry.Value.Any(view => IsWithin((int)((CView*)view)->m_hWnd, h))) continue;
 			var cls = WndClass.Of(document);
-			if ((cls?.CanCloseFrame != null ? cls.CanCloseFrame(document, self) : jlj(document, self)) == 0) return;
+			if ((cls?.CanCloseFrame != null ? cls.CanCloseFrame(document, self) : CanCloseFrameBase(document, self)) == 0) return;
 		}
 		DestroyWindow(h);
 	}
@@ -116,7 +116,7 @@ internal partial class Module1
 	/// <summary>CFrameWnd::ActivateFrame: the frame shown; a top-level frame appears on the screen.</summary>
 	internal static unsafe void ShowFrameWindow(CFrameWnd* self)
 	{
-		SetControlState((CWnd*)self, 5);
+		ShowWindow((CWnd*)self, 5);
 		if (GetParent(*(int*)((byte*)self + 32)) == null)
 		{
 			Screen.Show(*(int*)((byte*)self + 32));

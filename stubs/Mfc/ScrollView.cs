@@ -6,9 +6,9 @@ internal partial class Module1
 	private static unsafe CRuntimeClass* s_scrollViewClass;
 
 	/// <summary>CScrollView::GetThisClass.</summary>
-	internal static unsafe CRuntimeClass* GetBaseRuntimeClass() => s_scrollViewClass != null ? s_scrollViewClass : (s_scrollViewClass = RuntimeClasses.Define("CScrollView", 136, null, jhc()));
+	internal static unsafe CRuntimeClass* GetBaseRuntimeClass() => s_scrollViewClass != null ? s_scrollViewClass : (s_scrollViewClass = RuntimeClasses.Define("CScrollView", 136, null, GetViewClass()));
 
-	internal static unsafe int BasePreCreateWindow(CView* view, tagCREATESTRUCTA* cs) => jgx(view, cs);
+	internal static unsafe int BasePreCreateWindow(CView* view, tagCREATESTRUCTA* cs) => PreCreateWindowBase(view, cs);
 
 	/// <summary>CView::OnInitialUpdate: the view's OnUpdate.</summary>
 	internal static unsafe void BaseOnInitialUpdate(CWnd* view)

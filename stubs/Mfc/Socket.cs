@@ -6,7 +6,7 @@ internal partial class Module1
 {
 	/// <summary>CAsyncSocket::Create: a socket of the type, bound to the port on the address (a
 	/// dotted IPv4 address; null for any). FALSE, with no socket kept, when either fails.</summary>
-	internal static unsafe int jlx(CAsyncSocket* self, uint nSocketPort, int nSocketType, int lEvent, sbyte* lpszSocketAddress)
+	internal static unsafe int CreateSocket(CAsyncSocket* self, uint nSocketPort, int nSocketType, int lEvent, sbyte* lpszSocketAddress)
 	{
 		uint s = socket(2, nSocketType, 0);
 		*(uint*)((byte*)self + 4) = s;

@@ -266,23 +266,21 @@ internal partial class Module1
 {
 	internal static unsafe CWnd* WindowFromHandle(HWND__* hWnd) => WndMap.FromHandle((int)hWnd);
 
-	internal static unsafe CWnd* jee(HWND__* hWnd) => WndMap.FromHandle((int)hWnd);
-
-	internal static unsafe CWnd* jee(uint hWnd) => WndMap.FromHandle((int)hWnd);
+	internal static unsafe CWnd* WindowFromHandle(uint hWnd) => WndMap.FromHandle((int)hWnd);
 
 	/// <summary>CWnd::GetDescendantWindow: the child with the id, searched depth first.</summary>
-	internal static unsafe CWnd* fzp(int hWnd, int nID, int bOnlyPerm)
+	internal static unsafe CWnd* GetDescendantWindow(int hWnd, int nID, int bOnlyPerm)
 	{
 		foreach (var child in WindowTable.Children(hWnd))
 		{
-			CWnd* found = child.Id == nID ? WndMap.FromHandle(child.Handle) : fzp(child.Handle, nID, bOnlyPerm);
+			CWnd* found = child.Id == nID ? WndMap.FromHandle(child.Handle) : GetDescendantWindow(child.Handle, nID, bOnlyPerm);
 			if (found != null) return found;
 		}
 		return null;
 	}
 
 	/// <summary>CWnd::GetDlgCtrlID.</summary>
-	internal static unsafe int jfc(CWnd* self) => WindowTable.Get((int)self->m_hWnd)?.Id ?? 0;
+	internal static unsafe int GetDlgCtrlID(CWnd* self) => WindowTable.Get((int)self->m_hWnd)?.Id ?? 0;
 
 	internal static unsafe CWnd* GetDlgItem(CWnd* self, int nID)
 	{
@@ -294,37 +292,20 @@ internal partial class Module1
 
 	internal static unsafe CWnd* GetDlgItemPtr(CWnd* self, int nID) => GetDlgItem(self, nID);
 
-	internal static unsafe CWnd* jdc(CWnd* self, int nID) => GetDlgItem(self, nID);
-
-	internal static unsafe int jcy(CWnd* self, int bEnable) => EnableWindow(self, bEnable);
-
-	/// <summary>CWnd::ShowWindow.</summary>
-	internal static unsafe int jdz(CWnd* self, int nCmdShow) => SetControlState(self, nCmdShow);
-
-	/// <summary>CDialog::OnInitDialog.</summary>
-	internal static unsafe int jdj(CDialog* self) => InitDialogBase(self);
-
-	internal static unsafe int jcz(CDialog* self) => InitDialogBase(self);
-
-	/// <summary>CDialog::OnCancel.</summary>
-	internal static unsafe void jch(CDialog* self) => CancelDialog(self);
-
 	/// <summary>CWnd::PreTranslateMessage: a window that is no frame translates nothing.</summary>
-	internal static unsafe int jms(CWnd* self, tagMSG* pMsg) => 0;
+	internal static unsafe int PreTranslateMessageBase(CWnd* self, tagMSG* pMsg) => 0;
 
 	/// <summary>CWnd::SetActiveWindow: returns the window that was active.</summary>
-	internal static unsafe CWnd* jdr(CWnd* self) => WndMap.FromHandle(SetActiveWindow((int)self->m_hWnd));
+	internal static unsafe CWnd* SetActiveWindow(CWnd* self) => WndMap.FromHandle(SetActiveWindow((int)self->m_hWnd));
 
 	/// <summary>CWnd::SubclassDlgItem: the object becomes the owner of the parent's control nID.</summary>
-	internal static unsafe int jfh(CWnd* self, uint nID, CWnd* pParent)
+	internal static unsafe int SubclassDlgItem(CWnd* self, uint nID, CWnd* pParent)
 	{
 		var child = WindowTable.Child((int)pParent->m_hWnd, (int)nID);
 		if (child == null) return 0;
 		WndMap.Attach(self, child.Handle);
 		return 1;
 	}
-
-	internal static unsafe int SubclassDlgItem(CWnd* self, uint nID, CWnd* pParent) => jfh(self, nID, pParent);
 
 	/// <summary>CWnd::SendMessageToDescendants: each child, and with bDeep their children, gets
 	/// the message.</summary>
@@ -353,8 +334,6 @@ internal partial class Module1
 
 	/// <summary>CWnd::Default for the current message: the stand-in's window procedure does nothing.</summary>
 	internal static unsafe int CallDefault(CWnd* self) => 0;
-
-	internal static unsafe int jds(CWnd* self) => CallDefault(self);
 
 	internal static unsafe void WndDefault(CWnd* self) => CallDefault(self);
 
@@ -475,7 +454,7 @@ internal partial class Module1
 	/// <summary>CWnd::SetFocus and ShowWindow on a window the code keeps as a 4-byte slot.</summary>
 	internal static unsafe CWnd* SetFocusTo(int pWnd) => SetFocusTo((CWnd*)pWnd);
 
-	internal static unsafe int ShowControl(int pWnd, int nCmdShow) => SetControlState((CWnd*)pWnd, nCmdShow);
+	internal static unsafe int ShowControl(int pWnd, int nCmdShow) => ShowWindow((CWnd*)pWnd, nCmdShow);
 
 	/// <summary>CWnd::ModifyStyle: WS_VISIBLE (0x10000000) added or removed shows or hides the
 	/// window.</summary>
@@ -524,7 +503,7 @@ internal partial class Module1
 internal partial class Module1
 {
 	/// <summary>CWnd::ShowWindow: SW_HIDE (0) hides, any other command shows.</summary>
-	internal static unsafe int SetControlState(CWnd* self, int nCmdShow)
+	internal static unsafe int ShowWindow(CWnd* self, int nCmdShow)
 	{
 		var w = WindowTable.Get((int)self->m_hWnd);
 		if (w == null) return 0;

@@ -243,17 +243,11 @@ internal partial class Module1
 		throw new System.OverflowException("vector<T> too long");
 	}
 
-	internal static void fsr() => ThrowLengthError();
-
-	internal static void gbo() => ThrowLengthError();
-
-	internal static void hdl() => ThrowLengthError();
-
 	/// <summary>allocator&lt;int&gt;::allocate.</summary>
-	internal static unsafe int* hdo(std.rn* allocator, uint count) => (int*)@new(count * 4);
+	internal static unsafe int* AllocateElements(std.rn* allocator, uint count) => (int*)@new(count * 4);
 
 	/// <summary>vector&lt;int&gt;::operator[].</summary>
-	internal static unsafe int* hcf(std.rl* vector, uint _Pos)
+	internal static unsafe int* ElementAt(std.rl* vector, uint _Pos)
 	{
 		if (_Pos >= (uint)(*(int*)((byte*)vector + 16) - *(int*)((byte*)vector + 12) >> 2))
 		{
@@ -263,27 +257,25 @@ internal partial class Module1
 	}
 
 	/// <summary>vector&lt;int&gt;'s const iterator's operator+=.</summary>
-	internal static unsafe void hdu(std.rk* iterator, int _Off)
+	internal static unsafe void AdvanceIntIterator(std.rk* iterator, int _Off)
 	{
 		*(int*)((byte*)iterator + 4) += _Off * 4;
 	}
 
-	internal static void hov() => ThrowLengthError();
-
 	/// <summary>allocator&lt;unsigned int&gt;::allocate.</summary>
-	internal static unsafe uint* hoy(std.ta* allocator, uint count) => (uint*)@new(count * 4);
+	internal static unsafe uint* AllocateElements(std.ta* allocator, uint count) => (uint*)@new(count * 4);
 
 	/// <summary>vector&lt;unsigned int&gt;'s const iterator's operator+=.</summary>
-	internal static unsafe void hpf(std.sx* iterator, int _Off)
+	internal static unsafe void AdvanceUIntIterator(std.sx* iterator, int _Off)
 	{
 		*(int*)((byte*)iterator + 4) += _Off * 4;
 	}
 
 	/// <summary>allocator&lt;string&gt;::allocate.</summary>
-	internal static unsafe RecordBuffer* fsu(std.ElementHolder* allocator, uint count) => (RecordBuffer*)@new(count * 28);
+	internal static unsafe RecordBuffer* AllocateElements(std.ElementHolder* allocator, uint count) => (RecordBuffer*)@new(count * 28);
 
 	/// <summary>allocator&lt;sTIFF_IMAGE_FILE_DIRECTOR&gt;::allocate.</summary>
-	internal static unsafe Velsalor.Imaging.sTIFF_IMAGE_FILE_DIRECTOR* gbr(std.Allocator2* allocator, uint count) => (Velsalor.Imaging.sTIFF_IMAGE_FILE_DIRECTOR*)@new(count * 12);
+	internal static unsafe Velsalor.Imaging.sTIFF_IMAGE_FILE_DIRECTOR* AllocateElements(std.Allocator2* allocator, uint count) => (Velsalor.Imaging.sTIFF_IMAGE_FILE_DIRECTOR*)@new(count * 12);
 
 	internal static unsafe Velsalor.SweepUnitData** ElementAt(std.VectorBase* vector, uint _Pos)
 	{
@@ -300,13 +292,13 @@ internal partial class Module1
 	}
 
 	/// <summary>allocator&lt;SweepUnitData*&gt;::allocate.</summary>
-	internal static unsafe Velsalor.SweepUnitData** iiz(std.Allocator* allocator, uint count)
+	internal static unsafe Velsalor.SweepUnitData** AllocateElements(std.Allocator* allocator, uint count)
 	{
 		return (Velsalor.SweepUnitData**)@new(count * 4);
 	}
 
 	/// <summary>The const iterator's operator+= over 4-byte elements.</summary>
-	internal static unsafe void ijf(std.ListIterator* iterator, int _Off)
+	internal static unsafe void AdvanceListIterator(std.ListIterator* iterator, int _Off)
 	{
 		*(int*)((byte*)iterator + 4) += _Off * 4;
 	}
@@ -388,7 +380,7 @@ internal partial class Module1
 	}
 
 	/// <summary>basic_string::operator=(const basic_string&amp;).</summary>
-	internal static unsafe void jbm(RecordBuffer* dest, RecordBuffer* src)
+	internal static unsafe void AssignRecord(RecordBuffer* dest, RecordBuffer* src)
 	{
 		if (dest != src)
 		{
@@ -396,15 +388,11 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void jbl(RecordBuffer* s) => DestroyRecord(s);
-
-	internal static unsafe void AssignRecord(RecordBuffer* dest, RecordBuffer* src) => jbm(dest, src);
-
 	/// <summary>basic_string(const basic_string&amp;).</summary>
 	internal static unsafe void CopyConstructRecord(RecordBuffer* dest, RecordBuffer* src)
 	{
 		InitString(dest);
-		jbm(dest, src);
+		AssignRecord(dest, src);
 	}
 
 	/// <summary>basic_string::swap: the characters, size and capacity (+4 to +28) change places.</summary>
@@ -438,9 +426,6 @@ internal partial class Module1
 		}
 		InitString(s);
 	}
-
-	/// <summary>&lt;cmath&gt;'s pow(double, int).</summary>
-	internal static double fjj(double x, int y) => System.Math.Pow(x, y);
 
 	internal static double ceil(double x) => System.Math.Ceiling(x);
 }

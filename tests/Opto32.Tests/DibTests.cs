@@ -52,7 +52,7 @@ namespace Opto32.Tests
 					CArchive* ar = Archive(stream, 1);
 					CDib* dib, none;
 					Assert.True(Module1.ReadDib(ar, &dib) == ar);
-					Assert.True(dib != null && *(int*)dib == (int)Module1.fhm());
+					Assert.True(dib != null && *(int*)dib == (int)Module1.GetDibClass());
 					Module1.ReadDib(ar, &none);
 					Assert.True(none == null);
 				}

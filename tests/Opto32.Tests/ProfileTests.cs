@@ -18,7 +18,7 @@ namespace Opto32.Tests
 		/// spanning first..last, the view showing all of it in a window width pixels wide.</summary>
 		private static CHProfile32View* Open(int first, int last, int width)
 		{
-			var view = (CHProfile32View*)DocTemplates.OpenNew(Module1.fus(), Module1.GetMdiChildWndClass(), Module1.GetHProfileViewClass(), 0);
+			var view = (CHProfile32View*)DocTemplates.OpenNew(Module1.GetHProfileDocClass(), Module1.GetMdiChildWndClass(), Module1.GetHProfileViewClass(), 0);
 			var document = (byte*)((CView*)view)->m_pDocument;
 			*(int*)(document + 92) = first;
 			*(int*)(document + 100) = last;

@@ -9,7 +9,7 @@ namespace Opto32.Tests
 		/// spanning first..last and the view showing all of it in a window 100 pixels wide.</summary>
 		private static CVProfile32View* Open(int first, int last)
 		{
-			var view = (CVProfile32View*)DocTemplates.OpenNew(Module1.iut(), Module1.GetMdiChildWndClass(), Module1.GetVProfileViewClass(), 0);
+			var view = (CVProfile32View*)DocTemplates.OpenNew(Module1.GetVProfileDocClass(), Module1.GetMdiChildWndClass(), Module1.GetVProfileViewClass(), 0);
 			var document = (byte*)((CView*)view)->m_pDocument;
 			*(int*)(document + 96) = first;
 			*(int*)(document + 104) = last;
