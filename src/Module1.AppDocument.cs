@@ -319,7 +319,7 @@ internal unsafe partial class Module1
     /// Allocates a normal GCHandle that keeps the form alive and stores it in the slot; it must be
     /// released with FreeTimingControllerHandle or the form is never collected.
     /// </summary>
-    internal static ql* AllocTimingControllerHandle(ql* handle, Opto32.FormTimingController target)
+    internal static TimingControllerHandleSlot* AllocTimingControllerHandle(TimingControllerHandleSlot* handle, Opto32.FormTimingController target)
     {
         IntPtr pointer = (IntPtr)GCHandle.Alloc(target);
         *(void**)handle = pointer.ToPointer();
@@ -327,7 +327,7 @@ internal unsafe partial class Module1
     }
 
     [System.Diagnostics.DebuggerStepThrough]
-    internal static void FreeTimingControllerHandle(ql* handle)
+    internal static void FreeTimingControllerHandle(TimingControllerHandleSlot* handle)
     {
         // Reads the handle back as a 32-bit int, so this relies on 4-byte pointers.
         IntPtr pointer = new IntPtr(*(int*)handle);
@@ -337,7 +337,7 @@ internal unsafe partial class Module1
     }
 
     [System.Diagnostics.DebuggerStepThrough]
-    internal static ql* SetTimingControllerTarget(ql* handle, Opto32.FormTimingController target)
+    internal static TimingControllerHandleSlot* SetTimingControllerTarget(TimingControllerHandleSlot* handle, Opto32.FormTimingController target)
     {
         IntPtr pointer = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)(pointer);
@@ -347,7 +347,7 @@ internal unsafe partial class Module1
         return handle;
     }
 
-    internal static Opto32.FormTimingController GetTimingControllerFromHandle(ql* handle)
+    internal static Opto32.FormTimingController GetTimingControllerFromHandle(TimingControllerHandleSlot* handle)
     {
         IntPtr pointer = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)(pointer);
@@ -358,7 +358,7 @@ internal unsafe partial class Module1
     /// Same handle pattern as the timing controller, for the trigger-setup form; pair it with
     /// FreeTriggerSetupHandle.
     /// </summary>
-    internal static qm* AllocTriggerSetupHandle(qm* handle, Opto32.FormTriggerSetup target)
+    internal static TriggerSetupHandleSlot* AllocTriggerSetupHandle(TriggerSetupHandleSlot* handle, Opto32.FormTriggerSetup target)
     {
         IntPtr pointer = (IntPtr)GCHandle.Alloc(target);
         *(void**)handle = pointer.ToPointer();
@@ -366,7 +366,7 @@ internal unsafe partial class Module1
     }
 
     [System.Diagnostics.DebuggerStepThrough]
-    internal static void FreeTriggerSetupHandle(qm* handle)
+    internal static void FreeTriggerSetupHandle(TriggerSetupHandleSlot* handle)
     {
         IntPtr pointer = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)(pointer);
@@ -375,7 +375,7 @@ internal unsafe partial class Module1
     }
 
     [System.Diagnostics.DebuggerStepThrough]
-    internal static qm* SetTriggerSetupTarget(qm* handle, Opto32.FormTriggerSetup target)
+    internal static TriggerSetupHandleSlot* SetTriggerSetupTarget(TriggerSetupHandleSlot* handle, Opto32.FormTriggerSetup target)
     {
         IntPtr pointer = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)(pointer);
@@ -383,7 +383,7 @@ internal unsafe partial class Module1
         return handle;
     }
 
-    internal static Opto32.FormTriggerSetup GetTriggerSetupFromHandle(qm* handle)
+    internal static Opto32.FormTriggerSetup GetTriggerSetupFromHandle(TriggerSetupHandleSlot* handle)
     {
         IntPtr pointer = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)(pointer);
@@ -391,14 +391,14 @@ internal unsafe partial class Module1
         return form;
     }
 
-    internal static Opto32.FormTriggerSetup GetTriggerSetupTarget(qm* handle)
+    internal static Opto32.FormTriggerSetup GetTriggerSetupTarget(TriggerSetupHandleSlot* handle)
     {
         IntPtr pointer = new IntPtr(*(int*)handle);
         GCHandle gcHandle = (GCHandle)(pointer);
         return (Opto32.FormTriggerSetup)gcHandle.Target;
     }
 
-    internal static void FreeBuffer(std.qn* buffer) { delete(*(void**)buffer); }
+    internal static void FreeBuffer(std.CStringAuxBuffer* buffer) { delete(*(void**)buffer); }
 
     /// <summary>
     /// Destroys every 4-byte element from first to last, frees the block, then zeroes the first,
@@ -429,7 +429,7 @@ internal unsafe partial class Module1
         *(int*)((byte*)vector + 20) = 0;
     }
 
-    internal static void FreeStorage(std.qo* node) { delete(*(void**)node); }
+    internal static void FreeStorage(std.CStringAuxNode* node) { delete(*(void**)node); }
 
     internal static void DestroyRange(PointerVector* vector, PackedHandle* _First, PackedHandle* _Last)
     {
@@ -457,7 +457,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Copies into a 256-byte destination using strcpy_s limits.
     /// </summary>
-    internal static int CopyString(d.im* _Dest, sbyte* _Source)
+    internal static int CopyString(CharBuffer256* _Dest, sbyte* _Source)
     {
         return strcpy_s((sbyte*)_Dest, 256u, _Source);
     }
@@ -693,7 +693,7 @@ internal unsafe partial class Module1
     {
         if (unitNo > 0)
         {
-            std.rl* regions = (std.rl*)((byte*)document + 17796);
+            std.IntVector* regions = (std.IntVector*)((byte*)document + 17796);
             if (unitNo <= (uint)((*(int*)((byte*)regions + 16) - *(int*)((byte*)regions + 12)) >> 2))
                 return *ElementAt(regions, unitNo - 1);
         }
@@ -754,7 +754,7 @@ internal unsafe partial class Module1
         return (ImageInformation*)((byte*)document + 17888);
     }
 
-    internal static std.rm* GetBeginIterator(std.rl* vector, std.rm* iterator)
+    internal static std.IntIterator* GetBeginIterator(std.IntVector* vector, std.IntIterator* iterator)
     {
         int* first = *(int**)((byte*)vector + 12);
         *(int*)iterator = 0;
@@ -766,7 +766,7 @@ internal unsafe partial class Module1
         return iterator;
     }
 
-    internal static std.rm* GetEndIterator(std.rl* vector, std.rm* iterator)
+    internal static std.IntIterator* GetEndIterator(std.IntVector* vector, std.IntIterator* iterator)
     {
         int* last = *(int**)((byte*)vector + 16);
         *(int*)iterator = 0;
@@ -776,20 +776,20 @@ internal unsafe partial class Module1
         return iterator;
     }
 
-    internal static uint GetElementCount(std.rl* vector)
+    internal static uint GetElementCount(std.IntVector* vector)
     {
         // Element count is the byte distance divided by 4; for example, a 12-byte span gives 3.
         return (uint)((*(int*)((byte*)vector + 16) - *(int*)((byte*)vector + 12)) >> 2);
     }
 
-    internal static std.rm* ResetIterator(std.rm* iterator)
+    internal static std.IntIterator* ResetIterator(std.IntIterator* iterator)
     {
         *(int*)iterator = 0;
         *(int*)((byte*)iterator + 4) = 0;
         return iterator;
     }
 
-    internal static bool IsIteratorNotEqual(std.rk* iterator, std.rk* _Right)
+    internal static bool IsIteratorNotEqual(std.IntConstIterator* iterator, std.IntConstIterator* _Right)
     {
         uint container = (uint)(*(int*)iterator);
         int valid;
@@ -826,12 +826,12 @@ internal unsafe partial class Module1
         return !(*(int*)((byte*)iterator + 4) == *(int*)((byte*)_Right + 4));
     }
 
-    internal static void FreeHolder(std.rq* holder)
+    internal static void FreeHolder(std.IntAuxHolder* holder)
     {
         delete(*(void**)holder);
     }
 
-    internal static uint GetCapacity(std.rl* vector)
+    internal static uint GetCapacity(std.IntVector* vector)
     {
         uint first = *(uint*)((byte*)vector + 12);
         int capacity;
@@ -849,7 +849,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Clears all three pointers first, so a zero request leaves an empty vector and returns false.
     /// </summary>
-    internal static bool ReserveCapacity(std.rl* vector, uint _Capacity)
+    internal static bool ReserveCapacity(std.IntVector* vector, uint _Capacity)
     {
         *(int*)((byte*)vector + 12) = 0;
         *(int*)((byte*)vector + 16) = 0;
@@ -858,14 +858,14 @@ internal unsafe partial class Module1
         // 1073741823 is the largest count whose byte size, times 4, still fits in 32 bits; larger
         // requests go to ThrowLengthError.
         if (1073741823u < _Capacity) ThrowLengthError();
-        int* storage = (int*)(AllocateElements((std.rn*)((byte*)vector + 8), _Capacity));
+        int* storage = (int*)(AllocateElements((std.IntAllocator*)((byte*)vector + 8), _Capacity));
         *(int**)((byte*)vector + 12) = storage;
         *(int**)((byte*)vector + 16) = storage;
         *(int**)((byte*)vector + 20) = (int*)(((int)_Capacity * 4) + (byte*)storage);
         return true;
     }
 
-    internal static void ReleaseStorage(std.rl* vector)
+    internal static void ReleaseStorage(std.IntVector* vector)
     {
         uint storage = *(uint*)((byte*)vector + 12);
         if (storage != 0U) delete((void*)storage);
@@ -874,7 +874,7 @@ internal unsafe partial class Module1
         *(int*)((byte*)vector + 20) = 0;
     }
 
-    internal static int* FillRange(std.rl* vector, int* _Ptr, uint _Count, int* _Val)
+    internal static int* FillRange(std.IntVector* vector, int* _Ptr, uint _Count, int* _Val)
     {
         uint remaining = _Count;
         int* current = _Ptr;
@@ -891,7 +891,7 @@ internal unsafe partial class Module1
         return (int*)(((int)(_Count * 4U)) + (byte*)_Ptr);
     }
 
-    internal static std.rq* AllocateHolder(std.rq* holder, std.rn* _Al)
+    internal static std.IntAuxHolder* AllocateHolder(std.IntAuxHolder* holder, std.IntAllocator* _Al)
     {
         // The 4-byte block links the holder back to itself; if this fails the holder stores null.
         void* _Ptr_container = @new(4u);
@@ -900,7 +900,7 @@ internal unsafe partial class Module1
         {
             if (_Ptr_container != null)
             {
-                *(std.rq**)_Ptr_container = holder;
+                *(std.IntAuxHolder**)_Ptr_container = holder;
                 container = (std._Aux_cont*)_Ptr_container;
             }
             else
@@ -919,19 +919,19 @@ internal unsafe partial class Module1
         return holder;
     }
 
-    internal static void FreeRangeHolder(std.rr* holder) { delete(*(void**)holder); }
+    internal static void FreeRangeHolder(std.IntRangeHolder* holder) { delete(*(void**)holder); }
 
-    internal static std.rn* GetAllocatorCopy(std.rn* allocator)
+    internal static std.IntAllocator* GetAllocatorCopy(std.IntAllocator* allocator)
     {
         return allocator;
     }
 
-    internal static std.rn* AssignAllocator(std.rn* allocator, std.rn* other)
+    internal static std.IntAllocator* AssignAllocator(std.IntAllocator* allocator, std.IntAllocator* other)
     {
         return allocator;
     }
 
-    internal static std.rm* ResetIteratorAt(std.rm* iterator, int* _Ptr, std._Container_base_aux* _Pvector)
+    internal static std.IntIterator* ResetIteratorAt(std.IntIterator* iterator, int* _Ptr, std._Container_base_aux* _Pvector)
     {
         *(int*)iterator = 0;
         if (_Pvector == null || (uint)(*(int*)((byte*)_Pvector + 12)) > (uint)_Ptr || (uint)_Ptr > (uint)(*(int*)((byte*)_Pvector + 16)))
@@ -941,14 +941,14 @@ internal unsafe partial class Module1
         return iterator;
     }
 
-    internal static std.rk* ResetRawIterator(std.rk* iterator)
+    internal static std.IntConstIterator* ResetRawIterator(std.IntConstIterator* iterator)
     {
         *(int*)iterator = 0;
         *(int*)((byte*)iterator + 4) = 0;
         return iterator;
     }
 
-    internal static bool IsRawIteratorEqual(std.rk* iterator, std.rk* _Right)
+    internal static bool IsRawIteratorEqual(std.IntConstIterator* iterator, std.IntConstIterator* _Right)
     {
         uint container = (uint)(*(int*)iterator);
         int valid;
@@ -983,28 +983,28 @@ internal unsafe partial class Module1
         return *(int*)((byte*)iterator + 4) == *(int*)((byte*)_Right + 4);
     }
 
-    internal static std.rs* ResetNullHolder(std.rs* holder)
+    internal static std.IntNullHolder* ResetNullHolder(std.IntNullHolder* holder)
     {
         *(int*)holder = 0;
         return holder;
     }
 
-    internal static std.rt* ResetSentinel(std.rt* sentinel)
+    internal static std.IntSentinel* ResetSentinel(std.IntSentinel* sentinel)
     {
         *(int*)sentinel = 0;
         return sentinel;
     }
 
-    internal static uint GetMaxSize(std.rl* vector)
+    internal static uint GetMaxSize(std.IntVector* vector)
     {
         return 1073741823u;
     }
 
-    internal static void NoOpRangeAssign(std.rl* vector, int* _First, int* _Last)
+    internal static void NoOpRangeAssign(std.IntVector* vector, int* _First, int* _Last)
     {
     }
 
-    internal static std.rr* AllocateRangeHolder(std.rr* holder, std.rn* _Al)
+    internal static std.IntRangeHolder* AllocateRangeHolder(std.IntRangeHolder* holder, std.IntAllocator* _Al)
     {
         void* _Ptr_container = @new(4u);
         std._Aux_cont* container;
@@ -1012,7 +1012,7 @@ internal unsafe partial class Module1
         {
             if (_Ptr_container != null)
             {
-                *(std.rr**)_Ptr_container = holder;
+                *(std.IntRangeHolder**)_Ptr_container = holder;
                 container = (std._Aux_cont*)_Ptr_container;
             }
             else
@@ -1031,18 +1031,18 @@ internal unsafe partial class Module1
         return holder;
     }
 
-    internal static void FreeAllocation(std.rn* allocator, int* _Ptr, uint count)
+    internal static void FreeAllocation(std.IntAllocator* allocator, int* _Ptr, uint count)
     {
         delete((void*)_Ptr);
     }
 
-    internal static std.rm* AdvanceIterator(std.rm* iterator, int _Off)
+    internal static std.IntIterator* AdvanceIterator(std.IntIterator* iterator, int _Off)
     {
-        AdvanceIntIterator((std.rk*)iterator, _Off);
+        AdvanceIntIterator((std.IntConstIterator*)iterator, _Off);
         return iterator;
     }
 
-    internal static std.rk* ResetRawIteratorAt(std.rk* iterator, int* _Ptr, std._Container_base_aux* _Pvector)
+    internal static std.IntConstIterator* ResetRawIteratorAt(std.IntConstIterator* iterator, int* _Ptr, std._Container_base_aux* _Pvector)
     {
         *(int*)iterator = 0;
         if (_Pvector == null || (uint)(*(int*)((byte*)_Pvector + 12)) > (uint)_Ptr || (uint)_Ptr > (uint)(*(int*)((byte*)_Pvector + 16)))
@@ -1052,7 +1052,7 @@ internal unsafe partial class Module1
         return iterator;
     }
 
-    internal static int GetRawIteratorDistance(std.rk* iterator, std.rk* _Right)
+    internal static int GetRawIteratorDistance(std.IntConstIterator* iterator, std.IntConstIterator* _Right)
     {
         uint container = (uint)(*(int*)iterator);
         int valid;
@@ -1068,12 +1068,12 @@ internal unsafe partial class Module1
         return (*(int*)((byte*)iterator + 4) - *(int*)((byte*)_Right + 4)) >> 2;
     }
 
-    internal static uint GetAllocatorMaxSize(std.rn* allocator)
+    internal static uint GetAllocatorMaxSize(std.IntAllocator* allocator)
     {
         return 1073741823u;
     }
 
-    internal static void FillAllocated(int* _First, uint _Count, int* _Val, std.rn* _Al)
+    internal static void FillAllocated(int* _First, uint _Count, int* _Val, std.IntAllocator* _Al)
     {
         uint remaining = _Count;
         int* current = _First;
@@ -1087,11 +1087,11 @@ internal unsafe partial class Module1
         ;
     }
 
-    internal static void NoOpAllocatedRange(int* _First, int* _Last, std.rn* _Al)
+    internal static void NoOpAllocatedRange(int* _First, int* _Last, std.IntAllocator* _Al)
     {
     }
 
-    internal static int* MoveRangeForward(std.rl* vector, int* _First, int* _Last, int* _Ptr)
+    internal static int* MoveRangeForward(std.IntVector* vector, int* _First, int* _Last, int* _Ptr)
     {
         int size;
         // memmove_s handles overlapping source and destination; a zero count copies nothing but
@@ -1130,7 +1130,7 @@ internal unsafe partial class Module1
         return start;
     }
 
-    internal static AllocatorRef* CopyAllocatorRef(AllocatorRef* reference, std.rn* _Al)
+    internal static AllocatorRef* CopyAllocatorRef(AllocatorRef* reference, std.IntAllocator* _Al)
     {
         return reference;
     }
@@ -1141,7 +1141,7 @@ internal unsafe partial class Module1
     }
 
     internal static void FillScalarRange(
-        int* _First, uint _Count, int* _Val, std.rn* _Al, std._Scalar_ptr_iterator_tag iteratorTag,
+        int* _First, uint _Count, int* _Val, std.IntAllocator* _Al, std._Scalar_ptr_iterator_tag iteratorTag,
         std._Range_checked_iterator_tag checkedTag)
     {
         uint remaining = _Count;
@@ -1156,11 +1156,11 @@ internal unsafe partial class Module1
         ;
     }
 
-    internal static void NoOpScalarRange(int* _First, int* _Last, std.rn* _Al, std._Scalar_ptr_iterator_tag iteratorTag)
+    internal static void NoOpScalarRange(int* _First, int* _Last, std.IntAllocator* _Al, std._Scalar_ptr_iterator_tag iteratorTag)
     {
     }
 
-    internal static int* CopyIntRange(int* _First, int* _Last, int* _Dest, std.rn* _Al)
+    internal static int* CopyIntRange(int* _First, int* _Last, int* _Dest, std.IntAllocator* _Al)
     {
         int size;
         uint count = (uint)((int)((byte*)_Last - (byte*)_First) >> 2);

@@ -448,7 +448,7 @@ internal partial class Module1
         return (Opto32.FormGeometricalCorrectionSetup)handle.Target;
     }
 
-    internal static unsafe uint GetElementCount(std.sz* vector)
+    internal static unsafe uint GetElementCount(std.UIntVector* vector)
     {
         // Element count is (last - first) / 4, the slot size being four bytes: a 40-byte span
         // gives 10.
@@ -468,12 +468,12 @@ internal partial class Module1
         return (uint)(*(int*)((nint)left + 4)) < (uint)(*(int*)((nint)right + 4));
     }
 
-    internal static unsafe void FreeBuffer(std.te* holder)
+    internal static unsafe void FreeBuffer(std.UIntAuxHolder* holder)
     {
         delete(*(void**)holder);
     }
 
-    internal static unsafe uint GetCapacity(std.sz* vector)
+    internal static unsafe uint GetCapacity(std.UIntVector* vector)
     {
         uint first = (uint)(*(int*)((nint)vector + 12));
         uint capacity;
@@ -490,7 +490,7 @@ internal partial class Module1
         return capacity;
     }
 
-    internal static unsafe std.tf* MakeBeginIterator(std.sz* vector, std.tf* iterator)
+    internal static unsafe std.UIntIterator* MakeBeginIterator(std.UIntVector* vector, std.UIntIterator* iterator)
     {
         uint* first = *(uint**)((nint)vector + 12);
         *(int*)iterator = 0;
@@ -503,7 +503,7 @@ internal partial class Module1
         return iterator;
     }
 
-    internal static unsafe std.tf* MakeEndIterator(std.sz* vector, std.tf* iterator)
+    internal static unsafe std.UIntIterator* MakeEndIterator(std.UIntVector* vector, std.UIntIterator* iterator)
     {
         uint* last = *(uint**)((nint)vector + 16);
         *(int*)iterator = 0;
@@ -517,7 +517,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AllocateVector(std.sz* vector, uint capacity)
+    internal static unsafe bool AllocateVector(std.UIntVector* vector, uint capacity)
     {
         *(int*)((nint)vector + 12) = 0;
         *(int*)((nint)vector + 16) = 0;
@@ -531,14 +531,14 @@ internal partial class Module1
         {
             ThrowLengthError();
         }
-        uint* buffer = AllocateElements((std.ta*)((nint)vector + 8), capacity);
+        uint* buffer = AllocateElements((std.UIntAllocator*)((nint)vector + 8), capacity);
         *(uint**)((nint)vector + 12) = buffer;
         *(uint**)((nint)vector + 16) = buffer;
         *(uint**)((nint)vector + 20) = buffer + capacity;
         return true;
     }
 
-    internal static unsafe void ReleaseVectorStorage(std.sz* vector)
+    internal static unsafe void ReleaseVectorStorage(std.UIntVector* vector)
     {
         void* first = *(void**)((nint)vector + 12);
         if (first != null)
@@ -550,7 +550,7 @@ internal partial class Module1
         *(int*)((nint)vector + 20) = 0;
     }
 
-    internal static unsafe uint* FillRangeFromValue(std.sz* vector, uint* first, uint count, uint* value)
+    internal static unsafe uint* FillRangeFromValue(std.UIntVector* vector, uint* first, uint count, uint* value)
     {
         uint* current = first;
         uint remaining = count;
@@ -566,7 +566,7 @@ internal partial class Module1
         return first + count;
     }
 
-    internal static unsafe std.te* AllocateAuxContainer(std.te* holder, std.ta* allocator)
+    internal static unsafe std.UIntAuxHolder* AllocateAuxContainer(std.UIntAuxHolder* holder, std.UIntAllocator* allocator)
     {
         void* block = @new(4u);
         std._Aux_cont* auxiliary;
@@ -595,31 +595,31 @@ internal partial class Module1
         return holder;
     }
 
-    internal static unsafe void FreeAllocatorHolder(std.tg* holder)
+    internal static unsafe void FreeAllocatorHolder(std.UIntTagHolder* holder)
     {
         delete(*(void**)holder);
     }
 
-    internal static unsafe std.ta* ReturnAllocator(std.ta* allocator)
+    internal static unsafe std.UIntAllocator* ReturnAllocator(std.UIntAllocator* allocator)
     {
         return allocator;
     }
 
-    internal static unsafe std.ta* AssignAllocator(std.ta* allocator, std.ta* other)
+    internal static unsafe std.UIntAllocator* AssignAllocator(std.UIntAllocator* allocator, std.UIntAllocator* other)
     {
         return allocator;
     }
 
-    internal static unsafe uint GetMaxSize(std.sz* vector)
+    internal static unsafe uint GetMaxSize(std.UIntVector* vector)
     {
         return 1073741823u;
     }
 
-    internal static unsafe void ValidateRange(std.sz* vector, uint* first, uint* last)
+    internal static unsafe void ValidateRange(std.UIntVector* vector, uint* first, uint* last)
     {
     }
 
-    internal static unsafe std.tg* AllocateTagHolder(std.tg* holder, std.ta* allocator)
+    internal static unsafe std.UIntTagHolder* AllocateTagHolder(std.UIntTagHolder* holder, std.UIntAllocator* allocator)
     {
         void* block = @new(4u);
         std._Aux_cont* auxiliary;
@@ -648,12 +648,12 @@ internal partial class Module1
         return holder;
     }
 
-    internal static unsafe void DeallocateBuffer(std.ta* allocator, uint* buffer, uint count)
+    internal static unsafe void DeallocateBuffer(std.UIntAllocator* allocator, uint* buffer, uint count)
     {
         delete((void*)buffer);
     }
 
-    internal static unsafe std.tf* MakeIteratorAt(std.tf* iterator, uint* position, std._Container_base_aux* container)
+    internal static unsafe std.UIntIterator* MakeIteratorAt(std.UIntIterator* iterator, uint* position, std._Container_base_aux* container)
     {
         *(int*)iterator = 0;
         if (container == null || (uint)(*(int*)((nint)container + 12)) > (uint)position || (uint)position > (uint)(*(int*)((nint)container + 16)))
@@ -665,13 +665,13 @@ internal partial class Module1
         return iterator;
     }
 
-    internal static unsafe std.tf* OffsetIterator(std.tf* iterator, int offset)
+    internal static unsafe std.UIntIterator* OffsetIterator(std.UIntIterator* iterator, int offset)
     {
-        AdvanceUIntIterator((std.sx*)iterator, offset);
+        AdvanceUIntIterator((std.UIntConstIterator*)iterator, offset);
         return iterator;
     }
 
-    internal static unsafe int DiffIterators(std.sx* left, std.sx* right)
+    internal static unsafe int DiffIterators(std.UIntConstIterator* left, std.UIntConstIterator* right)
     {
         int container = *(int*)left;
         if (container == 0 || container != *(int*)right)
@@ -681,12 +681,12 @@ internal partial class Module1
         return *(int*)((nint)left + 4) - *(int*)((nint)right + 4) >> 2;
     }
 
-    internal static unsafe uint GetAllocatorMaxSize(std.ta* allocator)
+    internal static unsafe uint GetAllocatorMaxSize(std.UIntAllocator* allocator)
     {
         return 1073741823u;
     }
 
-    internal static unsafe std.sx* MakeIteratorAtPointer(std.sx* iterator, uint* position, std._Container_base_aux* container)
+    internal static unsafe std.UIntConstIterator* MakeIteratorAtPointer(std.UIntConstIterator* iterator, uint* position, std._Container_base_aux* container)
     {
         *(int*)iterator = 0;
         if (container == null || (uint)(*(int*)((nint)container + 12)) > (uint)position || (uint)position > (uint)(*(int*)((nint)container + 16)))
@@ -698,13 +698,13 @@ internal partial class Module1
         return iterator;
     }
 
-    internal static unsafe std.th* ClearIteratorTagHolder(std.th* holder)
+    internal static unsafe std.UIntIteratorTagHolder* ClearIteratorTagHolder(std.UIntIteratorTagHolder* holder)
     {
         *(int*)holder = 0;
         return holder;
     }
 
-    internal static unsafe std.ti* ClearIteratorHolder(std.ti* holder)
+    internal static unsafe std.UIntIteratorHolder* ClearIteratorHolder(std.UIntIteratorHolder* holder)
     {
         *(int*)holder = 0;
         return holder;
@@ -743,7 +743,7 @@ internal partial class Module1
         return end;
     }
 
-    internal static unsafe void FillUIntRangeWithAllocator(uint* first, uint count, uint* value, std.ta* allocator)
+    internal static unsafe void FillUIntRangeWithAllocator(uint* first, uint count, uint* value, std.UIntAllocator* allocator)
     {
         uint* current = first;
         uint remaining = count;
@@ -758,11 +758,11 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void DestroyRange(uint* first, uint* last, std.ta* allocator)
+    internal static unsafe void DestroyRange(uint* first, uint* last, std.UIntAllocator* allocator)
     {
     }
 
-    internal static unsafe uint* MoveCopyUIntsToBuffer(std.sz* vector, uint* first, uint* last, uint* target)
+    internal static unsafe uint* MoveCopyUIntsToBuffer(std.UIntVector* vector, uint* first, uint* last, uint* target)
     {
         uint count = (uint)(last - first);
         int bytes = (int)count * 4;
@@ -801,7 +801,7 @@ internal partial class Module1
         return start;
     }
 
-    internal static unsafe AllocatorRef* ReturnAllocatorRef(AllocatorRef* reference, std.ta* allocator)
+    internal static unsafe AllocatorRef* ReturnAllocatorRef(AllocatorRef* reference, std.UIntAllocator* allocator)
     {
         return reference;
     }
@@ -839,7 +839,7 @@ internal partial class Module1
         return default(std._Scalar_ptr_iterator_tag);
     }
 
-    internal static unsafe void FillScalarRange(uint* first, uint count, uint* value, std.ta* allocator, std._Scalar_ptr_iterator_tag pointerKind, std._Range_checked_iterator_tag checkedKind)
+    internal static unsafe void FillScalarRange(uint* first, uint count, uint* value, std.UIntAllocator* allocator, std._Scalar_ptr_iterator_tag pointerKind, std._Range_checked_iterator_tag checkedKind)
     {
         uint* current = first;
         uint remaining = count;
@@ -854,11 +854,11 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void DestroyScalarRange(uint* first, uint* last, std.ta* allocator, std._Scalar_ptr_iterator_tag pointerKind)
+    internal static unsafe void DestroyScalarRange(uint* first, uint* last, std.UIntAllocator* allocator, std._Scalar_ptr_iterator_tag pointerKind)
     {
     }
 
-    internal static unsafe uint* CopyUIntsWithAllocator(uint* first, uint* last, uint* dest, std.ta* allocator)
+    internal static unsafe uint* CopyUIntsWithAllocator(uint* first, uint* last, uint* dest, std.UIntAllocator* allocator)
     {
         uint count = (uint)(last - first);
         int bytes = (int)count * 4;
@@ -938,7 +938,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe uint* CopyUIntsWithTags(uint* first, uint* last, uint* dest, std.ta* allocator, std._Undefined_move_tag moveKind, std._Range_checked_iterator_tag checkedKind)
+    internal static unsafe uint* CopyUIntsWithTags(uint* first, uint* last, uint* dest, std.UIntAllocator* allocator, std._Undefined_move_tag moveKind, std._Range_checked_iterator_tag checkedKind)
     {
         uint count = (uint)(last - first);
         int bytes = (int)count * 4;
@@ -987,7 +987,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe uint* CopyUIntsToAllocator(uint* first, uint* last, uint* dest, std.ta* allocator)
+    internal static unsafe uint* CopyUIntsToAllocator(uint* first, uint* last, uint* dest, std.UIntAllocator* allocator)
     {
         uint count = (uint)(last - first);
         int bytes = (int)count * 4;
@@ -1012,7 +1012,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe uint* CopyUIntsScalar(uint* first, uint* last, uint* dest, std.ta* allocator, std._Scalar_ptr_iterator_tag pointerKind, std._Range_checked_iterator_tag checkedKind)
+    internal static unsafe uint* CopyUIntsScalar(uint* first, uint* last, uint* dest, std.UIntAllocator* allocator, std._Scalar_ptr_iterator_tag pointerKind, std._Range_checked_iterator_tag checkedKind)
     {
         uint count = (uint)(last - first);
         int bytes = (int)count * 4;

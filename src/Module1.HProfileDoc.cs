@@ -166,7 +166,7 @@ internal partial class Module1
 		return (uint)((*(int*)((nint)a + 16) - *(int*)((nint)a + 12)) / 28);
 	}
 
-	internal unsafe static void ReleaseHandle(std.kb* a)
+	internal unsafe static void ReleaseHandle(std.StringControlBlock* a)
 	{
 		delete((void*)*(int*)a);
 	}
@@ -229,7 +229,7 @@ internal partial class Module1
 	/// leaves a holding null. The finally frees the block only if an exception escapes before
 	/// construction completes.
 	/// </summary>
-	internal unsafe static std.kb* AllocateControlBlock(std.kb* a, std.ElementHolder* _Al)
+	internal unsafe static std.StringControlBlock* AllocateControlBlock(std.StringControlBlock* a, std.ElementHolder* _Al)
 	{
 		void* ptr = @new(4u);
 		std._Aux_cont* result;
@@ -258,7 +258,7 @@ internal partial class Module1
 		return a;
 	}
 
-	internal unsafe static void ReleaseHolder(std.kc* a)
+	internal unsafe static void ReleaseHolder(std.StringBlockHolder* a)
 	{
 		delete((void*)*(int*)a);
 	}
@@ -292,7 +292,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static std.kc* AllocateBlockHolder(std.kc* a, std.ElementHolder* _Al)
+	internal unsafe static std.StringBlockHolder* AllocateBlockHolder(std.StringBlockHolder* a, std.ElementHolder* _Al)
 	{
 		void* ptr = @new(4u);
 		std._Aux_cont* result;

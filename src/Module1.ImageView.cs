@@ -49,7 +49,7 @@ internal partial class Module1
     /// just past the last written int. The byte count is the element count times 4. An empty range
     /// copies nothing and returns _Dest.
     /// </summary>
-    internal static unsafe int* CopyRangeForward(int* _First, int* _Last, int* _Dest, std.rn* _Al, std._Undefined_move_tag moveTag, std._Range_checked_iterator_tag checkedTag)
+    internal static unsafe int* CopyRangeForward(int* _First, int* _Last, int* _Dest, std.IntAllocator* _Al, std._Undefined_move_tag moveTag, std._Range_checked_iterator_tag checkedTag)
     {
         int byteCount;
         uint count = (uint)(((byte*)_Last - (byte*)_First) >> 2);
@@ -97,7 +97,7 @@ internal partial class Module1
             } while (remaining > 0U);
         }
     }
-    internal static unsafe int* CopyRangeForward(int* _First, int* _Last, int* _Dest, std.rn* _Al)
+    internal static unsafe int* CopyRangeForward(int* _First, int* _Last, int* _Dest, std.IntAllocator* _Al)
     {
         int byteCount;
         uint count = (uint)(((byte*)_Last - (byte*)_First) >> 2);
@@ -121,7 +121,7 @@ internal partial class Module1
             } while (_Count > 0U);
         }
     }
-    internal static unsafe int* CopyRangeForwardScalar(int* _First, int* _Last, int* _Dest, std.rn* allocator, std._Scalar_ptr_iterator_tag scalarTag, std._Range_checked_iterator_tag checkedTag)
+    internal static unsafe int* CopyRangeForwardScalar(int* _First, int* _Last, int* _Dest, std.IntAllocator* allocator, std._Scalar_ptr_iterator_tag scalarTag, std._Range_checked_iterator_tag checkedTag)
     {
         int byteCount;
         uint count = (uint)(((byte*)_Last - (byte*)_First) >> 2);

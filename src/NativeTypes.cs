@@ -361,18 +361,15 @@ internal struct CAboutDlg { }
 
 /// <summary>The slot of a GCHandle to a FormTimingController (a 32-bit int).</summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct ql { }
+internal struct TimingControllerHandleSlot { }
 
 /// <summary>The slot of a GCHandle to a FormTriggerSetup (a 32-bit int).</summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct qm { }
+internal struct TriggerSetupHandleSlot { }
 
-namespace d
-{
-	/// <summary>A 256-character buffer.</summary>
-	[StructLayout(LayoutKind.Sequential, Size = 256)]
-	internal struct im { }
-}
+/// <summary>A 256-character buffer.</summary>
+[StructLayout(LayoutKind.Sequential, Size = 256)]
+internal struct CharBuffer256 { }
 
 // Geometric correction (src/Module1.GeometricCorrection.cs).
 

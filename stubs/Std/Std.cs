@@ -108,10 +108,10 @@ namespace std
 
 	/// <summary>vector&lt;CString&gt;'s aux-container holders (src/Module1.AppDocument.cs).</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct qn { }
+	internal struct CStringAuxBuffer { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct qo { }
+	internal struct CStringAuxNode { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	internal struct ByteIterator { }
@@ -131,10 +131,10 @@ namespace std
 	internal struct ElementHolder { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct kb { }
+	internal struct StringControlBlock { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct kc { }
+	internal struct StringBlockHolder { }
 
 	/// <summary>vector&lt;sTIFF_IMAGE_FILE_DIRECTOR&gt; (src/Module1.HProfileView.cs): +8 the allocator,
 	/// +12/+16/+20 the pointers.</summary>
@@ -167,55 +167,55 @@ namespace std
 	// allocator, +12/+16/+20 begin/end/end of storage; its iterators (+0 the container, +4 the
 	// pointer) and holders.
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
-	internal struct rl { }
+	internal struct IntVector { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	internal struct rk { }
+	internal struct IntConstIterator { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	internal struct rm { }
+	internal struct IntIterator { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 1)]
-	internal struct rn { }
+	internal struct IntAllocator { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct rq { }
+	internal struct IntAuxHolder { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct rr { }
+	internal struct IntRangeHolder { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct rs { }
+	internal struct IntNullHolder { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct rt { }
+	internal struct IntSentinel { }
 
-	// vector<unsigned int> (src/Module1.GeometricCorrection.cs): +0 its aux container, +8 the allocator (ta),
-	// +12/+16/+20 begin/end/end of storage; its iterators (sx, tf: +0 the container, +4 the
-	// pointer) and holders.
+	// vector<unsigned int> (src/Module1.GeometricCorrection.cs): +0 its aux container, +8 the
+	// allocator (UIntAllocator), +12/+16/+20 begin/end/end of storage; its iterators
+	// (UIntConstIterator, UIntIterator: +0 the container, +4 the pointer) and holders.
 	[StructLayout(LayoutKind.Sequential, Size = 24)]
-	internal struct sz { }
+	internal struct UIntVector { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	internal struct sx { }
+	internal struct UIntConstIterator { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	internal struct tf { }
+	internal struct UIntIterator { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 1)]
-	internal struct ta { }
+	internal struct UIntAllocator { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct te { }
+	internal struct UIntAuxHolder { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct tg { }
+	internal struct UIntTagHolder { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct th { }
+	internal struct UIntIteratorTagHolder { }
 
 	[StructLayout(LayoutKind.Sequential, Size = 4)]
-	internal struct ti { }
+	internal struct UIntIteratorHolder { }
 
 	/// <summary>A stream position: +0 the offset, +8 the 64-bit base.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 16)]
@@ -244,10 +244,10 @@ internal partial class Module1
 	}
 
 	/// <summary>allocator&lt;int&gt;::allocate.</summary>
-	internal static unsafe int* AllocateElements(std.rn* allocator, uint count) => (int*)@new(count * 4);
+	internal static unsafe int* AllocateElements(std.IntAllocator* allocator, uint count) => (int*)@new(count * 4);
 
 	/// <summary>vector&lt;int&gt;::operator[].</summary>
-	internal static unsafe int* ElementAt(std.rl* vector, uint _Pos)
+	internal static unsafe int* ElementAt(std.IntVector* vector, uint _Pos)
 	{
 		if (_Pos >= (uint)(*(int*)((byte*)vector + 16) - *(int*)((byte*)vector + 12) >> 2))
 		{
@@ -257,16 +257,16 @@ internal partial class Module1
 	}
 
 	/// <summary>vector&lt;int&gt;'s const iterator's operator+=.</summary>
-	internal static unsafe void AdvanceIntIterator(std.rk* iterator, int _Off)
+	internal static unsafe void AdvanceIntIterator(std.IntConstIterator* iterator, int _Off)
 	{
 		*(int*)((byte*)iterator + 4) += _Off * 4;
 	}
 
 	/// <summary>allocator&lt;unsigned int&gt;::allocate.</summary>
-	internal static unsafe uint* AllocateElements(std.ta* allocator, uint count) => (uint*)@new(count * 4);
+	internal static unsafe uint* AllocateElements(std.UIntAllocator* allocator, uint count) => (uint*)@new(count * 4);
 
 	/// <summary>vector&lt;unsigned int&gt;'s const iterator's operator+=.</summary>
-	internal static unsafe void AdvanceUIntIterator(std.sx* iterator, int _Off)
+	internal static unsafe void AdvanceUIntIterator(std.UIntConstIterator* iterator, int _Off)
 	{
 		*(int*)((byte*)iterator + 4) += _Off * 4;
 	}
