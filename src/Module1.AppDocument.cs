@@ -582,7 +582,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static CRuntimeClass* GetOpto32RuntimeClass() { return GetDocumentClass(); }
+    internal static CRuntimeClass* GetOpto32DocBaseClass() { return GetDocumentClass(); }
 
     internal static AFX_MSGMAP* GetOpto32MessageMap(COpto32Doc* document) { return GetOpto32DocThisMessageMap(); }
 

@@ -569,7 +569,7 @@ internal partial class Module1
 
     internal static unsafe AFX_MSGMAP* GetChildFrameMessageMap(CChildFrame* __this)
     {
-        return g_GetMessageMap();
+        return GetChildFrameThisMessageMap();
     }
 
     internal static unsafe void OnCloseChildFrame(CMDIChildWnd* __this)
@@ -617,7 +617,7 @@ internal partial class Module1
 
     internal static unsafe AFX_MSGMAP* GetColorDlgMessageMap(CColorDlg* __this)
     {
-        return g_GetMessageMapCColorDlg();
+        return GetColorDlgThisMessageMap();
     }
 
     /// <summary>
@@ -841,7 +841,7 @@ internal partial class Module1
         return AttachDC(__this, CreateCompatibleDC(zero));
     }
 
-    internal static unsafe uint SetBitmapBits2(CBitmap* __this, uint dwCount, void* lpBits)
+    internal static unsafe uint SetBitmapBits(CBitmap* __this, uint dwCount, void* lpBits)
     {
         return (uint)SetBitmapBits(*(int*)((nint)__this + 4), dwCount, lpBits);
     }
@@ -880,7 +880,7 @@ internal partial class Module1
 
     internal static unsafe AFX_MSGMAP* GetColorStaticMessageMap(CColorStaticST* __this)
     {
-        return g_GetMessageMapCColorStaticST();
+        return GetColorStaticThisMessageMap();
     }
 
     /// <summary>

@@ -9,7 +9,7 @@ internal partial class Module1
 
 	private static unsafe AFX_MSGMAP* s_colorStaticMap;
 
-	internal static unsafe AFX_MSGMAP* g_GetMessageMapCColorStaticST()
+	internal static unsafe AFX_MSGMAP* GetColorStaticThisMessageMap()
 	{
 		if (s_colorStaticMap == null)
 		{

@@ -925,7 +925,7 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static CRuntimeClass* GetDibRuntimeClass()
+    internal unsafe static CRuntimeClass* GetDibBaseClass()
     {
         return GetObjectClass();
     }

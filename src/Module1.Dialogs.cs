@@ -179,7 +179,7 @@ internal partial class Module1
 
 	private static unsafe AFX_MSGMAP* s_colorDlgMap;
 
-	internal static unsafe AFX_MSGMAP* g_GetMessageMapCColorDlg()
+	internal static unsafe AFX_MSGMAP* GetColorDlgThisMessageMap()
 	{
 		if (s_colorDlgMap == null)
 		{

@@ -11,8 +11,8 @@ internal partial class Module1
 	/// <summary>CObject::GetThisClass.</summary>
 	internal static unsafe CRuntimeClass* GetObjectClass() => s_objectClass != null ? s_objectClass : (s_objectClass = RuntimeClasses.Define("CObject", 4, null, null));
 
-	/// <summary>CDib's class: made by CreateDib, derived from CObject (GetDibRuntimeClass).</summary>
-	internal static unsafe CRuntimeClass* GetDibClass() => s_dibClass != null ? s_dibClass : (s_dibClass = RuntimeClasses.Define("CDib", 84, &CreateDib, GetDibRuntimeClass()));
+	/// <summary>CDib's class: made by CreateDib, derived from CObject (GetDibBaseClass).</summary>
+	internal static unsafe CRuntimeClass* GetDibClass() => s_dibClass != null ? s_dibClass : (s_dibClass = RuntimeClasses.Define("CDib", 84, &CreateDib, GetDibBaseClass()));
 
 	/// <summary>CDib's constructor: an empty DIB whose +0 (where C++ keeps the vtable) names its
 	/// class, with its colour table (+4, 256 RGBQUAD) the grey scale of no display filter, which

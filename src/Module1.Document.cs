@@ -16,8 +16,8 @@ internal partial class Module1
 	private static unsafe AFX_MSGMAP* s_opto32DocMap;
 
 	/// <summary>COpto32Doc's runtime class: created by CreateOpto32Document, based on CDocument
-	/// (GetOpto32RuntimeClass).</summary>
-	internal static unsafe CRuntimeClass* GetOpto32DocClass() => s_opto32DocClass != null ? s_opto32DocClass : (s_opto32DocClass = RuntimeClasses.Define("COpto32Doc", 17920, &CreateOpto32Document, GetOpto32RuntimeClass()));
+	/// (GetOpto32DocBaseClass).</summary>
+	internal static unsafe CRuntimeClass* GetOpto32DocClass() => s_opto32DocClass != null ? s_opto32DocClass : (s_opto32DocClass = RuntimeClasses.Define("COpto32Doc", 17920, &CreateOpto32Document, GetOpto32DocBaseClass()));
 
 	internal static unsafe AFX_MSGMAP* GetOpto32DocThisMessageMap() => s_opto32DocMap != null ? s_opto32DocMap : (s_opto32DocMap = MessageMaps.Build());
 

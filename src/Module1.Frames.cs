@@ -11,7 +11,7 @@ internal partial class Module1
 	private static unsafe AFX_MSGMAP* s_childFrameMap;
 	private static unsafe CRuntimeClass* s_childFrameClass;
 
-	internal static unsafe AFX_MSGMAP* g_GetMessageMap()
+	internal static unsafe AFX_MSGMAP* GetChildFrameThisMessageMap()
 	{
 		if (s_childFrameMap == null)
 		{

@@ -721,7 +721,7 @@ internal partial class Module1
 		return (CObject*)result;
 	}
 
-	internal unsafe static CRuntimeClass* GetDocumentRuntimeClass()
+	internal unsafe static CRuntimeClass* GetHProfileDocBaseClass()
 	{
 		return GetDocumentClass();
 	}
@@ -807,7 +807,7 @@ internal partial class Module1
 		return (CObject*)result;
 	}
 
-	internal unsafe static CRuntimeClass* GetViewRuntimeClass2()
+	internal unsafe static CRuntimeClass* GetHProfileViewBaseClass()
 	{
 		return GetViewClass();
 	}

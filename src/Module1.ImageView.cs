@@ -176,9 +176,9 @@ internal partial class Module1
         }
         return (CObject*)result;
     }
-    internal static unsafe CRuntimeClass* GetRuntimeClass2()
+    internal static unsafe CRuntimeClass* GetOpto32ViewBaseClass()
     {
-        return GetBaseRuntimeClass();
+        return GetScrollViewClass();
     }
     internal static unsafe AFX_MSGMAP* GetMessageMap(COpto32View* view)
     {

@@ -27,11 +27,11 @@ internal partial class Module1
 	private static unsafe AFX_MSGMAP* s_gammaMap;
 
 	/// <summary>CHProfile32Doc's runtime class: created by CreateProfileDocument, based on
-	/// CDocument (GetDocumentRuntimeClass).</summary>
-	internal static unsafe CRuntimeClass* GetHProfileDocClass() => s_hProfileDocClass != null ? s_hProfileDocClass : (s_hProfileDocClass = RuntimeClasses.Define("CHProfile32Doc", 5672, &CreateProfileDocument, GetDocumentRuntimeClass()));
+	/// CDocument (GetHProfileDocBaseClass).</summary>
+	internal static unsafe CRuntimeClass* GetHProfileDocClass() => s_hProfileDocClass != null ? s_hProfileDocClass : (s_hProfileDocClass = RuntimeClasses.Define("CHProfile32Doc", 5672, &CreateProfileDocument, GetHProfileDocBaseClass()));
 
 	/// <summary>CHProfile32View's runtime class: created by CreateProfileView, based on CView.</summary>
-	internal static unsafe CRuntimeClass* GetHProfileViewClass() => s_hProfileViewClass != null ? s_hProfileViewClass : (s_hProfileViewClass = RuntimeClasses.Define("CHProfile32View", 384, &CreateProfileView, GetViewRuntimeClass2()));
+	internal static unsafe CRuntimeClass* GetHProfileViewClass() => s_hProfileViewClass != null ? s_hProfileViewClass : (s_hProfileViewClass = RuntimeClasses.Define("CHProfile32View", 384, &CreateProfileView, GetHProfileViewBaseClass()));
 
 	/// <summary>CHProfile32Doc's constructor: the series and marker switches that
 	/// ToggleSeries*/ToggleMarker* keep in the configuration; a series that is off has no values

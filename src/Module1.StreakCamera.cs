@@ -12,7 +12,7 @@ internal partial class Module1
 	/// <summary>
 	/// Copy-constructs *_Val into each 4-byte slot up to _Last. An equal pair writes nothing.
 	/// </summary>
-	internal unsafe static void FillRange2(ATL.PackedHandle* _First, ATL.PackedHandle* _Last, ATL.PackedHandle* _Val)
+	internal unsafe static void ConstructHandleRange(ATL.PackedHandle* _First, ATL.PackedHandle* _Last, ATL.PackedHandle* _Val)
 	{
 		if (_First != _Last)
 		{
@@ -163,7 +163,7 @@ internal partial class Module1
 		return _Dest;
 	}
 
-	internal unsafe static ATL.PackedHandle* GetLastPointer2(std.RangeIterator* iterator)
+	internal unsafe static ATL.PackedHandle* GetRangeIteratorPointer(std.RangeIterator* iterator)
 	{
 		return (ATL.PackedHandle*)(*(int*)((byte*)iterator + 4));
 	}

@@ -23,12 +23,12 @@ internal partial class Module1
 	private static unsafe AFX_MSGMAP* s_vProfileViewMap;
 	private static unsafe AFX_MSGMAP* s_uniformityMap;
 
-	/// <summary>CVProfile32Doc's runtime class: created by CreateUniformityDlgObject, based on
-	/// CDocument (GetRuntimeClass3).</summary>
-	internal static unsafe CRuntimeClass* GetVProfileDocClass() => s_vProfileDocClass != null ? s_vProfileDocClass : (s_vProfileDocClass = RuntimeClasses.Define("CVProfile32Doc", 5672, &CreateUniformityDlgObject, GetRuntimeClass3()));
+	/// <summary>CVProfile32Doc's runtime class: created by CreateVProfileDocObject, based on
+	/// CDocument (GetVProfileDocBaseClass).</summary>
+	internal static unsafe CRuntimeClass* GetVProfileDocClass() => s_vProfileDocClass != null ? s_vProfileDocClass : (s_vProfileDocClass = RuntimeClasses.Define("CVProfile32Doc", 5672, &CreateVProfileDocObject, GetVProfileDocBaseClass()));
 
-	/// <summary>CVProfile32View's runtime class: created by CreateViewObject2, based on CView.</summary>
-	internal static unsafe CRuntimeClass* GetVProfileViewClass() => s_vProfileViewClass != null ? s_vProfileViewClass : (s_vProfileViewClass = RuntimeClasses.Define("CVProfile32View", 360, &CreateViewObject2, GetViewRuntimeClass()));
+	/// <summary>CVProfile32View's runtime class: created by CreateVProfileViewObject, based on CView.</summary>
+	internal static unsafe CRuntimeClass* GetVProfileViewClass() => s_vProfileViewClass != null ? s_vProfileViewClass : (s_vProfileViewClass = RuntimeClasses.Define("CVProfile32View", 360, &CreateVProfileViewObject, GetVProfileViewBaseClass()));
 
 	internal static unsafe CVProfile32Doc* ConstructVProfileDoc(CVProfile32Doc* document)
 	{

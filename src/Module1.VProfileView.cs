@@ -126,7 +126,7 @@ internal unsafe partial class Module1
     /// constructor returns, so the finally block frees the buffer just when construction threw.
     /// Allocation returning null yields a null object without calling the constructor.
     /// </summary>
-    internal static unsafe CObject* CreateUniformityDlgObject()
+    internal static unsafe CObject* CreateVProfileDocObject()
     {
         CVProfile32Doc* memory = (CVProfile32Doc*)@new(5672u);
         bool constructed = false;
@@ -146,9 +146,9 @@ internal unsafe partial class Module1
         return (CObject*)document;
     }
 
-    internal static unsafe CRuntimeClass* GetRuntimeClass3() => GetDocumentClass();
+    internal static unsafe CRuntimeClass* GetVProfileDocBaseClass() => GetDocumentClass();
 
-    internal static unsafe void InitUniformityDlgClass() => AfxClassInit(GetVProfileDocClass());
+    internal static unsafe void InitVProfileDocClass() => AfxClassInit(GetVProfileDocClass());
 
     internal static unsafe CArchive* ReadDocumentFromArchive(CArchive* ar, CVProfile32Doc** pOb)
     {
@@ -171,7 +171,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe void ToggleDocumentFlag(CVProfile32Doc* document) => *(int*)((nuint)document + 116) = ((*(int*)((nuint)document + 116) == 0) ? 1 : 0);
 
-    internal static unsafe CObject* CreateViewObject2()
+    internal static unsafe CObject* CreateVProfileViewObject()
     {
         CVProfile32View* memory = (CVProfile32View*)@new(360u);
         bool constructed = false;
@@ -191,7 +191,7 @@ internal unsafe partial class Module1
         return (CObject*)view;
     }
 
-    internal static unsafe CRuntimeClass* GetViewRuntimeClass() => GetViewClass();
+    internal static unsafe CRuntimeClass* GetVProfileViewBaseClass() => GetViewClass();
 
     internal static unsafe AFX_MSGMAP* GetViewMessageMap(CVProfile32View* view) => GetVProfileViewThisMessageMap();
 

@@ -22,8 +22,8 @@ internal partial class Module1
 	private static unsafe AFX_MSGMAP* s_opto32ViewMap;
 
 	/// <summary>COpto32View's runtime class: created by CreateViewObject, based on CScrollView
-	/// (GetRuntimeClass2).</summary>
-	internal static unsafe CRuntimeClass* GetOpto32ViewClass() => s_opto32ViewClass != null ? s_opto32ViewClass : (s_opto32ViewClass = RuntimeClasses.Define("COpto32View", 265736, &CreateViewObject, GetRuntimeClass2()));
+	/// (GetOpto32ViewBaseClass).</summary>
+	internal static unsafe CRuntimeClass* GetOpto32ViewClass() => s_opto32ViewClass != null ? s_opto32ViewClass : (s_opto32ViewClass = RuntimeClasses.Define("COpto32View", 265736, &CreateViewObject, GetOpto32ViewBaseClass()));
 
 	/// <summary>Arrow keys on WM_KEYDOWN, the letter commands on WM_KEYUP, Escape on WM_CHAR; the
 	/// wheel, the size, the acquisition timer, the end of the window, the View menu's zoom ratios

@@ -312,14 +312,14 @@ namespace Opto32
         }
 
         /// <summary>
-        /// Copies s into a native ANSI buffer for Module1.get_at, then frees that buffer, so get_at
+        /// Copies s into a native ANSI buffer for Module1.AssignRecordText, then frees that buffer, so AssignRecordText
         /// must not keep the pointer after it returns.
         /// </summary>
         private unsafe void MarshalString(string s, RecordBuffer* os)
         {
             System.IntPtr iPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(s);
             sbyte* ch = (sbyte*)(void*)iPtr;
-            Module1.get_at(os, ch);
+            Module1.AssignRecordText(os, ch);
             System.IntPtr t = new System.IntPtr(ch);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(t);
         }

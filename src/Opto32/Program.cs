@@ -16,7 +16,7 @@ namespace Opto32
 		{
 			Application.EnableVisualStyles();
 			Module1.InitDibClass();
-			Module1.InitUniformityDlgClass();
+			Module1.InitVProfileDocClass();
 			COpto32App* app = CreateApp();
 			using (var splash = new FormSplashScreen())
 			{

@@ -37,7 +37,7 @@ internal partial class Module1
 	{
 		InitString((RecordBuffer*)file);
 		IntPtr text = Marshal.StringToHGlobalAnsi(path);
-		get_at((RecordBuffer*)file, (sbyte*)text);
+		AssignRecordText((RecordBuffer*)file, (sbyte*)text);
 		Marshal.FreeHGlobal(text);
 		return file;
 	}

@@ -6,7 +6,7 @@ internal partial class Module1
 	private static unsafe CRuntimeClass* s_scrollViewClass;
 
 	/// <summary>CScrollView::GetThisClass.</summary>
-	internal static unsafe CRuntimeClass* GetBaseRuntimeClass() => s_scrollViewClass != null ? s_scrollViewClass : (s_scrollViewClass = RuntimeClasses.Define("CScrollView", 136, null, GetViewClass()));
+	internal static unsafe CRuntimeClass* GetScrollViewClass() => s_scrollViewClass != null ? s_scrollViewClass : (s_scrollViewClass = RuntimeClasses.Define("CScrollView", 136, null, GetViewClass()));
 
 	internal static unsafe int BasePreCreateWindow(CView* view, tagCREATESTRUCTA* cs) => PreCreateWindowBase(view, cs);
 

@@ -227,7 +227,7 @@ namespace std
 	internal unsafe struct basic_string
 	{
 		/// <summary>basic_string::assign(const char*).</summary>
-		internal static void Assign(basic_string* s, sbyte* text) => Module1.get_at((RecordBuffer*)s, text);
+		internal static void Assign(basic_string* s, sbyte* text) => Module1.AssignRecordText((RecordBuffer*)s, text);
 	}
 }
 
@@ -372,7 +372,7 @@ internal partial class Module1
 	}
 
 	/// <summary>basic_string::operator=(const char*).</summary>
-	internal static unsafe void get_at(RecordBuffer* s, sbyte* text)
+	internal static unsafe void AssignRecordText(RecordBuffer* s, sbyte* text)
 	{
 		int count = 0;
 		while (text[count] != 0) count++;
