@@ -7,8 +7,8 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void UpdateFirstGroupControls(CCalibrationDlg* pCalibrationDlg)
     {
-        COpto32App* ptr = (COpto32App*)*(int*)((nint)AfxGetModuleState() + 4);
-        if (IsLinked(GetStreakCamera(ptr)) && *(int*)((nint)ptr + 1532) == 0)
+        COpto32App* app = (COpto32App*)*(int*)((nint)AfxGetModuleState() + 4);
+        if (IsLinked(GetStreakCamera(app)) && *(int*)((nint)app + 1532) == 0)
         {
             // Flag 5480 is set only by SelectFirstGroupOption1/2 and cleared by
             // ApplyFirstGroupState. While it is set, the option choice at 5488 (1 or 2) decides
@@ -66,8 +66,8 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void UpdateSecondGroupControls(CCalibrationDlg* pCalibrationDlg)
     {
-        COpto32App* ptr = (COpto32App*)*(int*)((nint)AfxGetModuleState() + 4);
-        if (IsLinked(GetStreakCamera(ptr)) && *(int*)((nint)ptr + 1540) == 0)
+        COpto32App* app = (COpto32App*)*(int*)((nint)AfxGetModuleState() + 4);
+        if (IsLinked(GetStreakCamera(app)) && *(int*)((nint)app + 1540) == 0)
         {
             if (*(int*)((nint)pCalibrationDlg + 5484) != 0)
             {
@@ -118,28 +118,28 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ApplyFirstGroupState(CCalibrationDlg* pCalibrationDlg)
     {
-        int num;
-        int num2;
+        int secondOption1Checked;
+        int secondOption2Checked;
         if (*(int*)((nint)pCalibrationDlg + 5484) != 0 && *(int*)((nint)pCalibrationDlg + 5492) == 1)
         {
-            num = 1;
+            secondOption1Checked = 1;
         }
         else
         {
-            num = 0;
+            secondOption1Checked = 0;
         }
 
-        SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)pCalibrationDlg, 1042) + 32), 241u, (uint)num, 0);
+        SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)pCalibrationDlg, 1042) + 32), 241u, (uint)secondOption1Checked, 0);
         if (*(int*)((nint)pCalibrationDlg + 5484) != 0 && *(int*)((nint)pCalibrationDlg + 5492) == 2)
         {
-            num2 = 1;
+            secondOption2Checked = 1;
         }
         else
         {
-            num2 = 0;
+            secondOption2Checked = 0;
         }
 
-        SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)pCalibrationDlg, 1043) + 32), 241u, (uint)num2, 0);
+        SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)pCalibrationDlg, 1043) + 32), 241u, (uint)secondOption2Checked, 0);
         // Type 0 leaves no mode radio checked except 1595. Types 1 to 4 each check exactly one
         // radio. Any other value is shown like type 2.
         switch (*(short*)((nint)pCalibrationDlg + 128))
@@ -209,14 +209,14 @@ internal partial class Module1
 
         // Controls 1596, 1601 and 1597 are usable only in type 1. Control 1600 follows
         // GetCalibrationType, which can differ from the raw short if SetType normalises it.
-        int var = (*(short*)((nint)pCalibrationDlg + 128) == 1) ? 1 : 0;
-        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1596), var);
-        int var2 = (*(short*)((nint)pCalibrationDlg + 128) == 1) ? 1 : 0;
-        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1601), var2);
-        int var3 = (*(short*)((nint)pCalibrationDlg + 128) == 1) ? 1 : 0;
-        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1597), var3);
-        int var4 = (GetCalibrationType((CCalibration*)((nint)pCalibrationDlg + 120)) == 1) ? 1 : 0;
-        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1600), var4);
+        int indexEnabled = (*(short*)((nint)pCalibrationDlg + 128) == 1) ? 1 : 0;
+        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1596), indexEnabled);
+        int valueEnabled = (*(short*)((nint)pCalibrationDlg + 128) == 1) ? 1 : 0;
+        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1601), valueEnabled);
+        int slopeEnabled = (*(short*)((nint)pCalibrationDlg + 128) == 1) ? 1 : 0;
+        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1597), slopeEnabled);
+        int control1600Enabled = (GetCalibrationType((CCalibration*)((nint)pCalibrationDlg + 120)) == 1) ? 1 : 0;
+        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1600), control1600Enabled);
         *(int*)((nint)pCalibrationDlg + 5480) = 0;
     }
 
@@ -226,28 +226,28 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ApplySecondGroupState(CCalibrationDlg* pCalibrationDlg)
     {
-        int num;
-        int num2;
+        int firstOption1Checked;
+        int firstOption2Checked;
         if (*(int*)((nint)pCalibrationDlg + 5480) != 0 && *(int*)((nint)pCalibrationDlg + 5488) == 1)
         {
-            num = 1;
+            firstOption1Checked = 1;
         }
         else
         {
-            num = 0;
+            firstOption1Checked = 0;
         }
 
-        SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)pCalibrationDlg, 1040) + 32), 241u, (uint)num, 0);
+        SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)pCalibrationDlg, 1040) + 32), 241u, (uint)firstOption1Checked, 0);
         if (*(int*)((nint)pCalibrationDlg + 5480) != 0 && *(int*)((nint)pCalibrationDlg + 5488) == 2)
         {
-            num2 = 1;
+            firstOption2Checked = 1;
         }
         else
         {
-            num2 = 0;
+            firstOption2Checked = 0;
         }
 
-        SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)pCalibrationDlg, 1041) + 32), 241u, (uint)num2, 0);
+        SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)pCalibrationDlg, 1041) + 32), 241u, (uint)firstOption2Checked, 0);
         switch (*(short*)((nint)pCalibrationDlg + 2808))
         {
             case 0:
@@ -314,14 +314,14 @@ internal partial class Module1
                 break;
         }
 
-        int var = (*(short*)((nint)pCalibrationDlg + 2808) == 1) ? 1 : 0;
-        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1606), var);
-        int var2 = (*(short*)((nint)pCalibrationDlg + 2808) == 1) ? 1 : 0;
-        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1611), var2);
-        int var3 = (*(short*)((nint)pCalibrationDlg + 2808) == 1) ? 1 : 0;
-        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1607), var3);
-        int var4 = (GetCalibrationType((CCalibration*)((nint)pCalibrationDlg + 2800)) == 1) ? 1 : 0;
-        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1610), var4);
+        int indexEnabled = (*(short*)((nint)pCalibrationDlg + 2808) == 1) ? 1 : 0;
+        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1606), indexEnabled);
+        int valueEnabled = (*(short*)((nint)pCalibrationDlg + 2808) == 1) ? 1 : 0;
+        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1611), valueEnabled);
+        int slopeEnabled = (*(short*)((nint)pCalibrationDlg + 2808) == 1) ? 1 : 0;
+        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1607), slopeEnabled);
+        int control1610Enabled = (GetCalibrationType((CCalibration*)((nint)pCalibrationDlg + 2800)) == 1) ? 1 : 0;
+        EnableWindow(GetDlgItem((CWnd*)pCalibrationDlg, 1610), control1610Enabled);
         *(int*)((nint)pCalibrationDlg + 5484) = 0;
     }
 
