@@ -631,17 +631,16 @@ internal partial class Module1
         if (pScrollBar == (CScrollBar*)((nint)__this + 200))
         {
             // Computes the current range end. Example: start 10 with length 20 gives an end of 29.
-            int num2 = *(short*)((nint)__this + 368) + *(ushort*)((nint)__this + 370) - 1;
-            ushort num = (ushort)((int)SendMessageA(*(int*)((nint)__this + 232), 1024u, 0u, 0));
-            int num3 = ((ushort)num2 - num);
-            int num4 = num3;
+            int rangeEnd = *(short*)((nint)__this + 368) + *(ushort*)((nint)__this + 370) - 1;
+            ushort newStart = (ushort)SendMessageA(*(int*)((nint)__this + 232), 1024u, 0u, 0);
+            int span = ((ushort)rangeEnd - newStart);
             // The range must keep a span of at least 7. Example: end 29 with a new position of 25
             // gives 4, so the slider is pushed back. A new position of 15 gives 14, so the start
             // becomes 15 and the length 15. The subtraction is done on 16-bit values.
-            if (num4 >= 7)
+            if (span >= 7)
             {
-                *(short*)((nint)__this + 368) = (short)((int)(uint)num);
-                *(short*)((nint)__this + 370) = (short)(num3 + 1);
+                *(short*)((nint)__this + 368) = (short)((int)(uint)newStart);
+                *(short*)((nint)__this + 370) = (short)(span + 1);
             }
             else
             {
@@ -661,16 +660,15 @@ internal partial class Module1
 
         if (pScrollBar == (CScrollBar*)((nint)__this + 116))
         {
-            ushort num5 = (ushort)(*(short*)((nint)__this + 368));
-            ushort num6 = (ushort)((int)SendMessageA(*(int*)((nint)__this + 148), 1024u, 0u, 0));
-            int num7 = num6 - num5;
-            int num8 = num7;
+            ushort start = (ushort)(*(short*)((nint)__this + 368));
+            ushort newEnd = (ushort)SendMessageA(*(int*)((nint)__this + 148), 1024u, 0u, 0);
+            int span = newEnd - start;
             // Same rule of a minimum span of 7, measured from the stored start to the upper
             // slider's position.
-            if (num8 >= 7)
+            if (span >= 7)
             {
-                *(short*)((nint)__this + 368) = (short)((int)(uint)num5);
-                *(short*)((nint)__this + 370) = (short)(num7 + 1);
+                *(short*)((nint)__this + 368) = (short)((int)(uint)start);
+                *(short*)((nint)__this + 370) = (short)(span + 1);
             }
             else
             {
@@ -708,10 +706,10 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void StopColorDlgTimer(CColorDlg* __this)
     {
-        uint num = (uint)(*(int*)((nint)__this + 1440));
-        if (num != 0)
+        uint timerId = (uint)(*(int*)((nint)__this + 1440));
+        if (timerId != 0)
         {
-            KillTimer(*(int*)((nint)__this + 32), num);
+            KillTimer(*(int*)((nint)__this + 32), timerId);
             *(int*)((nint)__this + 1440) = 0;
         }
 
@@ -724,8 +722,8 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void UpdateColorDlgScrollPos(CColorDlg* __this)
     {
-        HWND__* ptr = (HWND__*)*(int*)((nint)GetDlgItem((CWnd*)__this, 1049) + 32);
-        *(int*)((nint)__this + 1448) = SendMessageA(ptr, 240u, 0u, 0);
+        HWND__* checkBox = (HWND__*)*(int*)((nint)GetDlgItem((CWnd*)__this, 1049) + 32);
+        *(int*)((nint)__this + 1448) = SendMessageA(checkBox, 240u, 0u, 0);
         RedrawColorDlgPreview(__this);
     }
 
@@ -890,10 +888,10 @@ internal partial class Module1
     internal static unsafe void OnDestroyColorStatic(CColorStaticST* __this)
     {
         WndOnDestroy((CWnd*)__this);
-        uint num = (uint)(*(int*)((nint)__this + 84));
-        if (num > 0)
+        uint timerId = (uint)(*(int*)((nint)__this + 84));
+        if (timerId > 0)
         {
-            KillTimer(*(int*)((nint)__this + 32), num);
+            KillTimer(*(int*)((nint)__this + 32), timerId);
         }
 
         DeleteGdiObject((CGdiObject*)((nint)__this + 128));
@@ -938,12 +936,11 @@ internal partial class Module1
             *(int*)((nint)__this + 100) = (int)GetSysColor(15);
         }
 
-        nint num = 128;
         // The old brush is deleted before the new one is attached. This keeps GDI handles from
         // leaking on repeated calls and leaves the object empty for AttachGdiObject.
-        DeleteGdiObject((CGdiObject*)((nint)__this + num));
-        uint num2 = (uint)(*(int*)((nint)__this + 100));
-        AttachGdiObject((CGdiObject*)((nint)__this + num), (void*)CreateSolidBrush(num2));
+        DeleteGdiObject((CGdiObject*)((nint)__this + 128));
+        uint color = (uint)(*(int*)((nint)__this + 100));
+        AttachGdiObject((CGdiObject*)((nint)__this + 128), (void*)CreateSolidBrush(color));
         InvalidateRect(*(int*)((nint)__this + 32), 0, 1);
     }
 
@@ -965,10 +962,10 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void StartBlinkTimer(CColorStaticST* __this, int bStart, uint nElapse)
     {
-        uint num = (uint)(*(int*)((nint)__this + 84));
-        if (num > 0)
+        uint timerId = (uint)(*(int*)((nint)__this + 84));
+        if (timerId > 0)
         {
-            KillTimer(*(int*)((nint)__this + 32), num);
+            KillTimer(*(int*)((nint)__this + 32), timerId);
             *(int*)((nint)__this + 84) = 0;
         }
 
@@ -978,26 +975,26 @@ internal partial class Module1
         // timer.
         if (bStart == 1)
         {
-            uint num2;
+            uint period;
             // Codes 0, 1 and 2 map to 2000, 1000 and 500 ms. Any other value is taken as a period
             // in milliseconds.
             switch (nElapse)
             {
                 case 0u:
-                    num2 = 2000u;
+                    period = 2000u;
                     break;
                 case 1u:
-                    num2 = 1000u;
+                    period = 1000u;
                     break;
                 case 2u:
-                    num2 = 500u;
+                    period = 500u;
                     break;
                 default:
-                    num2 = nElapse;
+                    period = nElapse;
                     break;
             }
 
-            *(int*)((nint)__this + 84) = (int)SetTimer(*(int*)((nint)__this + 32), 1u, num2, 0);
+            *(int*)((nint)__this + 84) = (int)SetTimer(*(int*)((nint)__this + 32), 1u, period, 0);
         }
     }
 
@@ -1010,14 +1007,12 @@ internal partial class Module1
     {
         *(int*)((nint)__this + 104) = (int)crBlinkBkColor1;
         *(int*)((nint)__this + 108) = (int)crBlinkBkColor2;
-        nint num = 136;
-        DeleteGdiObject((CGdiObject*)((nint)__this + num));
-        uint num2 = (uint)(*(int*)((nint)__this + 104));
-        AttachGdiObject((CGdiObject*)((nint)__this + num), (void*)CreateSolidBrush(num2));
-        num = 144;
-        DeleteGdiObject((CGdiObject*)((nint)__this + num));
-        uint num3 = (uint)(*(int*)((nint)__this + 108));
-        AttachGdiObject((CGdiObject*)((nint)__this + num), (void*)CreateSolidBrush(num3));
+        DeleteGdiObject((CGdiObject*)((nint)__this + 136));
+        uint color1 = (uint)(*(int*)((nint)__this + 104));
+        AttachGdiObject((CGdiObject*)((nint)__this + 136), (void*)CreateSolidBrush(color1));
+        DeleteGdiObject((CGdiObject*)((nint)__this + 144));
+        uint color2 = (uint)(*(int*)((nint)__this + 108));
+        AttachGdiObject((CGdiObject*)((nint)__this + 144), (void*)CreateSolidBrush(color2));
         InvalidateRect(*(int*)((nint)__this + 32), 0, 1);
     }
 }
