@@ -530,32 +530,32 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Allocates 244 bytes and runs the constructor. If the constructor throws, flag stays false
+    /// Allocates 244 bytes and runs the constructor. If the constructor throws, constructed stays false
     /// and the finally block frees the buffer. A null allocation returns null without constructing.
     /// </summary>
     internal static unsafe CObject* CreateChildFrame()
     {
-        CChildFrame* ptr = (CChildFrame*)@new(244u);
-        bool flag = false;
+        CChildFrame* memory = (CChildFrame*)@new(244u);
+        bool constructed = false;
         CChildFrame* result;
         try
         {
-            if (ptr != null)
+            if (memory != null)
             {
-                result = CChildFrame_CChildFrame(ptr);
+                result = CChildFrame_CChildFrame(memory);
             }
             else
             {
                 result = null;
             }
 
-            flag = true;
+            constructed = true;
         }
         finally
         {
-            if (!flag)
+            if (!constructed)
             {
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBuffer), ptr);
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBuffer), memory);
             }
         }
 
@@ -778,35 +778,35 @@ internal partial class Module1
     internal static unsafe int StretchBlitDC(CDC* __this, int x, int y, int nWidth, int nHeight,
         CDC* pSrcDC, int xSrc, int ySrc, int nSrcWidth, int nSrcHeight, uint dwRop)
     {
-        HDC__* zero;
+        HDC__* sourceDC;
         if (pSrcDC == null)
         {
-            zero = null;
+            sourceDC = null;
         }
         else
         {
-            zero = (HDC__*)*(int*)((nint)pSrcDC + 4);
+            sourceDC = (HDC__*)*(int*)((nint)pSrcDC + 4);
         }
 
-        return StretchBlt(*(int*)((nint)__this + 4), x, y, nWidth, nHeight, zero, xSrc, ySrc,
+        return StretchBlt(*(int*)((nint)__this + 4), x, y, nWidth, nHeight, sourceDC, xSrc, ySrc,
             nSrcWidth, nSrcHeight, dwRop);
     }
 
     internal static unsafe CBitmap* SelectBitmapIntoDC(CDC* __this, CBitmap* pBitmap)
     {
-        void* zero;
+        void* bitmapHandle;
         if (pBitmap == null)
         {
-            zero = null;
+            bitmapHandle = null;
         }
         else
         {
-            zero = (void*)(*(int*)((nint)pBitmap + 4));
+            bitmapHandle = (void*)(*(int*)((nint)pBitmap + 4));
         }
 
         // The returned pointer wraps whatever handle SelectObject hands back, which is the
         // previously selected object.
-        return (CBitmap*)SelectObjectHandle(*(int*)((nint)__this + 4), zero);
+        return (CBitmap*)SelectObjectHandle(*(int*)((nint)__this + 4), bitmapHandle);
     }
 
     internal static unsafe HDC__* GetDCHandle(CDC* __this)
@@ -826,17 +826,17 @@ internal partial class Module1
 
     internal static unsafe int CreateMemoryDC(CDC* __this, CDC* pDC)
     {
-        HDC__* zero;
+        HDC__* referenceDC;
         if (pDC == null)
         {
-            zero = null;
+            referenceDC = null;
         }
         else
         {
-            zero = (HDC__*)*(int*)((nint)pDC + 4);
+            referenceDC = (HDC__*)*(int*)((nint)pDC + 4);
         }
 
-        return AttachDC(__this, CreateCompatibleDC(zero));
+        return AttachDC(__this, CreateCompatibleDC(referenceDC));
     }
 
     internal static unsafe uint SetBitmapBits(CBitmap* __this, uint dwCount, void* lpBits)
