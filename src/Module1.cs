@@ -463,14 +463,14 @@ internal static unsafe partial class Module1
         self->slope = 1;
         self->numVertCoord = 2;
         int i;
-        short* x;
-        double* v;
+        short* coordSlot;
+        double* valueSlot;
         // Clears all 256 slots, not only the used ones, so stale points cannot reappear when the
         // count later grows.
-        for (x = self->vertCoordX, v = self->vertCoordV, i = 256; i > 0; i--, x++, v++)
+        for (coordSlot = self->vertCoordX, valueSlot = self->vertCoordV, i = 256; i > 0; i--, coordSlot++, valueSlot++)
         {
-            *x = 0;
-            *v = 0;
+            *coordSlot = 0;
+            *valueSlot = 0;
         }
         self->vertCoordX[1] = 1;
         self->vertCoordV[1] = (double)(1);
@@ -609,7 +609,7 @@ internal static unsafe partial class Module1
         }
     }
 
-    internal static unsafe PackedHandle* GetTable(CCalibration* self)
+    internal static unsafe PackedHandle* GetMathFunction(CCalibration* self)
     {
         return (PackedHandle*)&self->mathFunc;
     }
