@@ -763,12 +763,12 @@ internal partial class Module1
         return Rectangle(*(int*)((nint)__this + 4), x1, y1, x2, y2);
     }
 
-    internal static unsafe CRect* SetRectBounds(CRect* result, int l, int t, int r, int b)
+    internal static unsafe CRect* SetRectBounds(CRect* result, int left, int top, int right, int bottom)
     {
-        *(int*)result = l;
-        *(int*)((nint)result + 4) = t;
-        *(int*)((nint)result + 8) = r;
-        *(int*)((nint)result + 12) = b;
+        *(int*)result = left;
+        *(int*)((nint)result + 4) = top;
+        *(int*)((nint)result + 8) = right;
+        *(int*)((nint)result + 12) = bottom;
         return result;
     }
 
