@@ -821,15 +821,15 @@ internal partial class Module1
 	/// Returns 1 or 2 when index is within one sample of the first or second marker; the first
 	/// marker wins when both match.
 	/// </summary>
-	internal unsafe static short HitTestMarker(CHProfile32View* a, short index)
+	internal unsafe static short HitTestMarker(CHProfile32View* view, short index)
 	{
-		short num = *(short*)((nint)a + 124);
-		if (index >= num - 1 && index <= num + 1)
+		short marker = *(short*)((nint)view + 124);
+		if (index >= marker - 1 && index <= marker + 1)
 		{
 			return 1;
 		}
-		num = *(short*)((nint)a + 126);
-		if (index >= num - 1 && index <= num + 1)
+		marker = *(short*)((nint)view + 126);
+		if (index >= marker - 1 && index <= marker + 1)
 		{
 			return 2;
 		}
@@ -839,13 +839,13 @@ internal partial class Module1
 	/// <summary>
 	/// -1 marks both markers unset, which ComputePeakPositions reads as the whole profile.
 	/// </summary>
-	internal unsafe static void ResetViewState(CHProfile32View* a)
+	internal unsafe static void ResetViewState(CHProfile32View* view)
 	{
-		CHProfile32Doc* ptr = (CHProfile32Doc*)*(int*)((nint)a + 84);
-		*(short*)((nint)a + 138) = (short)(*(int*)((nint)ptr + 92));
-		*(short*)((nint)a + 140) = (short)(*(int*)((nint)ptr + 100));
-		*(short*)((nint)a + 124) = -1;
-		*(short*)((nint)a + 126) = -1;
+		CHProfile32Doc* document = (CHProfile32Doc*)*(int*)((nint)view + 84);
+		*(short*)((nint)view + 138) = (short)(*(int*)((nint)document + 92));
+		*(short*)((nint)view + 140) = (short)(*(int*)((nint)document + 100));
+		*(short*)((nint)view + 124) = -1;
+		*(short*)((nint)view + 126) = -1;
 	}
 
 	/// <summary>
@@ -855,10 +855,10 @@ internal partial class Module1
 	/// found by walking outward from the peak. Up to three further passes re-average the baseline
 	/// while it keeps falling.
 	/// </summary>
-	internal unsafe static void ComputePeakPositions(CHProfile32View* a, int* pArray, uint length, double* posMiniL, double* posMiniR, double* posMaxi)
+	internal unsafe static void ComputePeakPositions(CHProfile32View* view, int* pArray, uint length, double* posMiniL, double* posMiniR, double* posMaxi)
 	{
-		CHProfile32Doc* document = (CHProfile32Doc*)*(int*)((nint)a + 84);
-		short markerLeft = *(short*)((nint)a + 124);
+		CHProfile32Doc* document = (CHProfile32Doc*)*(int*)((nint)view + 84);
+		short markerLeft = *(short*)((nint)view + 124);
 		int first;
 		int last;
 		if (markerLeft == -1)
@@ -870,7 +870,7 @@ internal partial class Module1
 		{
 			int origin = *(int*)((nint)document + 92);
 			first = markerLeft - origin;
-			last = *(short*)((nint)a + 126) - origin;
+			last = *(short*)((nint)view + 126) - origin;
 		}
 		int peak = 0;
 		uint peakValue = 0u;
@@ -1038,18 +1038,18 @@ internal partial class Module1
 	/// Intensity-weighted mean index over posL..posR inclusive; values 1, 2, 1 at 4, 5, 6 give 5.
 	/// An all-zero range gives 0/0, which is NaN.
 	/// </summary>
-	internal unsafe static double ComputeCentroid(CHProfile32View* a, int* pArray, uint length, double posL, double posR)
+	internal unsafe static double ComputeCentroid(CHProfile32View* view, int* pArray, uint length, double posL, double posR)
 	{
-		int num = (int)posR;
-		double num2 = 0.0;
-		double num3 = 0.0;
-		for (int i = (int)posL; i <= num; i++)
+		int last = (int)posR;
+		double total = 0.0;
+		double moment = 0.0;
+		for (int i = (int)posL; i <= last; i++)
 		{
-			double num4 = *(int*)(i * 4 + (nint)pArray);
-			num2 = num4 + num2;
-			num3 = (double)i * num4 + num3;
+			double value = *(int*)(i * 4 + (nint)pArray);
+			total = value + total;
+			moment = (double)i * value + moment;
 		}
-		return num3 / num2;
+		return moment / total;
 	}
 
 	/// <summary>
@@ -1057,13 +1057,13 @@ internal partial class Module1
 	/// at 10 and 200 at 11 with valMH 150 give 10.5. Equal values give the midpoint instead of
 	/// dividing by zero.
 	/// </summary>
-	internal unsafe static double InterpolatePosition(CHProfile32View* a, int* pArray, uint length, int valX1, int valX2, double valMH)
+	internal unsafe static double InterpolatePosition(CHProfile32View* view, int* pArray, uint length, int valX1, int valX2, double valMH)
 	{
-		double num = valX1;
-		double num2 = valX2;
-		double num3 = *(int*)(valX1 * 4 + (nint)pArray);
-		double num4 = *(int*)(valX2 * 4 + (nint)pArray);
-		double result = ((!(num3 == num4)) ? ((num2 - num) * (valMH - num3) / (num4 - num3) + num) : ((num2 + num) * 0.5));
+		double x1 = valX1;
+		double x2 = valX2;
+		double y1 = *(int*)(valX1 * 4 + (nint)pArray);
+		double y2 = *(int*)(valX2 * 4 + (nint)pArray);
+		double result = ((!(y1 == y2)) ? ((x2 - x1) * (valMH - y1) / (y2 - y1) + x1) : ((x2 + x1) * 0.5));
 		return result;
 	}
 
@@ -1072,7 +1072,7 @@ internal partial class Module1
 	/// while samples stay above half, then interpolates the crossing between the last pair. At the
 	/// profile ends the result is length − 1 or 0.
 	/// </summary>
-	internal unsafe static double ComputeMedianPosition(CHProfile32View* a, int* pArray, uint length, double pos, double COG)
+	internal unsafe static double ComputeMedianPosition(CHProfile32View* view, int* pArray, uint length, double pos, double COG)
 	{
 		double result = 0.0;
 		int center = (int)COG;
@@ -1095,7 +1095,7 @@ internal partial class Module1
 			}
 			if (index < (int)(length - 1u))
 			{
-				result = InterpolatePosition(a, pArray, length, index, index + 1, half);
+				result = InterpolatePosition(view, pArray, length, index, index + 1, half);
 			}
 			else
 			{
@@ -1121,7 +1121,7 @@ internal partial class Module1
 			}
 			if (index > 0)
 			{
-				result = InterpolatePosition(a, pArray, length, index - 1, index, half);
+				result = InterpolatePosition(view, pArray, length, index - 1, index, half);
 			}
 			else
 			{
@@ -1136,15 +1136,15 @@ internal partial class Module1
 	/// </summary>
 	internal static double fgauss(double xk, double A, double mu, double sigma, double C)
 	{
-		double num = xk - mu;
-		return Math.Exp(0.0 - num * num / (sigma * 2.0 * sigma)) * (A / (Math.Sqrt(6.28318) * sigma)) + C;
+		double distance = xk - mu;
+		return Math.Exp(0.0 - distance * distance / (sigma * 2.0 * sigma)) * (A / (Math.Sqrt(6.28318) * sigma)) + C;
 	}
 
-	internal unsafe static double EvaluateFitAt(CHProfile32View* a, int x)
+	internal unsafe static double EvaluateFitAt(CHProfile32View* view, int x)
 	{
-		CHProfile32Doc* ptr = (CHProfile32Doc*)*(int*)((nint)a + 84);
+		CHProfile32Doc* document = (CHProfile32Doc*)*(int*)((nint)view + 84);
 		// The document keeps area, centre, sigma and baseline at 5488, 5496, 5504 and 5512.
-		return fgauss(x, *(double*)((nint)ptr + 5488), *(double*)((nint)ptr + 5496), *(double*)((nint)ptr + 5504), *(double*)((nint)ptr + 5512));
+		return fgauss(x, *(double*)((nint)document + 5488), *(double*)((nint)document + 5496), *(double*)((nint)document + 5504), *(double*)((nint)document + 5512));
 	}
 
 	internal unsafe static int PreCreateWindow(CHProfile32View* a, tagCREATESTRUCTA* cs)
