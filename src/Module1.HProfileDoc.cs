@@ -1184,77 +1184,77 @@ internal partial class Module1
 	/// scale mantissa × 10^exponent steps down through 1-2-5: 5→2, 2→1, and 1→5 with the exponent
 	/// lowered by one, e.g. 500, 200, 100, 50. Nothing changes once the exponent is 1.
 	/// </summary>
-	internal unsafe static void UpdateZoomState(CHProfile32View* a)
+	internal unsafe static void UpdateZoomState(CHProfile32View* view)
 	{
-		if (*(int*)((nint)a + 92) != 0)
+		if (*(int*)((nint)view + 92) != 0)
 		{
-			short num = *(short*)((nint)a + 104);
-			if (num > 1)
+			short decades = *(short*)((nint)view + 104);
+			if (decades > 1)
 			{
-				*(short*)((nint)a + 104) = (short)(num - 1);
+				*(short*)((nint)view + 104) = (short)(decades - 1);
 			}
 		}
 		else
 		{
 			bool rescale = false;
-			short exponent = *(short*)((nint)a + 102);
-			switch (*(short*)((nint)a + 100))
+			short exponent = *(short*)((nint)view + 102);
+			switch (*(short*)((nint)view + 100))
 			{
 			case 1:
 				if (exponent > 1)
 				{
-					*(short*)((nint)a + 100) = 5;
-					*(short*)((nint)a + 102) = (short)(exponent - 1);
+					*(short*)((nint)view + 100) = 5;
+					*(short*)((nint)view + 102) = (short)(exponent - 1);
 					rescale = true;
 				}
 				break;
 			case 2:
 				if (exponent > 1)
 				{
-					*(short*)((nint)a + 100) = 1;
+					*(short*)((nint)view + 100) = 1;
 					rescale = true;
 				}
 				break;
 			case 5:
 				if (exponent > 1)
 				{
-					*(short*)((nint)a + 100) = 2;
+					*(short*)((nint)view + 100) = 2;
 					rescale = true;
 				}
 				break;
 			}
 			if (rescale)
 			{
-				double d = Math.Pow(10.0, *(short*)((nint)a + 102)) * *(short*)((nint)a + 100);
-				if (d == 0.0)
+				double range = Math.Pow(10.0, *(short*)((nint)view + 102)) * *(short*)((nint)view + 100);
+				if (range == 0.0)
 				{
-					*(double*)((nint)a + 112) = 0.0;
+					*(double*)((nint)view + 112) = 0.0;
 				}
 				// Step for the offset at +112; a scale of 500 gives 10. An offset the step does
 				// not divide is rounded down, to a multiple of 1000 below magnitude 1000 (456
 				// becomes 0), otherwise to a multiple of Math.Pow(10, digits − 1). It is then lowered
 				// by 1 until the step divides it.
-				int num2 = (int)(d / 50.0);
-				if (num2 > 0 && (int)(*(double*)((nint)a + 112)) % num2 != 0)
+				int tickStep = (int)(range / 50.0);
+				if (tickStep > 0 && (int)(*(double*)((nint)view + 112)) % tickStep != 0)
 				{
-					double num3 = Math.Abs(*(double*)((nint)a + 112));
-					if (num3 < 1000.0)
+					double magnitude = Math.Abs(*(double*)((nint)view + 112));
+					if (magnitude < 1000.0)
 					{
-						*(double*)((nint)a + 112) = (int)Math.Floor(*(double*)((nint)a + 112) / 1000.0) * 1000;
+						*(double*)((nint)view + 112) = (int)Math.Floor(*(double*)((nint)view + 112) / 1000.0) * 1000;
 					}
 					else
 					{
-						int num5 = (int)Math.Floor(Math.Log10(num3)) + 1;
-						double num6 = Math.Pow(10.0, num5 - 1);
-						*(double*)((nint)a + 112) = Math.Floor(*(double*)((nint)a + 112) / num6) * num6;
+						int digits = (int)Math.Floor(Math.Log10(magnitude)) + 1;
+						double unit = Math.Pow(10.0, digits - 1);
+						*(double*)((nint)view + 112) = Math.Floor(*(double*)((nint)view + 112) / unit) * unit;
 					}
-					while ((int)(*(double*)((nint)a + 112)) % num2 != 0)
+					while ((int)(*(double*)((nint)view + 112)) % tickStep != 0)
 					{
-						*(double*)((nint)a + 112) = *(double*)((nint)a + 112) - 1.0;
+						*(double*)((nint)view + 112) = *(double*)((nint)view + 112) - 1.0;
 					}
 				}
 			}
 		}
-		InvalidateRect(*(int*)((nint)a + 32), null, 1);
+		InvalidateRect(*(int*)((nint)view + 32), null, 1);
 	}
 }
