@@ -461,10 +461,10 @@ internal partial class Module1
 	/// 6.28318 approximates 2π; with area 1, sigma 1 and baseline 0 the value at the centre is
 	/// about 0.399. sigma must be nonzero.
 	/// </summary>
-	internal unsafe static double EvaluateGaussian(GaussFit* a, double t, double* p)
+	internal unsafe static double EvaluateGaussian(GaussFit* fit, double t, double* p)
 	{
-		double num = t - *(double*)((nint)p + 8);
-		return Math.Exp(0.0 - num * num / (*(double*)((nint)p + 16) * 2.0 * *(double*)((nint)p + 16))) * (*(double*)p / (Math.Sqrt(6.28318) * *(double*)((nint)p + 16))) + *(double*)((nint)p + 24);
+		double distance = t - *(double*)((nint)p + 8);
+		return Math.Exp(0.0 - distance * distance / (*(double*)((nint)p + 16) * 2.0 * *(double*)((nint)p + 16))) * (*(double*)p / (Math.Sqrt(6.28318) * *(double*)((nint)p + 16))) + *(double*)((nint)p + 24);
 	}
 
 	/// <summary>
@@ -472,17 +472,17 @@ internal partial class Module1
 	/// every index holding it. posmax becomes the integer midpoint of the first and last such
 	/// index: maxima at 3, 4 and 7 give 5. Requires len ≥ 1.
 	/// </summary>
-	internal unsafe static int FindPeakIndices(GaussFit* a, int* maxplaces, int* y, int len, double* posmax, double* ymax)
+	internal unsafe static int FindPeakIndices(GaussFit* fit, int* maxplaces, int* y, int len, double* posmax, double* ymax)
 	{
-		int num = 0;
+		int count = 0;
 		*ymax = -2147483648.0;
 		for (int i = 0; i < len; i++)
 		{
-			double num2 = *(int*)(i * 4 + (nint)y);
+			double value = *(int*)(i * 4 + (nint)y);
 			// >= keeps the last maximum here, but posmax is overwritten below.
-			if (num2 >= *ymax)
+			if (value >= *ymax)
 			{
-				*ymax = num2;
+				*ymax = value;
 				*posmax = i;
 			}
 		}
@@ -490,28 +490,28 @@ internal partial class Module1
 		{
 			if (*(int*)(j * 4 + (nint)y) == *ymax)
 			{
-				*(int*)(num * 4 + (nint)maxplaces) = j;
-				num++;
+				*(int*)(count * 4 + (nint)maxplaces) = j;
+				count++;
 			}
 		}
-		*posmax = (*(int*)(num * 4 + (nint)maxplaces - 4) + *maxplaces) / 2;
-		return num;
+		*posmax = (*(int*)(count * 4 + (nint)maxplaces - 4) + *maxplaces) / 2;
+		return count;
 	}
 
-	internal unsafe static double SumWeightedOffsets(GaussFit* a, int* yk, double length, int sep, double offset)
+	internal unsafe static double SumWeightedOffsets(GaussFit* fit, int* yk, double length, int sep, double offset)
 	{
-		double num = 0.0;
+		double sum = 0.0;
 		for (int i = 0; (double)i < length; i++)
 		{
-			num = (*(int*)(i * 4 + (nint)yk) - offset) * (double)sep + num;
+			sum = (*(int*)(i * 4 + (nint)yk) - offset) * (double)sep + sum;
 		}
-		return num;
+		return sum;
 	}
 
 	/// <summary>
 	/// The int at +48 is passed to lm_lmdif multiplied by n_par + 1; with 4 parameters that gives 1000.
 	/// </summary>
-	internal unsafe static void SetDefaultControl(GaussFit* a, lm_control_type* control)
+	internal unsafe static void SetDefaultControl(GaussFit* fit, lm_control_type* control)
 	{
 		*(int*)((nint)control + 48) = 200;
 		*(double*)((nint)control + 24) = 1E-14;
@@ -525,7 +525,7 @@ internal partial class Module1
 	/// Status at +56 is 9 when a work buffer cannot be allocated, 10 when lm_lmdif leaves it negative,
 	/// otherwise lm_lmdif's value, and it is copied to err. The norm of the final residuals goes to +40.
 	/// </summary>
-	internal unsafe static void RunLevenbergMarquardt(GaussFit* a, int m_dat, int n_par, double* par, void* data, lm_control_type* control)
+	internal unsafe static void RunLevenbergMarquardt(GaussFit* fit, int m_dat, int n_par, double* par, void* data, lm_control_type* control)
 	{
 		double* residuals;
 		double* diagonal;
@@ -551,8 +551,8 @@ internal partial class Module1
 		}
 		*(int*)((nint)control + 56) = 0;
 		*(int*)((nint)control + 52) = 0;
-		lm_lmdif(a, m_dat, n_par, par, residuals, *(double*)control, *(double*)((nint)control + 8), *(double*)((nint)control + 16), (n_par + 1) * *(int*)((nint)control + 48), *(double*)((nint)control + 24), diagonal, 1, *(double*)((nint)control + 32), (int*)((nint)control + 56), (int*)((nint)control + 52), jacobian, pivots, projected, work1, work2, work3, work4, data);
-		*(double*)((nint)control + 40) = ComputeResidualNorm(a, m_dat, residuals);
+		lm_lmdif(fit, m_dat, n_par, par, residuals, *(double*)control, *(double*)((nint)control + 8), *(double*)((nint)control + 16), (n_par + 1) * *(int*)((nint)control + 48), *(double*)((nint)control + 24), diagonal, 1, *(double*)((nint)control + 32), (int*)((nint)control + 56), (int*)((nint)control + 52), jacobian, pivots, projected, work1, work2, work3, work4, data);
+		*(double*)((nint)control + 40) = ComputeResidualNorm(fit, m_dat, residuals);
 		if (*(int*)((nint)control + 56) < 0)
 		{
 			*(int*)((nint)control + 56) = 10;
@@ -569,7 +569,7 @@ internal partial class Module1
 		free(pivots);
 	}
 
-	internal unsafe static double ComputeResidualNorm(GaussFit* a, int n, double* x)
+	internal unsafe static double ComputeResidualNorm(GaussFit* fit, int n, double* x)
 	{
 		double largeSum = 0.0;
 		double midSum = 0.0;
