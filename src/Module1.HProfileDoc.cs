@@ -392,13 +392,13 @@ internal partial class Module1
 		return _Ptr;
 	}
 
-	internal unsafe static Velsalor.Fps* InitializeFpsCounter(Velsalor.Fps* a)
+	internal unsafe static Velsalor.Fps* InitializeFpsCounter(Velsalor.Fps* fps)
 	{
-		*(int*)a = 0;
-		*(int*)((nint)a + 4) = 0;
-		*(int*)((nint)a + 8) = 0;
-		*(float*)((nint)a + 12) = 0f;
-		return a;
+		*(int*)fps = 0;
+		*(int*)((nint)fps + 4) = 0;
+		*(int*)((nint)fps + 8) = 0;
+		*(float*)((nint)fps + 12) = 0f;
+		return fps;
 	}
 
 	internal unsafe static void DisposeFpsCounter(Velsalor.Fps* a)
@@ -406,21 +406,21 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool UpdateFrameRate(Velsalor.Fps* a)
+	internal unsafe static bool UpdateFrameRate(Velsalor.Fps* fps)
 	{
 		// Layout: +0 frames in the current window, +4 window start tick (0 means not started), +8
 		// last tick, +12 last rate. Returns true once per window of at least 1000 ms; e.g. 45
 		// frames over 1500 ms gives 30 fps.
 		uint now = GetTickCount();
-		*(int*)((nint)a + 8) = (int)now;
-		*(int*)a = *(int*)a + 1;
-		int frames = *(int*)a;
-		uint started = (uint)(*(int*)((nint)a + 4));
+		*(int*)((nint)fps + 8) = (int)now;
+		*(int*)fps = *(int*)fps + 1;
+		int frames = *(int*)fps;
+		uint started = (uint)(*(int*)((nint)fps + 4));
 		bool result = false;
 		// The first call only opens the window, and its frame stays counted in it.
 		if (started == 0u)
 		{
-			*(int*)((nint)a + 4) = (int)now;
+			*(int*)((nint)fps + 4) = (int)now;
 		}
 		else
 		{
@@ -429,17 +429,17 @@ internal partial class Module1
 			if (elapsed >= 1000u)
 			{
 				result = true;
-				*(float*)((nint)a + 12) = (float)(frames * 1000) / (float)elapsed;
-				*(int*)((nint)a + 4) = (int)now;
-				*(int*)a = 0;
+				*(float*)((nint)fps + 12) = (float)(frames * 1000) / (float)elapsed;
+				*(int*)((nint)fps + 4) = (int)now;
+				*(int*)fps = 0;
 			}
 		}
 		return result;
 	}
 
-	internal unsafe static float GetFrameRate(Velsalor.Fps* a)
+	internal unsafe static float GetFrameRate(Velsalor.Fps* fps)
 	{
-		return *(float*)((nint)a + 12);
+		return *(float*)((nint)fps + 12);
 	}
 
 	internal unsafe static void ForwardDataExchange(CGammaDlg* a)
@@ -664,14 +664,14 @@ internal partial class Module1
 		*(bool*)((nint)a + 16) = val;
 	}
 
-	internal unsafe static void SetX(GridPoint* a, double y)
+	internal unsafe static void SetX(GridPoint* point, double x)
 	{
-		*(double*)a = y;
+		*(double*)point = x;
 	}
 
-	internal unsafe static void SetY(GridPoint* a, double x)
+	internal unsafe static void SetY(GridPoint* point, double y)
 	{
-		*(double*)((nint)a + 8) = x;
+		*(double*)((nint)point + 8) = y;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -696,14 +696,14 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static CObject* CreateProfileDocument()
 	{
-		CHProfile32Doc* ptr = (CHProfile32Doc*)@new(5672u);
+		CHProfile32Doc* memory = (CHProfile32Doc*)@new(5672u);
 		CHProfile32Doc* result;
 		bool constructed = false;
 		try
 		{
-			if (ptr != null)
+			if (memory != null)
 			{
-				result = ConstructHProfileDoc(ptr);
+				result = ConstructHProfileDoc(memory);
 			}
 			else
 			{
@@ -715,7 +715,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBuffer), (void*)ptr);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBuffer), (void*)memory);
 			}
 		}
 		return (CObject*)result;
@@ -753,11 +753,11 @@ internal partial class Module1
 		LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((nint)a + 5644));
 	}
 
-	internal unsafe static void ToggleDocumentFlag(CHProfile32Doc* a)
+	internal unsafe static void ToggleDocumentFlag(CHProfile32Doc* document)
 	{
 		// Flips the flag at +116; any nonzero value becomes 0.
-		int num = ((*(int*)((nint)a + 116) == 0) ? 1 : 0);
-		*(int*)((nint)a + 116) = num;
+		int toggled = ((*(int*)((nint)document + 116) == 0) ? 1 : 0);
+		*(int*)((nint)document + 116) = toggled;
 	}
 
 	internal unsafe static void SetModifiedFlag(CDocument* a, int bModified)
@@ -782,14 +782,14 @@ internal partial class Module1
 
 	internal unsafe static CObject* CreateProfileView()
 	{
-		CHProfile32View* ptr = (CHProfile32View*)@new(384u);
+		CHProfile32View* memory = (CHProfile32View*)@new(384u);
 		CHProfile32View* result;
 		bool constructed = false;
 		try
 		{
-			if (ptr != null)
+			if (memory != null)
 			{
-				result = ConstructHProfileView(ptr);
+				result = ConstructHProfileView(memory);
 			}
 			else
 			{
@@ -801,7 +801,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBuffer), (void*)ptr);
+				___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteBuffer), (void*)memory);
 			}
 		}
 		return (CObject*)result;
