@@ -442,9 +442,9 @@ internal partial class Module1
 		return *(float*)((nint)fps + 12);
 	}
 
-	internal unsafe static void ForwardDataExchange(CGammaDlg* a)
+	internal unsafe static void InitGammaDialog(CGammaDlg* dialog)
 	{
-		InitDialogBase((CDialog*)a);
+		InitDialogBase((CDialog*)dialog);
 	}
 
 	internal unsafe static void OnDataExchange(CGammaDlg* a, CDataExchange* pDX)
