@@ -147,7 +147,7 @@ internal partial class Module1
 
     internal unsafe static void UpdateControlStates(CControlUnitDlg* dialog, int bState)
     {
-        ushort status = (ushort)(*(ushort*)((byte*)dialog + 120));
+        ushort status = *(ushort*)((byte*)dialog + 120);
         // Bits 0 and 1 of the status word tell whether the first and second units are present.
         // Each unit's controls are enabled only when its unit exists and bState is set.
         int firstUnit = status & 1;
