@@ -249,7 +249,7 @@ internal unsafe partial class Module1
     /// selection, which is stored in axis units, becomes array indices by subtracting the origin at
     /// document+96.
     /// </summary>
-    internal static unsafe void FindPeakBounds(CVProfile32View* view, int* pArray, uint length, double* posMiniL, double* posMiniR, double* posMaxi)
+    internal static unsafe void FindPeakBounds(CVProfile32View* view, int* profile, uint length, double* left, double* right, double* peak)
     {
         CVProfile32Doc* document = (CVProfile32Doc*)*(uint*)((nuint)view + 84u);
         short selectionStart = *(short*)((nuint)view + 144u);
@@ -273,7 +273,7 @@ internal unsafe partial class Module1
         int maxValue = 0;
         for (int i = first; i <= last; i++)
         {
-            int value = pArray[i];
+            int value = profile[i];
             if (value > maxValue)
             {
                 maxValue = value;
@@ -287,7 +287,7 @@ internal unsafe partial class Module1
         double leftLevel = 0.0;
         for (int i = first; i <= maxIndex; i++)
         {
-            leftLevel = pArray[i] + leftLevel;
+            leftLevel = profile[i] + leftLevel;
         }
         leftLevel /= (double)(maxIndex - first + 1);
 
@@ -298,7 +298,7 @@ internal unsafe partial class Module1
         {
             while (found == 0)
             {
-                if (pArray[index] < leftLevel)
+                if (profile[index] < leftLevel)
                 {
                     leftIndex = index;
                     found = 1;
@@ -318,7 +318,7 @@ internal unsafe partial class Module1
         int cursor;
         for (cursor = first; cursor <= leftIndex; cursor++)
         {
-            leftBaseline = pArray[cursor] + leftBaseline;
+            leftBaseline = profile[cursor] + leftBaseline;
         }
         leftBaseline /= (double)(leftIndex - first + 1);
         while (leftLevel - leftBaseline > 0.0)
@@ -327,7 +327,7 @@ internal unsafe partial class Module1
             leftBaseline = 0.0;
             for (cursor = first; cursor <= leftIndex; cursor++)
             {
-                leftBaseline = pArray[cursor] + leftBaseline;
+                leftBaseline = profile[cursor] + leftBaseline;
             }
             leftBaseline /= (double)(leftIndex - first + 1);
             if (leftBaseline < leftLevel)
@@ -337,7 +337,7 @@ internal unsafe partial class Module1
                 {
                     while (found == 0)
                     {
-                        if (pArray[cursor] < leftBaseline)
+                        if (profile[cursor] < leftBaseline)
                         {
                             leftIndex = cursor;
                             found = 1;
@@ -360,7 +360,7 @@ internal unsafe partial class Module1
         double rightLevel = 0.0;
         for (int i = maxIndex; i <= last; i++)
         {
-            rightLevel = pArray[i] + rightLevel;
+            rightLevel = profile[i] + rightLevel;
         }
         rightLevel /= (uint)(last - maxIndex + 1);
 
@@ -371,7 +371,7 @@ internal unsafe partial class Module1
         {
             while (foundRight == 0)
             {
-                if (pArray[index] < rightLevel)
+                if (profile[index] < rightLevel)
                 {
                     rightIndex = index;
                     foundRight = 1;
@@ -388,7 +388,7 @@ internal unsafe partial class Module1
         double rightBaseline = 0.0;
         for (cursor = rightIndex; cursor <= last; cursor++)
         {
-            rightBaseline = pArray[cursor] + rightBaseline;
+            rightBaseline = profile[cursor] + rightBaseline;
         }
         rightBaseline /= (uint)(last - rightIndex + 1);
         while (rightLevel - rightBaseline > 0.0)
@@ -397,7 +397,7 @@ internal unsafe partial class Module1
             rightBaseline = 0.0;
             for (cursor = rightIndex; cursor <= last; cursor++)
             {
-                rightBaseline = pArray[cursor] + rightBaseline;
+                rightBaseline = profile[cursor] + rightBaseline;
             }
             rightBaseline /= (uint)(last - rightIndex + 1);
             if (rightBaseline < rightLevel)
@@ -409,7 +409,7 @@ internal unsafe partial class Module1
                 {
                     while (foundRight == 0)
                     {
-                        if (pArray[cursor] < rightBaseline)
+                        if (profile[cursor] < rightBaseline)
                         {
                             rightIndex = cursor;
                             foundRight = 1;
@@ -427,9 +427,9 @@ internal unsafe partial class Module1
             }
         }
 
-        *posMiniL = leftIndex;
-        *posMiniR = rightIndex;
-        *posMaxi = (double)maxIndex;
+        *left = leftIndex;
+        *right = rightIndex;
+        *peak = (double)maxIndex;
     }
 
     /// <summary>
@@ -437,14 +437,14 @@ internal unsafe partial class Module1
     /// 1,2,1 at indices 4,5,6 give (4+10+6)/4 = 5. An all-zero range divides by zero and yields
     /// NaN.
     /// </summary>
-    internal static unsafe double ComputeCenterOfGravity(CVProfile32View* view, int* pArray, uint length, double posL, double posR)
+    internal static unsafe double ComputeCenterOfGravity(CVProfile32View* view, int* profile, uint length, double posL, double posR)
     {
         double total = 0.0;
         double weighted = 0.0;
         int last = (int)posR;
         for (int i = (int)posL; i <= last; i++)
         {
-            double value = pArray[i];
+            double value = profile[i];
             total = value + total;
             weighted = i * value + weighted;
         }
@@ -456,12 +456,12 @@ internal unsafe partial class Module1
     /// y1=10, x2=4, y2=30 and valMH=20 the result is 3.5. Equal y values return the midpoint
     /// instead of dividing by zero.
     /// </summary>
-    internal static unsafe double InterpolateCrossing(CVProfile32View* view, int* pArray, uint length, int valX1, int valX2, double valMH)
+    internal static unsafe double InterpolateCrossing(CVProfile32View* view, int* profile, uint length, int valX1, int valX2, double valMH)
     {
         double x1 = valX1;
         double x2 = valX2;
-        double y1 = pArray[valX1];
-        double y2 = pArray[valX2];
+        double y1 = profile[valX1];
+        double y2 = profile[valX2];
         double result = ((y1 != y2) ? ((x2 - x1) * (valMH - y1) / (y2 - y1) + x1) : ((x2 + x1) * 0.5));
         return result;
     }
@@ -471,20 +471,20 @@ internal unsafe partial class Module1
     /// gravity. The search walks from the centre toward pos until a sample is no longer above that
     /// level or pos is reached, then interpolates on the pair that straddles it.
     /// </summary>
-    internal static unsafe double FindHalfMaxPosition(CVProfile32View* view, int* pArray, uint length, double pos, double COG)
+    internal static unsafe double FindHalfMaxPosition(CVProfile32View* view, int* profile, uint length, double pos, double COG)
     {
         double result = 0.0;
         int center = (int)COG;
-        double halfMax = (pArray[(int)pos] + pArray[center]) * 0.5;
+        double halfMax = (profile[(int)pos] + profile[center]) * 0.5;
         if (pos < COG)
         {
             int index = center;
-            int value = pArray[index];
+            int value = profile[index];
             if (index > pos)
             {
                 while ((double)value > halfMax)
                 {
-                    value = pArray[--index];
+                    value = profile[--index];
                     if ((double)index <= pos)
                     {
                         break;
@@ -495,7 +495,7 @@ internal unsafe partial class Module1
             // neighbour, so the last index is returned.
             if (index < (int)(length - 1))
             {
-                result = InterpolateCrossing(view, pArray, length, index, index + 1, halfMax);
+                result = InterpolateCrossing(view, profile, length, index, index + 1, halfMax);
             }
             else
             {
@@ -505,13 +505,13 @@ internal unsafe partial class Module1
         else if (pos >= COG)
         {
             int index = center;
-            int value = pArray[index];
+            int value = profile[index];
             uint lastIndex = length - 1;
             if (index < (int)lastIndex)
             {
                 while ((double)value > halfMax)
                 {
-                    value = pArray[++index];
+                    value = profile[++index];
                     if (index >= (int)lastIndex)
                     {
                         break;
@@ -522,7 +522,7 @@ internal unsafe partial class Module1
             // the result is 0.
             if (index > 0)
             {
-                result = InterpolateCrossing(view, pArray, length, index - 1, index, halfMax);
+                result = InterpolateCrossing(view, profile, length, index - 1, index, halfMax);
             }
             else
             {
