@@ -188,11 +188,11 @@ internal partial class Module1
     {
         return BasePreCreateWindow((CView*)view, cs);
     }
-    internal static unsafe void ForwardIpCommand(COpto32View* view, PackedHandle* ip)
+    internal static unsafe void DiscardIpCommand(COpto32View* view, PackedHandle* ip)
     {
         ReleasePackedHandle(ip);
     }
-    internal static unsafe void ForwardCommand(COpto32View* view, PackedHandle* cmd)
+    internal static unsafe void DiscardCommand(COpto32View* view, PackedHandle* cmd)
     {
         ReleasePackedHandle(cmd);
     }
@@ -267,16 +267,14 @@ internal partial class Module1
         {
             status = OptoFGrabberGetStatus();
             GetAsyncKeyState(27);
-            int keyState;
             if (GetAsyncKeyState(27) == 0)
             {
-                keyState = 0;
+                escapePressed = 0;
             }
             else
             {
-                keyState = 1;
+                escapePressed = 1;
             }
-            escapePressed = keyState;
         } while (status != 0 && escapePressed == 0);
         return escapePressed;
     }
@@ -295,7 +293,7 @@ internal partial class Module1
     /// is linked, and the document flag at 12196 is set. It then spins about 20 ms on GetTickCount,
     /// which keeps working across tick-count wraparound because the subtraction is unsigned.
     /// </summary>
-    internal static unsafe void ToggleGrabberPower(COpto32View* view, int bOpen)
+    internal static unsafe void OpenOrCloseShutter(COpto32View* view, int bOpen)
     {
         COpto32App* app;
         COpto32Doc* document = *(COpto32Doc**)((byte*)view + 84);
@@ -552,15 +550,15 @@ internal partial class Module1
         configuration = GetConfiguration();
         CanSubtractFrames(app, false);
         *(int*)((byte*)view + 263564) = 0;
-        short* shortSetting = (short*)((byte*)document + 12184);
-        ExchangeShortSetting(configuration, *shortSetting);
-        int* intSetting = (int*)((byte*)document + 12188);
-        ExchangeIntSetting(configuration, *intSetting);
-        *shortSetting = 0;
-        *intSetting = 1;
+        short* subtraction = (short*)((byte*)document + 12184);
+        ExchangeShortSetting(configuration, *subtraction);
+        int* accumulation = (int*)((byte*)document + 12188);
+        ExchangeIntSetting(configuration, *accumulation);
+        *subtraction = 0;
+        *accumulation = 1;
         ApplyDefaultSettings(view);
-        ExchangeShortSetting(configuration, shortSetting, (short)0);
-        ExchangeIntSetting(configuration, intSetting, 1);
+        ExchangeShortSetting(configuration, subtraction, (short)0);
+        ExchangeIntSetting(configuration, accumulation, 1);
     }
     /// <summary>
     /// With Shift held (MK_SHIFT, 4), the wheel changes the display level: wheel up lowers it and
@@ -704,12 +702,12 @@ internal partial class Module1
     /// Initializes sockets for this thread and then handles requests forever. The procedure never
     /// returns.
     /// </summary>
-    internal static unsafe uint SocketThreadProc(void* pVoid)
+    internal static unsafe uint SocketThreadProc(void* view)
     {
         AfxSocketInit(0);
         while (true)
         {
-            ProcessSocketRequests((COpto32View*)pVoid);
+            ProcessSocketRequests((COpto32View*)view);
         }
     }
     internal static unsafe void RestartAcquisition(COpto32View* view)
