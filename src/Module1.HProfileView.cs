@@ -143,7 +143,7 @@ internal partial class Module1
                         short newEnd = (short)selectionEnd;
                         *(short*)((byte*)view + 126) = newEnd;
                         viewEnd = *(short*)((byte*)view + 140);
-                        *(short*)((byte*)view + 126) = (short)(newEnd >= viewEnd ? viewEnd : newEnd);
+                        *(short*)((byte*)view + 126) = newEnd >= viewEnd ? viewEnd : newEnd;
                         break;
                     }
                 // Mode 1 moves the whole selection by the drag offset. The move is refused, with
@@ -180,7 +180,7 @@ internal partial class Module1
                         short newEnd = (short)selectionEnd;
                         *(short*)((byte*)view + 126) = newEnd;
                         viewEnd = *(short*)((byte*)view + 140);
-                        *(short*)((byte*)view + 126) = (short)(newEnd >= viewEnd ? viewEnd : newEnd);
+                        *(short*)((byte*)view + 126) = newEnd >= viewEnd ? viewEnd : newEnd;
                         break;
                     }
             }
@@ -378,7 +378,7 @@ internal partial class Module1
             }
             // The third is stored at 148 so that ResetSelectionRange can zoom back out by at least
             // the same amount.
-            int third = (int)(span / 3);
+            int third = span / 3;
             int newEnd = selectionEnd + third;
             int documentEnd = *(int*)((byte*)document + 100);
             int clampedEnd = newEnd >= documentEnd ? documentEnd : newEnd;
@@ -1100,15 +1100,15 @@ internal partial class Module1
     /// The pointer must lie within [begin, end] of a non-null vector, with the end itself allowed,
     /// or the CRT handler is invoked.
     /// </summary>
-    internal static unsafe std.DirectorIteratorBase* MakeIteratorAt(std.DirectorIteratorBase* iterator, Velsalor.Imaging.sTIFF_IMAGE_FILE_DIRECTOR* ptr, std._Container_base_aux* pvector)
+    internal static unsafe std.DirectorIteratorBase* MakeIteratorAt(std.DirectorIteratorBase* iterator, Velsalor.Imaging.sTIFF_IMAGE_FILE_DIRECTOR* element, std._Container_base_aux* vector)
     {
         *(int*)iterator = 0;
-        if (pvector == null || (uint)(*(int*)((byte*)pvector + 12)) > (uint)ptr || (uint)ptr > (uint)(*(int*)((byte*)pvector + 16)))
+        if (vector == null || (uint)(*(int*)((byte*)vector + 12)) > (uint)element || (uint)element > (uint)(*(int*)((byte*)vector + 16)))
         {
             Module1._invalid_parameter_noinfo();
         }
-        *(int*)iterator = *(int*)pvector;
-        *(int*)((byte*)iterator + 4) = (int)ptr;
+        *(int*)iterator = *(int*)vector;
+        *(int*)((byte*)iterator + 4) = (int)element;
         return iterator;
     }
 
