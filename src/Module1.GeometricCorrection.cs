@@ -730,7 +730,7 @@ internal partial class Module1
         return end;
     }
 
-    internal static unsafe int* MoveBackwardInts(int* first, int* last, int* dest)
+    internal static unsafe int* CopyInts(int* first, int* last, int* dest)
     {
         int count = (int)(last - first);
         int bytes = count * 4;
@@ -806,7 +806,7 @@ internal partial class Module1
         return reference;
     }
 
-    internal static unsafe RecordBuffer* MoveBackwardRecordsTagged(RecordBuffer* first, RecordBuffer* last, RecordBuffer* dest, std.random_access_iterator_tag category, std._Nonscalar_ptr_iterator_tag pointerKind, std._Range_checked_iterator_tag checkedKind)
+    internal static unsafe RecordBuffer* CopyRecordsTagged(RecordBuffer* first, RecordBuffer* last, RecordBuffer* dest, std.random_access_iterator_tag category, std._Nonscalar_ptr_iterator_tag pointerKind, std._Range_checked_iterator_tag checkedKind)
     {
         RecordBuffer* end = (RecordBuffer*)(((nint)last - (nint)first) / 28 * 28 + (nint)dest);
         RecordBuffer* current = first;
@@ -822,7 +822,7 @@ internal partial class Module1
         return end;
     }
 
-    internal static unsafe int* MoveBackwardIntsTagged(int* first, int* last, int* dest, std.random_access_iterator_tag category, std._Scalar_ptr_iterator_tag pointerKind, std._Range_checked_iterator_tag checkedKind)
+    internal static unsafe int* CopyIntsTagged(int* first, int* last, int* dest, std.random_access_iterator_tag category, std._Scalar_ptr_iterator_tag pointerKind, std._Range_checked_iterator_tag checkedKind)
     {
         int count = (int)(last - first);
         int bytes = count * 4;
