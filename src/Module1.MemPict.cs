@@ -321,16 +321,16 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Writes ptr1 + ptr2, or ptr1 + constant when ptr2 is null, into the picture, clamped to
-    /// 0..65535. All buffers must hold at least ySize * xSize pixels.
+    /// Writes source + operand, or source + constant when operand is null, into the picture,
+    /// clamped to 0..65535. All buffers must hold at least ySize * xSize pixels.
     /// </summary>
-    internal static unsafe void AddSaturated16(CMemPict* pict, ushort* ptr1, ushort* ptr2, double constant)
+    internal static unsafe void AddSaturated16(CMemPict* pict, ushort* source, ushort* operand, double constant)
     {
         var dst = (ushort*)pict->ptr;
         var count = (uint)(pict->ySize * pict->xSize);
         // The constant is truncated toward zero, so 2.9 adds 2 and -2.9 adds -2.
         var offset = (int)constant;
-        if (ptr2 == null)
+        if (operand == null)
         {
             if (0U < count)
             {
@@ -339,7 +339,7 @@ internal partial class Module1
                 {
                     // Adding in int avoids ushort wraparound, e.g. 65000 + 1000 = 66000 clamps to
                     // 65535.
-                    var sum = offset + (int)*ptr1;
+                    var sum = offset + (int)*source;
                     if (65535 < sum)
                     {
                         sum = 65535;
@@ -350,7 +350,7 @@ internal partial class Module1
                     }
                     *dst = (ushort)sum;
                     dst++;
-                    ptr1++;
+                    source++;
                     i -= 1U;
                 }
                 while (i > 0U);
@@ -361,7 +361,7 @@ internal partial class Module1
             var i = count;
             do
             {
-                var sum = (int)*ptr2 + (int)*ptr1;
+                var sum = (int)*operand + (int)*source;
                 if (65535 < sum)
                 {
                     sum = 65535;
@@ -372,8 +372,8 @@ internal partial class Module1
                 }
                 *dst = (ushort)sum;
                 dst++;
-                ptr1++;
-                ptr2++;
+                source++;
+                operand++;
                 i -= 1U;
             }
             while (i > 0U);
@@ -381,21 +381,21 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Writes ptr1 - ptr2, or ptr1 - constant, clamped to 0..65535, so 100 - 300 gives 0.
+    /// Writes source - operand, or source - constant, clamped to 0..65535, so 100 - 300 gives 0.
     /// </summary>
-    internal static unsafe void SubtractSaturated16(CMemPict* pict, ushort* ptr1, ushort* ptr2, double constant)
+    internal static unsafe void SubtractSaturated16(CMemPict* pict, ushort* source, ushort* operand, double constant)
     {
         var dst = (ushort*)pict->ptr;
         var count = (uint)(pict->ySize * pict->xSize);
         var offset = (int)constant;
-        if (ptr2 == null)
+        if (operand == null)
         {
             if (0U < count)
             {
                 var i = count;
                 do
                 {
-                    var difference = (int)*ptr1 - offset;
+                    var difference = (int)*source - offset;
                     if (65535 < difference)
                     {
                         difference = 65535;
@@ -406,7 +406,7 @@ internal partial class Module1
                     }
                     *dst = (ushort)difference;
                     dst++;
-                    ptr1++;
+                    source++;
                     i -= 1U;
                 }
                 while (i > 0U);
@@ -417,7 +417,7 @@ internal partial class Module1
             var i = count;
             do
             {
-                var difference = (int)*ptr1 - (int)*ptr2;
+                var difference = (int)*source - (int)*operand;
                 if (65535 < difference)
                 {
                     difference = 65535;
@@ -428,8 +428,8 @@ internal partial class Module1
                 }
                 *dst = (ushort)difference;
                 dst++;
-                ptr1++;
-                ptr2++;
+                source++;
+                operand++;
                 i -= 1U;
             }
             while (i > 0U);
@@ -437,20 +437,20 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Writes ptr1 * ptr2, or ptr1 * constant, saturating at 65535.
+    /// Writes source * operand, or source * constant, saturating at 65535.
     /// </summary>
-    internal static unsafe void MultiplySaturated16(CMemPict* pict, ushort* ptr1, ushort* ptr2, double constant)
+    internal static unsafe void MultiplySaturated16(CMemPict* pict, ushort* source, ushort* operand, double constant)
     {
         var dst = (ushort*)pict->ptr;
         var count = (uint)(pict->ySize * pict->xSize);
-        if (ptr2 == null)
+        if (operand == null)
         {
             if (0U < count)
             {
                 var i = count;
                 do
                 {
-                    var product = (double)*ptr1 * constant;
+                    var product = (double)*source * constant;
                     // Negative products are mapped to 65535 minus the product, which exceeds 65535
                     // and then saturates, so any negative result becomes 65535.
                     if (product < 0.0)
@@ -466,7 +466,7 @@ internal partial class Module1
                         *dst = (ushort)(uint)product;
                     }
                     dst++;
-                    ptr1++;
+                    source++;
                     i -= 1U;
                 }
                 while (i > 0U);
@@ -479,15 +479,15 @@ internal partial class Module1
             {
                 // Both operands are widened to uint before multiplying; 65535 * 65535 fits in 32
                 // bits, so the product cannot wrap before the clamp.
-                var product = (uint)*ptr1 * (uint)*ptr2;
+                var product = (uint)*source * (uint)*operand;
                 if (65535U < product)
                 {
                     product = 65535U;
                 }
                 *dst = (ushort)product;
                 dst++;
-                ptr1++;
-                ptr2++;
+                source++;
+                operand++;
                 i -= 1U;
             }
             while (i > 0U);
@@ -495,13 +495,13 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Writes ptr1 / ptr2, or ptr1 / constant, truncated; division by zero yields 65535.
+    /// Writes source / operand, or source / constant, truncated; division by zero yields 65535.
     /// </summary>
-    internal static unsafe void DivideSaturated16(CMemPict* pict, ushort* ptr1, ushort* ptr2, double constant)
+    internal static unsafe void DivideSaturated16(CMemPict* pict, ushort* source, ushort* operand, double constant)
     {
         var dst = (ushort*)pict->ptr;
         var count = (uint)(pict->ySize * pict->xSize);
-        if (ptr2 == null)
+        if (operand == null)
         {
             if (0U < count)
             {
@@ -515,7 +515,7 @@ internal partial class Module1
                     }
                     else
                     {
-                        quotient = (int)((double)*ptr1 / constant);
+                        quotient = (int)((double)*source / constant);
                         if (quotient < 0)
                         {
                             // As with multiplication, a negative quotient becomes a value above
@@ -529,7 +529,7 @@ internal partial class Module1
                     }
                     *dst = (ushort)quotient;
                     dst++;
-                    ptr1++;
+                    source++;
                     i -= 1U;
                 }
                 while (i > 0U);
@@ -540,7 +540,7 @@ internal partial class Module1
             var i = count;
             do
             {
-                var divisor = *ptr2;
+                var divisor = *operand;
                 int quotient;
                 // A zero pixel divisor gives 65535 instead of an integer divide-by-zero exception.
                 if (divisor == 0)
@@ -549,7 +549,7 @@ internal partial class Module1
                 }
                 else
                 {
-                    quotient = (int)*ptr1 / (int)divisor;
+                    quotient = (int)*source / (int)divisor;
                     if (65535 < quotient)
                     {
                         quotient = 65535;
@@ -557,8 +557,8 @@ internal partial class Module1
                 }
                 *dst = (ushort)quotient;
                 dst++;
-                ptr1++;
-                ptr2++;
+                source++;
+                operand++;
                 i -= 1U;
             }
             while (i > 0U);
@@ -569,7 +569,7 @@ internal partial class Module1
     /// Writes the larger of each pixel and the constant, i.e. raises every pixel to at least the
     /// constant.
     /// </summary>
-    internal static unsafe void MaxWithConstant16(CMemPict* pict, ushort* ptr1, double constant)
+    internal static unsafe void MaxWithConstant16(CMemPict* pict, ushort* source, double constant)
     {
         var dst = (ushort*)pict->ptr;
         var count = (uint)(pict->ySize * pict->xSize);
@@ -580,7 +580,7 @@ internal partial class Module1
             var i = count;
             do
             {
-                var value = *ptr1;
+                var value = *source;
                 ushort result;
                 if ((uint)value > (uint)limit)
                 {
@@ -592,7 +592,7 @@ internal partial class Module1
                 }
                 *dst = result;
                 dst++;
-                ptr1++;
+                source++;
                 i -= 1U;
             }
             while (i > 0U);
@@ -602,7 +602,7 @@ internal partial class Module1
     /// <summary>
     /// Writes the smaller of each pixel and the constant, with the same low-16-bit truncation.
     /// </summary>
-    internal static unsafe void MinWithConstant16(CMemPict* pict, ushort* ptr1, double constant)
+    internal static unsafe void MinWithConstant16(CMemPict* pict, ushort* source, double constant)
     {
         var dst = (ushort*)pict->ptr;
         var count = (uint)(pict->ySize * pict->xSize);
@@ -612,7 +612,7 @@ internal partial class Module1
             var i = count;
             do
             {
-                var value = *ptr1;
+                var value = *source;
                 ushort result;
                 if (value < limit)
                 {
@@ -624,7 +624,7 @@ internal partial class Module1
                 }
                 *dst = result;
                 dst++;
-                ptr1++;
+                source++;
                 i -= 1U;
             }
             while (i > 0U);
@@ -632,11 +632,11 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Applies op1 with ptr2 or cnt1, then op2 with ptr3 or cnt2, per pixel in double precision,
-    /// storing the result once at the end. Codes: 0 add, 1 subtract, 2 multiply, 3 divide, 4 max, 5
-    /// min, 6 keep if at least, 7 keep if at most, 8 and 9 binary masks.
+    /// Applies op1 with operand1 or constant1, then op2 with operand2 or constant2, per pixel in
+    /// double precision, storing the result once at the end. Codes: 0 add, 1 subtract, 2 multiply,
+    /// 3 divide, 4 max, 5 min, 6 keep if at least, 7 keep if at most, 8 and 9 binary masks.
     /// </summary>
-    internal static unsafe void ApplyOperationPair16(CMemPict* pict, ushort* ptr1, short op1, ushort* ptr2, double cnt1, short op2, ushort* ptr3, double cnt2)
+    internal static unsafe void ApplyOperationPair16(CMemPict* pict, ushort* source, short op1, ushort* operand1, double constant1, short op2, ushort* operand2, double constant2)
     {
         var dst = (ushort*)pict->ptr;
         var count = (uint)((int)pict->ySize * (int)pict->xSize);
@@ -647,42 +647,42 @@ internal partial class Module1
             {
                 // Intermediate results stay in double, so the first step may leave 0..65535
                 // without loss before the second step.
-                double value = *ptr1;
+                double value = *source;
                 switch (op1)
                 {
                     case 0:
-                        if (ptr2 == null)
+                        if (operand1 == null)
                         {
-                            value = value + cnt1;
+                            value = value + constant1;
                         }
                         else
                         {
-                            value = (double)*ptr2 + value;
+                            value = (double)*operand1 + value;
                         }
                         break;
                     case 1:
-                        if (ptr2 == null)
+                        if (operand1 == null)
                         {
-                            value = value - cnt1;
+                            value = value - constant1;
                         }
                         else
                         {
-                            value = value - (double)*ptr2;
+                            value = value - (double)*operand1;
                         }
                         break;
                     case 2:
-                        if (ptr2 == null)
+                        if (operand1 == null)
                         {
-                            value = value * cnt1;
+                            value = value * constant1;
                         }
                         else
                         {
-                            value = (double)*ptr2 * value;
+                            value = (double)*operand1 * value;
                         }
                         break;
                     case 3:
                         {
-                            var divisor = ptr2 == null ? cnt1 : (double)*ptr2;
+                            var divisor = operand1 == null ? constant1 : (double)*operand1;
                             if (divisor == 0.0)
                             {
                                 // Division by zero gives 1 for 0/0 and a very large value
@@ -697,31 +697,31 @@ internal partial class Module1
                         break;
                     case 4:
                         {
-                            var other = ptr2 == null ? cnt1 : (double)*ptr2;
+                            var other = operand1 == null ? constant1 : (double)*operand1;
                             value = value > other ? value : other;
                         }
                         break;
                     case 5:
                         {
-                            var other = ptr2 == null ? cnt1 : (double)*ptr2;
+                            var other = operand1 == null ? constant1 : (double)*operand1;
                             value = value < other ? value : other;
                         }
                         break;
                     case 6:
                         {
-                            var other = ptr2 == null ? cnt1 : (double)*ptr2;
+                            var other = operand1 == null ? constant1 : (double)*operand1;
                             value = value >= other ? value : 0.0;
                         }
                         break;
                     case 7:
                         {
-                            var other = ptr2 == null ? cnt1 : (double)*ptr2;
+                            var other = operand1 == null ? constant1 : (double)*operand1;
                             value = value <= other ? value : 0.0;
                         }
                         break;
                     case 8:
                         {
-                            var other = ptr2 == null ? cnt1 : (double)*ptr2;
+                            var other = operand1 == null ? constant1 : (double)*operand1;
                             // Produces a mask: 0 where the value reaches the operand and 65535
                             // where it is below.
                             value = value >= other ? 0 : 65535;
@@ -729,7 +729,7 @@ internal partial class Module1
                         break;
                     case 9:
                         {
-                            var other = ptr2 == null ? cnt1 : (double)*ptr2;
+                            var other = operand1 == null ? constant1 : (double)*operand1;
                             value = value <= other ? 0 : 65535;
                         }
                         break;
@@ -742,38 +742,38 @@ internal partial class Module1
                 switch (op2)
                 {
                     case 0:
-                        if (ptr3 == null)
+                        if (operand2 == null)
                         {
-                            value = value + cnt2;
+                            value = value + constant2;
                         }
                         else
                         {
-                            value = (double)*ptr3 + value;
+                            value = (double)*operand2 + value;
                         }
                         break;
                     case 1:
-                        if (ptr3 == null)
+                        if (operand2 == null)
                         {
-                            value = value - cnt2;
+                            value = value - constant2;
                         }
                         else
                         {
-                            value = value - (double)*ptr3;
+                            value = value - (double)*operand2;
                         }
                         break;
                     case 2:
-                        if (ptr3 == null)
+                        if (operand2 == null)
                         {
-                            value = value * cnt2;
+                            value = value * constant2;
                         }
                         else
                         {
-                            value = (double)*ptr3 * value;
+                            value = (double)*operand2 * value;
                         }
                         break;
                     case 3:
                         {
-                            var divisor = ptr3 == null ? cnt2 : (double)*ptr3;
+                            var divisor = operand2 == null ? constant2 : (double)*operand2;
                             if (divisor == 0.0)
                             {
                                 value = value == 0.0 ? 1.0 : 1E+100;
@@ -786,37 +786,37 @@ internal partial class Module1
                         break;
                     case 4:
                         {
-                            var other = ptr3 == null ? cnt2 : (double)*ptr3;
+                            var other = operand2 == null ? constant2 : (double)*operand2;
                             value = value > other ? value : other;
                         }
                         break;
                     case 5:
                         {
-                            var other = ptr3 == null ? cnt2 : (double)*ptr3;
+                            var other = operand2 == null ? constant2 : (double)*operand2;
                             value = value < other ? value : other;
                         }
                         break;
                     case 6:
                         {
-                            var other = ptr3 == null ? cnt2 : (double)*ptr3;
+                            var other = operand2 == null ? constant2 : (double)*operand2;
                             value = value >= other ? value : 0.0;
                         }
                         break;
                     case 7:
                         {
-                            var other = ptr3 == null ? cnt2 : (double)*ptr3;
+                            var other = operand2 == null ? constant2 : (double)*operand2;
                             value = value <= other ? value : 0.0;
                         }
                         break;
                     case 8:
                         {
-                            var other = ptr3 == null ? cnt2 : (double)*ptr3;
+                            var other = operand2 == null ? constant2 : (double)*operand2;
                             value = value >= other ? 0 : 65535;
                         }
                         break;
                     case 9:
                         {
-                            var other = ptr3 == null ? cnt2 : (double)*ptr3;
+                            var other = operand2 == null ? constant2 : (double)*operand2;
                             value = value <= other ? 0 : 65535;
                         }
                         break;
@@ -840,16 +840,16 @@ internal partial class Module1
                 }
                 *dst = (ushort)((uint)clamped & 65535U);
                 dst++;
-                ptr1++;
+                source++;
                 // A null second or third operand means a constant was used, so only the image
                 // pointers that exist are advanced.
-                if (ptr2 != null)
+                if (operand1 != null)
                 {
-                    ptr2++;
+                    operand1++;
                 }
-                if (ptr3 != null)
+                if (operand2 != null)
                 {
-                    ptr3++;
+                    operand2++;
                 }
                 i++;
             }
@@ -1131,22 +1131,22 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Writes ptr1 + ptr2, or ptr1 + constant, clamped to plus or minus 2147483000. The sum is
-    /// computed in long, so it cannot wrap before the clamp is checked.
+    /// Writes source + operand, or source + constant, clamped to plus or minus 2147483000. The sum
+    /// is computed in long, so it cannot wrap before the clamp is checked.
     /// </summary>
-    internal static unsafe void AddSaturated32(CMemPict32* pict, int* ptr1, int* ptr2, double constant)
+    internal static unsafe void AddSaturated32(CMemPict32* pict, int* source, int* operand, double constant)
     {
         var dst = (int*)pict->ptr;
         var count = (uint)(pict->ySize * pict->xSize);
         var offset = (int)constant;
-        if (ptr2 == null)
+        if (operand == null)
         {
             if (0U < count)
             {
                 var i = count;
                 do
                 {
-                    var sum = (long)offset + *ptr1;
+                    var sum = (long)offset + *source;
                     if (2147483000 < sum)
                     {
                         sum = 2147483000;
@@ -1157,7 +1157,7 @@ internal partial class Module1
                     }
                     *dst = (int)sum;
                     dst++;
-                    ptr1++;
+                    source++;
                     i -= 1U;
                 }
                 while (i > 0U);
@@ -1168,7 +1168,7 @@ internal partial class Module1
             var i = count;
             do
             {
-                var sum = (long)*ptr2 + *ptr1;
+                var sum = (long)*operand + *source;
                 if (2147483000 < sum)
                 {
                     sum = 2147483000;
@@ -1179,8 +1179,8 @@ internal partial class Module1
                 }
                 *dst = (int)sum;
                 dst++;
-                ptr1++;
-                ptr2++;
+                source++;
+                operand++;
                 i -= 1U;
             }
             while (i > 0U);
@@ -1188,21 +1188,22 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Writes ptr1 - ptr2, or ptr1 - constant, using the same plus or minus 2147483000 clamp.
+    /// Writes source - operand, or source - constant, using the same plus or minus 2147483000
+    /// clamp.
     /// </summary>
-    internal static unsafe void SubtractSaturated32(CMemPict32* pict, int* ptr1, int* ptr2, double constant)
+    internal static unsafe void SubtractSaturated32(CMemPict32* pict, int* source, int* operand, double constant)
     {
         var dst = (int*)pict->ptr;
         var count = (uint)(pict->ySize * pict->xSize);
         var offset = (int)constant;
-        if (ptr2 == null)
+        if (operand == null)
         {
             if (0U < count)
             {
                 var i = count;
                 do
                 {
-                    var difference = (long)*ptr1 - offset;
+                    var difference = (long)*source - offset;
                     if (2147483000 < difference)
                     {
                         difference = 2147483000;
@@ -1213,7 +1214,7 @@ internal partial class Module1
                     }
                     *dst = (int)difference;
                     dst++;
-                    ptr1++;
+                    source++;
                     i -= 1U;
                 }
                 while (i > 0U);
@@ -1224,7 +1225,7 @@ internal partial class Module1
             var i = count;
             do
             {
-                var difference = (long)*ptr1 - *ptr2;
+                var difference = (long)*source - *operand;
                 if (2147483000 < difference)
                 {
                     difference = 2147483000;
@@ -1235,8 +1236,8 @@ internal partial class Module1
                 }
                 *dst = (int)difference;
                 dst++;
-                ptr1++;
-                ptr2++;
+                source++;
+                operand++;
                 i -= 1U;
             }
             while (i > 0U);
