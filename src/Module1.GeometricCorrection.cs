@@ -305,27 +305,27 @@ internal partial class Module1
                             {
                                 // line must hold at least height entries here and width entries in
                                 // the row direction.
-                                double shift = line[row];
-                                if (shift < 0d)
+                                double position = line[row];
+                                if (position < 0d)
                                 {
                                     *target = 0d;
                                 }
-                                else if (shift >= height)
+                                else if (position >= height)
                                 {
                                     *target = 0d;
                                 }
                                 else
                                 {
-                                    // Same interpolation as above: shift 2.6 gives 0.4 of index 2
-                                    // plus 0.6 of index 3.
-                                    double weight = (int)shift + 1 - shift;
-                                    if (shift >= height - 1)
+                                    // Same interpolation as above: position 2.6 gives 0.4 of index
+                                    // 2 plus 0.6 of index 3.
+                                    double weight = (int)position + 1 - position;
+                                    if (position >= height - 1)
                                     {
-                                        *target = source[(int)shift * width + column] * weight;
+                                        *target = source[(int)position * width + column] * weight;
                                     }
                                     else
                                     {
-                                        *target = source[(int)(shift + 1d) * width + column] * (1d - weight) + source[(int)shift * width + column] * weight;
+                                        *target = source[(int)(position + 1d) * width + column] * (1d - weight) + source[(int)position * width + column] * weight;
                                     }
                                 }
                                 row++;
@@ -351,25 +351,25 @@ internal partial class Module1
                     double* target = rowTarget;
                     do
                     {
-                        double shift = line[col];
-                        if (shift < 0d)
+                        double position = line[col];
+                        if (position < 0d)
                         {
                             *target = 0d;
                         }
-                        else if (shift >= width)
+                        else if (position >= width)
                         {
                             *target = 0d;
                         }
                         else
                         {
-                            double weight = (int)shift + 1 - shift;
-                            if (shift >= width - 1)
+                            double weight = (int)position + 1 - position;
+                            if (position >= width - 1)
                             {
-                                *target = source[(int)shift + rowStart] * weight;
+                                *target = source[(int)position + rowStart] * weight;
                             }
                             else
                             {
-                                *target = source[(int)(shift + 1d) + rowStart] * (1d - weight) + source[(int)shift + rowStart] * weight;
+                                *target = source[(int)(position + 1d) + rowStart] * (1d - weight) + source[(int)position + rowStart] * weight;
                             }
                         }
                         col++;
