@@ -755,21 +755,21 @@ internal partial class Module1
 
 	/// <summary>
 	/// The stored word encodes both radio checks. Bit 0 sets the check on 1365 and the next bit
-	/// sets the check on 1366. For example, 3 checks both, and 2 checks only 1366. The image number
+	/// sets the check on 1366. For example, 3 checks both, and 2 checks only 1366. The image option
 	/// goes straight into the check state of 1046.
 	/// </summary>
 	internal static unsafe void InitJitterControls(CJitterDlg* dialog)
 	{
 		Velsalor.AppConfiguration* configuration = GetConfiguration();
-		int* imageNumber = (int*)((byte*)dialog + 268);
-		LoadIntSetting(configuration, imageNumber, 0);
-		ushort* checkIndex = (ushort*)((byte*)dialog + 272);
-		LoadWordSetting(configuration, checkIndex, (ushort)1);
-		SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)dialog, 1046) + 32), 241u, (uint)*imageNumber, 0);
-		SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)dialog, 1365) + 32), 241u, (uint)(*checkIndex % 2), 0);
+		int* imageOption = (int*)((byte*)dialog + 268);
+		LoadIntSetting(configuration, imageOption, 0);
+		ushort* filterOptions = (ushort*)((byte*)dialog + 272);
+		LoadWordSetting(configuration, filterOptions, (ushort)1);
+		SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)dialog, 1046) + 32), 241u, (uint)*imageOption, 0);
+		SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)dialog, 1365) + 32), 241u, (uint)(*filterOptions % 2), 0);
 		CWnd* secondRadio = GetDlgItem((CWnd*)dialog, 1366);
-		ushort index = *checkIndex;
-		SendMessageA(*(int*)((byte*)secondRadio + 32), 241u, (uint)((index - index % 2) / 2), 0);
+		ushort filter = *filterOptions;
+		SendMessageA(*(int*)((byte*)secondRadio + 32), 241u, (uint)((filter - filter % 2) / 2), 0);
 		ImageRefresh(dialog);
 		FilterRefresh(dialog);
 	}
@@ -789,11 +789,11 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void CheckFirstRadioIfNoneChecked(CJitterDlg* dialog)
 	{
-		CButton* button = (CButton*)GetDlgItem((CWnd*)dialog, 1365);
-		CButton* button2 = (CButton*)GetDlgItem((CWnd*)dialog, 1366);
-		if (SendMessageA(*(int*)((byte*)button + 32), 240u, 0u, 0) == 0 && SendMessageA(*(int*)((byte*)button2 + 32), 240u, 0u, 0) == 0)
+		CButton* firstRadio = (CButton*)GetDlgItem((CWnd*)dialog, 1365);
+		CButton* secondRadio = (CButton*)GetDlgItem((CWnd*)dialog, 1366);
+		if (SendMessageA(*(int*)((byte*)firstRadio + 32), 240u, 0u, 0) == 0 && SendMessageA(*(int*)((byte*)secondRadio + 32), 240u, 0u, 0) == 0)
 		{
-			SendMessageA(*(int*)((byte*)button + 32), 241u, 1u, 0);
+			SendMessageA(*(int*)((byte*)firstRadio + 32), 241u, 1u, 0);
 		}
 	}
 
@@ -802,11 +802,11 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void CheckSecondRadioIfNoneChecked(CJitterDlg* dialog)
 	{
-		CWnd* button = GetDlgItem((CWnd*)dialog, 1365);
-		CButton* button2 = (CButton*)GetDlgItem((CWnd*)dialog, 1366);
-		if (SendMessageA(*(int*)((byte*)button + 32), 240u, 0u, 0) == 0 && SendMessageA(*(int*)((byte*)button2 + 32), 240u, 0u, 0) == 0)
+		CWnd* firstRadio = GetDlgItem((CWnd*)dialog, 1365);
+		CButton* secondRadio = (CButton*)GetDlgItem((CWnd*)dialog, 1366);
+		if (SendMessageA(*(int*)((byte*)firstRadio + 32), 240u, 0u, 0) == 0 && SendMessageA(*(int*)((byte*)secondRadio + 32), 240u, 0u, 0) == 0)
 		{
-			SendMessageA(*(int*)((byte*)button2 + 32), 241u, 1u, 0);
+			SendMessageA(*(int*)((byte*)secondRadio + 32), 241u, 1u, 0);
 		}
 	}
 
