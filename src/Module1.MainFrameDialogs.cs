@@ -178,11 +178,11 @@ internal partial class Module1
 	/// second word is also cleared, so only the handle value moves over.
 	/// </summary>
 	[SpecialName]
-	internal static unsafe ATL.CRegKey* MoveAssignRegKey(ATL.CRegKey* target, ATL.CRegKey* key)
+	internal static unsafe ATL.CRegKey* MoveAssignRegKey(ATL.CRegKey* target, ATL.CRegKey* source)
 	{
-		int hKey = *(int*)key;
-		*(int*)key = 0;
-		*(int*)((byte*)key + 4) = 0;
+		int hKey = *(int*)source;
+		*(int*)source = 0;
+		*(int*)((byte*)source + 4) = 0;
 		*(int*)target = hKey;
 		*(int*)((byte*)target + 4) = 0;
 		return target;
