@@ -501,7 +501,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Bit 0 of flags selects whether the object's memory is freed after DestroyHandle runs.
     /// </summary>
-    internal static void* DeleteObject(PackedHandle* item, uint flags)
+    internal static void* DeleteHandle(PackedHandle* item, uint flags)
     {
         DestroyHandle(item);
         if ((flags & 1U) != 0) delete((void*)item);
@@ -522,9 +522,9 @@ internal unsafe partial class Module1
         return count;
     }
 
-    internal static void SetHProfileDocument(CHProfile32Doc* profile, COpto32Doc* ptr)
+    internal static void SetHProfileDocument(CHProfile32Doc* profile, COpto32Doc* document)
     {
-        *(int*)((byte*)profile + 84) = (int)ptr;
+        *(int*)((byte*)profile + 84) = (int)document;
     }
 
     internal static void SetHProfileLive(CHProfile32Doc* profile, int live)
@@ -542,9 +542,9 @@ internal unsafe partial class Module1
         *(int*)((byte*)profile + 124) = 1;
     }
 
-    internal static void SetVProfileDocument(CVProfile32Doc* profile, COpto32Doc* ptr)
+    internal static void SetVProfileDocument(CVProfile32Doc* profile, COpto32Doc* document)
     {
-        *(int*)((byte*)profile + 84) = (int)ptr;
+        *(int*)((byte*)profile + 84) = (int)document;
     }
 
     internal static void SetVProfileLive(CVProfile32Doc* profile, int live)
@@ -726,7 +726,7 @@ internal unsafe partial class Module1
     internal static Double GaussianValue(COpto32Doc* document, Double xk, Double A, Double mu, Double sigma, Double C)
     {
         Double offset = xk - mu;
-        return ((Double)Math.Exp(-(offset * offset / (sigma * 2 * sigma))) * (A / ((Double)Math.Sqrt(6.28318) * sigma))) + C;
+        return (Math.Exp(-(offset * offset / (sigma * 2 * sigma))) * (A / (Math.Sqrt(6.28318) * sigma))) + C;
     }
 
     internal static void SetDocumentTitle(COpto32Doc* document, sbyte* lpszTitle)
