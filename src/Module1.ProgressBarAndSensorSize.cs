@@ -720,19 +720,19 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int ContainsFunction(CSequenceDlg* a, ushort function)
   {
-    ushort num = 0;
+    ushort index = 0;
     ushort count = *(ushort*)((nint)a + 1260);
     if (0 < count)
     {
       do
       {
-        if (*(ushort*)(num * 2 + (nint)a + 750) == function)
+        if (*(ushort*)(index * 2 + (nint)a + 750) == function)
         {
           return 1;
         }
-        num = (ushort)(num + 1);
+        index = (ushort)(index + 1);
       }
-      while ((uint)num < (uint)count);
+      while ((uint)index < (uint)count);
     }
     return 0;
   }
@@ -743,18 +743,17 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void UpdateSequenceControls(CSequenceDlg* a)
   {
-    int num;
+    int isChecked;
     if (SendMessageA(*(int*)((nint)a + 644), 240u, 0u, 0) != 0)
     {
-      num = 1;
+      isChecked = 1;
     }
     else
     {
-      num = 0;
+      isChecked = 0;
     }
-    int num1 = num;
-    *(int*)((nint)a + 708) = num1;
-    if (num1 != 0)
+    *(int*)((nint)a + 708) = isChecked;
+    if (isChecked != 0)
     {
       EnableControl((CWnd*)((nint)a + 360), 1);
       EnableControl((CWnd*)((nint)a + 276), 1);
@@ -774,27 +773,21 @@ internal partial class Module1
   /// The state is cached at +724. Five controls are enabled only while it is zero, and the last
   /// control is enabled only while it is non-zero, so the two groups are always in opposite states.
   /// </summary>
-  internal static unsafe void UpdateSequenceButtons(CSequenceDlg* a)
+  internal static unsafe void UpdateSequenceButtons(CSequenceDlg* dialog)
   {
-    int num = SendMessageA(*(int*)((nint)GetDlgItemPtr((CWnd*)a, 1387) + 32), 240u, 0u, 0);
-    int num1 = num;
-    *(int*)((nint)a + 724) = num;
-    int num2 = num1 == 0 ? 1 : 0;
-    int num3 = num2;
-    EnableControl(GetDlgItemPtr((CWnd*)a, 1084), num3);
-    int num4 = *(int*)((nint)a + 724) == 0 ? 1 : 0;
-    int num5 = num4;
-    EnableControl(GetDlgItemPtr((CWnd*)a, 1356), num5);
-    int num6 = *(int*)((nint)a + 724) == 0 ? 1 : 0;
-    int num7 = num6;
-    EnableControl(GetDlgItemPtr((CWnd*)a, 1388), num7);
-    int num8 = *(int*)((nint)a + 724) == 0 ? 1 : 0;
-    int num9 = num8;
-    EnableControl(GetDlgItemPtr((CWnd*)a, 1454), num9);
-    int num10 = *(int*)((nint)a + 724) == 0 ? 1 : 0;
-    int num11 = num10;
-    EnableControl(GetDlgItemPtr((CWnd*)a, 1391), num11);
-    EnableControl(GetDlgItemPtr((CWnd*)a, 1485), *(int*)((nint)a + 724));
+    int isChecked = SendMessageA(*(int*)((nint)GetDlgItemPtr((CWnd*)dialog, 1387) + 32), 240u, 0u, 0);
+    *(int*)((nint)dialog + 724) = isChecked;
+    int enable = isChecked == 0 ? 1 : 0;
+    EnableControl(GetDlgItemPtr((CWnd*)dialog, 1084), enable);
+    enable = *(int*)((nint)dialog + 724) == 0 ? 1 : 0;
+    EnableControl(GetDlgItemPtr((CWnd*)dialog, 1356), enable);
+    enable = *(int*)((nint)dialog + 724) == 0 ? 1 : 0;
+    EnableControl(GetDlgItemPtr((CWnd*)dialog, 1388), enable);
+    enable = *(int*)((nint)dialog + 724) == 0 ? 1 : 0;
+    EnableControl(GetDlgItemPtr((CWnd*)dialog, 1454), enable);
+    enable = *(int*)((nint)dialog + 724) == 0 ? 1 : 0;
+    EnableControl(GetDlgItemPtr((CWnd*)dialog, 1391), enable);
+    EnableControl(GetDlgItemPtr((CWnd*)dialog, 1485), *(int*)((nint)dialog + 724));
   }
 
   internal static unsafe void OnSequenceSetFocus(CSequenceDlg* a, CWnd* pNewWnd) => CallDefault((CWnd*)a);
@@ -854,9 +847,9 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void ApplySetupCorrection(CSetupCorrection* a)
   {
-    int in_debt = *(int*)((nint)a + 212);
+    int jitterPage = *(int*)((nint)a + 212);
     ApplyCorrectionSettings(*(int*)((nint)a + 208));
-    ApplyJitterSettings(in_debt);
+    ApplyJitterSettings(jitterPage);
     OnOkBase((CDialog*)a);
   }
 
@@ -866,9 +859,9 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void RevertSetupCorrection(CSetupCorrection* a)
   {
-    int in_debt = *(int*)((nint)a + 212);
+    int jitterPage = *(int*)((nint)a + 212);
     RestoreCorrectionSettings(*(int*)((nint)a + 208));
-    InitJitterControls((CJitterDlg*)in_debt);
+    InitJitterControls((CJitterDlg*)jitterPage);
     OnCancelBase((CDialog*)a);
   }
 
@@ -884,15 +877,14 @@ internal partial class Module1
   internal static unsafe void OnTabSelectionChanged(CSetupCorrectionTabControl* a, uint nFlags, CPoint point)
   {
     CallDefault((CWnd*)a);
-    int num = SendMessageA(*(int*)((nint)a + 32), 4911u, 0u, 0);
-    int num1 = *(int*)((nint)a + 96);
-    if (num1 != num)
+    int selected = SendMessageA(*(int*)((nint)a + 32), 4911u, 0u, 0);
+    int shown = *(int*)((nint)a + 96);
+    if (shown != selected)
     {
-      ShowControl(*(int*)(num1 * 4 + (nint)a + 84), 0);
-      int num2 = SendMessageA(*(int*)((nint)a + 32), 4911u, 0u, 0);
-      int num3 = num2;
-      *(int*)((nint)a + 96) = num2;
-      ShowControl(*(int*)(num3 * 4 + (nint)a + 84), 5);
+      ShowControl(*(int*)(shown * 4 + (nint)a + 84), 0);
+      int newSelection = SendMessageA(*(int*)((nint)a + 32), 4911u, 0u, 0);
+      *(int*)((nint)a + 96) = newSelection;
+      ShowControl(*(int*)(newSelection * 4 + (nint)a + 84), 5);
       SetFocusTo(*(int*)(*(int*)((nint)a + 96) * 4 + (nint)a + 84));
     }
   }
