@@ -10,14 +10,14 @@ internal partial class Module1
   /// The parent window might not map to a setup object. In that case the flag write is skipped, but
   /// EnableSpectrometerSetup still runs.
   /// </summary>
-  internal static unsafe void SetAcquisitionEnabled(CParametersConfig* a, [MarshalAs(UnmanagedType.U1)] bool value)
+  internal static unsafe void SetAcquisitionEnabled(CParametersConfig* config, [MarshalAs(UnmanagedType.U1)] bool value)
   {
-    CSpectrometerSetup* b = (CSpectrometerSetup*)WindowFromHandle(GetParent(*(int*)((nint)a + 32)));
-    if (b != (CSpectrometerSetup*)null)
+    CSpectrometerSetup* setup = (CSpectrometerSetup*)WindowFromHandle(GetParent(*(int*)((nint)config + 32)));
+    if (setup != (CSpectrometerSetup*)null)
     {
-      *(bool*)((nint)b + 172) = value;
+      *(bool*)((nint)setup + 172) = value;
     }
-    EnableSpectrometerSetup(a, true);
+    EnableSpectrometerSetup(config, true);
   }
 
   internal static unsafe void SetSpectrometer(CParametersConfig* a, Hardware.Spectrometer.SpectrometerBase* spectrometer)
@@ -324,8 +324,8 @@ internal partial class Module1
 
   internal static unsafe void OnPhotonCountingSetup(CPhotonCountingDlg* a)
   {
-    HWND__* wND = (HWND__*)*(int*)((nint)GetDlgItemPtr((CWnd*)a, 1049) + 32);
-    *(int*)((nint)a + 3308) = SendMessageA(wND, 240u, 0u, 0);
+    HWND__* button = (HWND__*)*(int*)((nint)GetDlgItemPtr((CWnd*)a, 1049) + 32);
+    *(int*)((nint)a + 3308) = SendMessageA(button, 240u, 0u, 0);
     ApplyPhotonCountingMode(a);
   }
 
@@ -341,10 +341,10 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void CloseLibraryHandle(_CPING* a)
   {
-    uint num = (uint)(*(int*)a);
-    if (num != 0)
+    uint module = (uint)(*(int*)a);
+    if (module != 0)
     {
-      FreeLibrary(num);
+      FreeLibrary(module);
       *(int*)a = 0;
     }
     WSACleanup();
@@ -564,9 +564,9 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void MoveWindowToRect(CWnd* a, tagRECT* lpRect, int bRepaint) 
   {
-    int num1 = ((int*)lpRect)[1];
-    int num2 = ((int*)lpRect)[0];
-    MoveWindow(a, num2, num1, ((int*)lpRect)[2] - num2, ((int*)lpRect)[3] - num1, bRepaint);
+    int top = ((int*)lpRect)[1];
+    int left = ((int*)lpRect)[0];
+    MoveWindow(a, left, top, ((int*)lpRect)[2] - left, ((int*)lpRect)[3] - top, bRepaint);
   }
 
   internal static unsafe int IsRectNotEqual(CRect* a, tagRECT* rect)
@@ -609,13 +609,13 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void CycleRoiType(Roi* a)
   {
-    short num1;
-    short num = *(short*)((nint)a + 20);
-    if (num > 0)
+    short next;
+    short type = *(short*)((nint)a + 20);
+    if (type > 0)
     {
-      num1 = (short)(num + 1);
-      *(short*)((nint)a + 20) = num1;
-      if (num1 > 3)
+      next = (short)(type + 1);
+      *(short*)((nint)a + 20) = next;
+      if (next > 3)
       {
         *(short*)((nint)a + 20) = 1;
       }
@@ -634,7 +634,7 @@ internal partial class Module1
   internal static unsafe void ReadBytesOrThrow(CArchive* a, void* lpBuf, uint nCount)
   {
     if (ReadArchive(a, lpBuf, nCount) != nCount)
-      AfxThrowArchiveException(3, 0);
+      AfxThrowArchiveException(CArchiveException.endOfFile, 0);
   }
 
   /// <summary>
@@ -644,7 +644,7 @@ internal partial class Module1
   internal static unsafe CArchive* ReadRect(CArchive* ar, tagRECT* rect)
   {
     if (ReadArchive(ar, (void*)rect, 16) != 16)
-      AfxThrowArchiveException(3, 0);
+      AfxThrowArchiveException(CArchiveException.endOfFile, 0);
     return ar;
   }
 
@@ -805,18 +805,18 @@ internal partial class Module1
   /// </summary>
   internal static unsafe int CloseSerialPort(CSerialPort* a)
   {
-    CSerialPort* cSerialPortPointer;
-    CSerialPort* cSerialPortPointer2 = (CSerialPort*)((nint)a + 40);
-    cSerialPortPointer = (CSerialPort*)((nint)a + 36);
+    CSerialPort* monitorRunning;
+    CSerialPort* stopEvent = (CSerialPort*)((nint)a + 40);
+    monitorRunning = (CSerialPort*)((nint)a + 36);
     do
     {
-      SetEvent(*(int*)cSerialPortPointer2);
+      SetEvent(*(int*)stopEvent);
     }
-    while (*(int*)cSerialPortPointer != 0);
-    uint num = (uint)(*(int*)((nint)a + 44));
-    if (num != 0)
+    while (*(int*)monitorRunning != 0);
+    uint handle = (uint)(*(int*)((nint)a + 44));
+    if (handle != 0)
     {
-      CloseHandle(num);
+      CloseHandle(handle);
       *(int*)((nint)a + 44) = 0;
     }
     return 1;
@@ -906,38 +906,38 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool ConnectPIActon(Hardware.Spectrometer.SpectrometerPIActon* a)
   {
-    int num;
-    int num1;
-    bool flag = false;
-    num1 = 0;
-    num = 1;
-    Hardware.Spectrometer.SpectrometerPIActon* spectrometerPIActonPointer = (Hardware.Spectrometer.SpectrometerPIActon*)((nint)a + 164);
+    int portNumber;
+    int failedPorts;
+    bool connected = false;
+    failedPorts = 0;
+    portNumber = 1;
+    Hardware.Spectrometer.SpectrometerPIActon* portOwner = (Hardware.Spectrometer.SpectrometerPIActon*)((nint)a + 164);
     do
     {
-      if (OpenSerialPort((CSerialPort*)((nint)a + 8), *(int*)spectrometerPIActonPointer, (uint)num, 9600u, 78, 8u, 1u, 9u, 512u) != 0)
+      if (OpenSerialPort((CSerialPort*)((nint)a + 8), *(int*)portOwner, (uint)portNumber, 9600u, 78, 8u, 1u, 9u, 512u) != 0)
       {
         StartSerialMonitoring((CSerialPort*)((nint)a + 8));
         if (CheckPIActonResponse((CSerialPort*)((nint)a + 8)) != 0)
         {
           *(sbyte*)((nint)a + 4) = 1;
-          flag = true;
+          connected = true;
           break;
         }
         // Counts ports that opened but did not answer. Each one is closed again before the next
         // number is tried.
-        num1 = num1 + 1;
+        failedPorts = failedPorts + 1;
         CloseSerialPort((CSerialPort*)((nint)a + 8));
       }
-      num = num + 1;
+      portNumber = portNumber + 1;
     }
-    while (num < 10);
+    while (portNumber < 10);
     // The 2-second pause happens only when at least one port was opened and then closed without
     // answering. It runs after a successful connect as well, if an earlier port failed.
-    if (num1 != 0)
+    if (failedPorts != 0)
     {
       Sleep(2000u);
     }
-    return flag;
+    return connected;
   }
 
   /// <summary>
@@ -961,16 +961,16 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool IsPIActonReady(Hardware.Spectrometer.SpectrometerPIActon* a)
   {
-    byte num;
+    byte ready;
     if (*(byte*)((nint)a + 4) != 0 && *(byte*)((nint)a + 160) == 0)
     {
-      num = 1;
+      ready = 1;
     }
     else
     {
-      num = 0;
+      ready = 0;
     }
-    return num != 0;
+    return ready != 0;
   }
 
   /// <summary>
