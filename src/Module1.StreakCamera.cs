@@ -437,18 +437,18 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void SetProgress(CStatusDialog* dialog, double pourcent)
 	{
-		short num;
+		short rounded;
 		if (pourcent - Math.Floor(pourcent) < 0.5)
 		{
-			num = (short)Math.Floor(pourcent);
+			rounded = (short)Math.Floor(pourcent);
 		}
 		else
 		{
-			num = (short)Math.Ceiling(pourcent);
+			rounded = (short)Math.Ceiling(pourcent);
 		}
 		// The progress control's window handle sits at offset 232 inside the control member at
 		// 200.
-		SendMessageA(*(int*)((byte*)dialog + 232), 1026u, (uint)num, 0);
+		SendMessageA(*(int*)((byte*)dialog + 232), 1026u, (uint)rounded, 0);
 		// Repaints at once so progress shows while the caller keeps the UI thread busy.
 		UpdateWindow(*(int*)((byte*)dialog + 32));
 	}
@@ -508,12 +508,12 @@ internal partial class Module1
 	internal unsafe static ATL.CComVariant* AssignVariant(ATL.CComVariant* variant, ATL.CComVariant* varSrc)
 	{
 		*(short*)variant = 0;
-		int num = VariantCopy((tagVARIANT*)variant, (tagVARIANT*)varSrc);
-		if (num < 0)
+		int hr = VariantCopy((tagVARIANT*)variant, (tagVARIANT*)varSrc);
+		if (hr < 0)
 		{
 			*(short*)variant = 10;
-			*(int*)((byte*)variant + 8) = num;
-			ThrowIfFailed(num);
+			*(int*)((byte*)variant + 8) = hr;
+			ThrowIfFailed(hr);
 		}
 		return variant;
 	}
@@ -571,29 +571,29 @@ internal partial class Module1
 	{
 		if (s_pGlobalStreakCamera == null)
 		{
-			Velsalor.StreakCamera* ptr = (Velsalor.StreakCamera*)@new(28u);
-			bool flag = false;
-			Velsalor.StreakCamera* result;
+			Velsalor.StreakCamera* block = (Velsalor.StreakCamera*)@new(28u);
+			bool constructed = false;
+			Velsalor.StreakCamera* camera;
 			try
 			{
-				if (ptr != null)
+				if (block != null)
 				{
-					result = ConstructStreakCamera(ptr);
+					camera = ConstructStreakCamera(block);
 				}
 				else
 				{
-					result = null;
+					camera = null;
 				}
-				flag = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!constructed)
 				{
-					delete((void*)ptr);
+					delete((void*)block);
 				}
 			}
-			s_pGlobalStreakCamera = result;
+			s_pGlobalStreakCamera = camera;
 		}
 		return s_pGlobalStreakCamera;
 	}
@@ -741,17 +741,16 @@ internal partial class Module1
 
 	internal unsafe static void EnableUnit(Velsalor.StreakCamera* camera, ushort unit, [MarshalAs(UnmanagedType.U1)] bool enable)
 	{
-		int num;
+		int value;
 		if (!enable)
 		{
-			num = 0;
+			value = 0;
 		}
 		else
 		{
-			num = 1;
+			value = 1;
 		}
-		int enable2 = num;
-		OptoCameraEnableUnit(unit, enable2);
+		OptoCameraEnableUnit(unit, value);
 	}
 
 	internal unsafe static void EnableDevice(Velsalor.StreakCamera* camera, [MarshalAs(UnmanagedType.U1)] bool enable)
@@ -899,17 +898,17 @@ internal partial class Module1
 			std.VectorBase* units = (std.VectorBase*)((byte*)camera + 4);
 			if (unitNo <= (uint)(*(int*)((byte*)units + 16) - *(int*)((byte*)units + 12) >> 2) && unitNo >= 1)
 			{
-				Velsalor.SweepUnitData** ptr2 = ElementAt(units, unitNo - 1);
-				sbyte b;
-				if (*(int*)ptr2 == 0)
+				Velsalor.SweepUnitData** slot = ElementAt(units, unitNo - 1);
+				sbyte present;
+				if (*(int*)slot == 0)
 				{
-					b = 0;
+					present = 0;
 				}
 				else
 				{
-					b = 1;
+					present = 1;
 				}
-				*(sbyte*)exist = b;
+				*(sbyte*)exist = present;
 				return true;
 			}
 		}
