@@ -792,7 +792,7 @@ internal partial class Module1
 
   internal static unsafe void OnSequenceSetFocus(CSequenceDlg* a, CWnd* pNewWnd) => CallDefault((CWnd*)a);
 
-  internal static unsafe void RedrawOnFocusChange(CWnd* a, CWnd* pNewWnd) => CallDefault(a);
+  internal static unsafe void OnKillFocus(CWnd* a, CWnd* pNewWnd) => CallDefault(a);
 
   internal static unsafe int GetSelectedListItems(CListBox* a, int nMaxItems, int* rgIndex) => SendMessageA(*(int*)((nint)a + 32), 401u, (uint)nMaxItems, rgIndex);
 
@@ -977,7 +977,7 @@ internal partial class Module1
   /// Measures from the start pointer at +12 to the pointer at +20, in 4-byte elements. It returns 0
   /// while the start is null. GetVectorCount measures to +16 instead.
   /// </summary>
-  internal static unsafe uint GetVectorSize(PointerVector* a)
+  internal static unsafe uint GetVectorCapacity(PointerVector* a)
   {
     uint num = (uint)(*(int*)((nint)a + 12));
     int num1;
