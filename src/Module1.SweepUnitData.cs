@@ -619,7 +619,7 @@ internal partial class Module1
         return *(int*)((nint)a + 4);
     }
 
-    internal static unsafe int IsStateChanged(CSXButton* a)
+    internal static unsafe int HasImage(CSXButton* a)
     {
         int num;
         if (*(int*)((nint)a + 112) == 0)
@@ -630,17 +630,16 @@ internal partial class Module1
         {
             num = 1;
         }
-        int num2 = num;
-        int result;
+        int hasBitmap;
         if (*(int*)((nint)a + 116) == 0)
         {
-            result = 0;
+            hasBitmap = 0;
         }
         else
         {
-            result = 1;
+            hasBitmap = 1;
         }
-        return result | num2;
+        return hasBitmap | num;
     }
 
     internal static unsafe AFX_MSGMAP* GetMessageMap(CSXButton* a)
@@ -740,7 +739,7 @@ internal partial class Module1
         return DrawFrameControl(*(int*)((nint)a + 4), lpRect, nType, nState);
     }
 
-    internal static unsafe void InflateRectangle(CRect* a, int x, int y)
+    internal static unsafe void DeflateRectangle(CRect* a, int x, int y)
     {
         InflateRect((tagRECT*)a, -x, -y);
     }
