@@ -649,10 +649,10 @@ internal partial class Module1
 
     internal static unsafe void InvalidateButton(CSXButton* a)
     {
-        uint num = (uint)(*(int*)((nint)a + 32));
-        if (num != 0u)
+        uint handle = (uint)(*(int*)((nint)a + 32));
+        if (handle != 0u)
         {
-            InvalidateRect(num, 0, 1);
+            InvalidateRect(handle, 0, 1);
         }
     }
 
@@ -670,62 +670,62 @@ internal partial class Module1
     {
         *(sbyte*)((nint)a + 132) = 1;
         *(int*)((nint)a + 136) = (int)crTab;
-        uint num = (uint)(*(int*)((nint)a + 32));
-        if (num != 0u)
+        uint handle = (uint)(*(int*)((nint)a + 32));
+        if (handle != 0u)
         {
-            InvalidateRect(num, 0, 1);
+            InvalidateRect(handle, 0, 1);
         }
     }
 
-    internal static unsafe int SetButtonState(CSXButton* a, int bState)
+    internal static unsafe int SetButtonState(CSXButton* button, int bState)
     {
-        int result;
-        uint num = (uint)(*(int*)((nint)a + 56));
-        CWnd* ptr;
-        if (num != 0u)
+        int handle;
+        uint ownerHandle = (uint)(*(int*)((nint)button + 56));
+        CWnd* owner;
+        if (ownerHandle != 0u)
         {
-            ptr = WindowFromHandle(num);
+            owner = WindowFromHandle(ownerHandle);
         }
         else
         {
-            ptr = WindowFromHandle(GetParent(*(int*)((nint)a + 32)));
+            owner = WindowFromHandle(GetParent(*(int*)((nint)button + 32)));
         }
-        uint num2 = (uint)GetDlgCtrlID((CWnd*)a);
-        SendMessageA(*(int*)((nint)ptr + 32), 1025u, num2, 0);
-        int num3 = *(int*)((nint)a + 140);
-        *(int*)((nint)a + 140) = bState;
-        result = *(int*)((nint)a + 32);
-        if (result != 0)
+        uint controlId = (uint)GetDlgCtrlID((CWnd*)button);
+        SendMessageA(*(int*)((nint)owner + 32), 1025u, controlId, 0);
+        int previousState = *(int*)((nint)button + 140);
+        *(int*)((nint)button + 140) = bState;
+        handle = *(int*)((nint)button + 32);
+        if (handle != 0)
         {
-            InvalidateRect(result, 0, 1);
+            InvalidateRect(handle, 0, 1);
         }
-        return num3;
+        return previousState;
     }
 
     internal static unsafe int SetMarginX(CSXButton* a, int nPixels)
     {
-        int num = *(int*)((nint)a + 104);
+        int previousMargin = *(int*)((nint)a + 104);
         *(int*)((nint)a + 84) = 1;
         *(int*)((nint)a + 104) = nPixels;
-        uint num2 = (uint)(*(int*)((nint)a + 32));
-        if (num2 != 0u)
+        uint handle = (uint)(*(int*)((nint)a + 32));
+        if (handle != 0u)
         {
-            InvalidateRect(num2, 0, 1);
+            InvalidateRect(handle, 0, 1);
         }
-        return num;
+        return previousMargin;
     }
 
     internal static unsafe int SetMarginY(CSXButton* a, int nPixels)
     {
-        int num = *(int*)((nint)a + 108);
+        int previousMargin = *(int*)((nint)a + 108);
         *(int*)((nint)a + 84) = 1;
         *(int*)((nint)a + 108) = nPixels;
-        uint num2 = (uint)(*(int*)((nint)a + 32));
-        if (num2 != 0u)
+        uint handle = (uint)(*(int*)((nint)a + 32));
+        if (handle != 0u)
         {
-            InvalidateRect(num2, 0, 1);
+            InvalidateRect(handle, 0, 1);
         }
-        return num;
+        return previousMargin;
     }
 
     internal static unsafe void OffsetPoint(CPoint* a, int xOffset, int yOffset)
@@ -757,11 +757,11 @@ internal partial class Module1
 
     internal static unsafe CWnd* GetOwnerWindow(CWnd* a)
     {
-        uint num = (uint)(*(int*)((nint)a + 56));
+        uint ownerHandle = (uint)(*(int*)((nint)a + 56));
         CWnd* result;
-        if (num != 0u)
+        if (ownerHandle != 0u)
         {
-            result = WindowFromHandle(num);
+            result = WindowFromHandle(ownerHandle);
         }
         else
         {
