@@ -776,26 +776,26 @@ internal partial class Module1
     /// once, waits 2 seconds, and zeroes the field so that a second call skips the close. Always
     /// returns 1.
     /// </summary>
-    internal static unsafe int CloseSerialPort(CTDCSerialPort* a)
+    internal static unsafe int CloseSerialPort(CTDCSerialPort* port)
     {
-        *(sbyte*)((nint)a + 153) = 0;
-        uint num;
-        CTDCSerialPort* ptr;
-        CTDCSerialPort* ptr2 = (CTDCSerialPort*)((nint)a + 40);
-        ptr = (CTDCSerialPort*)((nint)a + 36);
+        *(sbyte*)((nint)port + 153) = 0;
+        uint handle;
+        CTDCSerialPort* monitorThread;
+        CTDCSerialPort* stopEvent = (CTDCSerialPort*)((nint)port + 40);
+        monitorThread = (CTDCSerialPort*)((nint)port + 36);
         // The loop runs at least once and has no timeout. If the field at +36 never becomes zero,
         // this call does not return.
         do
         {
-            SetEvent(*(int*)ptr2);
-        } while (*(int*)ptr != 0);
-        num = (uint)(*(int*)((nint)a + 44));
-        if (num != 0u)
+            SetEvent(*(int*)stopEvent);
+        } while (*(int*)monitorThread != 0);
+        handle = (uint)(*(int*)((nint)port + 44));
+        if (handle != 0u)
         {
-            CloseHandle(num);
+            CloseHandle(handle);
             // The fixed 2-second pause runs only when a handle was actually closed.
             Sleep(2000u);
-            *(int*)((nint)a + 44) = 0;
+            *(int*)((nint)port + 44) = 0;
         }
         return 1;
     }
@@ -834,15 +834,15 @@ internal partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool UpdateReadyState(Hardware.TimingController.TCDG645* a)
+    internal static unsafe bool UpdateReadyState(Hardware.TimingController.TCDG645* dg645)
     {
-        bool flag = IsDG645PortOpen(a);
-        if (flag)
+        bool ready = IsDG645PortOpen(dg645);
+        if (ready)
         {
-            flag = IsDG645Connected(a);
+            ready = IsDG645Connected(dg645);
         }
-        *(bool*)((nint)a + 56) = flag;
-        return flag;
+        *(bool*)((nint)dg645 + 56) = ready;
+        return ready;
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -959,14 +959,13 @@ internal partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool SetInternalDelay(Hardware.TimingController.TCInternalDelay* a, int delay)
+    internal static unsafe bool SetInternalDelay(Hardware.TimingController.TCInternalDelay* device, int delay)
     {
-        bool flag = true;
         bool result;
-        uint num = (uint)(*(int*)((nint)a + 120));
-        if (num != 0u && IsLinked((StreakCamera*)num))
+        uint camera = (uint)(*(int*)((nint)device + 120));
+        if (camera != 0u && IsLinked((StreakCamera*)camera))
         {
-            result = (byte)(SetDelay((StreakCamera*)(*(int*)((nint)a + 120)), (ushort)(*(int*)((nint)a + 4)), (ushort)delay) == flag ? 1 : 0) != 0;
+            result = (byte)(SetDelay((StreakCamera*)(*(int*)((nint)device + 120)), (ushort)(*(int*)((nint)device + 4)), (ushort)delay) == true ? 1 : 0) != 0;
         }
         else
         {
@@ -976,20 +975,20 @@ internal partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool StopTdc(Hardware.TimingController.TCTDC* a)
+    internal static unsafe bool StopTdc(Hardware.TimingController.TCTDC* tdc)
     {
-        bool flag = true;
-        LockTdc(a);
-        if (*(byte*)((nint)a + 56) != 0)
+        bool stopped = true;
+        LockTdc(tdc);
+        if (*(byte*)((nint)tdc + 56) != 0)
         {
-            flag = (byte)(CloseSerialPort((CTDCSerialPort*)((nint)a + 112)) == 1 ? 1 : 0) != 0;
+            stopped = (byte)(CloseSerialPort((CTDCSerialPort*)((nint)tdc + 112)) == 1 ? 1 : 0) != 0;
         }
-        if (flag)
+        if (stopped)
         {
-            *(sbyte*)((nint)a + 56) = 0;
+            *(sbyte*)((nint)tdc + 56) = 0;
         }
-        UnlockTdc(a);
-        return flag;
+        UnlockTdc(tdc);
+        return stopped;
     }
 
     internal static unsafe void LockTdc(Hardware.TimingController.TCTDC* a)
