@@ -1036,46 +1036,45 @@ internal partial class Module1
     /// </summary>
     internal static float RaiseToIntPower(float _X, int _Y)
     {
-        uint num;
+        uint exponent;
         if (_Y >= 0)
         {
-            num = (uint)_Y;
+            exponent = (uint)_Y;
         }
         else
         {
             // Negating int.MinValue wraps back to int.MinValue. Casting it to uint still gives
             // 2^31, so the magnitude is correct.
-            num = (uint)(-_Y);
+            exponent = (uint)(-_Y);
         }
-        float num2 = 1f;
-        float num4;
+        float product = 1f;
+        float result;
         while (true)
         {
             // The lowest bit that is still left decides whether the current power _X^(2^k) is part
             // of the product.
-            if ((num & 1u) != 0u)
+            if ((exponent & 1u) != 0u)
             {
-                num2 *= _X;
+                product *= _X;
             }
-            num >>= 1;
-            if (num == 0u)
+            exponent >>= 1;
+            if (exponent == 0u)
             {
                 break;
             }
             // Each square is taken in double and then narrowed to float. Large bases overflow to
             // infinity, and the loop stays bounded by the number of bits in the exponent.
-            double num3 = (double)_X;
-            _X = (float)(num3 * num3);
+            _X = (float)((double)_X * (double)_X);
         }
         if (_Y < 0)
         {
-            num4 = 1f / num2;
+            result = 1f / product;
         }
         else
         {
-            num4 = num2;
+            result = product;
         }
-        return num4;
+        return result;
     }
 
     internal static unsafe uint GetCorrectionOffset(TransitTimeCorrectionData* a)
