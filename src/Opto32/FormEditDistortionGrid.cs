@@ -67,11 +67,11 @@ namespace Opto32
 		{
 			if (!(m_grid==null))
 			{
-				int col = m_grid.GetCurrentColumn();
+				int currentColumn = m_grid.GetCurrentColumn();
 				int columns = m_grid.GetNumberOfColumns();
 				// Deleting needs an interior column (not the first or last) and more than the
 				// minimum column count, so at least five columns always remain.
-				if (((col>0) && (col<(columns-1))) && (columns>m_minNumberOfCols))
+				if (((currentColumn>0) && (currentColumn<(columns-1))) && (columns>m_minNumberOfCols))
 				{
 					this.m_btnDeleteColumn.Enabled = true;
 				}
@@ -81,7 +81,7 @@ namespace Opto32
 				}
 				// Adding is allowed for any selected column except the last; -1 means no column is
 				// selected.
-				if (((col>-1) && (col<(columns-1))))
+				if (((currentColumn>-1) && (currentColumn<(columns-1))))
 				{
 					this.m_btnAddColumn.Enabled = true;
 				}
@@ -673,19 +673,19 @@ namespace Opto32
 		private void ActualisePostion()
 		{
 			double x = m_selectedPoint.GetX();
-			m_tbPositionX.Text = ((System.Double)(x)).ToString();
+			m_tbPositionX.Text = x.ToString();
 			double y = m_selectedPoint.GetY();
-			m_tbPositionY.Text = ((System.Double)(y)).ToString();
+			m_tbPositionY.Text = y.ToString();
 		}
-		private unsafe void MarshalString(string s, std.basic_string* os)
+		private unsafe void MarshalString(string text, std.basic_string* destination)
 		{
 			// The ANSI copy lives in unmanaged memory and is freed right after Assign, so Assign
 			// must copy the characters rather than keep the pointer.
-			IntPtr intptr1 = Marshal.StringToHGlobalAnsi(s);
-			sbyte* pIndirect = (sbyte*)intptr1.ToPointer();
-			std.basic_string.Assign(os, pIndirect);
-			IntPtr intptr2 = new IntPtr((void*)pIndirect);
-			Marshal.FreeHGlobal(intptr2);
+			IntPtr buffer = Marshal.StringToHGlobalAnsi(text);
+			sbyte* chars = (sbyte*)buffer.ToPointer();
+			std.basic_string.Assign(destination, chars);
+			IntPtr bufferToFree = new IntPtr((void*)chars);
+			Marshal.FreeHGlobal(bufferToFree);
 		}
 		#endregion
 		

@@ -312,16 +312,16 @@ namespace Opto32
         }
 
         /// <summary>
-        /// Copies s into a native ANSI buffer for Module1.AssignRecordText, then frees that buffer, so AssignRecordText
+        /// Copies text into a native ANSI buffer for Module1.AssignRecordText, then frees that buffer, so AssignRecordText
         /// must not keep the pointer after it returns.
         /// </summary>
-        private unsafe void MarshalString(string s, RecordBuffer* os)
+        private unsafe void MarshalString(string text, RecordBuffer* record)
         {
-            System.IntPtr iPtr = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(s);
-            sbyte* ch = (sbyte*)(void*)iPtr;
-            Module1.AssignRecordText(os, ch);
-            System.IntPtr t = new System.IntPtr(ch);
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(t);
+            System.IntPtr buffer = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(text);
+            sbyte* chars = (sbyte*)(void*)buffer;
+            Module1.AssignRecordText(record, chars);
+            System.IntPtr bufferToFree = new System.IntPtr(chars);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(bufferToFree);
         }
 
 		unsafe private void m_btnClose_Click(object sender, EventArgs e)
