@@ -19,11 +19,11 @@ internal partial class Module1
 	/// parameter, and diag scales the parameters: mode 1 sets it to the column norms of the start's
 	/// Jacobian (1 for a zero column), otherwise the caller's is used; the minimiser gets 1/diag as
 	/// its scales. factor and the work arrays are lmdif's own and not used here.</summary>
-	internal static unsafe void lm_lmdif(GaussFit* a, int m, int n, double* x, double* fvec, double ftol, double xtol, double gtol, int maxfev, double epsfcn, double* diag, int mode, double factor, int* info, int* nfev, double* fjac, int* ipvt, double* qtf, double* wa1, double* wa2, double* wa3, double* wa4, void* data)
+	internal static unsafe void lm_lmdif(GaussFit* gaussFit, int m, int n, double* x, double* fvec, double ftol, double xtol, double gtol, int maxfev, double epsfcn, double* diag, int mode, double factor, int* info, int* nfev, double* fjac, int* ipvt, double* qtf, double* wa1, double* wa2, double* wa3, double* wa4, void* data)
 	{
 		double* t = (double*)*(int*)data;
 		double* y = (double*)*(int*)((byte*)data + 4);
-		IntPtr fit = (IntPtr)a;
+		IntPtr fit = (IntPtr)gaussFit;
 		int calls = 0;
 		Func<Vector<double>, Vector<double>, Vector<double>> model = (p, ts) =>
 		{
@@ -95,7 +95,7 @@ internal partial class Module1
 		}
 		for (int i = 0; i < m; i++)
 		{
-			fvec[i] = y[i] - EvaluateGaussian(a, t[i], x);
+			fvec[i] = y[i] - EvaluateGaussian(gaussFit, t[i], x);
 		}
 		*nfev = calls;
 	}

@@ -18,18 +18,18 @@ internal partial class Module1
 	/// monochrome mask of its crTransparentMask pixels (+120); the button repaints. The art is a
 	/// blank placeholder.
 	/// </summary>
-	internal static unsafe int LoadButtonBitmaps(CSXButton* a, uint nID, int nWidth, int nHeight, uint crTransparentMask, int bUseMask)
+	internal static unsafe int LoadButtonBitmaps(CSXButton* button, uint nID, int nWidth, int nHeight, uint crTransparentMask, int bUseMask)
 	{
 		void* bitmap = LoadBitmapA(AfxFindResourceHandle((ushort)nID, 2), nID);
 		if (bitmap == null)
 		{
 			return 0;
 		}
-		*(int*)((nint)a + 116) = (int)bitmap;
-		*(int*)((nint)a + 120) = bUseMask != 0 ? (int)CreateBitmap(nWidth, nHeight, 1u, 1u, null) : 0;
-		*(int*)((nint)a + 124) = nWidth;
-		*(int*)((nint)a + 128) = nHeight;
-		InvalidateButton(a);
+		*(int*)((nint)button + 116) = (int)bitmap;
+		*(int*)((nint)button + 120) = bUseMask != 0 ? (int)CreateBitmap(nWidth, nHeight, 1u, 1u, null) : 0;
+		*(int*)((nint)button + 124) = nWidth;
+		*(int*)((nint)button + 128) = nHeight;
+		InvalidateButton(button);
 		return 1;
 	}
 }

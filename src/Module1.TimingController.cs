@@ -93,15 +93,15 @@ internal partial class Module1
 	/// <summary>Opens the TDC's port: its handle at +44, running at +153. No monitoring thread is
 	/// started (+36 stays 0), since nothing reads from the TDC.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool OpenTdcPort(CTDCSerialPort* a, uint portNr)
+	internal static unsafe bool OpenTdcPort(CTDCSerialPort* port, uint portNr)
 	{
 		int comm = OpenComPort(portNr);
 		if (comm == -1)
 		{
 			return false;
 		}
-		*(int*)((byte*)a + 44) = comm;
-		*(sbyte*)((byte*)a + 153) = 1;
+		*(int*)((byte*)port + 44) = comm;
+		*(sbyte*)((byte*)port + 153) = 1;
 		return true;
 	}
 
@@ -123,30 +123,30 @@ internal partial class Module1
 	}
 
 	/// <summary>Writes a command line to the DG645 and reads its answer line ("" when none).</summary>
-	internal static unsafe string AskDG645(TCDG645* a, string command)
+	internal static unsafe string AskDG645(TCDG645* dg645, string command)
 	{
-		int port = *(int*)((byte*)a + 60);
+		int port = *(int*)((byte*)dg645 + 60);
 		return port == 0 ? "" : AskSerialPort(port, command + "\r\n", 256);
 	}
 
 	/// <summary>The DG645's port is open.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsDG645PortOpen(TCDG645* a)
+	internal static unsafe bool IsDG645PortOpen(TCDG645* dg645)
 	{
-		return *(int*)((byte*)a + 60) != 0;
+		return *(int*)((byte*)dg645 + 60) != 0;
 	}
 
 	/// <summary>The device on the port identifies itself as a DG645.</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IsDG645Connected(TCDG645* a)
+	internal static unsafe bool IsDG645Connected(TCDG645* dg645)
 	{
-		return AskDG645(a, "*IDN?").Contains(",DG645,");
+		return AskDG645(dg645, "*IDN?").Contains(",DG645,");
 	}
 
 	/// <summary>The DG645 has completed the operations it was given (its delays are set).</summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool AreDG645DelaysSet(TCDG645* a)
+	internal static unsafe bool AreDG645DelaysSet(TCDG645* dg645)
 	{
-		return AskDG645(a, "*OPC?") == "1";
+		return AskDG645(dg645, "*OPC?") == "1";
 	}
 }
