@@ -178,9 +178,9 @@ internal partial class Module1
 		byte* document = (byte*)*(int*)((byte*)view + 84);
 		var dialog = (CColorDlg*)@new((uint)sizeof(CColorDlg));
 		ColorDlgClass.Construct(dialog);
-		bool set = *(ushort*)(document + 12266) != 0;
-		*(short*)((byte*)dialog + 368) = set ? *(short*)(document + 12264) : (short)0;
-		*(ushort*)((byte*)dialog + 370) = set ? *(ushort*)(document + 12266) : (ushort)256;
+		bool hasWindow = *(ushort*)(document + 12266) != 0;
+		*(short*)((byte*)dialog + 368) = hasWindow ? *(short*)(document + 12264) : (short)0;
+		*(ushort*)((byte*)dialog + 370) = hasWindow ? *(ushort*)(document + 12266) : (ushort)256;
 		int result = WndMap.DoModal((CDialog*)dialog, (CWnd*)view);
 		if (result == IDOK)
 		{

@@ -207,15 +207,15 @@ internal partial class Module1
 			}
 		}
 		delete(curve);
-		double* r = (double*)(document + 5440);
-		Func<double, string> f = value => value.ToString("0.##", CultureInfo.InvariantCulture);
+		double* results = (double*)(document + 5440);
+		Func<double, string> format = value => value.ToString("0.##", CultureInfo.InvariantCulture);
 		string[] lines =
 		{
-			"peak " + f(r[0]),
-			"feet " + f(r[1]) + " " + f(r[2]),
-			"centroid " + f(r[3]),
-			"half-maximum width " + f(r[5] - r[4]),
-			"fit centre " + f(r[7]) + " width " + f(2.3548 * r[8]),
+			"peak " + format(results[0]),
+			"feet " + format(results[1]) + " " + format(results[2]),
+			"centroid " + format(results[3]),
+			"half-maximum width " + format(results[5] - results[4]),
+			"fit centre " + format(results[7]) + " width " + format(2.3548 * results[8]),
 		};
 		for (int i = 0; i < lines.Length; i++)
 		{

@@ -152,11 +152,11 @@ namespace Opto32
 			{
 				foreach (GridPoint point in points)
 				{
-					double d = Math.Sqrt((point.GetX() - x) * (point.GetX() - x) + (point.GetY() - y) * (point.GetY() - y));
-					if (d <= distance)
+					double pointDistance = Math.Sqrt((point.GetX() - x) * (point.GetX() - x) + (point.GetY() - y) * (point.GetY() - y));
+					if (pointDistance <= distance)
 					{
 						m_selectedPoint = point;
-						distance = d;
+						distance = pointDistance;
 					}
 				}
 			}
