@@ -92,7 +92,7 @@ internal static class OptoCameraDevice
 			Mcp = Int("Mcp", 1) != 0;
 			Shutter = Int("Shutter", 1) != 0;
 			Option = Int("Option", 1);
-			Serial = ini.TryGetValue("Serial", out var s) ? s : "SC-0001";
+			Serial = ini.TryGetValue("Serial", out var serial) ? serial : "SC-0001";
 			Linked = true;
 			DeviceEnabled = true;
 			ArmCount = 0;
@@ -213,9 +213,9 @@ internal partial class Module1
 		if (serial == null || size <= 0) return;
 		string text;
 		lock (OptoCameraDevice.Sync) text = OptoCameraDevice.Linked ? OptoCameraDevice.Serial : "";
-		int n = Math.Min(text.Length, size - 1);
-		for (int i = 0; i < n; i++) serial[i] = (sbyte)(text[i] < 128 ? text[i] : '?');
-		serial[n] = 0;
+		int length = Math.Min(text.Length, size - 1);
+		for (int i = 0; i < length; i++) serial[i] = (sbyte)(text[i] < 128 ? text[i] : '?');
+		serial[length] = 0;
 	}
 
 	internal static unsafe int OptoCameraGetStatus(Velsalor.tagOptoStatus* status)

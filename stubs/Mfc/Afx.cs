@@ -62,9 +62,9 @@ internal partial class Module1
 		if (h == null) return null;
 		if (!s_gdiObjects.TryGetValue((int)h, out var obj))
 		{
-			var o = (CGdiObject*)NativeHeap.Alloc(8);
-			o->m_hObject = h;
-			s_gdiObjects[(int)h] = obj = (IntPtr)o;
+			var temporary = (CGdiObject*)NativeHeap.Alloc(8);
+			temporary->m_hObject = h;
+			s_gdiObjects[(int)h] = obj = (IntPtr)temporary;
 		}
 		return (CGdiObject*)obj;
 	}
@@ -107,14 +107,14 @@ internal partial class Module1
 
 	internal static unsafe int strcpy_s(sbyte* dest, uint size, sbyte* src)
 	{
-		uint n = 0;
-		while (src[n] != 0) n++;
-		if (n >= size)
+		uint length = 0;
+		while (src[length] != 0) length++;
+		if (length >= size)
 		{
 			if (size > 0) dest[0] = 0;
 			return 34;
 		}
-		for (uint i = 0; i <= n; i++) dest[i] = src[i];
+		for (uint i = 0; i <= length; i++) dest[i] = src[i];
 		return 0;
 	}
 

@@ -48,9 +48,9 @@ internal partial class Module1
 	internal static unsafe uint ReadArchive(CArchive* ar, void* lpBuf, uint nMax)
 	{
 		var bytes = new byte[nMax];
-		int n = CFileStreams.Stream(ar).Read(bytes, 0, bytes.Length);
-		if (n > 0) Marshal.Copy(bytes, 0, (IntPtr)lpBuf, n);
-		return (uint)n;
+		int count = CFileStreams.Stream(ar).Read(bytes, 0, bytes.Length);
+		if (count > 0) Marshal.Copy(bytes, 0, (IntPtr)lpBuf, count);
+		return (uint)count;
 	}
 
 	internal static unsafe void AfxThrowArchiveException(int cause, int lpszArchiveName) => throw new CArchiveException(cause);

@@ -133,9 +133,9 @@ internal partial class Module1
 	/// <summary>CString::operator=(LPCSTR): new characters holding a copy of psz.</summary>
 	internal static unsafe void AssignText(PackedHandle* str, sbyte* psz)
 	{
-		int n = 0;
-		while (psz[n] != 0) n++;
-		sbyte* data = CStringData.Make(psz, n);
+		int length = 0;
+		while (psz[length] != 0) length++;
+		sbyte* data = CStringData.Make(psz, length);
 		CStringData.Release(str);
 		*(int*)str = (int)data;
 	}
@@ -145,9 +145,9 @@ internal partial class Module1
 	internal static unsafe int CompareText(PackedHandle* str, sbyte* psz)
 	{
 		byte empty = 0;
-		byte* a = *(int*)str == 0 ? &empty : (byte*)*(int*)str, b = (byte*)psz;
-		while (*a != 0 && *a == *b) { a++; b++; }
-		return *a - *b;
+		byte* text = *(int*)str == 0 ? &empty : (byte*)*(int*)str, other = (byte*)psz;
+		while (*text != 0 && *text == *other) { text++; other++; }
+		return *text - *other;
 	}
 
 	internal static unsafe void AssignText(PackedHandle* dest, PackedHandle* src) => AssignString((TextBuffer*)dest, (TextBuffer*)src);

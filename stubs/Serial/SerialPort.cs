@@ -141,9 +141,9 @@ internal partial class Module1
 	{
 		var device = SerialPorts.Device(hFile);
 		if (device == null) return 0;
-		uint n = 0;
-		for (; n < nNumberOfBytesToRead && device.Answer.Count > 0; n++) ((byte*)lpBuffer)[n] = device.Answer.Dequeue();
-		*lpNumberOfBytesRead = n;
+		uint count = 0;
+		for (; count < nNumberOfBytesToRead && device.Answer.Count > 0; count++) ((byte*)lpBuffer)[count] = device.Answer.Dequeue();
+		*lpNumberOfBytesRead = count;
 		return 1;
 	}
 

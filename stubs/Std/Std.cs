@@ -308,9 +308,9 @@ internal partial class Module1
 		int first = *(int*)((byte*)vector + 12);
 		if (first != 0)
 		{
-			for (int p = first; p != *(int*)((byte*)vector + 16); p += 4)
+			for (int element = first; element != *(int*)((byte*)vector + 16); element += 4)
 			{
-				DestroyHandle((ATL.PackedHandle*)p);
+				DestroyHandle((ATL.PackedHandle*)element);
 			}
 			delete((void*)first);
 		}
@@ -357,18 +357,18 @@ internal partial class Module1
 	{
 		sbyte* old = *(int*)((byte*)s + 24) >= 16 ? (sbyte*)*(int*)((byte*)s + 4) : null;
 		sbyte* dest = (sbyte*)((byte*)s + 4);
-		int res = 15;
+		int capacity = 15;
 		if (count >= 16)
 		{
-			res = count | 15;
-			dest = (sbyte*)@new((uint)res + 1);
+			capacity = count | 15;
+			dest = (sbyte*)@new((uint)capacity + 1);
 		}
 		for (int i = 0; i < count; i++) dest[i] = text[i];
 		dest[count] = 0;
 		if (old != null && old != text) delete(old);
 		if (count >= 16) *(int*)((byte*)s + 4) = (int)dest;
 		*(int*)((byte*)s + 20) = count;
-		*(int*)((byte*)s + 24) = res;
+		*(int*)((byte*)s + 24) = capacity;
 	}
 
 	/// <summary>basic_string::operator=(const char*).</summary>

@@ -90,10 +90,10 @@ internal static unsafe class WindowTable
 	internal static int CopyAnsi(string text, sbyte* dest, int size)
 	{
 		if (dest == null || size <= 0) return 0;
-		int n = Math.Min(text.Length, size - 1);
-		for (int i = 0; i < n; i++) dest[i] = (sbyte)text[i];
-		dest[n] = 0;
-		return n;
+		int length = Math.Min(text.Length, size - 1);
+		for (int i = 0; i < length; i++) dest[i] = (sbyte)text[i];
+		dest[length] = 0;
+		return length;
 	}
 
 	/// <summary>The control messages the program sends (buttons, combo and list boxes, edits,
@@ -281,7 +281,7 @@ internal partial class Module1
 		var w = WindowTable.Get(hWnd);
 		if (w == null) return 0;
 		WindowTable.Send(hWnd, 0x0002, 0, IntPtr.Zero);
-		foreach (var c in WindowTable.Children(hWnd)) DestroyWindow(c.Handle);
+		foreach (var child in WindowTable.Children(hWnd)) DestroyWindow(child.Handle);
 		if (w.Owner != 0) ((CWnd*)w.Owner)->m_hWnd = null;
 		WindowTable.Destroy(hWnd);
 		Screen.Close(hWnd);
