@@ -60,13 +60,13 @@ internal partial class Module1
 	internal static unsafe CGdiObject* GdiObjectFromHandle(HBRUSH__* h)
 	{
 		if (h == null) return null;
-		if (!s_gdiObjects.TryGetValue((int)h, out var obj))
+		if (!s_gdiObjects.TryGetValue((int)h, out var gdiObject))
 		{
 			var temporary = (CGdiObject*)NativeHeap.Alloc(8);
 			temporary->m_hObject = h;
-			s_gdiObjects[(int)h] = obj = (IntPtr)temporary;
+			s_gdiObjects[(int)h] = gdiObject = (IntPtr)temporary;
 		}
-		return (CGdiObject*)obj;
+		return (CGdiObject*)gdiObject;
 	}
 
 	internal static unsafe int AttachGdiObject(CGdiObject* self, void* hObject)
