@@ -158,7 +158,7 @@ internal unsafe partial class Module1
 
     internal static void RefreshSweepTrigger(COpto32App* app)
     {
-        CheckSweepUnit(app);
+        ArmSweepUnitTrigger(app);
     }
 
     internal static void ClearPendingState(COpto32App* app)
@@ -169,7 +169,7 @@ internal unsafe partial class Module1
     /// Arms the camera trigger only when it is linked, has at least one sweep unit, at least one of
     /// the two sweep setups is enabled, and the first setup's mode is eTM_SweepUnit1.
     /// </summary>
-    internal static void CheckSweepUnit(COpto32App* app)
+    internal static void ArmSweepUnitTrigger(COpto32App* app)
     {
         Velsalor.StreakCamera* camera = *(Velsalor.StreakCamera**)((byte*)app + 6420);
         if (IsLinked(camera))

@@ -387,7 +387,7 @@ internal partial class Module1
     /// Mode 3 is exclusive between the groups: if the second group is already in mode 3, it is
     /// reset to 0.
     /// </summary>
-    internal static unsafe void SetFirstGroupMode3(CCalibrationDlg* pCalibrationDlg)
+    internal static unsafe void SetFirstGroupOptical(CCalibrationDlg* pCalibrationDlg)
     {
         SetType((CCalibration*)((nint)pCalibrationDlg + 120), 3);
         ApplyFirstGroupState(pCalibrationDlg);
@@ -403,7 +403,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void SetFirstGroupMode1(CCalibrationDlg* pCalibrationDlg)
+    internal static unsafe void SetFirstGroupLinear(CCalibrationDlg* pCalibrationDlg)
     {
         SetType((CCalibration*)((nint)pCalibrationDlg + 120), 1);
         ApplyFirstGroupState(pCalibrationDlg);
@@ -413,7 +413,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void SetFirstGroupMode2(CCalibrationDlg* pCalibrationDlg)
+    internal static unsafe void SetFirstGroupTable(CCalibrationDlg* pCalibrationDlg)
     {
         SetType((CCalibration*)((nint)pCalibrationDlg + 120), 2);
         ApplyFirstGroupState(pCalibrationDlg);
@@ -433,7 +433,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void SetSecondGroupMode1(CCalibrationDlg* pCalibrationDlg)
+    internal static unsafe void SetSecondGroupLinear(CCalibrationDlg* pCalibrationDlg)
     {
         SetType((CCalibration*)((nint)pCalibrationDlg + 2800), 1);
         ApplySecondGroupState(pCalibrationDlg);
@@ -443,7 +443,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void SetSecondGroupMode2(CCalibrationDlg* pCalibrationDlg)
+    internal static unsafe void SetSecondGroupTable(CCalibrationDlg* pCalibrationDlg)
     {
         SetType((CCalibration*)((nint)pCalibrationDlg + 2800), 2);
         ApplySecondGroupState(pCalibrationDlg);
@@ -491,9 +491,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Mirror of SetFirstGroupMode3. The first group is dropped to 0 if it is also in mode 3.
+    /// Mirror of SetFirstGroupOptical. The first group is dropped to 0 if it is also in mode 3.
     /// </summary>
-    internal static unsafe void SetSecondGroupMode3(CCalibrationDlg* pCalibrationDlg)
+    internal static unsafe void SetSecondGroupOptical(CCalibrationDlg* pCalibrationDlg)
     {
         SetType((CCalibration*)((nint)pCalibrationDlg + 2800), 3);
         ApplySecondGroupState(pCalibrationDlg);
@@ -509,7 +509,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void SetSecondGroupMode4(CCalibrationDlg* pCalibrationDlg)
+    internal static unsafe void SetSecondGroupPixelSize(CCalibrationDlg* pCalibrationDlg)
     {
         SetType((CCalibration*)((nint)pCalibrationDlg + 2800), 4);
         ApplySecondGroupState(pCalibrationDlg);
@@ -519,7 +519,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void SetFirstGroupMode4(CCalibrationDlg* pCalibrationDlg)
+    internal static unsafe void SetFirstGroupPixelSize(CCalibrationDlg* pCalibrationDlg)
     {
         SetType((CCalibration*)((nint)pCalibrationDlg + 120), 4);
         ApplyFirstGroupState(pCalibrationDlg);
@@ -542,7 +542,7 @@ internal partial class Module1
         {
             if (memory != null)
             {
-                result = CChildFrame_CChildFrame(memory);
+                result = ConstructChildFrame(memory);
             }
             else
             {
@@ -595,7 +595,7 @@ internal partial class Module1
 
     internal static unsafe void OnShowChildFrame(CChildFrame* __this, int nCmdShow)
     {
-        MDIChildWndOnShow((CMDIChildWnd*)__this, nCmdShow);
+        MDIChildWndActivateFrame((CMDIChildWnd*)__this, nCmdShow);
     }
 
     /// <summary>
@@ -622,7 +622,7 @@ internal partial class Module1
 
     /// <summary>
     /// The colour range is held as a start (short at 368) and a length (ushort at 370). The scroll
-    /// bar at 200 moves the range end and the one at 116 moves the start. Message 1024 is
+    /// bar at 200 moves the range start and the one at 116 moves the end. Message 1024 is
     /// TBM_GETPOS and 1029 is TBM_SETPOS.
     /// </summary>
     internal static unsafe void OnColorDlgVScroll(CColorDlg* __this, uint nSBCode, uint nPos,
@@ -720,7 +720,7 @@ internal partial class Module1
     /// Message 240 is BM_GETCHECK. The check state of button 1049 is cached at 1448 before the
     /// preview is redrawn.
     /// </summary>
-    internal static unsafe void UpdateColorDlgScrollPos(CColorDlg* __this)
+    internal static unsafe void OnColorDlgCheckBox(CColorDlg* __this)
     {
         HWND__* checkBox = (HWND__*)*(int*)((nint)GetDlgItem((CWnd*)__this, 1049) + 32);
         *(int*)((nint)__this + 1448) = SendMessageA(checkBox, 240u, 0u, 0);

@@ -92,7 +92,7 @@ internal partial class Module1
 	/// in the MDI client of the document's image window: the profile document takes the picture's
 	/// column sums, the view shows all of it on a 1-2-5 scale above their maximum, the profile is
 	/// analysed and the view painted.</summary>
-	internal static unsafe void ShowHistogram(COpto32Doc* document)
+	internal static unsafe void OpenHProfileWindow(COpto32Doc* document)
 	{
 		CView* view = DocTemplates.OpenNew(GetHProfileDocClass(), GetMdiChildWndClass(), GetHProfileViewClass(), ImageWindowClient(document));
 		if (view != null)
@@ -108,7 +108,7 @@ internal partial class Module1
 
 	/// <summary>'V': a vertical profile window on this document, as 'H' opens the horizontal one,
 	/// on the picture's row sums.</summary>
-	internal static unsafe void ShowValueProfile(COpto32Doc* document)
+	internal static unsafe void OpenVProfileWindow(COpto32Doc* document)
 	{
 		CView* view = DocTemplates.OpenNew(GetVProfileDocClass(), GetMdiChildWndClass(), GetVProfileViewClass(), ImageWindowClient(document));
 		if (view != null)
@@ -135,7 +135,7 @@ internal partial class Module1
 
 	/// <summary>'J': the setup-correction dialog (the correction and jitter settings kept in the
 	/// configuration).</summary>
-	internal static unsafe void ProcessImage(COpto32View* view)
+	internal static unsafe void OpenSetupCorrection(COpto32View* view)
 	{
 		var dialog = (CSetupCorrection*)@new((uint)sizeof(CSetupCorrection));
 		SetupCorrectionClass.Construct(dialog);
@@ -173,7 +173,7 @@ internal partial class Module1
 	/// <summary>'O': the colour dialog on the document's display window (filter kind 2: start
 	/// +12264, length +12266; all 256 levels when none is set); on OK the document shows the
 	/// window the dialog holds.</summary>
-	internal static unsafe void OpenOptions(COpto32View* view)
+	internal static unsafe void OpenColorDialog(COpto32View* view)
 	{
 		byte* document = (byte*)*(int*)((byte*)view + 84);
 		var dialog = (CColorDlg*)@new((uint)sizeof(CColorDlg));
@@ -194,11 +194,11 @@ internal partial class Module1
 	}
 
 	/// <summary>'P': the form the start asks the pixel sizes with; on OK they are kept.</summary>
-	internal static unsafe void ShowPreferences(COpto32App* app) => Opto32.Program.AskPixelSize(app, form => form.ShowDialog());
+	internal static unsafe void ShowPixelSizeForm(COpto32App* app) => Opto32.Program.AskPixelSize(app, form => form.ShowDialog());
 
 	/// <summary>'T': the trigger setup (app +7620) read again from the configuration and sent to
 	/// the streak camera: its photocathode and MCP gating, the trigger armed.</summary>
-	internal static unsafe void ShowTriggerSettings(COpto32View* view)
+	internal static unsafe void ResendTriggerSetup(COpto32View* view)
 	{
 		COpto32App* app = CurrentApp();
 		ReadTriggerSetup(GetConfiguration(), GetTriggerSetup(app));

@@ -23,9 +23,9 @@ internal partial class Module1
 		if (s_controlUnitMap == null)
 		{
 			s_controlUnitMap = MessageMaps.Build(
-				MsgMapEntry.Notify(1, 1069, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&StoreSelectedIndex),
-				MsgMapEntry.Notify(1, 1070, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&ApplyRangeSelection),
-				MsgMapEntry.Notify(1, 1615, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&ApplyListSelection),
+				MsgMapEntry.Notify(1, 1069, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&ApplyFirstUnitSpeed),
+				MsgMapEntry.Notify(1, 1070, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&ApplySecondUnitSpeed),
+				MsgMapEntry.Notify(1, 1615, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&ApplyShutterSelection),
 				MsgMapEntry.Notify(0, 1028, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&EnableOptoOutput),
 				MsgMapEntry.Notify(0, 1029, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&DisableOptoOutput),
 				MsgMapEntry.Notify(0, 1443, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&ToggleFirstOutput),

@@ -65,13 +65,13 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool AreStringsEqual(PackedHandle* str1, sbyte* psz2)
     {
-        // AreStringsEqual is true on a zero compare result. IsStringMatch returns the opposite,
+        // AreStringsEqual is true on a zero compare result. AreStringsDifferent returns the opposite,
         // true when the strings differ.
         return CompareText(str1, psz2) == 0 ? true : false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool IsStringMatch(PackedHandle* str1, sbyte* psz2)
+    internal unsafe static bool AreStringsDifferent(PackedHandle* str1, sbyte* psz2)
     {
         return (byte)((CompareText(str1, psz2) == 0) ? 0 : 1) != 0;
     }
@@ -198,7 +198,7 @@ internal partial class Module1
         EnableWindow(GetDlgItem((CWnd*)dialog, 1615), bState);
     }
 
-    internal unsafe static void StoreSelectedIndex(CControlUnitDlg* dialog)
+    internal unsafe static void ApplyFirstUnitSpeed(CControlUnitDlg* dialog)
     {
         COpto32App* app = (COpto32App*)(*(int*)((nint)AfxGetModuleState() + 4));
         // 327 is CB_GETCURSEL. The current selection index is stored and sent as the speed for
@@ -208,7 +208,7 @@ internal partial class Module1
         SetSpeed(GetStreakCamera(app), 1, selection);
     }
 
-    internal unsafe static void ApplyRangeSelection(CControlUnitDlg* dialog)
+    internal unsafe static void ApplySecondUnitSpeed(CControlUnitDlg* dialog)
     {
         COpto32App* app = (COpto32App*)(*(int*)((nint)AfxGetModuleState() + 4));
         // With model code 18 the range box selects a mode instead of a speed for unit 2.
@@ -225,7 +225,7 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static void ApplyListSelection(CControlUnitDlg* dialog)
+    internal unsafe static void ApplyShutterSelection(CControlUnitDlg* dialog)
     {
         int selection = SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)dialog, 1615) + 32), 327u, 0u, 0);
         // 336 is CB_GETITEMDATA. The shutter value is the item data of the selection, not its

@@ -36,7 +36,7 @@ internal partial class Module1
 			Controls("ComboBox", 1058, 1057, 1056, 1055, 1053, 1579, 1411, 1409, 1032, 1374, 1589, 1437, 1438),
 			Controls("Button", 1325, 1347, 1030, 1355, 1432, 1423)),
 		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<CAcquireSystemDlg*, AFX_MSGMAP*>)&GetAcquireMessageMap,
-		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CAcquireSystemDlg*, CDataExchange*, void>)&BindControls,
+		DoDataExchange = (delegate*<void*, CDataExchange*, void>)(delegate*<CAcquireSystemDlg*, CDataExchange*, void>)&DoAcquireDataExchange,
 	};
 
 	internal static readonly unsafe WndClass SpectrometerSetupClass = new WndClass("CSpectrometerSetup")
@@ -115,7 +115,7 @@ internal partial class Module1
 	{
 		if (s_setupMap == null)
 		{
-			s_setupMap = MessageMaps.Build(MsgMapEntry.Command(IDCANCEL, (delegate*<void*, void>)(delegate*<CSpectrometerSetup*, void>)&ApplyIfEnabled));
+			s_setupMap = MessageMaps.Build(MsgMapEntry.Command(IDCANCEL, (delegate*<void*, void>)(delegate*<CSpectrometerSetup*, void>)&OnSpectrometerSetupCancel));
 		}
 		return s_setupMap;
 	}
@@ -151,17 +151,17 @@ internal partial class Module1
 			delegate*<void*, void> Click(delegate*<CCalibrationDlg*, void> handler) => (delegate*<void*, void>)handler;
 			s_calibrationMap = MessageMaps.Build(
 				MsgMapEntry.Notify(0, 1595, Click(&ResetFirstGroup)),
-				MsgMapEntry.Notify(0, 1593, Click(&SetFirstGroupMode1)),
-				MsgMapEntry.Notify(0, 1594, Click(&SetFirstGroupMode2)),
-				MsgMapEntry.Notify(0, 1598, Click(&SetFirstGroupMode3)),
-				MsgMapEntry.Notify(0, 1050, Click(&SetFirstGroupMode4)),
+				MsgMapEntry.Notify(0, 1593, Click(&SetFirstGroupLinear)),
+				MsgMapEntry.Notify(0, 1594, Click(&SetFirstGroupTable)),
+				MsgMapEntry.Notify(0, 1598, Click(&SetFirstGroupOptical)),
+				MsgMapEntry.Notify(0, 1050, Click(&SetFirstGroupPixelSize)),
 				MsgMapEntry.Notify(0, 1040, Click(&SelectFirstGroupOption1)),
 				MsgMapEntry.Notify(0, 1041, Click(&SelectFirstGroupOption2)),
 				MsgMapEntry.Notify(0, 1605, Click(&ResetSecondGroup)),
-				MsgMapEntry.Notify(0, 1603, Click(&SetSecondGroupMode1)),
-				MsgMapEntry.Notify(0, 1604, Click(&SetSecondGroupMode2)),
-				MsgMapEntry.Notify(0, 1608, Click(&SetSecondGroupMode3)),
-				MsgMapEntry.Notify(0, 1051, Click(&SetSecondGroupMode4)),
+				MsgMapEntry.Notify(0, 1603, Click(&SetSecondGroupLinear)),
+				MsgMapEntry.Notify(0, 1604, Click(&SetSecondGroupTable)),
+				MsgMapEntry.Notify(0, 1608, Click(&SetSecondGroupOptical)),
+				MsgMapEntry.Notify(0, 1051, Click(&SetSecondGroupPixelSize)),
 				MsgMapEntry.Notify(0, 1042, Click(&SelectSecondGroupOption1)),
 				MsgMapEntry.Notify(0, 1043, Click(&SelectSecondGroupOption2)));
 		}
@@ -186,7 +186,7 @@ internal partial class Module1
 			s_colorDlgMap = MessageMaps.Build(
 				MsgMapEntry.Scroll(0x0115, (delegate*<void*, uint, uint, CScrollBar*, void>)(delegate*<CColorDlg*, uint, uint, CScrollBar*, void>)&OnColorDlgVScroll),
 				MsgMapEntry.Timer((delegate*<void*, uint, void>)(delegate*<CColorDlg*, uint, void>)&OnColorDlgTimer),
-				MsgMapEntry.Notify(0, 1049, (delegate*<void*, void>)(delegate*<CColorDlg*, void>)&UpdateColorDlgScrollPos),
+				MsgMapEntry.Notify(0, 1049, (delegate*<void*, void>)(delegate*<CColorDlg*, void>)&OnColorDlgCheckBox),
 				MsgMapEntry.Message0(0x0002, (delegate*<void*, void>)(delegate*<CColorDlg*, void>)&StopColorDlgTimer));
 		}
 		return s_colorDlgMap;

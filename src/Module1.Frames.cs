@@ -23,7 +23,7 @@ internal partial class Module1
 		return s_childFrameMap;
 	}
 
-	internal static unsafe CChildFrame* CChildFrame_CChildFrame(CChildFrame* self)
+	internal static unsafe CChildFrame* ConstructChildFrame(CChildFrame* self)
 	{
 		ChildFrameClass.Construct(self);
 		return self;

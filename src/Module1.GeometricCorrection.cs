@@ -710,7 +710,7 @@ internal partial class Module1
         return holder;
     }
 
-    internal static unsafe RecordBuffer* MoveBackwardRecords(RecordBuffer* first, RecordBuffer* last, RecordBuffer* dest)
+    internal static unsafe RecordBuffer* CopyRecords(RecordBuffer* first, RecordBuffer* last, RecordBuffer* dest)
     {
         // Records are 28 bytes; end is dest plus the same byte span as first..last, rounded to
         // whole records.
@@ -721,7 +721,7 @@ internal partial class Module1
             nint offset = (nint)dest - (nint)first;
             do
             {
-                // Despite the name, records are copied front to back, so an overlapping
+                // Records are copied front to back, so an overlapping
                 // destination above first would be overwritten before it is read.
                 AssignRecord((RecordBuffer*)((nint)current + offset), current);
                 current = (RecordBuffer*)((nint)current + 28);

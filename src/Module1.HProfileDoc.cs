@@ -1184,7 +1184,7 @@ internal partial class Module1
 	/// scale mantissa × 10^exponent steps down through 1-2-5: 5→2, 2→1, and 1→5 with the exponent
 	/// lowered by one, e.g. 500, 200, 100, 50. Nothing changes once the exponent is 1.
 	/// </summary>
-	internal unsafe static void UpdateZoomState(CHProfile32View* view)
+	internal unsafe static void StepAxisRangeDown(CHProfile32View* view)
 	{
 		if (*(int*)((nint)view + 92) != 0)
 		{

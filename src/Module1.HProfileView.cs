@@ -7,7 +7,7 @@ internal partial class Module1
     /// Steps the vertical range one notch up. In log mode it adds a decade, capped at 10; in linear
     /// mode it walks the 1-2-5 series, so 1×10^e becomes 2×10^e, then 5×10^e, then 1×10^(e+1).
     /// </summary>
-    internal static unsafe void StepAxisRange(CHProfile32View* view)
+    internal static unsafe void StepAxisRangeUp(CHProfile32View* view)
     {
         // A non-zero int at offset 92 selects log mode. EnableLogScale sets it to 1 and
         // ResetLinearDefaults sets it to 0.
@@ -359,7 +359,7 @@ internal partial class Module1
     /// Zooms in. A single-point selection (start == end) centres a view of ±span/3 around it. No
     /// selection zooms in symmetrically. A real selection becomes the new view.
     /// </summary>
-    internal static unsafe void UpdateSelectionRange(CHProfile32View* view)
+    internal static unsafe void ZoomInOnSelection(CHProfile32View* view)
     {
         short selectionStart;
         int span;
@@ -376,7 +376,7 @@ internal partial class Module1
             {
                 return;
             }
-            // The third is stored at 148 so that ResetSelectionRange can zoom back out by at least
+            // The third is stored at 148 so that ZoomOutRange can zoom back out by at least
             // the same amount.
             int third = span / 3;
             int newEnd = selectionEnd + third;
@@ -429,7 +429,7 @@ internal partial class Module1
     /// to the document. If the view already touches a document edge, it resets to the whole
     /// document instead.
     /// </summary>
-    internal static unsafe void ResetSelectionRange(CHProfile32View* view)
+    internal static unsafe void ZoomOutRange(CHProfile32View* view)
     {
         CHProfile32Doc* document = (CHProfile32Doc*)*(int*)((byte*)view + 84);
         short selectionStart = *(short*)((byte*)view + 124);

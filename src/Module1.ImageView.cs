@@ -182,9 +182,9 @@ internal partial class Module1
     }
     internal static unsafe AFX_MSGMAP* GetMessageMap(COpto32View* view)
     {
-        return GetThisMessageMap();
+        return GetOpto32ViewThisMessageMap();
     }
-    internal static unsafe int HandleCreate(COpto32View* view, tagCREATESTRUCTA* cs)
+    internal static unsafe int PreCreateWindow(COpto32View* view, tagCREATESTRUCTA* cs)
     {
         return BasePreCreateWindow((CView*)view, cs);
     }
@@ -259,7 +259,7 @@ internal partial class Module1
     /// wait. The first GetAsyncKeyState call is discarded; only the second result decides. The loop
     /// busy-waits without pumping messages.
     /// </summary>
-    internal static unsafe int WaitForKeyPress(COpto32View* view)
+    internal static unsafe int WaitForGrabberIdle(COpto32View* view)
     {
         int escapePressed;
         ushort status;
@@ -520,7 +520,7 @@ internal partial class Module1
             SetAcquireState((CAcquireSystemDlg*)((byte*)app + 2080), 1);
             SetAcquisitionActive(app, true);
             *(int*)((byte*)document + 12236) = 1;
-            UpdateAcquisitionUi(view, 0, 1);
+            StartAcquisitionTimer(view, 0, 1);
             UpdateDisplay(view);
             int modeValue;
             if (*(int*)((byte*)document + 12232) == 0)
@@ -539,10 +539,10 @@ internal partial class Module1
     }
     /// <summary>
     /// Saves the current short and int settings into the configuration, forces them to 0 and 1
-    /// while ApplyDefaultSettings runs, and then writes those forced values back through the
+    /// while ApplyDefaultSettings runs, and then reads the saved values back from the
     /// configuration.
     /// </summary>
-    internal static unsafe void ReleaseConfiguration(COpto32View* view)
+    internal static unsafe void SaveAcquisitionSettings(COpto32View* view)
     {
         Velsalor.AppConfiguration* configuration;
         COpto32Doc* document = *(COpto32Doc**)((byte*)view + 84);
@@ -660,7 +660,7 @@ internal partial class Module1
     {
         BaseOnUpdate((CView*)view);
     }
-    internal static unsafe void OnKeyDown(COpto32View* view, uint nChar, uint nRepCnt, uint nFlags)
+    internal static unsafe void OnChar(COpto32View* view, uint nChar, uint nRepCnt, uint nFlags)
     {
         // Escape (27) stops acquisition; the default handler still runs afterwards.
         if (nChar == 27)
@@ -803,7 +803,7 @@ internal partial class Module1
         app = *(COpto32App**)((byte*)AfxGetModuleState() + 4);
         if (app != null)
         {
-            CheckSweepUnit(app);
+            ArmSweepUnitTrigger(app);
         }
         else
         {
@@ -1210,7 +1210,7 @@ internal partial class Module1
                 COpto32Doc* documentH = *(COpto32Doc**)((byte*)view + 84);
                 if (documentH != null)
                 {
-                    ShowHistogram(documentH);
+                    OpenHProfileWindow(documentH);
                 }
                 break;
             case 'I':
@@ -1223,7 +1223,7 @@ internal partial class Module1
             case 'J':
                 if (CanProcessImage(view) != 0)
                 {
-                    ProcessImage(view);
+                    OpenSetupCorrection(view);
                 }
                 break;
             case 'M':
@@ -1242,14 +1242,14 @@ internal partial class Module1
             case 'O':
                 if (IsDocumentIdle(view) != 0)
                 {
-                    OpenOptions(view);
+                    OpenColorDialog(view);
                 }
                 break;
             case 'P':
                 preferencesApp = *(COpto32App**)((byte*)AfxGetModuleState() + 4);
                 if (preferencesApp != null)
                 {
-                    ShowPreferences(preferencesApp);
+                    ShowPixelSizeForm(preferencesApp);
                 }
                 break;
             case 'Q':
@@ -1267,7 +1267,7 @@ internal partial class Module1
             case 'T':
                 if (IsIdleState(view) != 0)
                 {
-                    ShowTriggerSettings(view);
+                    ResendTriggerSetup(view);
                 }
                 break;
             case 'U':
@@ -1280,7 +1280,7 @@ internal partial class Module1
                 documentV = *(COpto32Doc**)((byte*)view + 84);
                 if (documentV != null)
                 {
-                    ShowValueProfile(documentV);
+                    OpenVProfileWindow(documentV);
                 }
                 break;
         }

@@ -32,25 +32,25 @@ internal partial class Module1
 	}
 
 	/// <summary>CMainFrame's runtime class (IMPLEMENT_DYNAMIC: made with new, not by class).</summary>
-	internal static unsafe CRuntimeClass* GetRuntimeClassInfo() => s_mainFrameClass != null ? s_mainFrameClass : (s_mainFrameClass = RuntimeClasses.Define("CMainFrame", 1572, null, null));
+	internal static unsafe CRuntimeClass* GetMainFrameClass() => s_mainFrameClass != null ? s_mainFrameClass : (s_mainFrameClass = RuntimeClasses.Define("CMainFrame", 1572, null, null));
 
 	/// <summary>The palette handshake: WM_QUERYNEWPALETTE (the frame is to get the focus) sends
-	/// the active view its own handle (SendActiveChildMessage), WM_PALETTECHANGED (its wParam the
-	/// window that has the focus: OnSetMainFrameFocus's pFocusWnd) sends it to all the frame's
+	/// the active view its own handle (OnMainFrameQueryNewPalette), WM_PALETTECHANGED (its wParam the
+	/// window that has the focus: OnMainFramePaletteChanged's pFocusWnd) sends it to all the frame's
 	/// windows, as WM_USER + 2.</summary>
-	internal static unsafe AFX_MSGMAP* MainFrameMessageMap()
+	internal static unsafe AFX_MSGMAP* GetMainFrameThisMessageMap()
 	{
 		if (s_mainFrameMap == null)
 		{
 			s_mainFrameMap = MessageMaps.Build(
-				MsgMapEntry.Query(0x030F, (delegate*<void*, int>)(delegate*<CMainFrame*, int>)&SendActiveChildMessage),
-				MsgMapEntry.Focus(0x0311, (delegate*<void*, CWnd*, void>)(delegate*<CMainFrame*, CWnd*, void>)&OnSetMainFrameFocus));
+				MsgMapEntry.Query(0x030F, (delegate*<void*, int>)(delegate*<CMainFrame*, int>)&OnMainFrameQueryNewPalette),
+				MsgMapEntry.Focus(0x0311, (delegate*<void*, CWnd*, void>)(delegate*<CMainFrame*, CWnd*, void>)&OnMainFramePaletteChanged));
 		}
 		return s_mainFrameMap;
 	}
 
 	/// <summary>The info dialog's timer steps its animation.</summary>
-	internal static unsafe AFX_MSGMAP* InfoDlgMessageMap()
+	internal static unsafe AFX_MSGMAP* GetInfoDlgThisMessageMap()
 	{
 		if (s_infoDlgMap == null)
 		{
@@ -61,7 +61,7 @@ internal partial class Module1
 
 	/// <summary>A click on either filter option keeps one of them checked; Cancel (Escape on the
 	/// page) shows the settings kept again.</summary>
-	internal static unsafe AFX_MSGMAP* JitterDlgMessageMap()
+	internal static unsafe AFX_MSGMAP* GetJitterDlgThisMessageMap()
 	{
 		if (s_jitterDlgMap == null)
 		{
@@ -73,9 +73,9 @@ internal partial class Module1
 		return s_jitterDlgMap;
 	}
 
-	internal static unsafe AFX_MSGMAP* LinearCalDlgMessageMap() => s_linearCalDlgMap != null ? s_linearCalDlgMap : (s_linearCalDlgMap = MessageMaps.Build());
+	internal static unsafe AFX_MSGMAP* GetLinearCalDlgThisMessageMap() => s_linearCalDlgMap != null ? s_linearCalDlgMap : (s_linearCalDlgMap = MessageMaps.Build());
 
-	internal static unsafe AFX_MSGMAP* ManageFilterMessageMap() => s_manageFilterMap != null ? s_manageFilterMap : (s_manageFilterMap = MessageMaps.Build());
+	internal static unsafe AFX_MSGMAP* GetManageFilterThisMessageMap() => s_manageFilterMap != null ? s_manageFilterMap : (s_manageFilterMap = MessageMaps.Build());
 
 	/// <summary>The destructor of ATL's CAtlReleaseManagedClassFactories, which RegisterExitHandler
 	/// runs at the end: no class factories are registered here to release.</summary>

@@ -351,7 +351,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* GetInfoDlgMessageMap(CInfoDlg* dialog)
 	{
-		return InfoDlgMessageMap();
+		return GetInfoDlgThisMessageMap();
 	}
 
 	internal static unsafe void SetInfoText(CInfoDlg* dialog, ATL.PackedHandle* text)
@@ -750,7 +750,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* GetJitterDlgMessageMap(CJitterDlg* dialog)
 	{
-		return JitterDlgMessageMap();
+		return GetJitterDlgThisMessageMap();
 	}
 
 	/// <summary>
@@ -762,9 +762,9 @@ internal partial class Module1
 	{
 		Velsalor.AppConfiguration* configuration = GetConfiguration();
 		int* imageOption = (int*)((byte*)dialog + 268);
-		LoadIntSetting(configuration, imageOption, 0);
+		LoadJitterImage(configuration, imageOption, 0);
 		ushort* filterOptions = (ushort*)((byte*)dialog + 272);
-		LoadWordSetting(configuration, filterOptions, (ushort)1);
+		LoadJitterFilter(configuration, filterOptions, (ushort)1);
 		SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)dialog, 1046) + 32), 241u, (uint)*imageOption, 0);
 		SendMessageA(*(int*)((byte*)GetDlgItem((CWnd*)dialog, 1365) + 32), 241u, (uint)(*filterOptions % 2), 0);
 		CWnd* secondRadio = GetDlgItem((CWnd*)dialog, 1366);
@@ -821,7 +821,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* GetLinearCalDlgMessageMap(CLinearCalDlg* dialog)
 	{
-		return LinearCalDlgMessageMap();
+		return GetLinearCalDlgThisMessageMap();
 	}
 
 	/// <summary>
@@ -894,12 +894,12 @@ internal partial class Module1
 
 	internal static unsafe CRuntimeClass* GetRuntimeClass()
 	{
-		return GetRuntimeClassInfo();
+		return GetMainFrameClass();
 	}
 
 	internal static unsafe AFX_MSGMAP* GetMainFrameMessageMap(CMainFrame* frame)
 	{
-		return MainFrameMessageMap();
+		return GetMainFrameThisMessageMap();
 	}
 
 	internal static unsafe void InvokeFrameAction(CMDIFrameWnd* frame)
@@ -926,9 +926,9 @@ internal partial class Module1
 	/// With no active MDI child there is no view to notify. Otherwise the view's window handle is
 	/// sent to every descendant, searching deeply and only among permanent windows.
 	/// </summary>
-	internal static unsafe void OnSetMainFrameFocus(CMainFrame* frame, CWnd* pFocusWnd)
+	internal static unsafe void OnMainFramePaletteChanged(CMainFrame* frame, CWnd* pFocusWnd)
 	{
-		OnSetFrameFocus((CFrameWnd*)frame, pFocusWnd);
+		MDIFrameWndOnPaletteChanged((CFrameWnd*)frame, pFocusWnd);
 		CMDIChildWnd* activeChild = MDIGetActive((CMDIFrameWnd*)frame, 0);
 		if (activeChild != null)
 		{
@@ -941,7 +941,7 @@ internal partial class Module1
 	/// Returns 0 when there is no active child, and 1 after the active view's window has been sent
 	/// its own handle.
 	/// </summary>
-	internal static unsafe int SendActiveChildMessage(CMainFrame* frame)
+	internal static unsafe int OnMainFrameQueryNewPalette(CMainFrame* frame)
 	{
 		CMDIChildWnd* activeChild = MDIGetActive((CMDIFrameWnd*)frame, 0);
 		if (activeChild == null)
@@ -961,7 +961,7 @@ internal partial class Module1
 	/// <summary>
 	/// The frame is shown only while the application's status code is 0.
 	/// </summary>
-	internal static unsafe void ShowMainFrameOnce(CMainFrame* frame)
+	internal static unsafe void ActivateMainFrame(CMainFrame* frame)
 	{
 		if (GetStatusCode((COpto32App*)*(int*)((byte*)AfxGetModuleState() + 4)) == 0)
 		{
@@ -1020,7 +1020,7 @@ internal partial class Module1
 
 	internal static unsafe AFX_MSGMAP* GetManageFilterMessageMap(CManageFilterDlg* dialog)
 	{
-		return ManageFilterMessageMap();
+		return GetManageFilterThisMessageMap();
 	}
 
 	internal static unsafe void InitManageFilterDlg(CManageFilterDlg* dialog)

@@ -18,7 +18,7 @@ internal partial class Module1
 	{
 		if (s_progressBarMap == null)
 		{
-			s_progressBarMap = MessageMaps.Build(MsgMapEntry.EraseBkgnd((delegate*<void*, CDC*, int>)(delegate*<CProgressBar*, CDC*, int>)&DrawProgressBar));
+			s_progressBarMap = MessageMaps.Build(MsgMapEntry.EraseBkgnd((delegate*<void*, CDC*, int>)(delegate*<CProgressBar*, CDC*, int>)&OnProgressBarEraseBkgnd));
 		}
 		return s_progressBarMap;
 	}

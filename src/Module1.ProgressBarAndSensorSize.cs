@@ -322,7 +322,7 @@ internal partial class Module1
     CallDefault((CWnd*)a);
   }
 
-  internal static unsafe void OnPhotonCountingSetup(CPhotonCountingDlg* a)
+  internal static unsafe void OnPhotonCountingModeClicked(CPhotonCountingDlg* a)
   {
     HWND__* button = (HWND__*)*(int*)((nint)GetDlgItemPtr((CWnd*)a, 1049) + 32);
     *(int*)((nint)a + 3308) = SendMessageA(button, 240u, 0u, 0);
@@ -550,7 +550,7 @@ internal partial class Module1
     return SendMessageA(*(int*)((nint)a + 32), 1029u, 0u, 0);
   }
 
-  internal static unsafe int DrawProgressBar(CProgressBar* a, CDC* pDC)
+  internal static unsafe int OnProgressBarEraseBkgnd(CProgressBar* a, CDC* pDC)
   {
     ResizeProgressBar(a);
     return CallDefault((CWnd*)a);
@@ -790,7 +790,7 @@ internal partial class Module1
     EnableControl(GetDlgItemPtr((CWnd*)dialog, 1485), *(int*)((nint)dialog + 724));
   }
 
-  internal static unsafe void OnSequenceSetFocus(CSequenceDlg* a, CWnd* pNewWnd) => CallDefault((CWnd*)a);
+  internal static unsafe void OnSequenceKillFocus(CSequenceDlg* a, CWnd* pNewWnd) => CallDefault((CWnd*)a);
 
   internal static unsafe void OnKillFocus(CWnd* a, CWnd* pNewWnd) => CallDefault(a);
 
@@ -874,7 +874,7 @@ internal partial class Module1
   /// shown. When the selection is unchanged, nothing is hidden or shown. Otherwise the old page is
   /// hidden, and the new one is shown and given focus.
   /// </summary>
-  internal static unsafe void OnTabSelectionChanged(CSetupCorrectionTabControl* a, uint nFlags, CPoint point)
+  internal static unsafe void OnSetupCorrectionTabLButtonDown(CSetupCorrectionTabControl* a, uint nFlags, CPoint point)
   {
     CallDefault((CWnd*)a);
     int selected = SendMessageA(*(int*)((nint)a + 32), 4911u, 0u, 0);

@@ -48,7 +48,7 @@ internal partial class Module1
 	{
 		if (s_setupCorrectionTabMap == null)
 		{
-			s_setupCorrectionTabMap = MessageMaps.Build(MsgMapEntry.Mouse(0x0201, (delegate*<void*, uint, CPoint, void>)(delegate*<CSetupCorrectionTabControl*, uint, CPoint, void>)&OnTabSelectionChanged));
+			s_setupCorrectionTabMap = MessageMaps.Build(MsgMapEntry.Mouse(0x0201, (delegate*<void*, uint, CPoint, void>)(delegate*<CSetupCorrectionTabControl*, uint, CPoint, void>)&OnSetupCorrectionTabLButtonDown));
 		}
 		return s_setupCorrectionTabMap;
 	}
@@ -133,13 +133,13 @@ internal partial class Module1
 	}
 
 	/// <summary>The jitter page's image option ([Jitter] Image), or def.</summary>
-	internal static unsafe void LoadIntSetting(Velsalor.AppConfiguration* configuration, int* value, int def)
+	internal static unsafe void LoadJitterImage(Velsalor.AppConfiguration* configuration, int* value, int def)
 	{
 		*value = int.Parse(ReadIniString(GetIniFile(configuration), "Jitter", "Image", def.ToString()));
 	}
 
 	/// <summary>The jitter page's filter options ([Jitter] Filter), or def.</summary>
-	internal static unsafe void LoadWordSetting(Velsalor.AppConfiguration* configuration, ushort* value, ushort def)
+	internal static unsafe void LoadJitterFilter(Velsalor.AppConfiguration* configuration, ushort* value, ushort def)
 	{
 		*value = ushort.Parse(ReadIniString(GetIniFile(configuration), "Jitter", "Filter", def.ToString()));
 	}

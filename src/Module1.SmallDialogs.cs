@@ -51,7 +51,7 @@ internal partial class Module1
 		{
 			s_photonCountingMap = MessageMaps.Build(
 				MsgMapEntry.Timer((delegate*<void*, uint, void>)(delegate*<CPhotonCountingDlg*, uint, void>)&OnPhotonCountingTimer),
-				MsgMapEntry.Notify(0, 1049, (delegate*<void*, void>)(delegate*<CPhotonCountingDlg*, void>)&OnPhotonCountingSetup));
+				MsgMapEntry.Notify(0, 1049, (delegate*<void*, void>)(delegate*<CPhotonCountingDlg*, void>)&OnPhotonCountingModeClicked));
 		}
 		return s_photonCountingMap;
 	}
@@ -63,7 +63,7 @@ internal partial class Module1
 			s_sequenceMap = MessageMaps.Build(
 				MsgMapEntry.Notify(0, 1047, (delegate*<void*, void>)(delegate*<CSequenceDlg*, void>)&UpdateSequenceControls),
 				MsgMapEntry.Notify(0, 1387, (delegate*<void*, void>)(delegate*<CSequenceDlg*, void>)&UpdateSequenceButtons),
-				MsgMapEntry.Focus(0x0008, (delegate*<void*, CWnd*, void>)(delegate*<CSequenceDlg*, CWnd*, void>)&OnSequenceSetFocus));
+				MsgMapEntry.Focus(0x0008, (delegate*<void*, CWnd*, void>)(delegate*<CSequenceDlg*, CWnd*, void>)&OnSequenceKillFocus));
 		}
 		return s_sequenceMap;
 	}

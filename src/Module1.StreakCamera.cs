@@ -189,7 +189,7 @@ internal partial class Module1
 		*(int*)((byte*)setup + 1040) = (int)spectrometer;
 	}
 
-	internal unsafe static void ApplyIfEnabled(CSpectrometerSetup* setup)
+	internal unsafe static void OnSpectrometerSetupCancel(CSpectrometerSetup* setup)
 	{
 		if (ControlResource(setup))
 		{
@@ -917,7 +917,7 @@ internal partial class Module1
 
 	/// <summary>
 	/// A 1-based unitNo is checked against the vector size. The reported id is whatever
-	/// GetSweepUnitWidth returns for that slot.
+	/// GetSweepUnitDataId returns for that slot.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool GetSweepUnitId(Velsalor.StreakCamera* camera, uint unitNo, uint* id)
@@ -928,7 +928,7 @@ internal partial class Module1
 			if (unitNo <= (uint)(*(int*)((byte*)units + 16) - *(int*)((byte*)units + 12) >> 2))
 			{
 				Velsalor.SweepUnitData* unit = (Velsalor.SweepUnitData*)(*(int*)ElementAt(units, unitNo - 1));
-				*(int*)id = (int)GetSweepUnitWidth(unit);
+				*(int*)id = (int)GetSweepUnitDataId(unit);
 				return true;
 			}
 		}
@@ -959,7 +959,7 @@ internal partial class Module1
 				// end to the old end are destroyed.
 				if ((uint)num3 <= (uint)num6)
 				{
-					std.RecordBuffer* ptr = MoveBackwardRecords((std.RecordBuffer*)num2, (std.RecordBuffer*)num, (std.RecordBuffer*)num5);
+					std.RecordBuffer* ptr = CopyRecords((std.RecordBuffer*)num2, (std.RecordBuffer*)num, (std.RecordBuffer*)num5);
 					std.RecordBuffer* ptr2 = (std.RecordBuffer*)(*(int*)((byte*)vector + 16));
 					std.RecordBuffer* ptr3 = ptr;
 					if (ptr != ptr2)
@@ -988,7 +988,7 @@ internal partial class Module1
 					{
 						int num8 = *(int*)((byte*)_Right + 12);
 						std.RecordBuffer* mid = (std.RecordBuffer*)(num6 * 28 + num8);
-						MoveBackwardRecords((std.RecordBuffer*)num8, mid, (std.RecordBuffer*)num5);
+						CopyRecords((std.RecordBuffer*)num8, mid, (std.RecordBuffer*)num5);
 						*(int*)((byte*)vector + 16) = (int)UninitCopyRecords(vector, mid, (std.RecordBuffer*)(*(int*)((byte*)_Right + 16)), (std.RecordBuffer*)(*(int*)((byte*)vector + 16)));
 					}
 					else

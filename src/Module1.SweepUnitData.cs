@@ -609,12 +609,12 @@ internal partial class Module1
         return (Velsalor.SweepUnitData**)result;
     }
 
-    internal static unsafe int GetSweepUnitWidth(Velsalor.SweepUnitData* a)
+    internal static unsafe int GetSweepUnitDataId(Velsalor.SweepUnitData* a)
     {
         return *(int*)((nint)a + 8);
     }
 
-    internal static unsafe int GetSweepUnitHeight(Velsalor.SweepUnitData* a)
+    internal static unsafe int GetSweepUnitDataType(Velsalor.SweepUnitData* a)
     {
         return *(int*)((nint)a + 4);
     }
@@ -944,7 +944,7 @@ internal partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool ClearDelayEnabled(Hardware.TimingController.TCInternalDelay* a)
+    internal static unsafe bool StopInternalDelay(Hardware.TimingController.TCInternalDelay* a)
     {
         *(sbyte*)((nint)a + 56) = 0;
         return true;

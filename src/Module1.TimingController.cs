@@ -75,7 +75,7 @@ internal partial class Module1
 				CloseHandle((uint)*(int*)((byte*)tc + 60));
 				break;
 			case 3:
-				ClearDelayEnabled((TCInternalDelay*)tc);
+				StopInternalDelay((TCInternalDelay*)tc);
 				break;
 		}
 		delete(tc);

@@ -3,7 +3,7 @@
 // applied to the scroll sizes, its display level, the frame grabber's frames taken into the
 // document's picture (a CMemPict at +12088, so its pixels are the int at +12108 that RefreshImage
 // renders) and shown, the acquisition stepped by the view's timer, the restart, and the two
-// settings ReleaseConfiguration keeps in the configuration ([Acquisition]) when the view ends.
+// settings SaveAcquisitionSettings keeps in the configuration ([Acquisition]) when the view ends.
 using System.Globalization;
 
 internal partial class Module1
@@ -11,7 +11,7 @@ internal partial class Module1
 	internal static readonly unsafe WndClass Opto32ViewClass = new WndClass("COpto32View")
 	{
 		GetMessageMap = (delegate*<void*, AFX_MSGMAP*>)(delegate*<COpto32View*, AFX_MSGMAP*>)&GetMessageMap,
-		PreCreateWindow = (delegate*<void*, tagCREATESTRUCTA*, int>)(delegate*<COpto32View*, tagCREATESTRUCTA*, int>)&HandleCreate,
+		PreCreateWindow = (delegate*<void*, tagCREATESTRUCTA*, int>)(delegate*<COpto32View*, tagCREATESTRUCTA*, int>)&PreCreateWindow,
 		OnInitialUpdate = (delegate*<void*, void>)(delegate*<COpto32View*, void>)&OnInitialUpdate,
 		OnUpdate = (delegate*<void*, void>)(delegate*<COpto32View*, void>)&OnUpdateView,
 		OnDraw = (delegate*<void*, CDC*, void>)(delegate*<COpto32View*, CDC*, void>)&OnDrawView,
@@ -28,14 +28,14 @@ internal partial class Module1
 	/// <summary>Arrow keys on WM_KEYDOWN, the letter commands on WM_KEYUP, Escape on WM_CHAR; the
 	/// wheel, the size, the acquisition timer, the end of the window, the View menu's zoom ratios
 	/// (32869-32875), Edit Copy (ID_EDIT_COPY) and the left button (a distortion grid's point).</summary>
-	internal static unsafe AFX_MSGMAP* GetThisMessageMap()
+	internal static unsafe AFX_MSGMAP* GetOpto32ViewThisMessageMap()
 	{
 		if (s_opto32ViewMap == null)
 		{
 			s_opto32ViewMap = MessageMaps.Build(
 				MsgMapEntry.Key(0x0100, (delegate*<void*, uint, uint, uint, void>)(delegate*<COpto32View*, uint, uint, uint, void>)&OnArrowKey),
 				MsgMapEntry.Key(0x0101, (delegate*<void*, uint, uint, uint, void>)(delegate*<COpto32View*, uint, uint, uint, void>)&DispatchKeyCommand),
-				MsgMapEntry.Key(0x0102, (delegate*<void*, uint, uint, uint, void>)(delegate*<COpto32View*, uint, uint, uint, void>)&OnKeyDown),
+				MsgMapEntry.Key(0x0102, (delegate*<void*, uint, uint, uint, void>)(delegate*<COpto32View*, uint, uint, uint, void>)&OnChar),
 				MsgMapEntry.Wheel((delegate*<void*, uint, short, CPoint, int>)(delegate*<COpto32View*, uint, short, CPoint, int>)&OnMouseWheel),
 				MsgMapEntry.Size((delegate*<void*, uint, int, int, void>)(delegate*<COpto32View*, uint, int, int, void>)&OnSizeChanged),
 				MsgMapEntry.Timer((delegate*<void*, uint, void>)(delegate*<COpto32View*, uint, void>)&OnAcquisitionTimer),
@@ -48,10 +48,10 @@ internal partial class Module1
 	}
 
 	/// <summary>The view's end (WM_DESTROY): its settings kept in the configuration
-	/// (ReleaseConfiguration), then its timers killed.</summary>
+	/// (SaveAcquisitionSettings), then its timers killed.</summary>
 	internal static unsafe void OnDestroyView(COpto32View* view)
 	{
-		ReleaseConfiguration(view);
+		SaveAcquisitionSettings(view);
 		OnDestroyTimers(view);
 	}
 
@@ -184,7 +184,7 @@ internal partial class Module1
 	/// <summary>The view's acquisition timer (its id +263572, running +263464) started with the
 	/// acquisition, every elapse ms (0: as often as timers go): each tick is a step (PerformStep),
 	/// the steps counted afresh (+263412), not stopped (+263568).</summary>
-	internal static unsafe void UpdateAcquisitionUi(COpto32View* view, int elapse, int bAcquire)
+	internal static unsafe void StartAcquisitionTimer(COpto32View* view, int elapse, int bAcquire)
 	{
 		if (bAcquire != 0 && *(int*)((byte*)view + 263464) == 0)
 		{

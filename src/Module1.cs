@@ -138,7 +138,7 @@ internal static unsafe partial class Module1
         UpdateWindowControls((CWnd*)self);
     }
 
-    internal static unsafe void BindControls(CAcquireSystemDlg* self, CDataExchange* pDX)
+    internal static unsafe void DoAcquireDataExchange(CAcquireSystemDlg* self, CDataExchange* pDX)
     {
         DDX_Control(pDX, 1019, (CWnd*)&self->m_ctrlTextAcquire);
         DDX_Control(pDX, 1575, (CWnd*)&self->m_ctrlCoadding);
@@ -484,12 +484,12 @@ internal static unsafe partial class Module1
         self->index = src->index;
         self->value = src->value;
         self->slope = src->slope;
-        self->flow_ic = src->flow_ic;
-        self->flow_mgo = src->flow_mgo;
+        self->beta = src->beta;
+        self->grooveDensity = src->grooveDensity;
         self->mag = src->mag;
         self->pixelsize = src->pixelsize;
-        self->refocus = src->refocus;
-        self->GOM_reference_length = src->GOM_reference_length;
+        self->centerPixel = src->centerPixel;
+        self->centerWavelength = src->centerWavelength;
         self->focus = src->focus;
         self->useImageSize = src->useImageSize;
         self->useTrigger = src->useTrigger;
@@ -578,8 +578,8 @@ internal static unsafe partial class Module1
                 // Pixel size divided by 1000 is put in the unit of focus before the angle is
                 // taken. The int cast truncates toward zero after multiplying by 100, so the
                 // result keeps two decimals, e.g. 12.3456 becomes 12.34.
-                result = (int)(((Math.Sin(Math.Atan((coord - self->refocus) * (self->pixelsize / 1000.0) / self->focus) + self->flow_ic) -
-                                 Math.Sin(self->flow_ic)) * (1000000.0 / self->flow_mgo) * self->mag + self->GOM_reference_length) * 100) / 100.0;
+                result = (int)(((Math.Sin(Math.Atan((coord - self->centerPixel) * (self->pixelsize / 1000.0) / self->focus) + self->beta) -
+                                 Math.Sin(self->beta)) * (1000000.0 / self->grooveDensity) * self->mag + self->centerWavelength) * 100) / 100.0;
                 break;
             case 4:
                 result = self->pixelsize / 1000.0 * coord;
@@ -742,27 +742,27 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>
-    /// Parameters map onto fields whose names differ: WL to GOM_reference_length, dCP to refocus, G
-    /// to flow_mgo, Px to pixelsize, dBeta to flow_ic, dF to focus.
+    /// Parameters map onto fields: WL to centerWavelength, dCP to centerPixel, G to grooveDensity,
+    /// Px to pixelsize, dBeta to beta, dF to focus.
     /// </summary>
     internal static unsafe void SetOpticalParams(CCalibration* self, double WL, double dCP, double G, double Px, double dBeta, double dF, double Magnification)
     {
-        self->GOM_reference_length = WL;
-        self->refocus = dCP;
-        self->flow_mgo = G;
+        self->centerWavelength = WL;
+        self->centerPixel = dCP;
+        self->grooveDensity = G;
         self->pixelsize = Px;
-        self->flow_ic = dBeta;
+        self->beta = dBeta;
         self->focus = dF;
         self->mag = Magnification;
     }
 
     internal static unsafe void GetOpticalParams(CCalibration* self, double* WL, double* dCP, double* G, double* Px, double* dBeta, double* dF, double* Magnification)
     {
-        *WL = self->GOM_reference_length;
-        *dCP = self->refocus;
-        *G = self->flow_mgo;
+        *WL = self->centerWavelength;
+        *dCP = self->centerPixel;
+        *G = self->grooveDensity;
         *Px = self->pixelsize;
-        *dBeta = self->flow_ic;
+        *dBeta = self->beta;
         *dF = self->focus;
         *Magnification = self->mag;
     }

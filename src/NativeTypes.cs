@@ -11,12 +11,12 @@ internal unsafe struct CCalibration
 	[FieldOffset(10)] internal short index;
 	[FieldOffset(16)] internal double value;
 	[FieldOffset(24)] internal double slope;
-	[FieldOffset(32)] internal double flow_ic;
-	[FieldOffset(40)] internal double flow_mgo;
+	[FieldOffset(32)] internal double beta;
+	[FieldOffset(40)] internal double grooveDensity;
 	[FieldOffset(48)] internal double mag;
 	[FieldOffset(56)] internal double pixelsize;
-	[FieldOffset(64)] internal double refocus;
-	[FieldOffset(72)] internal double GOM_reference_length;
+	[FieldOffset(64)] internal double centerPixel;
+	[FieldOffset(72)] internal double centerWavelength;
 	[FieldOffset(80)] internal double focus;
 	[FieldOffset(88)] internal int useImageSize;
 	[FieldOffset(92)] internal int useTrigger;

@@ -132,7 +132,7 @@ namespace Opto32
 				m_selectedPoint = m_grid.GetSelectedPoint();
 				m_selectedPoint.SetX(m_selectedPoint.GetX() + dx);
 				m_selectedPoint.SetY(m_selectedPoint.GetY() + dy);
-				ActualisePostion();
+				ActualisePosition();
 				ActualizeClient();
 			}
 		}
@@ -177,7 +177,7 @@ namespace Opto32
 						m_selectedPoint.SetY(position);
 					}
 				}
-				ActualisePostion();
+				ActualisePosition();
 				ActualizeClient();
 			}
 		}
@@ -203,7 +203,7 @@ namespace Opto32
 				if (point != null && point != m_selectedPoint)
 				{
 					m_selectedPoint = point;
-					ActualisePostion();
+					ActualisePosition();
 				}
 			}
 			EnableRowAddDeleteButton();

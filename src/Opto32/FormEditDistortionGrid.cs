@@ -670,7 +670,7 @@ namespace Opto32
                         ActualizeClient();
                 }
 
-		private void ActualisePostion()
+		private void ActualisePosition()
 		{
 			double x = m_selectedPoint.GetX();
 			m_tbPositionX.Text = x.ToString();

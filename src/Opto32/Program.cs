@@ -81,7 +81,7 @@ namespace Opto32
 			var frame = (CMainFrame*)Module1.@new((uint)sizeof(CMainFrame));
 			Module1.ConstructMainFrame(frame);
 			int hFrame = Module1.LoadFrame((CFrameWnd*)frame, "Opto32");
-			Module1.ShowMainFrameOnce(frame);
+			Module1.ActivateMainFrame(frame);
 			global::COpto32View* view = Module1.OpenImageWindow(Module1.GetMdiClient(hFrame));
 			Module1.AfxBeginThread(&Module1.SocketThreadProc, view);
 			Screen.Run(hFrame);

@@ -14,7 +14,7 @@ namespace Velsalor
 	{
 	}
 
-	// +0 a word, +4 the unit type, +8 the unit identifier (GetSweepUnitHeight / GetSweepUnitWidth).
+	// +0 a word, +4 the unit type, +8 the unit identifier (GetSweepUnitDataType / GetSweepUnitDataId).
 	[StructLayout(LayoutKind.Sequential, Size = 12)]
 	internal struct SweepUnitData
 	{

@@ -14,7 +14,7 @@ internal partial class Module1
 	internal static unsafe void MDIChildWndOnSize(CMDIChildWnd* self, uint nType, int cx, int cy) => CallDefault((CWnd*)self);
 
 	/// <summary>CMDIChildWnd::ActivateFrame: the frame is shown (-1 is SW_SHOW).</summary>
-	internal static unsafe void MDIChildWndOnShow(CMDIChildWnd* self, int nCmdShow) => ShowWindow((CWnd*)self, nCmdShow == -1 ? 5 : nCmdShow);
+	internal static unsafe void MDIChildWndActivateFrame(CMDIChildWnd* self, int nCmdShow) => ShowWindow((CWnd*)self, nCmdShow == -1 ? 5 : nCmdShow);
 
 	private static unsafe CRuntimeClass* s_mdiChildWndClass;
 
@@ -111,7 +111,7 @@ internal partial class Module1
 	}
 
 	/// <summary>CMDIFrameWnd::OnPaletteChanged (CWnd's: Default).</summary>
-	internal static unsafe void OnSetFrameFocus(CFrameWnd* self, CWnd* pOldWnd) => CallDefault((CWnd*)self);
+	internal static unsafe void MDIFrameWndOnPaletteChanged(CFrameWnd* self, CWnd* pOldWnd) => CallDefault((CWnd*)self);
 
 	/// <summary>CFrameWnd::ActivateFrame: the frame shown; a top-level frame appears on the screen.</summary>
 	internal static unsafe void ShowFrameWindow(CFrameWnd* self)

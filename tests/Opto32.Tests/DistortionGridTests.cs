@@ -26,7 +26,7 @@ namespace Opto32.Tests
 			var frame = (CMainFrame*)Module1.@new((uint)sizeof(CMainFrame));
 			Module1.ConstructMainFrame(frame);
 			m_frame = Module1.LoadFrame((CFrameWnd*)frame, "Opto32");
-			Module1.ShowMainFrameOnce(frame);
+			Module1.ActivateMainFrame(frame);
 			m_view = Module1.OpenImageWindow(Module1.GetMdiClient(m_frame));
 			m_form.Initialize(new COpto32View(m_view), 640, 480);
 			m_form.Show();

@@ -70,7 +70,7 @@ namespace Opto32.Tests
 					expected = Color.FromArgb(level, level, level);
 					// Escape as key down and up only: its character comes from the key down.
 					Raise(form, "OnKeyDown", new KeyEventArgs(Keys.Escape));
-					escapeSeen = Module1.WaitForKeyPress(view);
+					escapeSeen = Module1.WaitForGrabberIdle(view);
 					Raise(form, "OnKeyUp", new KeyEventArgs(Keys.Escape));
 					heldAfter = Module1.GetAsyncKeyState(27);
 					state = *(int*)(*(int*)((byte*)view + 84) + 12236);

@@ -65,14 +65,14 @@ namespace Opto32.Tests
 		{
 			CHProfile32View* view = Open(0, 1000, 1000);
 			var scale = (Func<(short, short, double)>)(() => (Short(view, 100), Short(view, 102), *(double*)((byte*)view + 112)));
-			Module1.StepAxisRange(view);
-			Module1.StepAxisRange(view);
+			Module1.StepAxisRangeUp(view);
+			Module1.StepAxisRangeUp(view);
 			Assert.Equal(((short)5, (short)2, 0.0), scale());
 			*(double*)((byte*)view + 112) = 730;
-			Module1.StepAxisRange(view);
+			Module1.StepAxisRangeUp(view);
 			Assert.Equal(((short)1, (short)3, 1000.0), scale());
 			*(double*)((byte*)view + 112) = 456;
-			Module1.UpdateZoomState(view);
+			Module1.StepAxisRangeDown(view);
 			Assert.Equal(((short)5, (short)2, 0.0), scale());
 
 			Send(view, 0x0100, 40, 1);
@@ -82,7 +82,7 @@ namespace Opto32.Tests
 			Assert.Equal(-10.0, scale().Item3);
 
 			Module1.EnableLogScale(view);
-			Module1.StepAxisRange(view);
+			Module1.StepAxisRangeUp(view);
 			Assert.Equal((short)2, Short(view, 104));
 			Assert.Equal(1.0, scale().Item3);
 		}
@@ -118,17 +118,17 @@ namespace Opto32.Tests
 			Assert.Equal(((short)300, (short)600), Selection(view));
 			Assert.Equal(1, *(int*)((byte*)Document(view) + 124));
 
-			Module1.UpdateSelectionRange(view);
+			Module1.ZoomInOnSelection(view);
 			Assert.Equal(((short)300, (short)600), Range(view));
-			Module1.ResetSelectionRange(view);
+			Module1.ZoomOutRange(view);
 			Assert.Equal(((short)0, (short)1000), Range(view));
 
 			Send(view, 0x0201, 1, 150);
 			Send(view, 0x0202, 0, 150);
 			Assert.Equal(((short)-1, (short)-1), Selection(view));
-			Module1.UpdateSelectionRange(view);
+			Module1.ZoomInOnSelection(view);
 			Assert.Equal(((short)333, (short)667), Range(view));
-			Module1.ResetSelectionRange(view);
+			Module1.ZoomOutRange(view);
 			Assert.Equal(((short)0, (short)1000), Range(view));
 		}
 
