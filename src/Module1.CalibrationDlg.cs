@@ -694,11 +694,11 @@ internal partial class Module1
         if ((int)nIDEvent == *(int*)((nint)__this + 1440) && *(int*)((nint)__this + 1444) == 0)
         {
             *(int*)((nint)__this + 1444) = 1;
-            RefreshColorDlgImage(__this);
+            RedrawColorDlgPreview(__this);
             *(int*)((nint)__this + 1444) = 0;
         }
 
-        WndDefault((CWnd*)__this);
+        CallDefault((CWnd*)__this);
     }
 
     /// <summary>
@@ -713,7 +713,7 @@ internal partial class Module1
             *(int*)((nint)__this + 1440) = 0;
         }
 
-        WndDefault((CWnd*)__this);
+        CallDefault((CWnd*)__this);
     }
 
     /// <summary>
@@ -729,7 +729,7 @@ internal partial class Module1
 
     internal static unsafe void UpdateWindowBase(CWnd* __this)
     {
-        WndDefault(__this);
+        CallDefault(__this);
     }
 
     internal static unsafe int KillWindowTimer(CWnd* __this, uint nIDEvent)

@@ -37,7 +37,7 @@ internal partial class Module1
 			}
 			InvalidateRect(*(int*)((nint)self + 32), 0, 1);
 		}
-		WndDefault((CWnd*)self);
+		CallDefault((CWnd*)self);
 	}
 
 	/// <summary>The label paints with its text colour (+88), or the blink colour of the phase
@@ -102,10 +102,5 @@ internal partial class Module1
 	internal static unsafe void RedrawColorDlgPreview(CColorDlg* self)
 	{
 		InvalidateRect(*(int*)((nint)self + 32), 0, 0);
-	}
-
-	internal static unsafe void RefreshColorDlgImage(CColorDlg* self)
-	{
-		RedrawColorDlgPreview(self);
 	}
 }

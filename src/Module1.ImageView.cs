@@ -186,15 +186,15 @@ internal partial class Module1
     }
     internal static unsafe int PreCreateWindow(COpto32View* view, tagCREATESTRUCTA* cs)
     {
-        return BasePreCreateWindow((CView*)view, cs);
+        return PreCreateWindowBase((CView*)view, cs);
     }
     internal static unsafe void DiscardIpCommand(COpto32View* view, PackedHandle* ip)
     {
-        ReleasePackedHandle(ip);
+        DestroyHandle(ip);
     }
     internal static unsafe void DiscardCommand(COpto32View* view, PackedHandle* cmd)
     {
-        ReleasePackedHandle(cmd);
+        DestroyHandle(cmd);
     }
     /// <summary>
     /// Scales all four rectangle edges by the view's zoom ratio, the int at view offset 263480 over

@@ -356,7 +356,7 @@ internal partial class Module1
 
 	internal static unsafe void SetInfoText(CInfoDlg* dialog, ATL.PackedHandle* text)
 	{
-		SetControlText((CWnd*)((byte*)dialog + 124), GetTextBufferString((ATL.TextBuffer*)text));
+		SetWindowText((CWnd*)((byte*)dialog + 124), GetBuffer((ATL.TextBuffer*)text));
 		UpdateWindow(*(int*)((byte*)dialog + 32));
 	}
 
@@ -463,7 +463,7 @@ internal partial class Module1
 
 	internal static unsafe void ResetIniFile(Velsalor.IniFile* file)
 	{
-		ClearRecordBuffer((std.RecordBuffer*)file);
+		DestroyRecord((std.RecordBuffer*)file);
 	}
 
 	/// <summary>

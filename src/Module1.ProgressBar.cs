@@ -40,7 +40,7 @@ internal partial class Module1
 			return 0;
 		}
 		HWND__* pane = GetParent(hWnd);
-		sbyte* message = GetText((TextBuffer*)((byte*)bar + 92));
+		sbyte* message = GetBuffer((TextBuffer*)((byte*)bar + 92));
 		SetWindowTextA((int)pane, message);
 		HDC__* dc = GetDC(pane);
 		tagSIZE extent;

@@ -30,7 +30,7 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool AreStringsEqual(PackedHandle* str1, PackedHandle* str2)
   {
-    return (byte)(CompareText(str1, GetText((TextBuffer*)str2)) == 0 ? 1 : 0) != (byte)0;
+    return (byte)(CompareText(str1, GetBuffer((TextBuffer*)str2)) == 0 ? 1 : 0) != (byte)0;
   }
 
   /// <summary>
@@ -270,7 +270,7 @@ internal partial class Module1
 
   internal static unsafe int InitializePasswordDialog(CPassword* a)
   {
-    OnInitDialogBase((CDialog*)a);
+    InitDialogBase((CDialog*)a);
     SetFocusTo((CWnd*)((nint)a + 120));
     return 1;
   }
@@ -324,7 +324,7 @@ internal partial class Module1
 
   internal static unsafe void OnPhotonCountingModeClicked(CPhotonCountingDlg* a)
   {
-    HWND__* button = (HWND__*)*(int*)((nint)GetDlgItemPtr((CWnd*)a, 1049) + 32);
+    HWND__* button = (HWND__*)*(int*)((nint)GetDlgItem((CWnd*)a, 1049) + 32);
     *(int*)((nint)a + 3308) = SendMessageA(button, 240u, 0u, 0);
     ApplyPhotonCountingMode(a);
   }
@@ -755,16 +755,16 @@ internal partial class Module1
     *(int*)((nint)a + 708) = isChecked;
     if (isChecked != 0)
     {
-      EnableControl((CWnd*)((nint)a + 360), 1);
-      EnableControl((CWnd*)((nint)a + 276), 1);
-      EnableControl((CWnd*)((nint)a + 528), 1);
-      EnableControl((CWnd*)((nint)a + 444), 1);
+      EnableWindow((CWnd*)((nint)a + 360), 1);
+      EnableWindow((CWnd*)((nint)a + 276), 1);
+      EnableWindow((CWnd*)((nint)a + 528), 1);
+      EnableWindow((CWnd*)((nint)a + 444), 1);
       return;
     }
-    EnableControl((CWnd*)((nint)a + 360), 0);
-    EnableControl((CWnd*)((nint)a + 276), 0);
-    EnableControl((CWnd*)((nint)a + 528), 0);
-    EnableControl((CWnd*)((nint)a + 444), 0);
+    EnableWindow((CWnd*)((nint)a + 360), 0);
+    EnableWindow((CWnd*)((nint)a + 276), 0);
+    EnableWindow((CWnd*)((nint)a + 528), 0);
+    EnableWindow((CWnd*)((nint)a + 444), 0);
   }
 
   internal static unsafe void SetSequenceView(CSequenceDlg* a, COpto32View* View) => *(int*)((nint)a + 712) = (int)View;
@@ -775,19 +775,19 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void UpdateSequenceButtons(CSequenceDlg* dialog)
   {
-    int isChecked = SendMessageA(*(int*)((nint)GetDlgItemPtr((CWnd*)dialog, 1387) + 32), 240u, 0u, 0);
+    int isChecked = SendMessageA(*(int*)((nint)GetDlgItem((CWnd*)dialog, 1387) + 32), 240u, 0u, 0);
     *(int*)((nint)dialog + 724) = isChecked;
     int enable = isChecked == 0 ? 1 : 0;
-    EnableControl(GetDlgItemPtr((CWnd*)dialog, 1084), enable);
+    EnableWindow(GetDlgItem((CWnd*)dialog, 1084), enable);
     enable = *(int*)((nint)dialog + 724) == 0 ? 1 : 0;
-    EnableControl(GetDlgItemPtr((CWnd*)dialog, 1356), enable);
+    EnableWindow(GetDlgItem((CWnd*)dialog, 1356), enable);
     enable = *(int*)((nint)dialog + 724) == 0 ? 1 : 0;
-    EnableControl(GetDlgItemPtr((CWnd*)dialog, 1388), enable);
+    EnableWindow(GetDlgItem((CWnd*)dialog, 1388), enable);
     enable = *(int*)((nint)dialog + 724) == 0 ? 1 : 0;
-    EnableControl(GetDlgItemPtr((CWnd*)dialog, 1454), enable);
+    EnableWindow(GetDlgItem((CWnd*)dialog, 1454), enable);
     enable = *(int*)((nint)dialog + 724) == 0 ? 1 : 0;
-    EnableControl(GetDlgItemPtr((CWnd*)dialog, 1391), enable);
-    EnableControl(GetDlgItemPtr((CWnd*)dialog, 1485), *(int*)((nint)dialog + 724));
+    EnableWindow(GetDlgItem((CWnd*)dialog, 1391), enable);
+    EnableWindow(GetDlgItem((CWnd*)dialog, 1485), *(int*)((nint)dialog + 724));
   }
 
   internal static unsafe void OnSequenceKillFocus(CSequenceDlg* a, CWnd* pNewWnd) => CallDefault((CWnd*)a);
@@ -862,7 +862,7 @@ internal partial class Module1
     int jitterPage = *(int*)((nint)a + 212);
     RestoreCorrectionSettings(*(int*)((nint)a + 208));
     InitJitterControls((CJitterDlg*)jitterPage);
-    OnCancelBase((CDialog*)a);
+    CancelDialog((CDialog*)a);
   }
 
   internal static unsafe int InsertTabItem(CTabCtrl* a, int nItem, sbyte* lpszItem) => InsertTabItem(a, 1u, nItem, lpszItem, 0, 0);
@@ -949,7 +949,7 @@ internal partial class Module1
   {
     if (*(byte*)((nint)a + 4) != 0)
     {
-      ReleaseSerialPort((CSerialPort*)((nint)a + 8));
+      CloseSerialPort((CSerialPort*)((nint)a + 8));
       *(sbyte*)((nint)a + 4) = 0;
     }
     return true;

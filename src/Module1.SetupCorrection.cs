@@ -60,7 +60,7 @@ internal partial class Module1
 	{
 		var tab = (CSetupCorrectionTabControl*)((byte*)dialog + 124);
 		SetupCorrectionTabClass.Construct(tab);
-		OnInitDialogBase((CDialog*)dialog);
+		InitDialogBase((CDialog*)dialog);
 		CCorrection* correction = (CCorrection*)@new((uint)sizeof(CCorrection));
 		CorrectionClass.Construct(correction);
 		CJitterDlg* jitter = (CJitterDlg*)@new((uint)sizeof(CJitterDlg));

@@ -1,4 +1,4 @@
-// The PI Acton spectrometer's serial port (CSerialPort's opening, monitoring and release) and its
+// The PI Acton spectrometer's serial port (CSerialPort's opening and monitoring) and its
 // probe.
 internal partial class Module1
 {
@@ -21,8 +21,6 @@ internal partial class Module1
 	/// <summary>CSerialPort::StartMonitoring. The spectrometer reads its answers itself
 	/// (CheckPIActonResponse), so no monitoring thread is started and +36 stays 0.</summary>
 	internal static unsafe int StartSerialMonitoring(CSerialPort* port) => 1;
-
-	internal static unsafe void ReleaseSerialPort(CSerialPort* port) => CloseSerialPort(port);
 
 	/// <summary>The probe: asked for its wavelength ("?NM"), a PI Acton answers with a line ending
 	/// in "ok".</summary>

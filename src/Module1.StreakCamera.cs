@@ -948,7 +948,7 @@ internal partial class Module1
 			int num3 = (num - num2) / 28;
 			if (num3 == 0)
 			{
-				TidyRecords(vector);
+				ReleaseStorage(vector);
 			}
 			else
 			{
@@ -993,7 +993,7 @@ internal partial class Module1
 					}
 					else
 					{
-						// Old records are destroyed and their storage freed before ReserveRecords,
+						// Old records are destroyed and their storage freed before ReserveCapacity,
 						// so a failed reserve leaves the vector without the old contents.
 						if (num5 != 0)
 						{
@@ -1011,7 +1011,7 @@ internal partial class Module1
 							delete((void*)(*(int*)((byte*)vector + 12)));
 						}
 						uint count = (uint)((*(int*)((byte*)_Right + 16) - *(int*)((byte*)_Right + 12)) / 28);
-						if (ReserveRecords(vector, count))
+						if (ReserveCapacity(vector, count))
 						{
 							*(int*)((byte*)vector + 16) = (int)UninitCopyRecords(vector, (std.RecordBuffer*)(*(int*)((byte*)_Right + 12)), (std.RecordBuffer*)(*(int*)((byte*)_Right + 16)), (std.RecordBuffer*)(*(int*)((byte*)vector + 12)));
 						}

@@ -187,13 +187,13 @@ internal static unsafe partial class Module1
 
     internal static unsafe void UpdateControlStates(CAcquireSystemDlg* self)
     {
-        EnableControl((CWnd*)&self->m_ctrlSubFaktLeft, self->m_bAcquire == 0 ? 1 : 0);
-        EnableControl((CWnd*)&self->m_ctrlSubFaktRight, self->m_bAcquire == 0 ? 1 : 0);
-        EnableControl((CWnd*)&self->m_ctrlCombineX, self->m_bAcquire == 0 ? 1 : 0);
-        EnableControl((CWnd*)&self->m_ctrlCombineY, self->m_bAcquire == 0 ? 1 : 0);
-        EnableControl((CWnd*)&self->m_ctrlLED, self->m_bAcquire == 0 ? 1 : 0);
-        EnableControl((CWnd*)&self->m_ctrlIntTime, self->m_bAcquire == 0 ? 1 : 0);
-        EnableControl((CWnd*)&self->m_ctrlLevel, self->m_bAcquire == 0 ? 1 : 0);
+        EnableWindow((CWnd*)&self->m_ctrlSubFaktLeft, self->m_bAcquire == 0 ? 1 : 0);
+        EnableWindow((CWnd*)&self->m_ctrlSubFaktRight, self->m_bAcquire == 0 ? 1 : 0);
+        EnableWindow((CWnd*)&self->m_ctrlCombineX, self->m_bAcquire == 0 ? 1 : 0);
+        EnableWindow((CWnd*)&self->m_ctrlCombineY, self->m_bAcquire == 0 ? 1 : 0);
+        EnableWindow((CWnd*)&self->m_ctrlLED, self->m_bAcquire == 0 ? 1 : 0);
+        EnableWindow((CWnd*)&self->m_ctrlIntTime, self->m_bAcquire == 0 ? 1 : 0);
+        EnableWindow((CWnd*)&self->m_ctrlLevel, self->m_bAcquire == 0 ? 1 : 0);
         // In config mode 2 entry 5 of the level list is deleted each time the states are
         // refreshed.
         if (self->configMode == 2)
@@ -201,8 +201,8 @@ internal static unsafe partial class Module1
             SendMessageA(self->m_ctrlLevel.m_hWnd, 324u, 5u, 0);
         }
 
-        EnableControl(GetDialogItem((CWnd*)self, 1432), self->m_bAcquire == 0 ? 1 : 0);
-        EnableControl(GetDialogItem((CWnd*)self, 1423), self->m_bAcquire == 0 ? 1 : 0);
+        EnableWindow(GetDlgItem((CWnd*)self, 1432), self->m_bAcquire == 0 ? 1 : 0);
+        EnableWindow(GetDlgItem((CWnd*)self, 1423), self->m_bAcquire == 0 ? 1 : 0);
     }
 
     internal static unsafe void OnEraseBkgnd(CAcquireSystemDlg* self, int bErase)

@@ -114,9 +114,6 @@ internal partial class Module1
 
 	internal static unsafe void DestroyHandle(PackedHandle* str) => CStringData.Release(str);
 
-	/// <summary>CString's destructor, for a CString passed by value.</summary>
-	internal static unsafe void ReleasePackedHandle(PackedHandle* str) => DestroyHandle(str);
-
 	/// <summary>CString::AppendChar.</summary>
 	internal static unsafe void AppendChar(PackedHandle* str, sbyte ch) => CStringData.Set(str, CStringData.Get(str) + (char)(byte)ch);
 
@@ -151,11 +148,6 @@ internal partial class Module1
 	}
 
 	internal static unsafe void AssignText(PackedHandle* dest, PackedHandle* src) => AssignString((TextBuffer*)dest, (TextBuffer*)src);
-
-	/// <summary>CString's operator LPCTSTR.</summary>
-	internal static unsafe sbyte* GetText(TextBuffer* str) => GetBuffer(str);
-
-	internal static unsafe sbyte* GetTextBufferString(TextBuffer* str) => GetBuffer(str);
 
 	internal static unsafe int GetTextLength(TextBuffer* str) => CStringData.Length(str);
 

@@ -8,8 +8,6 @@ internal partial class Module1
 	/// <summary>CScrollView::GetThisClass.</summary>
 	internal static unsafe CRuntimeClass* GetScrollViewClass() => s_scrollViewClass != null ? s_scrollViewClass : (s_scrollViewClass = RuntimeClasses.Define("CScrollView", 136, null, GetViewClass()));
 
-	internal static unsafe int BasePreCreateWindow(CView* view, tagCREATESTRUCTA* cs) => PreCreateWindowBase(view, cs);
-
 	/// <summary>CView::OnInitialUpdate: the view's OnUpdate.</summary>
 	internal static unsafe void BaseOnInitialUpdate(CWnd* view)
 	{

@@ -183,7 +183,7 @@ internal static unsafe class WndMap
 		if (msg == 0x0111 && w.ClassName == "#32770" && w.Owner != 0)
 		{
 			if (wParam == Module1.IDOK) Module1.OnOkBase((CDialog*)w.Owner);
-			else if (wParam == Module1.IDCANCEL) Module1.OnCancelBase((CDialog*)w.Owner);
+			else if (wParam == Module1.IDCANCEL) Module1.CancelDialog((CDialog*)w.Owner);
 		}
 		if (msg == 0x000F && cls?.OnDraw != null) Module1.ViewOnPaint((CView*)w.Owner, (HDC__*)wParam);
 		return 0;
@@ -288,10 +288,6 @@ internal partial class Module1
 		return child == null ? null : WndMap.FromHandle(child.Handle);
 	}
 
-	internal static unsafe CWnd* GetDialogItem(CWnd* self, int nID) => GetDlgItem(self, nID);
-
-	internal static unsafe CWnd* GetDlgItemPtr(CWnd* self, int nID) => GetDlgItem(self, nID);
-
 	/// <summary>CWnd::PreTranslateMessage: a window that is no frame translates nothing.</summary>
 	internal static unsafe int PreTranslateMessageBase(CWnd* self, tagMSG* pMsg) => 0;
 
@@ -326,16 +322,10 @@ internal partial class Module1
 
 	internal static unsafe int EnableWindow(CWnd* self, int bEnable) => EnableWindow(self->m_hWnd, bEnable);
 
-	internal static unsafe void EnableControl(CWnd* self, int bEnable) => EnableWindow(self->m_hWnd, bEnable);
-
 	internal static unsafe void SetWindowText(CWnd* self, sbyte* lpszString) => SetWindowTextA((int)self->m_hWnd, lpszString);
-
-	internal static unsafe void SetControlText(CWnd* self, sbyte* lpszString) => SetWindowText(self, lpszString);
 
 	/// <summary>CWnd::Default for the current message: the stand-in's window procedure does nothing.</summary>
 	internal static unsafe int CallDefault(CWnd* self) => 0;
-
-	internal static unsafe void WndDefault(CWnd* self) => CallDefault(self);
 
 	/// <summary>CWnd::OnDestroy and CWnd::OnVScroll: Default.</summary>
 	internal static unsafe void WndOnDestroy(CWnd* self) => CallDefault(self);
@@ -426,16 +416,12 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal static unsafe int OnInitDialogBase(CDialog* self) => InitDialogBase(self);
-
 	/// <summary>CDialog::OnOK: the controls' data to the members; when that succeeds, the dialog
 	/// ends (its window is hidden).</summary>
 	internal static unsafe void OnOkBase(CDialog* self)
 	{
 		if (UpdateData((CWnd*)self, 1) != 0) EndDialog(self, (int)IDOK);
 	}
-
-	internal static unsafe void OnCancelBase(CDialog* self) => CancelDialog(self);
 
 	/// <summary>DDX_Check: the check box's state to the member when saving, else the member to the
 	/// check box.</summary>

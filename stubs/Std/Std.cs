@@ -324,9 +324,6 @@ internal partial class Module1
 		return CopyRange(_First, _Last, _Dest);
 	}
 
-	/// <summary>vector&lt;string&gt;::_Buy (Module1.HProfileDoc.cs holds it as ReserveCapacity).</summary>
-	internal static unsafe bool ReserveRecords(ElementVector* vector, uint _Capacity) => ReserveCapacity(vector, _Capacity);
-
 	internal static unsafe RecordBuffer* UninitCopyRecords(ElementVector* vector, RecordBuffer* _First, RecordBuffer* _Last, RecordBuffer* _Dest)
 	{
 		for (; _First != _Last; _First++, _Dest++)
@@ -335,9 +332,6 @@ internal partial class Module1
 		}
 		return _Dest;
 	}
-
-	/// <summary>vector&lt;string&gt;::_Tidy (Module1.HProfileDoc.cs holds it as ReleaseStorage).</summary>
-	internal static unsafe void TidyRecords(ElementVector* vector) => ReleaseStorage(vector);
 
 	/// <summary>basic_string(): empty, in the inline buffer.</summary>
 	internal static unsafe void InitString(RecordBuffer* s)
@@ -405,9 +399,6 @@ internal partial class Module1
 			*(int*)((byte*)right + i) = value;
 		}
 	}
-
-	/// <summary>The INI file's destructor: its path string's.</summary>
-	internal static unsafe void ClearRecordBuffer(RecordBuffer* s) => DestroyRecord(s);
 
 	/// <summary>The iterators' operator+= (+4 the element pointer): string characters, TIFF
 	/// directory entries (12 bytes), strings (28 bytes).</summary>

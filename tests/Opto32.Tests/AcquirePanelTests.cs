@@ -32,12 +32,12 @@ namespace Opto32.Tests
 			}
 			Module1.SetAcquireState(panel, 1);
 			Assert.False(Enabled(panel->m_ctrlSubFaktLeft.m_hWnd) || Enabled(panel->m_ctrlIntTime.m_hWnd) || Enabled(panel->m_ctrlLevel.m_hWnd));
-			Assert.False(Enabled(Module1.GetDialogItem((CWnd*)panel, 1432)->m_hWnd));
+			Assert.False(Enabled(Module1.GetDlgItem((CWnd*)panel, 1432)->m_hWnd));
 			Assert.True(Enabled(panel->m_ctrlLED2.m_hWnd));
 			Assert.Equal(5, WindowTable.Get((int)panel->m_ctrlLevel.m_hWnd).Items.Count);
 
 			Module1.SetAcquireState(panel, 0);
-			Assert.True(Enabled(panel->m_ctrlSubFaktLeft.m_hWnd) && Enabled(panel->m_ctrlIntTime.m_hWnd) && Enabled(Module1.GetDialogItem((CWnd*)panel, 1423)->m_hWnd));
+			Assert.True(Enabled(panel->m_ctrlSubFaktLeft.m_hWnd) && Enabled(panel->m_ctrlIntTime.m_hWnd) && Enabled(Module1.GetDlgItem((CWnd*)panel, 1423)->m_hWnd));
 		}
 
 		/// <summary>'E' and 'S' in the main window's loop: the panel's own timer lights the LED
