@@ -1,16 +1,16 @@
 internal partial class Module1
 {
-    internal static unsafe uint GetElementCount(std.VectorBase* a)
+    internal static unsafe uint GetElementCount(std.VectorBase* vector)
     {
-        return (uint)(*(int*)((nint)a + 16) - *(int*)((nint)a + 12) >> 2);
+        return (uint)(*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12) >> 2);
     }
 
-    internal static unsafe void RemoveLastSlot(std.VectorBase* a)
+    internal static unsafe void RemoveLastSlot(std.VectorBase* vector)
     {
-        int num = *(int*)((nint)a + 16);
-        if ((byte)((num - *(int*)((nint)a + 12) & -4) == 0 ? 1 : 0) == 0)
+        int last = *(int*)((nint)vector + 16);
+        if ((byte)((last - *(int*)((nint)vector + 12) & -4) == 0 ? 1 : 0) == 0)
         {
-            *(int*)((nint)a + 16) = num - 4;
+            *(int*)((nint)vector + 16) = last - 4;
         }
     }
 
@@ -74,33 +74,33 @@ internal partial class Module1
         return b;
     }
 
-    internal static unsafe uint GetCapacity(std.VectorBase* a)
+    internal static unsafe uint GetCapacity(std.VectorBase* vector)
     {
-        uint num = (uint)(*(int*)((nint)a + 12));
-        int num2;
-        if (num == 0u)
+        uint first = (uint)(*(int*)((nint)vector + 12));
+        int capacity;
+        if (first == 0u)
         {
-            num2 = 0;
+            capacity = 0;
         }
         else
         {
-            num2 = *(int*)((nint)a + 20) - (int)num >> 2;
+            capacity = *(int*)((nint)vector + 20) - (int)first >> 2;
         }
-        return (uint)num2;
+        return (uint)capacity;
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool IsVectorEmpty(std.VectorBase* a)
+    internal static unsafe bool IsVectorEmpty(std.VectorBase* vector)
     {
-        return (byte)((*(int*)((nint)a + 16) - *(int*)((nint)a + 12) & -4) == 0 ? 1 : 0) != 0;
+        return (byte)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12) & -4) == 0 ? 1 : 0) != 0;
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool AllocateCapacity(std.VectorBase* a, uint _Capacity)
+    internal static unsafe bool AllocateCapacity(std.VectorBase* vector, uint _Capacity)
     {
-        *(int*)((nint)a + 12) = 0;
-        *(int*)((nint)a + 16) = 0;
-        *(int*)((nint)a + 20) = 0;
+        *(int*)((nint)vector + 12) = 0;
+        *(int*)((nint)vector + 16) = 0;
+        *(int*)((nint)vector + 20) = 0;
         if (_Capacity == 0u)
         {
             return false;
@@ -109,10 +109,10 @@ internal partial class Module1
         {
             ThrowLengthError();
         }
-        Velsalor.SweepUnitData** ptr = AllocateElements((std.Allocator*)((nint)a + 8), _Capacity);
-        *(int*)((nint)a + 12) = (int)ptr;
-        *(int*)((nint)a + 16) = (int)ptr;
-        *(int*)((nint)a + 20) = (int)(_Capacity * 4 + (nint)ptr);
+        Velsalor.SweepUnitData** storage = AllocateElements((std.Allocator*)((nint)vector + 8), _Capacity);
+        *(int*)((nint)vector + 12) = (int)storage;
+        *(int*)((nint)vector + 16) = (int)storage;
+        *(int*)((nint)vector + 20) = (int)(_Capacity * 4 + (nint)storage);
         return true;
     }
 
@@ -120,16 +120,16 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe void ReleaseStorage(std.VectorBase* a)
+    internal static unsafe void ReleaseStorage(std.VectorBase* vector)
     {
-        uint num = (uint)(*(int*)((nint)a + 12));
-        if (num != 0u)
+        uint first = (uint)(*(int*)((nint)vector + 12));
+        if (first != 0u)
         {
-            delete((void*)num);
+            delete((void*)first);
         }
-        *(int*)((nint)a + 12) = 0;
-        *(int*)((nint)a + 16) = 0;
-        *(int*)((nint)a + 20) = 0;
+        *(int*)((nint)vector + 12) = 0;
+        *(int*)((nint)vector + 16) = 0;
+        *(int*)((nint)vector + 20) = 0;
     }
 
     internal static unsafe Velsalor.SweepUnitData** FillCountFromValue(std.VectorBase* a, Velsalor.SweepUnitData** _Ptr, uint _Count, Velsalor.SweepUnitData** _Val)
