@@ -46,32 +46,32 @@ internal partial class Module1
         delete((void*)*(int*)a);
     }
 
-    internal static unsafe std.ElementIteratorBase* GetRangeBegin(std.ElementVector* a, std.ElementIteratorBase* b)
+    internal static unsafe std.ElementIteratorBase* GetRangeBegin(std.ElementVector* vector, std.ElementIteratorBase* iterator)
     {
-        std.RecordBuffer* ptr = (std.RecordBuffer*)(*(int*)((nint)a + 12));
-        *(int*)b = 0;
-        bool isValid = (nuint)(nint)ptr <= (uint)(*(int*)((nint)a + 16));
+        std.RecordBuffer* first = (std.RecordBuffer*)(*(int*)((nint)vector + 12));
+        *(int*)iterator = 0;
+        bool isValid = (nuint)(nint)first <= (uint)(*(int*)((nint)vector + 16));
         if (!isValid)
         {
             _invalid_parameter_noinfo();
         }
-        *(int*)b = *(int*)a;
-        *(int*)((nint)b + 4) = (int)ptr;
-        return b;
+        *(int*)iterator = *(int*)vector;
+        *(int*)((nint)iterator + 4) = (int)first;
+        return iterator;
     }
 
-    internal static unsafe std.ElementIteratorBase* GetRangeEnd(std.ElementVector* a, std.ElementIteratorBase* b)
+    internal static unsafe std.ElementIteratorBase* GetRangeEnd(std.ElementVector* vector, std.ElementIteratorBase* iterator)
     {
-        std.RecordBuffer* ptr = (std.RecordBuffer*)(*(int*)((nint)a + 16));
-        *(int*)b = 0;
-        bool isValid = (uint)(*(int*)((nint)a + 12)) <= (nuint)(nint)ptr;
+        std.RecordBuffer* last = (std.RecordBuffer*)(*(int*)((nint)vector + 16));
+        *(int*)iterator = 0;
+        bool isValid = (uint)(*(int*)((nint)vector + 12)) <= (nuint)(nint)last;
         if (!isValid)
         {
             _invalid_parameter_noinfo();
         }
-        *(int*)b = *(int*)a;
-        *(int*)((nint)b + 4) = (int)ptr;
-        return b;
+        *(int*)iterator = *(int*)vector;
+        *(int*)((nint)iterator + 4) = (int)last;
+        return iterator;
     }
 
     internal static unsafe uint GetCapacity(std.VectorBase* vector)
