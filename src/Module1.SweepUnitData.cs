@@ -22,23 +22,23 @@ internal partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool IsListIteratorNotEqual(std.ListIterator* a, std.ListIterator* _Right)
+    internal static unsafe bool IsListIteratorNotEqual(std.ListIterator* iterator, std.ListIterator* _Right)
     {
-        uint num = (uint)(*(int*)a);
-        int num2;
-        if (num == 0u)
+        uint container = (uint)(*(int*)iterator);
+        int valid;
+        if (container == 0u)
         {
-            num2 = 0;
+            valid = 0;
         }
         else
         {
-            num2 = 1;
+            valid = 1;
         }
-        if ((byte)num2 == 0 || (byte)((int)num == *(int*)_Right ? 1 : 0) == 0)
+        if ((byte)valid == 0 || (byte)((int)container == *(int*)_Right ? 1 : 0) == 0)
         {
             _invalid_parameter_noinfo();
         }
-        return (byte)((byte)(*(int*)((nint)a + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) == 0 ? 1 : 0) != 0;
+        return (byte)((byte)(*(int*)((nint)iterator + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) == 0 ? 1 : 0) != 0;
     }
 
     internal static unsafe void FreeAuxHolderPtr(std.AuxHolderPtr* a)
@@ -215,23 +215,23 @@ internal partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool IsListIteratorEqual(std.ListIterator* a, std.ListIterator* _Right)
+    internal static unsafe bool IsListIteratorEqual(std.ListIterator* iterator, std.ListIterator* _Right)
     {
-        uint num = (uint)(*(int*)a);
-        int num2;
-        if (num == 0u)
+        uint container = (uint)(*(int*)iterator);
+        int valid;
+        if (container == 0u)
         {
-            num2 = 0;
+            valid = 0;
         }
         else
         {
-            num2 = 1;
+            valid = 1;
         }
-        if ((byte)num2 == 0 || (byte)((int)num == *(int*)_Right ? 1 : 0) == 0)
+        if ((byte)valid == 0 || (byte)((int)container == *(int*)_Right ? 1 : 0) == 0)
         {
             _invalid_parameter_noinfo();
         }
-        return (byte)(*(int*)((nint)a + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) != 0;
+        return (byte)(*(int*)((nint)iterator + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) != 0;
     }
 
     internal static unsafe std.AuxIndex* ResetAuxIndex(std.AuxIndex* a)
@@ -310,23 +310,23 @@ internal partial class Module1
         return a;
     }
 
-    internal static unsafe int GetListIteratorDistance(std.ListIterator* a, std.ListIterator* _Right)
+    internal static unsafe int GetListIteratorDistance(std.ListIterator* iterator, std.ListIterator* _Right)
     {
-        uint num = (uint)(*(int*)a);
-        int num2;
-        if (num == 0u)
+        uint container = (uint)(*(int*)iterator);
+        int valid;
+        if (container == 0u)
         {
-            num2 = 0;
+            valid = 0;
         }
         else
         {
-            num2 = 1;
+            valid = 1;
         }
-        if ((byte)num2 == 0 || (byte)((int)num == *(int*)_Right ? 1 : 0) == 0)
+        if ((byte)valid == 0 || (byte)((int)container == *(int*)_Right ? 1 : 0) == 0)
         {
             _invalid_parameter_noinfo();
         }
-        return *(int*)((nint)a + 4) - *(int*)((nint)_Right + 4) >> 2;
+        return *(int*)((nint)iterator + 4) - *(int*)((nint)_Right + 4) >> 2;
     }
 
     internal static unsafe uint GetMaxAllocSize(std.Allocator* a)
@@ -885,26 +885,26 @@ internal partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool IsNodeNotEqual(std.ByteIteratorBase* a, std.ByteIteratorBase* _Right)
+    internal static unsafe bool IsNodeNotEqual(std.ByteIteratorBase* iterator, std.ByteIteratorBase* _Right)
     {
-        uint num = (uint)(*(int*)a);
-        if (num != 4294967292u)
+        uint container = (uint)(*(int*)iterator);
+        if (container != 4294967292u)
         {
-            int num2;
-            if (num == 0u)
+            int valid;
+            if (container == 0u)
             {
-                num2 = 0;
+                valid = 0;
             }
             else
             {
-                num2 = 1;
+                valid = 1;
             }
-            if ((byte)num2 == 0 || (byte)((int)num == *(int*)_Right ? 1 : 0) == 0)
+            if ((byte)valid == 0 || (byte)((int)container == *(int*)_Right ? 1 : 0) == 0)
             {
                 _invalid_parameter_noinfo();
             }
         }
-        return (byte)((byte)(*(int*)((nint)a + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) == 0 ? 1 : 0) != 0;
+        return (byte)((byte)(*(int*)((nint)iterator + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) == 0 ? 1 : 0) != 0;
     }
 
     internal static unsafe std.ByteIteratorBase* ResetNodeLink(std.ByteIteratorBase* a)
@@ -915,26 +915,26 @@ internal partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool IsNodeEqual(std.ByteIteratorBase* a, std.ByteIteratorBase* _Right)
+    internal static unsafe bool IsNodeEqual(std.ByteIteratorBase* iterator, std.ByteIteratorBase* _Right)
     {
-        uint num = (uint)(*(int*)a);
-        if (num != 4294967292u)
+        uint container = (uint)(*(int*)iterator);
+        if (container != 4294967292u)
         {
-            int num2;
-            if (num == 0u)
+            int valid;
+            if (container == 0u)
             {
-                num2 = 0;
+                valid = 0;
             }
             else
             {
-                num2 = 1;
+                valid = 1;
             }
-            if ((byte)num2 == 0 || (byte)((int)num == *(int*)_Right ? 1 : 0) == 0)
+            if ((byte)valid == 0 || (byte)((int)container == *(int*)_Right ? 1 : 0) == 0)
             {
                 _invalid_parameter_noinfo();
             }
         }
-        return (byte)(*(int*)((nint)a + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) != 0;
+        return (byte)(*(int*)((nint)iterator + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) != 0;
     }
 
     internal static unsafe std.Counter* ResetCounter(std.Counter* a)
