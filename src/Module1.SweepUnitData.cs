@@ -369,14 +369,14 @@ internal partial class Module1
 
     internal static unsafe void FillRangeWith(Velsalor.SweepUnitData** _First, Velsalor.SweepUnitData** _Last, Velsalor.SweepUnitData** _Val)
     {
-        Velsalor.SweepUnitData** ptr = _First;
+        Velsalor.SweepUnitData** current = _First;
         if ((nint)_First != (nint)_Last)
         {
             do
             {
-                *(int*)ptr = *(int*)_Val;
-                ptr = (Velsalor.SweepUnitData**)((nint)ptr + 4);
-            } while ((nint)ptr != (nint)_Last);
+                *(int*)current = *(int*)_Val;
+                current = (Velsalor.SweepUnitData**)((nint)current + 4);
+            } while ((nint)current != (nint)_Last);
         }
     }
 
