@@ -885,7 +885,7 @@ internal partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool IsNodeNotEqual(std.ByteIteratorBase* iterator, std.ByteIteratorBase* _Right)
+    internal static unsafe bool IsByteIteratorNotEqual(std.ByteIteratorBase* iterator, std.ByteIteratorBase* _Right)
     {
         uint container = (uint)(*(int*)iterator);
         if (container != 4294967292u)
@@ -915,7 +915,7 @@ internal partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static unsafe bool IsNodeEqual(std.ByteIteratorBase* iterator, std.ByteIteratorBase* _Right)
+    internal static unsafe bool IsByteIteratorEqual(std.ByteIteratorBase* iterator, std.ByteIteratorBase* _Right)
     {
         uint container = (uint)(*(int*)iterator);
         if (container != 4294967292u)
