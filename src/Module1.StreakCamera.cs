@@ -239,8 +239,8 @@ internal partial class Module1
 			EnableWindow(GetDlgItem((CWnd*)setup, 1389), 0);
 		}
 		EnableWindow(GetDlgItem((CWnd*)setup, 1005), (!enable) ? 0 : 1);
-		EnableWindow(GetDlgItem((CWnd*)setup, 1), (!enable) ? 0 : 1);
-		EnableWindow(GetDlgItem((CWnd*)setup, 2), (!enable) ? 0 : 1);
+		EnableWindow(GetDlgItem((CWnd*)setup, (int)IDOK), (!enable) ? 0 : 1);
+		EnableWindow(GetDlgItem((CWnd*)setup, (int)IDCANCEL), (!enable) ? 0 : 1);
 		EnableWindow(GetDlgItem((CWnd*)setup, 1351), (!enable) ? 0 : 1);
 		EnableWindow(GetDlgItem((CWnd*)setup, 1358), (!enable) ? 0 : 1);
 		EnableWindow(GetDlgItem((CWnd*)setup, 1036), (!enable) ? 0 : 1);
@@ -529,12 +529,12 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void AssignVariantFrom(ATL.CComVariant* variant, tagVARIANT* pSrc)
 	{
-		int num = VariantCopy((tagVARIANT*)variant, pSrc);
-		if (num < 0)
+		int hr = VariantCopy((tagVARIANT*)variant, pSrc);
+		if (hr < 0)
 		{
 			*(short*)variant = 10;
-			*(int*)((byte*)variant + 8) = num;
-			ThrowIfFailed(num);
+			*(int*)((byte*)variant + 8) = hr;
+			ThrowIfFailed(hr);
 		}
 	}
 
@@ -862,8 +862,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool GetDelay(Velsalor.StreakCamera* camera, ushort unit, ushort* delay, [MarshalAs(UnmanagedType.U1)] bool readDirect)
 	{
-		bool flag = true;
-		return OptoCameraGetDelay(unit, delay, readDirect) == flag;
+		return OptoCameraGetDelay(unit, delay, readDirect) == true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
