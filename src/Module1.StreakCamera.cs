@@ -267,58 +267,58 @@ internal partial class Module1
 	{
 		if (vector != _Right)
 		{
-			int num = *(int*)((byte*)_Right + 16);
-			int num2 = *(int*)((byte*)_Right + 12);
-			int num3 = num - num2 >> 2;
-			if (num3 == 0)
+			int rightEnd = *(int*)((byte*)_Right + 16);
+			int rightBegin = *(int*)((byte*)_Right + 12);
+			int newSize = rightEnd - rightBegin >> 2;
+			if (newSize == 0)
 			{
 				TidyDeallocate(vector);
 			}
 			else
 			{
-				int num4 = *(int*)((byte*)vector + 16);
-				int num5 = *(int*)((byte*)vector + 12);
-				int num6 = num4 - num5 >> 2;
+				int oldEnd = *(int*)((byte*)vector + 16);
+				int oldBegin = *(int*)((byte*)vector + 12);
+				int oldSize = oldEnd - oldBegin >> 2;
 				// When the source fits in the current size, the handles are copied over the
 				// existing ones and the leftover tail past the new end is destroyed before the end
 				// pointer is moved back.
-				if ((uint)num3 <= (uint)num6)
+				if ((uint)newSize <= (uint)oldSize)
 				{
-					ATL.PackedHandle* ptr = CopyRange((ATL.PackedHandle*)num2, (ATL.PackedHandle*)num, (ATL.PackedHandle*)num5);
-					ATL.PackedHandle* ptr2 = (ATL.PackedHandle*)(*(int*)((byte*)vector + 16));
-					ATL.PackedHandle* ptr3 = ptr;
-					if (ptr != ptr2)
+					ATL.PackedHandle* copyEnd = CopyRange((ATL.PackedHandle*)rightBegin, (ATL.PackedHandle*)rightEnd, (ATL.PackedHandle*)oldBegin);
+					ATL.PackedHandle* endPointer = (ATL.PackedHandle*)(*(int*)((byte*)vector + 16));
+					ATL.PackedHandle* handle = copyEnd;
+					if (copyEnd != endPointer)
 					{
 						do
 						{
-							DestroyHandle(ptr3);
-							ptr3 = (ATL.PackedHandle*)((byte*)ptr3 + 4);
+							DestroyHandle(handle);
+							handle = (ATL.PackedHandle*)((byte*)handle + 4);
 						}
-						while (ptr3 != ptr2);
+						while (handle != endPointer);
 					}
 					*(int*)((byte*)vector + 16) = (*(int*)((byte*)_Right + 16) - *(int*)((byte*)_Right + 12) >> 2) * 4 + *(int*)((byte*)vector + 12);
 				}
 				else
 				{
-					int num7;
-					if (num5 == 0)
+					int capacity;
+					if (oldBegin == 0)
 					{
-						num7 = 0;
+						capacity = 0;
 					}
 					else
 					{
 						// Capacity is (reserved end at +20 minus begin) / 4. A null begin means no
 						// storage, so capacity is taken as 0.
-						num7 = *(int*)((byte*)vector + 20) - num5 >> 2;
+						capacity = *(int*)((byte*)vector + 20) - oldBegin >> 2;
 					}
-					// When the source fits in capacity but exceeds the size, the first num6
+					// When the source fits in capacity but exceeds the size, the first oldSize
 					// elements overwrite live slots and the rest are constructed in raw storage
 					// past the old end.
-					if ((uint)num3 <= (uint)num7)
+					if ((uint)newSize <= (uint)capacity)
 					{
-						int num8 = *(int*)((byte*)_Right + 12);
-						ATL.PackedHandle* mid = (ATL.PackedHandle*)(num6 * 4 + num8);
-						CopyRange((ATL.PackedHandle*)num8, mid, (ATL.PackedHandle*)num5);
+						int rightFirst = *(int*)((byte*)_Right + 12);
+						ATL.PackedHandle* mid = (ATL.PackedHandle*)(oldSize * 4 + rightFirst);
+						CopyRange((ATL.PackedHandle*)rightFirst, mid, (ATL.PackedHandle*)oldBegin);
 						*(int*)((byte*)vector + 16) = (int)UninitCopy(vector, mid, (ATL.PackedHandle*)(*(int*)((byte*)_Right + 16)), (ATL.PackedHandle*)(*(int*)((byte*)vector + 16)));
 					}
 					else
@@ -326,18 +326,18 @@ internal partial class Module1
 						// When the source exceeds capacity, every live handle is destroyed and the
 						// block freed before reallocating. The end pointer is only rewritten if
 						// ReserveCapacity succeeds.
-						if (num5 != 0)
+						if (oldBegin != 0)
 						{
-							ATL.PackedHandle* ptr4 = (ATL.PackedHandle*)num4;
-							ATL.PackedHandle* ptr5 = (ATL.PackedHandle*)num5;
-							if (ptr5 != ptr4)
+							ATL.PackedHandle* endPointer = (ATL.PackedHandle*)oldEnd;
+							ATL.PackedHandle* handle = (ATL.PackedHandle*)oldBegin;
+							if (handle != endPointer)
 							{
 								do
 								{
-									DestroyHandle(ptr5);
-									ptr5 = (ATL.PackedHandle*)((byte*)ptr5 + 4);
+									DestroyHandle(handle);
+									handle = (ATL.PackedHandle*)((byte*)handle + 4);
 								}
-								while (ptr5 != ptr4);
+								while (handle != endPointer);
 							}
 							delete((void*)(*(int*)((byte*)vector + 12)));
 						}
