@@ -942,70 +942,70 @@ internal partial class Module1
 	{
 		if (vector != _Right)
 		{
-			int num = *(int*)((byte*)_Right + 16);
-			int num2 = *(int*)((byte*)_Right + 12);
-			int num3 = (num - num2) / 28;
-			if (num3 == 0)
+			int rightEnd = *(int*)((byte*)_Right + 16);
+			int rightBegin = *(int*)((byte*)_Right + 12);
+			int newSize = (rightEnd - rightBegin) / 28;
+			if (newSize == 0)
 			{
 				ReleaseStorage(vector);
 			}
 			else
 			{
-				int num4 = *(int*)((byte*)vector + 16);
-				int num5 = *(int*)((byte*)vector + 12);
-				int num6 = (num4 - num5) / 28;
+				int oldEnd = *(int*)((byte*)vector + 16);
+				int oldBegin = *(int*)((byte*)vector + 12);
+				int oldSize = (oldEnd - oldBegin) / 28;
 				// Existing records are overwritten first, then the surplus records from the new
 				// end to the old end are destroyed.
-				if ((uint)num3 <= (uint)num6)
+				if ((uint)newSize <= (uint)oldSize)
 				{
-					std.RecordBuffer* ptr = CopyRecords((std.RecordBuffer*)num2, (std.RecordBuffer*)num, (std.RecordBuffer*)num5);
-					std.RecordBuffer* ptr2 = (std.RecordBuffer*)(*(int*)((byte*)vector + 16));
-					std.RecordBuffer* ptr3 = ptr;
-					if (ptr != ptr2)
+					std.RecordBuffer* copyEnd = CopyRecords((std.RecordBuffer*)rightBegin, (std.RecordBuffer*)rightEnd, (std.RecordBuffer*)oldBegin);
+					std.RecordBuffer* endPointer = (std.RecordBuffer*)(*(int*)((byte*)vector + 16));
+					std.RecordBuffer* record = copyEnd;
+					if (copyEnd != endPointer)
 					{
 						do
 						{
-							DestroyRecord(ptr3);
-							ptr3 = (std.RecordBuffer*)((byte*)ptr3 + 28);
+							DestroyRecord(record);
+							record = (std.RecordBuffer*)((byte*)record + 28);
 						}
-						while (ptr3 != ptr2);
+						while (record != endPointer);
 					}
 					*(int*)((byte*)vector + 16) = (*(int*)((byte*)_Right + 16) - *(int*)((byte*)_Right + 12)) / 28 * 28 + *(int*)((byte*)vector + 12);
 				}
 				else
 				{
-					int num7;
-					if (num5 == 0)
+					int capacity;
+					if (oldBegin == 0)
 					{
-						num7 = 0;
+						capacity = 0;
 					}
 					else
 					{
-						num7 = (*(int*)((byte*)vector + 20) - num5) / 28;
+						capacity = (*(int*)((byte*)vector + 20) - oldBegin) / 28;
 					}
-					if ((uint)num3 <= (uint)num7)
+					if ((uint)newSize <= (uint)capacity)
 					{
-						int num8 = *(int*)((byte*)_Right + 12);
-						std.RecordBuffer* mid = (std.RecordBuffer*)(num6 * 28 + num8);
-						CopyRecords((std.RecordBuffer*)num8, mid, (std.RecordBuffer*)num5);
+						int rightFirst = *(int*)((byte*)_Right + 12);
+						std.RecordBuffer* mid = (std.RecordBuffer*)(oldSize * 28 + rightFirst);
+						CopyRecords((std.RecordBuffer*)rightFirst, mid, (std.RecordBuffer*)oldBegin);
 						*(int*)((byte*)vector + 16) = (int)UninitCopyRecords(vector, mid, (std.RecordBuffer*)(*(int*)((byte*)_Right + 16)), (std.RecordBuffer*)(*(int*)((byte*)vector + 16)));
 					}
 					else
 					{
 						// Old records are destroyed and their storage freed before ReserveCapacity,
 						// so a failed reserve leaves the vector without the old contents.
-						if (num5 != 0)
+						if (oldBegin != 0)
 						{
-							std.RecordBuffer* ptr4 = (std.RecordBuffer*)num4;
-							std.RecordBuffer* ptr5 = (std.RecordBuffer*)num5;
-							if (ptr5 != ptr4)
+							std.RecordBuffer* endPointer = (std.RecordBuffer*)oldEnd;
+							std.RecordBuffer* record = (std.RecordBuffer*)oldBegin;
+							if (record != endPointer)
 							{
 								do
 								{
-									DestroyRecord(ptr5);
-									ptr5 = (std.RecordBuffer*)((byte*)ptr5 + 28);
+									DestroyRecord(record);
+									record = (std.RecordBuffer*)((byte*)record + 28);
 								}
-								while (ptr5 != ptr4);
+								while (record != endPointer);
 							}
 							delete((void*)(*(int*)((byte*)vector + 12)));
 						}
