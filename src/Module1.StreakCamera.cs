@@ -360,16 +360,16 @@ internal partial class Module1
 	internal unsafe static ATL.PackedHandle* CopyRange(ATL.PackedHandle* _First, ATL.PackedHandle* _Last, ATL.PackedHandle* _Dest)
 	{
 		ATL.PackedHandle* result = (ATL.PackedHandle*)((((byte*)_Last - (byte*)_First) >> 2) * 4 + (byte*)_Dest);
-		ATL.PackedHandle* ptr = _First;
+		ATL.PackedHandle* source = _First;
 		if (_First != _Last)
 		{
 			long offset = (byte*)_Dest - (byte*)_First;
 			do
 			{
-				ConstructHandle((ATL.PackedHandle*)((byte*)ptr + offset), ptr);
-				ptr = (ATL.PackedHandle*)((byte*)ptr + 4);
+				ConstructHandle((ATL.PackedHandle*)((byte*)source + offset), source);
+				source = (ATL.PackedHandle*)((byte*)source + 4);
 			}
-			while (ptr != _Last);
+			while (source != _Last);
 		}
 		return result;
 	}
@@ -1027,14 +1027,14 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static std.VectorIterator* BeginIterator(std.VectorBase* vector, std.VectorIterator* ret)
 	{
-		Velsalor.SweepUnitData** ptr = (Velsalor.SweepUnitData**)(*(int*)((byte*)vector + 12));
+		Velsalor.SweepUnitData** begin = (Velsalor.SweepUnitData**)(*(int*)((byte*)vector + 12));
 		*(int*)ret = 0;
-		if (!((uint)ptr <= (uint)(*(int*)((byte*)vector + 16))))
+		if (!((uint)begin <= (uint)(*(int*)((byte*)vector + 16))))
 		{
 			_invalid_parameter_noinfo();
 		}
 		*(int*)ret = *(int*)vector;
-		*(int*)((byte*)ret + 4) = (int)ptr;
+		*(int*)((byte*)ret + 4) = (int)begin;
 		return ret;
 	}
 
@@ -1043,14 +1043,14 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static std.VectorIterator* EndIterator(std.VectorBase* vector, std.VectorIterator* ret)
 	{
-		Velsalor.SweepUnitData** ptr = (Velsalor.SweepUnitData**)(*(int*)((byte*)vector + 16));
+		Velsalor.SweepUnitData** end = (Velsalor.SweepUnitData**)(*(int*)((byte*)vector + 16));
 		*(int*)ret = 0;
-		if (!((uint)(*(int*)((byte*)vector + 12)) <= (uint)ptr))
+		if (!((uint)(*(int*)((byte*)vector + 12)) <= (uint)end))
 		{
 			_invalid_parameter_noinfo();
 		}
 		*(int*)ret = *(int*)vector;
-		*(int*)((byte*)ret + 4) = (int)ptr;
+		*(int*)((byte*)ret + 4) = (int)end;
 		return ret;
 	}
 }
