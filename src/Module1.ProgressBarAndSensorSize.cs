@@ -67,23 +67,23 @@ internal partial class Module1
   /// invalid-parameter handler runs before the positions are compared.
   /// </summary>
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool IsNotEqualConstIterator(RangeIterator* a, RangeIterator* _Right)
+  internal static unsafe bool IsNotEqualConstIterator(RangeIterator* iterator, RangeIterator* _Right)
   {
-    uint num = (uint)(*(int*)a);
-    int num1;
-    if (num == 0)
+    uint container = (uint)(*(int*)iterator);
+    int hasContainer;
+    if (container == 0)
     {
-      num1 = 0;
+      hasContainer = 0;
     }
     else
     {
-      num1 = 1;
+      hasContainer = 1;
     }
-    if ((byte)num1 == 0 || (byte)((int)num == *(int*)_Right ? 1 : 0) == 0)
+    if ((byte)hasContainer == 0 || (byte)((int)container == *(int*)_Right ? 1 : 0) == 0)
     {
       _invalid_parameter_noinfo();
     }
-    return (byte)((byte)(*(int*)((nint)a + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) == 0 ? 1 : 0) != (byte)0;
+    return (byte)((byte)(*(int*)((nint)iterator + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) == 0 ? 1 : 0) != (byte)0;
   }
 
   /// <summary>
@@ -181,23 +181,23 @@ internal partial class Module1
   /// Same container check as the inequality test; only the position words at +4 are then compared.
   /// </summary>
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool IsEqualConstIterator(RangeIterator* a, RangeIterator* _Right)
+  internal static unsafe bool IsEqualConstIterator(RangeIterator* iterator, RangeIterator* _Right)
   {
-    uint num = (uint)(*(int*)a);
-    int num1;
-    if (num == 0)
+    uint container = (uint)(*(int*)iterator);
+    int hasContainer;
+    if (container == 0)
     {
-      num1 = 0;
+      hasContainer = 0;
     }
     else
     {
-      num1 = 1;
+      hasContainer = 1;
     }
-    if ((byte)num1 == 0 || (byte)((int)num == *(int*)_Right ? 1 : 0) == 0)
+    if ((byte)hasContainer == 0 || (byte)((int)container == *(int*)_Right ? 1 : 0) == 0)
     {
       _invalid_parameter_noinfo();
     }
-    return (byte)(*(int*)((nint)a + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) != (byte)0;
+    return (byte)(*(int*)((nint)iterator + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) != (byte)0;
   }
 
   internal static unsafe PointerBlock* ResetPointerBlock(PointerBlock* a)
@@ -1025,23 +1025,23 @@ internal partial class Module1
   /// Same container check. The byte difference is then converted to elements: positions 12 bytes
   /// apart give 3, and a reversed order gives a negative count.
   /// </summary>
-  internal static unsafe int GetIteratorDistance(RangeIterator* a, RangeIterator* _Right)
+  internal static unsafe int GetIteratorDistance(RangeIterator* iterator, RangeIterator* _Right)
   {
-    uint num = (uint)(*(int*)a);
-    int num1;
-    if (num == 0)
+    uint container = (uint)(*(int*)iterator);
+    int hasContainer;
+    if (container == 0)
     {
-      num1 = 0;
+      hasContainer = 0;
     }
     else
     {
-      num1 = 1;
+      hasContainer = 1;
     }
-    if ((byte)num1 == 0 || (byte)((int)num == *(int*)_Right ? 1 : 0) == 0)
+    if ((byte)hasContainer == 0 || (byte)((int)container == *(int*)_Right ? 1 : 0) == 0)
     {
       _invalid_parameter_noinfo();
     }
-    return *(int*)((nint)a + 4) - *(int*)((nint)_Right + 4) >> 2;
+    return *(int*)((nint)iterator + 4) - *(int*)((nint)_Right + 4) >> 2;
   }
 
   /// <summary>
