@@ -39,12 +39,12 @@ internal partial class Module1
   /// </summary>
   internal static unsafe VectorIterator* GetBeginIterator(PointerVector* a, VectorIterator* b)
   {
-    PackedHandle* offset = (PackedHandle*)*(int*)((nint)a + 12);
+    PackedHandle* begin = (PackedHandle*)*(int*)((nint)a + 12);
     *(int*)b = 0;
-    if (!((nuint)(nint)offset <= (uint)(*(int*)((nint)a + 16))))
+    if (!((nuint)(nint)begin <= (uint)(*(int*)((nint)a + 16))))
       _invalid_parameter_noinfo();
     *(int*)b = *(int*)a;
-    *(int*)((nint)b + 4) = (int)offset;
+    *(int*)((nint)b + 4) = (int)begin;
     return b;
   }
 
@@ -53,12 +53,12 @@ internal partial class Module1
   /// </summary>
   internal static unsafe VectorIterator* GetEndIterator(PointerVector* a, VectorIterator* b)
   {
-    PackedHandle* ptr = (PackedHandle*)*(int*)((nint)a + 16);
+    PackedHandle* end = (PackedHandle*)*(int*)((nint)a + 16);
     *(int*)b = 0;
-    if (!((uint)(*(int*)((nint)a + 12)) <= (nuint)(nint)ptr))
+    if (!((uint)(*(int*)((nint)a + 12)) <= (nuint)(nint)end))
       _invalid_parameter_noinfo();
     *(int*)b = *(int*)a;
-    *(int*)((nint)b + 4) = (int)ptr;
+    *(int*)((nint)b + 4) = (int)end;
     return b;
   }
 
@@ -106,10 +106,10 @@ internal partial class Module1
     {
       ThrowLengthError();
     }
-    PackedHandle* m = AllocateElements((Allocator3*)((nint)a + 8), _Capacity);
-    *(int*)((nint)a + 12) = (int)m;
-    *(int*)((nint)a + 16) = (int)m;
-    *(int*)((nint)a + 20) = (int)((int)_Capacity * 4 + (nint)m);
+    PackedHandle* elements = AllocateElements((Allocator3*)((nint)a + 8), _Capacity);
+    *(int*)((nint)a + 12) = (int)elements;
+    *(int*)((nint)a + 16) = (int)elements;
+    *(int*)((nint)a + 20) = (int)((int)_Capacity * 4 + (nint)elements);
     return true;
   }
 
@@ -977,42 +977,42 @@ internal partial class Module1
   /// Measures from the start pointer at +12 to the pointer at +20, in 4-byte elements. It returns 0
   /// while the start is null. GetVectorCount measures to +16 instead.
   /// </summary>
-  internal static unsafe uint GetVectorCapacity(PointerVector* a)
+  internal static unsafe uint GetVectorCapacity(PointerVector* vector)
   {
-    uint num = (uint)(*(int*)((nint)a + 12));
-    int num1;
-    if (num == 0)
+    uint begin = (uint)(*(int*)((nint)vector + 12));
+    int capacity;
+    if (begin == 0)
     {
-      num1 = 0;
+      capacity = 0;
     }
     else
     {
-      num1 = *(int*)((nint)a + 20) - (int)num >> 2;
+      capacity = *(int*)((nint)vector + 20) - (int)begin >> 2;
     }
-    return (uint)num1;
+    return (uint)capacity;
   }
 
   internal static unsafe RangeIterator* GetBeginConstIterator(PointerVector* a, RangeIterator* b)
   {
-    PackedHandle* offset = (PackedHandle*)*(int*)((nint)a + 12);
+    PackedHandle* begin = (PackedHandle*)*(int*)((nint)a + 12);
     *(int*)b = 0;
-    if (!((nuint)(nint)offset <= (uint)(*(int*)((nint)a + 16))))
+    if (!((nuint)(nint)begin <= (uint)(*(int*)((nint)a + 16))))
       _invalid_parameter_noinfo();
     *(int*)b = *(int*)a;
-    *(int*)((nint)b + 4) = (int)offset;
+    *(int*)((nint)b + 4) = (int)begin;
     return b;
   }
 
   internal static unsafe RangeIterator* GetEndConstIterator(PointerVector* a, RangeIterator* b)
   {
-    uint ptr = (uint)(*(int*)((nint)a + 16));
+    uint end = (uint)(*(int*)((nint)a + 16));
     *(int*)b = 0;
-    if (!((uint)(*(int*)((nint)a + 12)) <= (nuint)(nint)ptr))
+    if (!((uint)(*(int*)((nint)a + 12)) <= (nuint)(nint)end))
     {
       _invalid_parameter_noinfo();
     }
     *(int*)b = *(int*)a;
-    *(int*)((nint)b + 4) = (int)ptr;
+    *(int*)((nint)b + 4) = (int)end;
     return b;
   }
 
@@ -1049,15 +1049,15 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void FillRange(PackedHandle* _First, PackedHandle* _Last, PackedHandle* _Val)
   {
-    PackedHandle* secondPtr = _First;
+    PackedHandle* slot = _First;
     if ((nint)_First != (nint)_Last)
     {
       do
       {
-        AssignText(secondPtr, _Val);
-        secondPtr = (PackedHandle*)((nint)secondPtr + 4);
+        AssignText(slot, _Val);
+        slot = (PackedHandle*)((nint)slot + 4);
       }
-      while ((nint)secondPtr != (nint)_Last);
+      while ((nint)slot != (nint)_Last);
     }
   }
 
