@@ -1069,23 +1069,23 @@ internal partial class Module1
   /// </summary>
   internal static unsafe PackedHandle* CopyBackward(PackedHandle* _First, PackedHandle* _Last, PackedHandle* _Dest)
   {
-    PackedHandle* ptr;
-    PackedHandle* destPtr;
+    PackedHandle* source;
+    PackedHandle* destOffset;
     // The byte span is rounded down to whole 4-byte elements before it is subtracted. This makes
     // the return value valid even when the range is empty.
     PackedHandle* ptr1 = (PackedHandle*)((nint)_Dest - ((nint)_Last - (nint)_First >> 2 << 2));
-    ptr = _Last;
+    source = _Last;
     if ((nint)_First != (nint)_Last)
     {
-      // destPtr holds the distance from _Last to _Dest, so destPtr + ptr is the destination slot
-      // that matches the source slot ptr.
-      destPtr = (PackedHandle*)((nint)_Dest - (nint)_Last);
+      // destOffset holds the distance from _Last to _Dest, so destOffset + source is the
+      // destination slot that matches the source slot source.
+      destOffset = (PackedHandle*)((nint)_Dest - (nint)_Last);
       do
       {
-        ptr = (PackedHandle*)((nint)ptr - 4);
-        AssignText((PackedHandle*)((nint)destPtr + (nint)ptr), ptr);
+        source = (PackedHandle*)((nint)source - 4);
+        AssignText((PackedHandle*)((nint)destOffset + (nint)source), source);
       }
-      while ((nint)ptr != (nint)_First);
+      while ((nint)source != (nint)_First);
     }
     return ptr1;
   }
