@@ -160,10 +160,10 @@ internal partial class Module1
 		return a;
 	}
 
-	internal unsafe static uint GetCount(std.ElementVector* a)
+	internal unsafe static uint GetCount(std.ElementVector* vector)
 	{
 		// Byte distance from begin to end divided by the 28-byte element size.
-		return (uint)((*(int*)((nint)a + 16) - *(int*)((nint)a + 12)) / 28);
+		return (uint)((*(int*)((nint)vector + 16) - *(int*)((nint)vector + 12)) / 28);
 	}
 
 	internal unsafe static void ReleaseHandle(std.StringControlBlock* a)
@@ -172,11 +172,11 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool ReserveCapacity(std.ElementVector* a, uint _Capacity)
+	internal unsafe static bool ReserveCapacity(std.ElementVector* vector, uint _Capacity)
 	{
-		*(int*)((nint)a + 12) = 0;
-		*(int*)((nint)a + 16) = 0;
-		*(int*)((nint)a + 20) = 0;
+		*(int*)((nint)vector + 12) = 0;
+		*(int*)((nint)vector + 16) = 0;
+		*(int*)((nint)vector + 20) = 0;
 		// The pointers are cleared first, so a zero capacity leaves an empty vector and returns
 		// false.
 		if (_Capacity == 0)
@@ -190,10 +190,10 @@ internal partial class Module1
 		}
 		// Elements are 28 bytes; +12, +16 and +20 hold begin, end and end of capacity as 32-bit
 		// values.
-		std.RecordBuffer* buffer = AllocateElements((std.ElementHolder*)((nint)a + 8), _Capacity);
-		*(int*)((nint)a + 12) = (int)buffer;
-		*(int*)((nint)a + 16) = (int)buffer;
-		*(int*)((nint)a + 20) = (int)((int)_Capacity * 28 + (nint)buffer);
+		std.RecordBuffer* buffer = AllocateElements((std.ElementHolder*)((nint)vector + 8), _Capacity);
+		*(int*)((nint)vector + 12) = (int)buffer;
+		*(int*)((nint)vector + 16) = (int)buffer;
+		*(int*)((nint)vector + 20) = (int)((int)_Capacity * 28 + (nint)buffer);
 		return true;
 	}
 
@@ -201,12 +201,12 @@ internal partial class Module1
 	/// Destroys each 28-byte element with DestroyRecord, frees the buffer and clears all three pointers, so a
 	/// second call finds begin 0 and does nothing.
 	/// </summary>
-	internal unsafe static void ReleaseStorage(std.ElementVector* a)
+	internal unsafe static void ReleaseStorage(std.ElementVector* vector)
 	{
-		uint first = (uint)(*(int*)((nint)a + 12));
+		uint first = (uint)(*(int*)((nint)vector + 12));
 		if (first != 0)
 		{
-			std.RecordBuffer* last = (std.RecordBuffer*)*(int*)((nint)a + 16);
+			std.RecordBuffer* last = (std.RecordBuffer*)*(int*)((nint)vector + 16);
 			std.RecordBuffer* item = (std.RecordBuffer*)first;
 			if (item != last)
 			{
@@ -217,11 +217,11 @@ internal partial class Module1
 				}
 				while (item != last);
 			}
-			delete((void*)*(int*)((nint)a + 12));
+			delete((void*)*(int*)((nint)vector + 12));
 		}
-		*(int*)((nint)a + 12) = 0;
-		*(int*)((nint)a + 16) = 0;
-		*(int*)((nint)a + 20) = 0;
+		*(int*)((nint)vector + 12) = 0;
+		*(int*)((nint)vector + 16) = 0;
+		*(int*)((nint)vector + 20) = 0;
 	}
 
 	/// <summary>
@@ -335,13 +335,13 @@ internal partial class Module1
 	{
 		if (_First != _Last)
 		{
-			std.RecordBuffer* ptr = _First;
+			std.RecordBuffer* element = _First;
 			do
 			{
-				DestroyRecord(ptr);
-				ptr = (std.RecordBuffer*)((nint)ptr + 28);
+				DestroyRecord(element);
+				element = (std.RecordBuffer*)((nint)element + 28);
 			}
-			while (ptr != _Last);
+			while (element != _Last);
 		}
 	}
 
@@ -639,29 +639,29 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static GridPoint* InitializeGridPoint(GridPoint* a)
+	internal unsafe static GridPoint* InitializeGridPoint(GridPoint* point)
 	{
-		*(double*)a = 0.0;
-		*(double*)((nint)a + 8) = 0.0;
-		*(sbyte*)((nint)a + 16) = 0;
-		return a;
+		*(double*)point = 0.0;
+		*(double*)((nint)point + 8) = 0.0;
+		*(sbyte*)((nint)point + 16) = 0;
+		return point;
 	}
 
-	internal unsafe static GridPoint* InitializeGridPointAt(GridPoint* a, double x, double y)
+	internal unsafe static GridPoint* InitializeGridPointAt(GridPoint* point, double x, double y)
 	{
-		*(double*)a = x;
-		*(double*)((nint)a + 8) = y;
-		*(sbyte*)((nint)a + 16) = 0;
-		return a;
+		*(double*)point = x;
+		*(double*)((nint)point + 8) = y;
+		*(sbyte*)((nint)point + 16) = 0;
+		return point;
 	}
 
 	internal unsafe static void DisposeGridPoint(GridPoint* a)
 	{
 	}
 
-	internal unsafe static void SetFlag(GridPoint* a, [MarshalAs(UnmanagedType.U1)] bool val)
+	internal unsafe static void SetFlag(GridPoint* point, [MarshalAs(UnmanagedType.U1)] bool val)
 	{
-		*(bool*)((nint)a + 16) = val;
+		*(bool*)((nint)point + 16) = val;
 	}
 
 	internal unsafe static void SetX(GridPoint* point, double x)
@@ -675,19 +675,19 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool GetFlag(GridPoint* a)
+	internal unsafe static bool GetFlag(GridPoint* point)
 	{
-		return *(byte*)((nint)a + 16) != 0;
+		return *(byte*)((nint)point + 16) != 0;
 	}
 
-	internal unsafe static double GetX(GridPoint* a)
+	internal unsafe static double GetX(GridPoint* point)
 	{
-		return *(double*)a;
+		return *(double*)point;
 	}
 
-	internal unsafe static double GetY(GridPoint* a)
+	internal unsafe static double GetY(GridPoint* point)
 	{
-		return *(double*)((nint)a + 8);
+		return *(double*)((nint)point + 8);
 	}
 
 	/// <summary>
