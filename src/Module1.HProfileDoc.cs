@@ -747,10 +747,10 @@ internal partial class Module1
 		return GetHProfileDocThisMessageMap();
 	}
 
-	internal unsafe static void UnlockDocument(CHProfile32Doc* a)
+	internal unsafe static void UnlockDocument(CHProfile32Doc* document)
 	{
 		// Must pair with an earlier entry into the critical section at +5644 on the same thread.
-		LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((nint)a + 5644));
+		LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((nint)document + 5644));
 	}
 
 	internal unsafe static void ToggleDocumentFlag(CHProfile32Doc* document)
@@ -775,9 +775,9 @@ internal partial class Module1
 		return (ATL.PackedHandle*)((nint)a + 32);
 	}
 
-	internal unsafe static void InvalidateWindowRect(CWnd* a, tagRECT* lpRect, int bErase)
+	internal unsafe static void InvalidateWindowRect(CWnd* window, tagRECT* lpRect, int bErase)
 	{
-		InvalidateRect(*(int*)((nint)a + 32), lpRect, bErase);
+		InvalidateRect(*(int*)((nint)window + 32), lpRect, bErase);
 	}
 
 	internal unsafe static CObject* CreateProfileView()
@@ -1167,16 +1167,16 @@ internal partial class Module1
 	/// The flag at +88 holds the highlight state, and the whole client area is repainted to show
 	/// it.
 	/// </summary>
-	internal unsafe static void ClearHighlight(CHProfile32View* a)
+	internal unsafe static void ClearHighlight(CHProfile32View* view)
 	{
-		*(int*)((nint)a + 88) = 0;
-		InvalidateRect(*(int*)((nint)a + 32), null, 1);
+		*(int*)((nint)view + 88) = 0;
+		InvalidateRect(*(int*)((nint)view + 32), null, 1);
 	}
 
-	internal unsafe static void ShowHighlight(CHProfile32View* a)
+	internal unsafe static void ShowHighlight(CHProfile32View* view)
 	{
-		*(int*)((nint)a + 88) = 1;
-		InvalidateRect(*(int*)((nint)a + 32), null, 1);
+		*(int*)((nint)view + 88) = 1;
+		InvalidateRect(*(int*)((nint)view + 32), null, 1);
 	}
 
 	/// <summary>
