@@ -30,7 +30,7 @@ internal partial class Module1
 				MsgMapEntry.Notify(0, 1029, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&DisableOptoOutput),
 				MsgMapEntry.Notify(0, 1443, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&ToggleFirstOutput),
 				MsgMapEntry.Notify(0, 1444, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&ToggleSecondOutput),
-				MsgMapEntry.Mouse(0x0201, (delegate*<void*, uint, CPoint, void>)(delegate*<CControlUnitDlg*, uint, CPoint, void>)&OnMouseDown),
+				MsgMapEntry.Mouse(0x0201, (delegate*<void*, uint, CPoint, void>)(delegate*<CControlUnitDlg*, uint, CPoint, void>)&OnControlUnitLButtonDown),
 				MsgMapEntry.Activate((delegate*<void*, uint, CWnd*, int, void>)(delegate*<CControlUnitDlg*, uint, CWnd*, int, void>)&OnActivateState),
 				MsgMapEntry.Command(IDCANCEL, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&CloseControlUnitDlg),
 				MsgMapEntry.Message0(WM_CLOSE, (delegate*<void*, void>)(delegate*<CControlUnitDlg*, void>)&CloseControlUnitDlg));
@@ -39,14 +39,14 @@ internal partial class Module1
 	}
 
 	/// <summary>OnInitDialog: the panel's own part (InitializeDialog), the camera's configuration
-	/// (ReadControlUnitConfig), then the status poll (StatusTimerControlUnitDlg) as a worker thread,
+	/// (ReadControlUnitConfig), then the status poll (PollControlUnitStatus) as a worker thread,
 	/// its run flag (+1240) set.</summary>
 	internal static unsafe int OnInitControlUnitDlg(CControlUnitDlg* dialog)
 	{
 		InitializeDialog(dialog);
 		ReadControlUnitConfig(dialog);
 		*(sbyte*)((byte*)dialog + 1240) = 1;
-		AfxBeginThread((delegate*<void*, uint>)&StatusTimerControlUnitDlg, dialog);
+		AfxBeginThread((delegate*<void*, uint>)&PollControlUnitStatus, dialog);
 		return 1;
 	}
 

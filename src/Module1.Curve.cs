@@ -113,7 +113,7 @@ internal partial class Module1
         return status;
     }
 
-    internal unsafe static uint StatusTimerControlUnitDlg(void* pParam)
+    internal unsafe static uint PollControlUnitStatus(void* pParam)
     {
         // A null parameter ends the thread at once with exit code 1.
         if (pParam == null) {
@@ -295,7 +295,7 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static void OnMouseDown(CControlUnitDlg* dialog, uint nFlags, CPoint point)
+    internal unsafe static void OnControlUnitLButtonDown(CControlUnitDlg* dialog, uint nFlags, CPoint point)
     {
         // The flag set in OnActivateState records activation state 1 (active), so this call is
         // skipped while the dialog is active.

@@ -1117,7 +1117,7 @@ internal partial class Module1
     internal static unsafe void ResetAndClose(CParametersConfig* config)
     {
         // Acquisition is switched off before the dialog state is reset and the dialog closed.
-        SetAcquisitionEnabled(config, false);
+        SetResourceChangePending(config, false);
         FillParamSave(config);
         CancelDialog((CDialog*)config);
     }

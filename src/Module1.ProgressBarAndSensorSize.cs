@@ -10,7 +10,7 @@ internal partial class Module1
   /// The parent window might not map to a setup object. In that case the flag write is skipped, but
   /// EnableSpectrometerSetup still runs.
   /// </summary>
-  internal static unsafe void SetAcquisitionEnabled(CParametersConfig* config, [MarshalAs(UnmanagedType.U1)] bool value)
+  internal static unsafe void SetResourceChangePending(CParametersConfig* config, [MarshalAs(UnmanagedType.U1)] bool value)
   {
     CSpectrometerSetup* setup = (CSpectrometerSetup*)WindowFromHandle(GetParent(*(int*)((nint)config + 32)));
     if (setup != (CSpectrometerSetup*)null)

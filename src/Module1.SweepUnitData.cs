@@ -877,7 +877,7 @@ internal partial class Module1
         return true;
     }
 
-    internal static unsafe std.ByteIterator* ResetRangeNode(std.ByteIterator* a)
+    internal static unsafe std.ByteIterator* ResetByteIterator(std.ByteIterator* a)
     {
         *(int*)a = 0;
         *(int*)((nint)a + 4) = 0;
@@ -907,7 +907,7 @@ internal partial class Module1
         return (byte)((byte)(*(int*)((nint)iterator + 4) == *(int*)((nint)_Right + 4) ? 1 : 0) == 0 ? 1 : 0) != 0;
     }
 
-    internal static unsafe std.ByteIteratorBase* ResetNodeLink(std.ByteIteratorBase* a)
+    internal static unsafe std.ByteIteratorBase* ResetByteIteratorBase(std.ByteIteratorBase* a)
     {
         *(int*)a = 0;
         *(int*)((nint)a + 4) = 0;

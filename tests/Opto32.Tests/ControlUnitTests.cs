@@ -107,7 +107,7 @@ namespace Opto32.Tests
 		[Fact]
 		public void PollThreadRefreshesTheStatusUntilItsFlagIsCleared()
 		{
-			Assert.Equal(1u, Module1.StatusTimerControlUnitDlg(null));
+			Assert.Equal(1u, Module1.PollControlUnitStatus(null));
 			OptoCameraDevice.UnitPresent[2] = false;
 			CControlUnitDlg* dialog = Open();
 			var thread = WinThreads.Started.Last();

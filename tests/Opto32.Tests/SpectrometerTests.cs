@@ -82,7 +82,7 @@ namespace Opto32.Tests
 			Module1.UpdateControls(setup);
 			Assert.Equal(new[] { true, true, true, true, true, true, true, false }, Enabled(setup, buttons));
 
-			Module1.SetAcquisitionEnabled(config, true);
+			Module1.SetResourceChangePending(config, true);
 			Assert.Equal(new[] { true, true, true, true, false, true, true, false }, Enabled(setup, buttons));
 
 			Module1.SendMessageA(((CDialog*)setup)->m_hWnd, 0x0111u, Module1.IDCANCEL, 0);
@@ -105,7 +105,7 @@ namespace Opto32.Tests
 			Module1.CreateDialogWindow((CDialog*)config, (CWnd*)setup);
 			int panel = (int)((CDialog*)config)->m_hWnd;
 			Assert.Equal(new[] { 1472, 1350, 1035, 1036, 1034, 1026 }, Array.ConvertAll(new[] { 176, 344, 428, 512, 596, 764 }, offset => WindowTable.Get(*(int*)((byte*)config + offset + 32)).Id));
-			Module1.SetAcquisitionEnabled(config, true);
+			Module1.SetResourceChangePending(config, true);
 
 			*(double*)((byte*)config + 160) = 546.07;
 			*(int*)((byte*)config + 172) = 2;
